@@ -1,0 +1,770 @@
+using System.Collections.Generic;
+using StrikeCore;
+using UnityEngine;
+using Random = UnityEngine.Random;
+
+public static class ChartNoteProcessor
+{
+    static ushort GetNoteMaskForSustains(Instrument instrument)
+    {
+        switch (instrument)
+        {
+            case Instrument.GHLiveGuitar:
+            case Instrument.GHLiveBass:
+            case Instrument.GHLiveRhythm:
+            case Instrument.GHLiveCoop:
+
+                return 64;
+
+            case Instrument.Guitar:
+            case Instrument.Bass:
+            case Instrument.Rhythm:
+            case Instrument.GuitarCoop:
+            case Instrument.Keys:
+
+                return 64;
+
+            case Instrument.Drums:
+            case Instrument.ProDrums:
+
+                return 128 | 256;
+
+            default:
+                return 0;
+        }
+    }
+
+    public static void ApplyTapArticulation(List<Note> notes, Instrument instrument)
+    {
+        if (instrument == Instrument.Drums || instrument == Instrument.ProDrums) return;
+
+        foreach (var n in notes)
+        {
+            if (n.isSphere)
+            {
+                n.drumNoteType = Articulations.ArticulationType.Tap;
+            }
+        }
+    }
+
+    public static void ApplyStrumArticulation(List<Note> notes, Instrument instrument)
+    {
+        if (instrument == Instrument.Drums || instrument == Instrument.ProDrums) return;
+        foreach (var n in notes)
+        {
+            n.drumNoteType = Articulations.ArticulationType.Strum;
+        }
+    }
+
+    public static void ApplyHopoArticulation(List<Note> notes, Instrument instrument)
+    {
+        if (instrument == Instrument.Drums || instrument == Instrument.ProDrums) return;
+        foreach (var n in notes)
+        {
+            n.drumNoteType = Articulations.ArticulationType.Hopo;
+        }
+    }
+
+    public static void ApplyTapArticulationDirect(List<Note> notes, Instrument instrument)
+    {
+        if (instrument == Instrument.Drums || instrument == Instrument.ProDrums) return;
+        foreach (var n in notes)
+        {
+            n.drumNoteType = Articulations.ArticulationType.Tap;
+        }
+    }
+
+    public static void ShiftFlagsRight(List<Note> notes, Instrument instrument)
+    {
+        for (var i = 0; i < notes.Count; i++)
+        {
+            if ((notes[i].noteMask & 112) != 0)
+            {
+                notes[i].noteMask >>= 3;
+            }
+        }
+    }
+
+    public static void ClearFlagBits(List<Note> notes, Instrument instrument)
+    {
+        var keptFlags = ~(Note.NoteFlags.FORCED | Note.NoteFlags.TAP);
+        for (var i = 0; i < notes.Count; i++)
+        {
+            notes[i].flags &= keptFlags;
+        }
+    }
+
+    public static void ResolveSustainStates(List<Note> notes, Instrument instrument)
+    {
+        for (var i = 0; i < notes.Count; i++)
+        {
+            switch (notes[i].noteMask)
+            {
+                case 2:
+                    if ((notes[i].intendedNoteMask & 4) != 0 || (notes[i].intendedNoteMask & 32) != 0)
+                        notes[i].noteMask = 1;
+                    else
+                        notes[i].noteMask = 4;
+
+                    break;
+                case 32:
+                    if ((notes[i].intendedNoteMask & 8) != 0 || (notes[i].intendedNoteMask & 64) != 0)
+                        notes[i].noteMask = 16;
+                    else
+                        notes[i].noteMask = 64;
+
+                    break;
+            }
+        }
+    }
+
+    public static void ResolveSustainFlags(List<Note> notes, Instrument instrument, bool forceResolve = false)
+    {
+        var shouldResolve = forceResolve;
+        for (var i = 0; i < notes.Count; i++)
+        {
+            if (notes[i].noteMask == 512)
+            {
+                shouldResolve = true;
+                break;
+            }
+        }
+
+        if (!shouldResolve)
+            return;
+
+        ShiftFlagsRight(notes, instrument);
+
+        for (var i = 0; i < notes.Count; i++)
+        {
+            switch (notes[i].noteMask)
+            {
+                case 3:
+                    break;
+                case 8:
+                    notes[i].noteMask = 64;
+                    break;
+                case 4:
+                    notes[i].noteMask = 4;
+                    break;
+                case 2:
+                    notes[i].noteMask = 16;
+                    break;
+                case 1:
+                    notes[i].noteMask = 1;
+                    break;
+                case 512:
+                    if ((notes[i].intendedNoteMask & 8) != 0 || (notes[i].intendedNoteMask & 64) != 0)
+                        notes[i].noteMask = 4;
+                    else
+                        notes[i].noteMask = 8;
+
+                    break;
+            }
+        }
+    }
+
+    public static void ApplyDrumsDiscoFlag(List<Note> notes)
+    {
+        for (var i = 0; i < notes.Count; i++)
+        {
+            if ((notes[i].flags & Note.NoteFlags.DRUMS_DISCO) == 0)
+                continue;
+
+            switch (notes[i].noteMask)
+            {
+                case 1:
+                    notes[i].noteMask = 16;
+                    break;
+                case 2:
+                case 16:
+                    notes[i].noteMask = 1;
+                    break;
+            }
+        }
+    }
+
+    public static void InsertFlamNotes(List<Note> notes, List<PlayerNetworkData> playerData)
+    {
+        var inserted = new Dictionary<int, bool>(500);
+        var activationIndex = 0;
+
+        for (var i = 0; i < notes.Count; i++)
+        {
+            if (inserted.ContainsKey(i) || (notes[i].flags & Note.NoteFlags.DRUMS_FLAM) == 0 ||
+                (notes[i].noteMask & 384) != 0)
+                continue;
+
+            if (notes[i].isChord && !(notes[i].chordSize <= 2 && (notes[i].intendedNoteMask & 384) != 0))
+                continue;
+
+            notes[i].flags |= Note.NoteFlags.CHORD | Note.NoteFlags.DISJOINT | Note.NoteFlags.EXTENDED_SUSTAIN;
+
+            var flamNote = new Note(notes[i]);
+            flamNote.flags &= ~Note.NoteFlags.DRUMS_FLAM;
+
+            if ((notes[i].flags & Note.NoteFlags.DRUM_ACTIVATION) != 0)
+            {
+                notes[i].flags &= ~Note.NoteFlags.DRUM_ACTIVATION;
+                flamNote.flags |= Note.NoteFlags.DRUM_ACTIVATION;
+                playerData[activationIndex].profile = flamNote;
+                activationIndex++;
+            }
+
+            switch (notes[i].noteMask)
+            {
+                case 1:
+                    flamNote.noteMask = 2;
+                    break;
+                case 2:
+                    flamNote.noteMask = 4;
+                    break;
+                case 4:
+                    notes[i].noteMask = 2;
+                    flamNote.noteMask = 8;
+                    break;
+                case 8:
+                    notes[i].noteMask = 4;
+                    flamNote.noteMask = 8;
+                    break;
+                case 16:
+                    flamNote.noteMask = 32;
+                    break;
+                case 32:
+                    flamNote.noteMask = 64;
+                    break;
+                case 64:
+                    notes[i].noteMask = 32;
+                    flamNote.noteMask = 64;
+                    break;
+                default:
+                    continue;
+            }
+
+            notes[i].next = flamNote;
+            flamNote.previous = notes[i];
+            notes.Insert(i + 1, flamNote);
+            inserted[i + 1] = true;
+            i++;
+        }
+    }
+
+    public static void RemoveMarkedNotes(List<Note> notes, Instrument instrument)
+    {
+        for (var i = 0; i < notes.Count; i++)
+        {
+            if (notes[i].noteMask != 256)
+                continue;
+
+            if (notes[i].previous != null)
+                notes[i].previous.next = notes[i].next;
+            if (notes[i].next != null)
+                notes[i].next.previous = notes[i].previous;
+
+            notes[i] = null;
+        }
+
+        notes.RemoveAll(n => n == null);
+    }
+
+    public static void RemoveUnusedNotes(List<Note> notes, Instrument instrument)
+    {
+        for (var i = 0; i < notes.Count; i++)
+        {
+            if (notes[i].noteMask == 256)
+                notes[i].noteMask = 128;
+        }
+
+        notes.RemoveAll(n => n == null);
+    }
+
+    public static void RemoveUnlinkedNotes(List<Note> notes, Instrument instrument)
+    {
+        for (var i = 0; i < notes.Count; i++)
+        {
+            var note = notes[i];
+            if (note.noteMask != 128)
+                continue;
+
+            if (note.previous != null)
+                note.previous.next = note.next;
+            if (note.next != null)
+                note.next.previous = note.previous;
+
+            notes[i] = null;
+        }
+
+        notes.RemoveAll(n => n == null);
+    }
+
+    public static void RemoveDuplicateTimes(List<Note> notes, Instrument instrument)
+    {
+        var lastTick = 0U;
+        for (var i = 0; i < notes.Count; i++)
+        {
+            var note = notes[i];
+            if (lastTick == note.notePosInTicks && i != 0)
+            {
+                notes[i] = null;
+                continue;
+            }
+
+            lastTick = note.notePosInTicks;
+            if (note.noteMask != 128)
+                note.noteMask = 128;
+            if (note.next != null)
+                note.next = null;
+            if (note.previous != null)
+                note.previous = null;
+        }
+
+        notes.RemoveAll(n => n == null);
+    }
+
+    public static void AssignStrumMasks(List<Note> notes, Instrument instrument)
+    {
+        var mask = GetNoteMaskForSustains(instrument);
+        foreach (var n in notes)
+        {
+            n.noteMask = mask;
+            n.drumNoteType = Articulations.ArticulationType.Strum;
+        }
+    }
+
+    static ushort RandomMask(int len, ref RollState range)
+    {
+        ushort usedBits = 0;
+
+        var picked = 0;
+        while (picked < len)
+        {
+            var bitPos = Random.Range(0, range.range);
+            var bit = (ushort)(1 << bitPos);
+
+            if ((usedBits & bit) == 0)
+            {
+                usedBits |= bit;
+                picked++;
+            }
+        }
+
+        return usedBits;
+    }
+
+    public static void RandomizeNoteMasks(List<Note> notes, Instrument instrument)
+    {
+        RollState flags;
+
+        var seed = 0;
+        var checksum = GlobalVariables.instance.currentSong.checksumString;
+        for (var i = 0; i < checksum.Length; i++)
+        {
+            seed += checksum[i];
+        }
+
+        ushort previousMask = 0;
+        ushort currentRaw = 0;
+        ushort previousRaw = 0;
+        var lastTick = 0U;
+        ushort chordMask = 0;
+
+        Random.InitState(seed);
+
+        var isDrums = instrument == Instrument.ProDrums || instrument == Instrument.Drums;
+
+        flags.range = 0;
+        switch (instrument)
+        {
+            case Instrument.GHLiveGuitar:
+            case Instrument.GHLiveBass:
+            case Instrument.GHLiveRhythm:
+            case Instrument.GHLiveCoop:
+                flags.range = 6;
+                break;
+            case Instrument.Guitar:
+            case Instrument.Bass:
+            case Instrument.Rhythm:
+            case Instrument.GuitarCoop:
+            case Instrument.Keys:
+                flags.range = 5;
+                break;
+            case Instrument.ProDrums:
+                flags.range = 7;
+                break;
+            case Instrument.Drums:
+                flags.range = 4;
+                break;
+        }
+
+        var mask = (ushort)((1 << flags.range) - 1);
+
+        var noteMask = GetNoteMaskForSustains(instrument);
+
+        foreach (var note in notes)
+        {
+            if ((note.noteMask & noteMask) != 0)
+                continue;
+
+            if (!isDrums && (note.isExtendedSustain || note.noteMask == mask))
+                continue;
+
+            var bitCount = ColorConverter.CountBits(note.noteMask);
+            ushort newMask = 0;
+            var rawFrets = (ushort)(note.intendedNoteMask & 127);
+
+            if (isDrums && previousRaw != 0 && previousRaw == rawFrets)
+            {
+                var index = 0;
+                foreach (var fret in ColorConverter.GetFretBits(rawFrets))
+                {
+                    if (fret == note.noteMask)
+                    {
+                        newMask = ColorConverter.SelectBit(previousMask, index);
+                        break;
+                    }
+
+                    index++;
+                }
+            }
+            else
+            {
+                while (true)
+                {
+                    newMask = RandomMask(bitCount, ref flags);
+                    if (!isDrums && previousMask == newMask)
+                        continue;
+
+                    if (!isDrums || (newMask & NormalizeFlagBits(chordMask)) == 0)
+                        break;
+                }
+            }
+
+            if (isDrums)
+            {
+                if (lastTick == note.notePosInTicks)
+                {
+                    chordMask |= newMask;
+                }
+                else
+                {
+                    previousMask = chordMask;
+                    chordMask = newMask;
+                    previousRaw = currentRaw;
+                    currentRaw = rawFrets;
+                }
+            }
+            else
+            {
+                previousMask = newMask;
+            }
+
+            note.noteMask = newMask;
+            lastTick = note.notePosInTicks;
+        }
+    }
+
+    public static void RemapFretBits(List<Note> notes, Instrument instrument)
+    {
+        switch (instrument)
+        {
+            case Instrument.GHLiveGuitar:
+            case Instrument.GHLiveBass:
+            case Instrument.GHLiveRhythm:
+            case Instrument.GHLiveCoop:
+                foreach (var n in notes)
+                {
+                    ushort originalMask = n.noteMask;
+                    if (originalMask == 63)
+                        continue;
+
+                    ushort newMask = 0;
+                    if ((originalMask & 8) != 0)
+                        newMask |= 32;
+                    if ((originalMask & 16) != 0)
+                        newMask |= 16;
+                    if ((originalMask & 32) != 0)
+                        newMask |= 8;
+                    if ((originalMask & 1) != 0)
+                        newMask |= 4;
+                    if ((originalMask & 2) != 0)
+                        newMask |= 2;
+                    if ((originalMask & 4) != 0)
+                        newMask |= 1;
+                    if ((originalMask & 64) != 0)
+                        newMask |= 64;
+
+                    n.noteMask = newMask;
+                }
+
+                break;
+
+            case Instrument.Guitar:
+            case Instrument.Bass:
+            case Instrument.Rhythm:
+            case Instrument.GuitarCoop:
+            case Instrument.Keys:
+                foreach (var n in notes)
+                {
+                    ushort originalMask = n.noteMask;
+                    if (originalMask == 31)
+                        continue;
+
+                    // G/R/Y/B/O -> O/B/Y/R/G
+                    ushort newMask = 0;
+                    if ((originalMask & (1 << 0)) != 0)
+                        newMask |= 1 << 4;
+                    if ((originalMask & (1 << 1)) != 0)
+                        newMask |= 1 << 3;
+                    if ((originalMask & (1 << 2)) != 0)
+                        newMask |= 1 << 2;
+                    if ((originalMask & (1 << 3)) != 0)
+                        newMask |= 1 << 1;
+                    if ((originalMask & (1 << 4)) != 0)
+                        newMask |= 1 << 0;
+                    if ((originalMask & 64) != 0)
+                        newMask |= 64;
+
+                    n.noteMask = newMask;
+                }
+
+                break;
+
+            case Instrument.Drums:
+            case Instrument.ProDrums:
+                foreach (var n in notes)
+                {
+                    ushort originalMask = n.noteMask;
+                    if (originalMask == 15)
+                        continue;
+
+                    if ((originalMask & (1 << 0)) != 0)
+                        n.noteMask = 1 << 3;
+                    if ((originalMask & (1 << 1)) != 0)
+                        n.noteMask = 1 << 2;
+                    if ((originalMask & (1 << 2)) != 0)
+                        n.noteMask = 1 << 1;
+                    if ((originalMask & (1 << 3)) != 0)
+                        n.noteMask = 1 << 0;
+                }
+
+                foreach (var n in notes)
+                {
+                    ushort originalMask = n.noteMask;
+                    ushort diff = (ushort)(n.intendedNoteMask ^ originalMask);
+                    if (originalMask == 15)
+                        continue;
+
+                    if ((originalMask & (1 << 4)) != 0 && (diff & (1 << 3)) == 0)
+                        n.noteMask = 1 << 6;
+                    if ((originalMask & (1 << 4)) != 0 && (diff & (1 << 3)) != 0)
+                        n.noteMask = 1 << 5;
+                    if ((originalMask & (1 << 5)) != 0 && (diff & (1 << 2)) == 0)
+                        n.noteMask = 1 << 5;
+                    if ((originalMask & (1 << 5)) != 0 && (diff & (1 << 2)) != 0)
+                        n.noteMask = 1 << 4;
+                    if ((originalMask & (1 << 6)) != 0 && (diff & (1 << 1)) == 0)
+                        n.noteMask = 1 << 4;
+                    if ((originalMask & (1 << 6)) != 0 && (diff & (1 << 1)) != 0)
+                        n.noteMask = 1 << 5;
+                }
+
+                break;
+        }
+    }
+
+    public static void AssignChordFrets(List<Note> notes, ControllerType controllerType)
+    {
+        var sustainStartIndex = 0;
+        var lastTick = 0U;
+        ushort lastRaw = 0;
+        ushort previousRaw = 0;
+        ushort lastAddedFret = 0;
+        ushort openMask;
+
+        if (controllerType == ControllerType.GHLiveGuitar)
+            openMask = 64;
+        else
+            openMask = 64;
+
+        for (var n = 0; n < notes.Count; n++)
+        {
+            var note = notes[n];
+            note.fretCount = ColorConverter.CountBits(note.noteMask);
+
+            if (note.notePosInTicks == lastTick)
+                continue;
+
+            lastTick = note.notePosInTicks;
+            var rawCount = ColorConverter.CountBits(note.intendedNoteMask);
+            if (rawCount >= 3 || note.noteMask == openMask)
+                continue;
+
+            if (!note.isExtendedSustain)
+                sustainStartIndex = n;
+
+            var target = note;
+            var blocked = note.intendedNoteMask;
+
+            if (note.isExtendedSustain && rawCount <= 2)
+            {
+                if (note.isChord)
+                {
+                    foreach (var chordNote in note.chord)
+                    {
+                        if (target.position > chordNote.position)
+                            target = chordNote;
+                    }
+                }
+
+                blocked |= ChordHelpers.GetChordBits(notes, target.notePosInTicks, sustainStartIndex);
+
+                var searchStart = 0;
+                var index = n;
+                while (n > 0)
+                {
+                    if (notes[index].notePosInTicks != target.notePosInTicks)
+                    {
+                        searchStart = index;
+                        break;
+                    }
+
+                    index--;
+                }
+
+                if (target.sustainLength > 0)
+                {
+                    foreach (var linked in ChordHelpers.EnumerateLinked<Note>(notes, target.notePosInTicks,
+                                 (uint)target.sustainLength, searchStart))
+                    {
+                        blocked |= linked.noteMask;
+                    }
+                }
+            }
+
+            ushort topFret;
+            if (controllerType == ControllerType.GHLiveGuitar)
+                topFret = 32;
+            else
+                topFret = 16;
+
+            ushort fret;
+            var targetRaw = target.intendedNoteMask;
+            bool movingDown;
+
+            if ((target.noteMask & topFret) != 0)
+            {
+                fret = ColorConverter.SelectBit(targetRaw, 0);
+                movingDown = true;
+            }
+            else
+            {
+                var targetCount = ColorConverter.CountBits(targetRaw);
+                fret = ColorConverter.SelectBit(targetRaw, targetCount - 1);
+                movingDown = false;
+            }
+
+            if (lastRaw == targetRaw && !target.isExtendedSustain)
+            {
+                target.noteMask |= lastAddedFret;
+                if (ColorConverter.CountBits(previousRaw) > 1)
+                    target.flags |= Note.NoteFlags.CHORD;
+            }
+            else
+            {
+                var attempts = 0;
+                do
+                {
+                    if (movingDown)
+                    {
+                        if (fret == 1)
+                        {
+                            movingDown = false;
+                            fret <<= 1;
+                        }
+                        else
+                        {
+                            fret >>= 1;
+                        }
+                    }
+                    else if (fret == topFret)
+                    {
+                        movingDown = true;
+                        fret >>= 1;
+                    }
+                    else
+                    {
+                        fret <<= 1;
+                    }
+
+                    attempts++;
+
+                    if ((blocked & fret) == 0 && (targetRaw & fret) == 0 &&
+                        (lastRaw == targetRaw || previousRaw != (targetRaw | fret)))
+                        break;
+                } while (attempts < 12);
+
+                lastRaw = target.intendedNoteMask;
+
+                if (attempts < 12)
+                {
+                    target.noteMask |= fret;
+                    target.flags |= Note.NoteFlags.CHORD;
+                    lastAddedFret = fret;
+                }
+
+                previousRaw = target.intendedNoteMask;
+            }
+        }
+    }
+
+    public static void CollapseFretBits(List<Note> notes)
+    {
+        foreach (var n in notes)
+        {
+            ushort originalMask = n.noteMask;
+            ushort newMask = 0;
+
+            if ((originalMask & 64) != 0)
+            {
+                newMask = 64;
+            }
+            else
+            {
+                if ((originalMask & 8) != 0)
+                    newMask |= 1;
+                if ((originalMask & 16) != 0)
+                    newMask |= 2;
+                if ((originalMask & 32) != 0)
+                    newMask |= 4;
+                if ((originalMask & 1) != 0)
+                    newMask |= 8;
+                if ((originalMask & 2) != 0)
+                    newMask |= 16;
+                if ((originalMask & 4) != 0)
+                    newMask |= 32;
+            }
+
+            n.noteMask = newMask;
+        }
+    }
+
+    internal static ushort EncodeFlagBits(ushort value)
+    {
+        return (ushort)(value | ((value << 3) & 112));
+    }
+
+    internal static ushort DecodeFlagBits(ushort value)
+    {
+        return (ushort)((value & 15) | ((value & 112) >> 3));
+    }
+
+    internal static ushort NormalizeFlagBits(ushort value)
+    {
+        return EncodeFlagBits(DecodeFlagBits(value));
+    }
+
+    private struct RollState
+    {
+        public int range;
+    }
+}

@@ -1,0 +1,220 @@
+public sealed class GuitarPlayer : BaseGuitarPlayer
+{
+    public const ushort FretGreen = 1;
+    public const ushort FretRed = 2;
+    public const ushort FretYellow = 4;
+    public const ushort FretBlue = 8;
+    public const ushort FretOrange = 16;
+    public const ushort StrumFlag = 64;
+
+    private static int LowestFret(int mask)
+    {
+        if ((mask & 64) != 0)
+        {
+            return 64;
+        }
+
+        if ((mask & 1) != 0)
+        {
+            return 1;
+        }
+
+        if ((mask & FretRed) != 0)
+        {
+            return FretRed;
+        }
+
+        if ((mask & 4) != 0)
+        {
+            return 4;
+        }
+
+        if ((mask & 8) != 0)
+        {
+            return 8;
+        }
+
+        if ((mask & FretOrange) != 0)
+        {
+            return FretOrange;
+        }
+        return 0;
+    }
+
+    protected override bool CanHitNote(Note note, ushort pressedMask)
+    {
+        var targetMask = note.UsesAlternateMask ? note.AlternateMask : note.NoteMask;
+        if (pressedMask == targetMask)
+        {
+            return true;
+        }
+
+        if (note.IsHopo)
+        {
+            if (note.IsTap)
+            {
+                var diff = pressedMask ^ targetMask;
+                if (SoloTrackOnly && diff > HighestFret(targetMask))
+                {
+                    if (pressedMask == OpenStrumMask && targetMask != OpenStrumMask)
+                    {
+                        return false;
+                    }
+                    return pressedMask - diff == targetMask;
+                }
+                else
+                {
+                    var limitHid = LowestFret(targetMask);
+                    if (diff > limitHid)
+                    {
+                        return false;
+                    }
+                    return pressedMask - diff == targetMask;
+                }
+            }
+        }
+        else if (SoloTrackOnly)
+        {
+            var otherOverlap = pressedMask & ~targetMask;
+            var bitsInvIH = targetMask - 1;
+            if (pressedMask != targetMask && (pressedMask & targetMask) == targetMask)
+            {
+                if (pressedMask == OpenStrumMask && targetMask != OpenStrumMask)
+                {
+                    return false;
+                }
+                if ((pressedMask & OpenStrumMask) != 0 && pressedMask != OpenStrumMask && targetMask == OpenStrumMask)
+                {
+                    return false;
+                }
+                if (otherOverlap > targetMask && (pressedMask & bitsInvIH) == 0)
+                {
+                    return true;
+                }
+                if (otherOverlap < targetMask)
+                {
+                    return true;
+                }
+                if (otherOverlap > 0)
+                {
+                    return false;
+                }
+            }
+        }
+        else
+        {
+            if (pressedMask == OpenStrumMask && targetMask != OpenStrumMask)
+            {
+                return false;
+            }
+            if ((pressedMask & OpenStrumMask) != 0 && pressedMask != OpenStrumMask && targetMask == OpenStrumMask)
+            {
+                return false;
+            }
+            if (pressedMask > targetMask && (pressedMask ^ targetMask) < targetMask)
+            {
+                return true;
+            }
+        }
+        return pressedMask == targetMask;
+    }
+
+    public override ushort OpenStrumMask
+    {
+        get
+        {
+            return StrumFlag;
+        }
+    }
+
+    public GuitarPlayer()
+    {
+    }
+
+    private static int HighestFret(int mask)
+    {
+        if ((mask & 16) != 0)
+        {
+            return 16;
+        }
+
+        if ((mask & 8) != 0)
+        {
+            return 8;
+        }
+
+        if ((mask & FretYellow) != 0)
+        {
+            return FretYellow;
+        }
+
+        if ((mask & 2) != 0)
+        {
+            return 2;
+        }
+
+        if ((mask & FretGreen) != 0)
+        {
+            return FretGreen;
+        }
+
+        if ((mask & StrumFlag) != 0)
+        {
+            return StrumFlag;
+        }
+        return 0;
+    }
+
+    protected override void AddActiveNote(Note note)
+    {
+        base.AddActiveNote(note);
+        ControllerLights.ChangeNotifier.OnNoteHit(this, note, note.NoteMask);
+    }
+
+    protected override void HandleHumanInput()
+    {
+        if (!EnableNoteGlow)
+        {
+            return;
+        }
+
+        if (Input.Profile.isRemotePlayer)
+        {
+            return;
+        }
+
+        PressedFretMask = 0;
+        if (Input.RewiredPlayer.GetButton(0))
+        {
+            PressedFretMask |= FretGreen;
+        }
+
+        if (Input.RewiredPlayer.GetButton(1))
+        {
+            PressedFretMask |= FretRed;
+        }
+
+        if (Input.RewiredPlayer.GetButton(2))
+        {
+            PressedFretMask |= FretYellow;
+        }
+
+        if (Input.RewiredPlayer.GetButton(3))
+        {
+            PressedFretMask |= FretBlue;
+        }
+
+        if (Input.RewiredPlayer.GetButton(4))
+        {
+            PressedFretMask |= FretOrange;
+        }
+
+        if (PressedFretMask == 0 && Input.RewiredPlayer.GetButton(8))
+        {
+            PreviousButtons = 0;
+            PressedFretMask |= StrumFlag;
+        }
+
+        base.HandleHumanInput();
+    }
+}

@@ -1,0 +1,228 @@
+using StrikeCore;
+using UnityEngine;
+
+public class GHLNoteRenderer : GuitarNoteRenderer
+{
+	protected override void CreateNotePool()
+	{
+		base.CreateNotePool();
+	}
+
+	protected override int GetLane(ushort flag)
+	{
+		switch (flag)
+		{
+		case 1:
+		case 8:
+			return 0;
+		case 2:
+		case 16:
+			return 1;
+		case 4:
+		case 32:
+			return 2;
+		case 64:
+			return 3;
+		default:
+			return -1;
+		}
+	}
+
+	protected override Color GetNoteColor(ushort flag)
+	{
+		switch (flag)
+		{
+		case 8:
+			return SharedMask.blueEmission;
+		case 16:
+			return SharedMask.orangeEmission;
+		case 32:
+			return SharedMask.purpleEmission;
+		case 1:
+			return SharedMask.greenEmission;
+		case 2:
+			return SharedMask.redEmission;
+		case 4:
+			return SharedMask.yellowEmission;
+		default:
+			return Color.white;
+		}
+	}
+
+	protected override void Start()
+	{
+		base.Start();
+		PropertyBlock = new MaterialPropertyBlock();
+	}
+
+	protected override void Update()
+	{
+		if (basePlayer.Notes == null)
+		{
+			return;
+		}
+		UpdateVisibleBounds();
+		scrollOffset += Time.deltaTime * (float)((NumericGameSetting<int>)basePlayer.Input.settings.noteSpeed).CurrentValue * ((!gameManager.isDown) ? 1f : 0f);
+		Vector3 pos = Vector3.zero;
+		int num = 0;
+		int num2 = 0;
+		int num3 = 0;
+		while (true)
+		{
+			if (num2 >= NotePoolSize)
+			{
+				break;
+			}
+			int num4 = noteCursor + num;
+			if ((num4 >= basePlayer.Notes.Count))
+			{
+				break;
+			}
+			Note noteStrumming = basePlayer.Notes[num4];
+			if (noteStrumming.timestampMS - gameManager.offset > timeScale)
+			{
+				break;
+			}
+			float num5 = ColorConverter.CalcNoteYPosition(noteStrumming.timestampMS, gameManager.offset, timeOffset, noteSpeed);
+			float num6 = noteStrumming.sustain * noteSpeed;
+			if (num == 0 && noteStrumming.timestampMS + noteStrumming.sustain < visibleStart)
+			{
+				noteCursor++;
+				continue;
+			}
+			if (noteStrumming.isUnplayable && !noteStrumming.isCompleted)
+			{
+				num++;
+				continue;
+			}
+			if (!noteStrumming.isInvisible)
+			{
+				ushort noteFlag = noteStrumming.noteFlag;
+				ushort num7 = (ushort)ChartProcessor.ToLaneMask(noteFlag);
+				for (int i = 0; i < 4; i++)
+				{
+					if ((num7 & (1 << i)) == 0)
+					{
+						continue;
+					}
+					if (!noteStrumming.isInvisible && !noteStrumming.IsChordNoteNonSelected)
+					{
+						pos.z = num5;
+						noteObjects[num2].SetActive(!modChartActive);
+						if (noteFlag == 64)
+						{
+							pos.x = 0f;
+						}
+						else
+						{
+							pos.x = firstNoteXPos + laneSpacing * (float)i;
+						}
+						noteRenderers[num2].SetPositions(pos, i, noteStrumming, basePlayer.IsStarPowerEnabled, basePlayer.Input.settings.leftyFlip.GetBoolValue);
+						num2++;
+					}
+					if (noteStrumming.sustain > 0f)
+					{
+						GameObject gameObject = SustainObjects[num3];
+						SpriteRenderer spriteRenderer = SustainBodyRenderers[num3];
+						SustainCapRenderers[num3].enabled = false;
+						gameObject.SetActive(!modChartActive);
+						float num8 = 0f;
+						if (noteFlag != 64)
+						{
+							num8 = firstNoteXPos + laneSpacing * (float)i;
+						}
+						gameObject.transform.localPosition = new Vector3(num8, 0f, num5);
+						spriteRenderer.sortingOrder = -100;
+						SustainCapRenderers[num3].sortingOrder = 0;
+						if (noteStrumming.isCompleted)
+						{
+							spriteRenderer.color = Color.white;
+							spriteRenderer.sprite = Sustains[2];
+						}
+						else
+						{
+							if (basePlayer.IsStarPowerEnabled)
+							{
+								spriteRenderer.color = SharedMask.starPowerColor;
+							}
+							else
+							{
+								spriteRenderer.color = SharedMask.sustainColors[i];
+							}
+							if (noteStrumming.isCrazySustain)
+							{
+								spriteRenderer.sprite = Sustains[1];
+							}
+							else
+							{
+								spriteRenderer.sprite = Sustains[0];
+							}
+						}
+						spriteRenderer.GetPropertyBlock(PropertyBlock);
+						PropertyBlock.SetFloat(TailLengthId, num6);
+						spriteRenderer.SetPropertyBlock(PropertyBlock);
+						num3++;
+					}
+				}
+			}
+			num++;
+		}
+		if (notes != null)
+		{
+			foreach (Note currentStarPowerStrumming in notes)
+			{
+				float num6 = ((!gameManager.isDown) ? currentStarPowerStrumming.sustain : (currentStarPowerStrumming.endTimestampMS - (float)gameManager.offset)) * noteSpeed;
+				byte b = (byte)(currentStarPowerStrumming.noteFlag >> 3);
+				byte b2 = (byte)(currentStarPowerStrumming.noteFlag & 7);
+				byte b3 = (byte)(b | b2);
+				for (int j = 0; j < 4; j++)
+				{
+					if ((b3 & (1 << j)) == 0)
+					{
+						continue;
+					}
+					GameObject gameObject2 = SustainObjects[num3];
+					SpriteRenderer spriteRenderer2 = SustainBodyRenderers[num3];
+					spriteRenderer2.sprite = Sustains[3];
+					SpriteRenderer spriteRenderer3 = SustainCapRenderers[num3];
+					spriteRenderer3.enabled = true;
+					gameObject2.SetActive(value: true);
+					float num9 = firstNoteXPos + laneSpacing * (float)j;
+					if (j == 3)
+					{
+						num9 = 0f;
+					}
+					gameObject2.transform.localPosition = new Vector3(num9, 0f, timeOffset);
+					if (basePlayer.IsStarPowerEnabled || (currentStarPowerStrumming.isHOPO && ((BaseGuitarPlayer)basePlayer).StringChangeTimer > 0f))
+					{
+						spriteRenderer2.color = SharedMask.starPowerColor;
+					}
+					else
+					{
+						spriteRenderer2.color = SharedMask.sustainColors[j];
+					}
+					spriteRenderer2.sortingOrder = -27001;
+					spriteRenderer3.sortingOrder = -27000;
+					spriteRenderer3.color = spriteRenderer2.color;
+					int num10 = ChannelMapper.GetStarPowerSideForNumber(((b3 & 8) != 0) ? 1 : j, basePlayer.Input.starPowerType);
+					float b4 = (basePlayer as BaseGuitarPlayer).StrumAxis;
+					if (IsGamepadMode)
+					{
+						b4 = Mathf.Abs(b4);
+					}
+					ControllerLights.ChangeNotifier.ChangeMaterialByID(num10, b4);
+					spriteRenderer3.GetPropertyBlock(PropertyBlock);
+					PropertyBlock.SetVector(SustainPropertiesId, new Vector4(num10, num6, scrollOffset, (ControllerLights.ChangeNotifier.redSideRow + ControllerLights.ChangeNotifier.redFlippedSideRow) / 1024f));
+					PropertyBlock.SetVector(UvPropertiesId, TailUvRect);
+					spriteRenderer3.SetPropertyBlock(PropertyBlock);
+					spriteRenderer2.GetPropertyBlock(PropertyBlock);
+					PropertyBlock.SetFloat(TailLengthId, num6);
+					spriteRenderer2.SetPropertyBlock(PropertyBlock);
+					num3++;
+				}
+			}
+		}
+		HideUnusedNotes(noteObjects, num2);
+		HideUnusedNotes(SustainObjects, num3);
+	}
+}

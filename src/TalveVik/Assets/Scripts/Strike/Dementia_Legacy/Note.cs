@@ -1,0 +1,358 @@
+using System;
+
+public class Note : ChartObject
+{
+	[Flags]
+	public enum NoteFlags : uint
+	{
+		NONE = 0u,
+		CHORD = 1u,
+		DISJOINT = 2u,
+		SLAVE = 4u,
+		EXTENDED_SUSTAIN = 8u,
+		STAR_POWER = 0x10u,
+		STAR_POWER_END = 0x20u,
+		SOLO_BEGIN = 0x40u,
+		SOLO_END = 0x80u,
+		DRUM_ACTIVATION = 0x100u,
+		DRUMS_DISCO = 0x200u,
+		DRUMS_LANE = 0x400u,
+		DRUMS_LANE_DOUBLE = 0x800u,
+		DRUMS_LANE_END = 0x1000u,
+		DRUMS_FLAM = 0x2000u,
+		DRUMS_GHOST = 0x4000u,
+		DRUMS_ACCENT = 0x8000u,
+		DRUMS_CYMBAL = 0x10000u,
+		DRUMS_TOM = 0x20000u,
+		DRUMS_SNARE = 0x40000u
+	}
+
+	[Flags]
+	public enum DrumPads : ushort
+	{
+		None = 0,
+		TomRed = 1,
+		TomYellow = 2,
+		TomBlue = 4,
+		TomGreen = 8,
+		CymbalYellow = 0x10,
+		CymbalBlue = 0x20,
+		CymbalGreen = 0x40,
+		KickOrange = 0x80,
+		DoubleKickOrange = 0x100,
+		FiveLaneGreen = 0x200
+	}
+
+	[Flags]
+	public enum FretFlags : ushort
+	{
+		None = 0,
+		B1 = 1,
+		B2 = 2,
+		B3 = 4,
+		W1 = 8,
+		W2 = 0x10,
+		W3 = 0x20,
+		Open = 0x40
+	}
+
+	[Flags]
+	public enum LaneFlags
+	{
+		Lane1 = 1,
+		Lane2 = 2,
+		Lane3 = 4,
+		OpenLane = 8
+	}
+
+	public struct ChordEnumerator
+	{
+		private readonly Note start;
+
+		private Note current;
+
+		private bool forwardDone;
+
+		private bool backwardDone;
+
+		private bool startReturned;
+
+		public ChordEnumerator(Note note)
+		{
+			start = note;
+			current = start;
+			forwardDone = false;
+			backwardDone = false;
+			startReturned = false;
+		}
+
+		public ChordEnumerator GetEnumerator()
+		{
+			return this;
+		}
+
+		public bool MoveNext()
+		{
+			if (!forwardDone && !backwardDone && !startReturned)
+			{
+				current = current.NextNote;
+				if (current != null)
+				{
+					return true;
+				}
+				forwardDone = true;
+				current = start;
+			}
+			if (!backwardDone && forwardDone && !backwardDone)
+			{
+				current = current.PreviousNote;
+				if (current != null)
+				{
+					return true;
+				}
+				backwardDone = true;
+				current = start;
+			}
+			if (forwardDone && backwardDone && !startReturned && current != null)
+			{
+				startReturned = true;
+				return true;
+			}
+			return false;
+		}
+
+		public Note Current => current;
+	}
+
+	private ushort fretMask;
+
+	private float time;
+
+	private float sortKey;
+
+	private uint time2;
+
+	private int linkCount;
+
+	private bool isFlagged;
+
+	public Note PreviousNote;
+
+	public Note NextNote;
+
+	public bool WasHit;
+
+	public bool WasMissed;
+
+	public bool IsVisible;
+
+	public bool IsHeld;
+
+	public bool IsReleased;
+
+	public Articulations.ArticulationType Articulation;
+
+	public NoteFlags Flags;
+
+	public ChordEnumerator Siblings => new ChordEnumerator(this);
+
+	public int FretCount = -1;
+
+	public Note(float time, float sortKey, ushort fretMask, Articulations.ArticulationType articulation, NoteFlags flags, uint time2, int linkCount)
+	{
+		Time = time;
+		SortKey = sortKey;
+		FretMask = fretMask;
+		Articulation = articulation;
+		Flags = flags;
+		Time2 = time2;
+		LinkCount = linkCount;
+	}
+
+	public float EndTime => Time + SortKey;
+
+	public bool IsStarPower => (Flags & NoteFlags.STAR_POWER) != 0;
+
+	public ushort FretMask
+	{
+		get
+		{
+			return fretMask;
+		}
+		set
+		{
+			fretMask = value;
+		}
+	}
+
+	public bool IsMissed()
+	{
+		return !WasHit && WasMissed;
+	}
+
+	public int SustainLength
+	{
+		get
+		{
+			int num = 0;
+			ChordEnumerator enumerator = Siblings.GetEnumerator();
+			while (enumerator.MoveNext())
+			{
+				_ = enumerator.Current;
+				num++;
+			}
+			return num;
+		}
+	}
+
+	public bool HasUpperFrets()
+	{
+		return (FretMask & 0x3D) >= 2;
+	}
+
+	public bool HasHighFrets => (FretMask & 0x70) != 0;
+
+	public bool CountsAsMiss()
+	{
+		return !WasHit && WasMissed;
+	}
+
+	public bool IsStrum()
+	{
+		return Articulation == Articulations.ArticulationType.Strum;
+	}
+
+	public bool IsTap => Articulation == Articulations.ArticulationType.Tap;
+
+	public bool IsOpenNote => (Flags & NoteFlags.EXTENDED_SUSTAIN) != 0;
+
+	public bool IsHopoOrTap => IsPlayable || IsTap;
+
+	public bool IsSoloEnd => (Flags & NoteFlags.SOLO_END) != 0;
+
+	public bool HasLinkedNotes => (Flags & NoteFlags.DISJOINT) != 0;
+
+	public bool IsHopo()
+	{
+		return Articulation == Articulations.ArticulationType.Hopo;
+	}
+
+	public bool IsFlagged
+	{
+		get
+		{
+			return isFlagged;
+		}
+		set
+		{
+			isFlagged = value;
+		}
+	}
+
+	public bool IsPlayable => Articulation == Articulations.ArticulationType.Hopo;
+
+	public bool IsTom => (Flags & NoteFlags.DRUMS_TOM) != 0;
+
+	public bool IsSlave => (Flags & NoteFlags.SLAVE) != 0;
+
+	public bool IsAccent => (Flags & NoteFlags.DRUMS_ACCENT) != 0;
+
+	public bool IsResolved => WasHit || WasMissed;
+
+	public bool IsSnare => (Flags & NoteFlags.DRUMS_SNARE) != 0;
+
+	public bool HasLowFrets => (FretMask & 0xF) != 0;
+
+	public float Time
+	{
+		get
+		{
+			return time;
+		}
+		set
+		{
+			time = value;
+		}
+	}
+
+	public ushort LaneMask
+	{
+		get
+		{
+			ushort num = 0;
+			ChordEnumerator enumerator = Siblings.GetEnumerator();
+			while (enumerator.MoveNext())
+			{
+				Note note = enumerator.Current;
+				num |= note.FretMask;
+			}
+			return num;
+		}
+	}
+
+	public bool IsCymbal => (Flags & NoteFlags.DRUMS_CYMBAL) != 0;
+
+	public float SortKey
+	{
+		get
+		{
+			return sortKey;
+		}
+		set
+		{
+			sortKey = value;
+		}
+	}
+
+	public bool IsGhost => (Flags & NoteFlags.DRUMS_GHOST) != 0;
+
+	public bool IsChord => (Flags & NoteFlags.CHORD) != 0;
+
+	public bool IsStarPowerEnd => (Flags & NoteFlags.STAR_POWER_END) != 0;
+
+	public Note(Note other)
+	{
+		Time = other.Time;
+		SortKey = other.SortKey;
+		FretMask = other.FretMask;
+		Articulation = other.Articulation;
+		Flags = other.Flags;
+		Time2 = other.Time2;
+		LinkCount = other.LinkCount;
+	}
+
+	public uint Time2
+	{
+		get
+		{
+			return time2;
+		}
+		set
+		{
+			time2 = value;
+		}
+	}
+
+	public bool IsStrummed => Articulation == Articulations.ArticulationType.Strum;
+
+	public float GetSortKey()
+	{
+		return sortKey;
+	}
+
+	public bool IsDrumActivation => (Flags & NoteFlags.DRUM_ACTIVATION) != 0;
+
+	public bool IsSoloBegin => (Flags & NoteFlags.SOLO_BEGIN) != 0;
+
+	public int LinkCount
+	{
+		get
+		{
+			return linkCount;
+		}
+		set
+		{
+			linkCount = value;
+		}
+	}
+}

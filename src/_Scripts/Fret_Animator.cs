@@ -1,0 +1,237 @@
+using UnityEngine;
+
+public class Fret_Animator : BaseFretAnimator
+{
+	private float hiddenY;
+
+	private float restY;
+
+	private float openY;
+
+	protected bool IsShown;
+
+	protected Transform FretTransform;
+
+	public SpriteRenderer BaseRenderer;
+
+	public SpriteRenderer SecondRenderer;
+
+	public SpriteRenderer FirstRenderer;
+
+	public SpriteRenderer ThirdRenderer;
+
+	public SpriteRenderer SixthRenderer;
+
+	public SpriteRenderer FifthRenderer;
+
+	public SpriteRenderer FourthRenderer;
+
+	public SpriteMask FretMask;
+
+	public Sprite NormalSprite;
+
+	public Sprite AltSprite;
+
+	public Sprite PressedSprite;
+
+	public Sprite DisabledSprite;
+
+	public UnityEngine.Color TintColor;
+
+	protected Vector3 FretPosition;
+
+	protected float TargetY;
+
+	protected virtual void ApplyInitialColors()
+	{
+		FirstRenderer.color = Model.FretColors[Priority];
+		BaseRenderer.color = Model.FretColors[Priority];
+		SecondRenderer.color = Model.FretColors[Priority];
+		ThirdRenderer.color = Model.RingColors[Priority];
+		SixthRenderer.color = Model.RingColors[Priority];
+		FifthRenderer.color = Model.LightColors[Priority];
+		FourthRenderer.color = Model.GlowColors[Priority];
+	}
+
+	public override void RefreshFret(bool frozen, bool shown)
+	{
+		IsPaused = frozen;
+		FretPosition.y = hiddenY;
+		IsShown = shown;
+	}
+
+	private float speed = 0.275f;
+
+	private void UpdateMask()
+	{
+		SpriteMaskInteraction maskInteraction;
+		if (FretTransform.localPosition.y < restY)
+		{
+			SecondRenderer.enabled = false;
+			SpriteRenderer spriteRenderer = FifthRenderer;
+			FourthRenderer.maskInteraction = maskInteraction = BaseRenderer.maskInteraction = SpriteMaskInteraction.VisibleInsideMask;
+			spriteRenderer.maskInteraction = maskInteraction;
+			FretMask.enabled = true;
+		}
+		else
+		{
+			SecondRenderer.enabled = true;
+			SpriteRenderer spriteRenderer = FifthRenderer;
+			FourthRenderer.maskInteraction = maskInteraction = BaseRenderer.maskInteraction = SpriteMaskInteraction.None;
+			spriteRenderer.maskInteraction = maskInteraction;
+			FretMask.enabled = false;
+		}
+	}
+
+	private void UpdateState()
+	{
+		if (FretPosition.y > restY)
+		{
+			SetHighSortingOrder();
+		}
+		else
+		{
+			IsShown = false;
+			SetLowSortingOrder();
+		}
+		if (IsActive)
+		{
+			IsShown = false;
+			FifthRenderer.enabled = true;
+		}
+		else
+		{
+			FifthRenderer.enabled = false;
+		}
+		ApplyStateColors();
+	}
+
+	private void UpdatePosition()
+	{
+		if (IsPaused)
+		{
+			return;
+		}
+		TargetY = (IsActive ? openY : restY);
+		if (FretPosition.y > TargetY)
+		{
+			if (!IsPaused)
+			{
+				float num = 1f;
+				if (FretPosition.y < restY)
+				{
+					num = 2f;
+				}
+				FretPosition.y -= Time.deltaTime * speed * num;
+			}
+		}
+		else
+		{
+			FretPosition.y = TargetY;
+		}
+	}
+
+	public override void Reset()
+	{
+		IsActive = false;
+	}
+
+	public override void Advance()
+	{
+		IsActive = true;
+	}
+
+	protected virtual void ApplyStateColors()
+	{
+		if (IsShown)
+		{
+			FifthRenderer.enabled = true;
+			FifthRenderer.color = Model.PressedColor;
+			FourthRenderer.color = Model.PressedColor;
+		}
+		else
+		{
+			FourthRenderer.enabled = true;
+			FifthRenderer.color = Model.LightColors[Priority];
+			FourthRenderer.color = Model.GlowColors[Priority];
+		}
+	}
+
+	public virtual void ApplyFretPosition()
+	{
+		FretTransform.localPosition = FretPosition;
+	}
+
+	public override void ResetFretState(bool frozen, bool shown)
+	{
+		IsPaused = frozen;
+		FretPosition.y = hiddenY;
+		IsShown = shown;
+	}
+
+	public virtual void ApplyFretPositionInstant()
+	{
+		FretTransform.localPosition = FretPosition;
+	}
+
+	public override void ReopenFret()
+	{
+		IsActive = true;
+	}
+
+	public virtual void ApplyFretPositionSmooth()
+	{
+		FretTransform.localPosition = FretPosition;
+	}
+
+	private void Start()
+	{
+		FretTransform = BaseRenderer.transform;
+		hiddenY = FretTransform.position.y + 0.0375f;
+		restY = FretTransform.position.y;
+		openY = FretTransform.position.y - 0.0175f;
+		ApplyInitialColors();
+		SetLowSortingOrder();
+	}
+
+	protected virtual void ApplyColors()
+	{
+		FirstRenderer.color = Model.FretColors[Priority];
+		BaseRenderer.color = Model.FretColors[Priority];
+		SecondRenderer.color = Model.FretColors[Priority];
+		ThirdRenderer.color = Model.RingColors[Priority];
+		SixthRenderer.color = Model.RingColors[Priority];
+		FifthRenderer.color = Model.LightColors[Priority];
+		FourthRenderer.color = Model.GlowColors[Priority];
+	}
+
+	private void SetLowSortingOrder()
+	{
+		FirstRenderer.sortingOrder = -999;
+		SecondRenderer.sortingOrder = -998;
+		ThirdRenderer.sortingOrder = -998;
+		BaseRenderer.sortingOrder = -997;
+		FourthRenderer.sortingOrder = -996;
+		FifthRenderer.sortingOrder = -995;
+		SixthRenderer.sortingOrder = -994;
+	}
+
+	private void SetHighSortingOrder()
+	{
+		FirstRenderer.sortingOrder = 20000;
+		SecondRenderer.sortingOrder = 20001;
+		ThirdRenderer.sortingOrder = 20001;
+		BaseRenderer.sortingOrder = 20002;
+		FourthRenderer.sortingOrder = 20003;
+		FifthRenderer.sortingOrder = 20004;
+		SixthRenderer.sortingOrder = 20005;
+	}
+
+	private void Update()
+	{
+		UpdatePosition();
+		UpdateState();
+		ApplyFretPosition();
+		UpdateMask();
+	}
+}
