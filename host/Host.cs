@@ -1,0 +1,103 @@
+// The start: does Unity's part and no more. It builds the scenes (Scenes.cs), runs the frames,
+// feeds the input script, prints each Debug.Log line as it comes and, at the end, the screen.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+
+public static class Host
+{
+	public static string DataDir = ".";
+	static readonly List<(float time, string[] words)> script = new List<(float, string[])>();
+
+	public static int Main(string[] args)
+	{
+		string scene = "Main Menu", input = null;
+		float seconds = 10f;
+		for (int i = 0; i + 1 < args.Length; i += 2)
+		{
+			switch (args[i])
+			{
+				case "--scene": scene = args[i + 1]; break;
+				case "--data": DataDir = args[i + 1]; break;
+				case "--input": input = args[i + 1]; break;
+				case "--seconds": seconds = float.Parse(args[i + 1], CultureInfo.InvariantCulture); break;
+				default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
+			}
+		}
+		Start(scene, input == null ? "" : File.ReadAllText(input));
+		Run(seconds);
+		Console.Write(Screen());
+		return 0;
+	}
+
+	/// <summary>Resets the engine and loads the first scene; the input script's lines are applied as game time reaches them.</summary>
+	public static void Start(string scene, string inputScript = "")
+	{
+		Engine.Reset();
+		Application.persistentDataPath = Application.dataPath = DataDir;
+		script.Clear();
+		foreach (var line in inputScript.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#")))
+		{
+			var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			script.Add((float.Parse(words[0], CultureInfo.InvariantCulture), words.Skip(1).ToArray()));
+		}
+		script.Sort((a, b) => a.time.CompareTo(b.time));
+		Engine.SceneBuilder = Scenes.Build;
+		Engine.BeforeFrame = ApplyInput;
+		Engine.LoadScene(scene);
+	}
+
+	/// <summary>Runs frames for the given game time, or until the game quits.</summary>
+	public static void Run(float seconds)
+	{
+		int frames = (int)Math.Round(seconds * 60);
+		for (int i = 0; i < frames && !Engine.QuitRequested; i++)
+			Engine.Frame();
+		Engine.Quit();
+	}
+
+	static void ApplyInput()
+	{
+		while (script.Count > 0 && script[0].time <= Time.unscaledTime + 1e-4f)
+		{
+			var w = script[0].words;
+			script.RemoveAt(0);
+			switch (w[0])
+			{
+				case "key":
+					Input.SetKey(Enum.Parse<KeyCode>(w[1]), w[2] == "down");
+					break;
+				case "button":
+					Rewired.ReInput.players.GetPlayer(int.Parse(w[1])).SetButton(int.Parse(w[2]), w[3] == "down");
+					break;
+				case "axis":
+					Rewired.ReInput.players.GetPlayer(int.Parse(w[1])).SetAxis(int.Parse(w[2]), float.Parse(w[3], CultureInfo.InvariantCulture));
+					break;
+			}
+		}
+	}
+
+	public static string PathOf(GameObject g) => g.transform.parent == null ? g.name : PathOf(g.transform.parent.gameObject) + "/" + g.name;
+
+	/// <summary>The text of each active text component and the sprite of each active sprite renderer or image, by object path.</summary>
+	public static string Screen()
+	{
+		var output = new System.Text.StringBuilder();
+		foreach (var g in Engine.AllGameObjects().Where(g => g.activeInHierarchy))
+		{
+			foreach (var text in g.GetComponents<TMP_Text>().Where(t => t.enabled))
+				output.AppendLine($"{PathOf(g)}: \"{text.text}\" {text.color}");
+			foreach (var text in g.GetComponents<UnityEngine.UI.Text>().Where(t => t.enabled))
+				output.AppendLine($"{PathOf(g)}: \"{text.text}\" {text.color}");
+			foreach (var sprite in g.GetComponents<SpriteRenderer>().Where(r => r.enabled && r.sprite != null))
+				output.AppendLine($"{PathOf(g)}: sprite {sprite.sprite.name}");
+			foreach (var image in g.GetComponents<UnityEngine.UI.Image>().Where(r => r.enabled && r.sprite != null))
+				output.AppendLine($"{PathOf(g)}: sprite {image.sprite.name}");
+		}
+		return output.ToString();
+	}
+}
