@@ -63,9 +63,9 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 		}
 		for (int i = 0; i < 6; i++)
 		{
-			ControllerLights.ChangeNotifier.ʻʷˁʳʹʶʳʵʿʾʸ[i] = Mathf.Min(1f, Mathf.MoveTowards(ControllerLights.ChangeNotifier.ʻʷˁʳʹʶʳʵʿʾʸ[i], 1f, Time.deltaTime * 20f));
+			ControllerLights.ChangeNotifier.FretLightLevels[i] = Mathf.Min(1f, Mathf.MoveTowards(ControllerLights.ChangeNotifier.FretLightLevels[i], 1f, Time.deltaTime * 20f));
 		}
-		scrollOffset += Time.deltaTime * (float)((StrikeCore.NumericGameSetting<int>)basePlayer.Input.ʲʼʽʺʿʹʽʻʵʺʶ.noteSpeed).CurrentValue * ((!gameManager.ˀˀʺʿʳʺʵʿʹʻʵ) ? 1f : 0f);
+		scrollOffset += Time.deltaTime * (float)((StrikeCore.NumericGameSetting<int>)basePlayer.Input.Profile.noteSpeed).CurrentValue * ((!gameManager.IsPaused) ? 1f : 0f);
 		UpdateVisibleBounds();
 		noteIndex = noteCursor;
 		activeNoteCount = 0;
@@ -75,11 +75,11 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 		while (!IsNotePoolFull())
 		{
 			Note note = basePlayer.Notes[noteIndex];
-			if (note.ʲʸʺʺʼʷʵʵʶʵˁ - gameManager.ʷʴʺʵʵʸʾʵʳʵʻ >= timeScale)
+			if (note.Time - gameManager.TimeInGreenNotes >= timeScale)
 			{
 				break;
 			}
-			if (noteIndex == noteCursor && note.ʲʸʺʺʼʷʵʵʶʵˁ + note.ʻʾʺʸʾʹʿʳʴʸʽ < visibleStart)
+			if (noteIndex == noteCursor && note.Time + note.SortKey < visibleStart)
 			{
 				noteCursor++;
 				noteIndex = noteCursor;
@@ -87,19 +87,19 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 			}
 			else
 			{
-				if (note.ʿʿʷʾʹʼʸʷˀʼʴ && !note.ˁʼʲˁʼʸʲʺˁʹˀ)
+				if (note.WasHit && !note.IsReleased)
 				{
 					noteIndex++;
 					continue;
 				}
-				if (!note.ˁʸʶʶʿʿʽʿʴʶˀ)
+				if (!note.WasHit)
 				{
-					float zPosition = ColorConverter.ʵʹˁʻʶʳʺʾʹʵʿ(note.ʲʸʺʺʼʷʵʵʶʵˁ, gameManager.ʷʴʺʵʵʸʾʵʳʵʻ, timeOffset, noteSpeed);
-					if (!note.ʼʹʴʶʵʼʻʼʻʴʷ)
+					float zPosition = ColorConverter.GetTimeInGreenNotes(note.Time, gameManager.TimeInGreenNotes, timeOffset, noteSpeed);
+					if (!note.IsSlave)
 					{
 						PositionOpenFlagNotes(note, zPosition);
 					}
-					if (note.ʻʾʺʸʾʹʿʳʴʸʽ > 0f)
+					if (note.SortKey > 0f)
 					{
 						PositionOpenSustainNotes(note, zPosition);
 					}
@@ -109,7 +109,7 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 		}
 		if (notes != null)
 		{
-			Note[] array = notes;
+			Note[] array = notes.ToArray();
 			foreach (Note sustainNote in array)
 			{
 				DrawSustain(sustainNote, new Vector3(0f, 0f, timeOffset + 0.09f));
@@ -132,17 +132,17 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 		switch (fret)
 		{
 		case 1:
-			return SharedMask.ʼʲʵʾʾʴʺˁˁʺʺ;
+			return SharedMask.GuitarNoteGreen;
 		case 2:
-			return SharedMask.ʹʸʹʶʼʶʾʵʴʲʵ;
+			return SharedMask.GuitarNoteRed;
 		case 4:
-			return SharedMask.ʷˀʺʼʾʽʴʿʺʾʿ;
+			return SharedMask.GuitarNoteYellow;
 		case 8:
-			return SharedMask.ʳʶʴˀʾʳʷʷʸʺʺ;
+			return SharedMask.GuitarNoteBlue;
 		case 16:
-			return SharedMask.ʺʽʼʺʸʾʽʿʾʼˁ;
+			return SharedMask.GuitarNoteOrange;
 		case 64:
-			return SharedMask.ʼˀʴʻʽʷʷʿʴʻˁ;
+			return SharedMask.GuitarNoteOpen;
 		default:
 			return Color.white;
 		}
@@ -180,12 +180,12 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 
 	protected void DrawSustain(Note note, Vector3 position)
 	{
-		float num = ((!gameManager.ˀˀʺʿʳʺʵʿʹʻʵ) ? note.ʻʾʺʸʾʹʿʳʴʸʽ : (note.ʲʸʷʽʵʷʶʲʿʽˀ - (float)gameManager.ʷʴʺʵʵʸʾʵʳʵʻ)) * noteSpeed;
-		ColorConverter.NoteCursor enumerator = ColorConverter.ʸˀʺʻʶʺʺˀʴˁʹ(note.ʿˀʸʻʺʸʳʺʴʻʿ).ʼˀʸʹʴʻʾʶʼʷˁ();
-		while (enumerator.ʿʵʷʻʵʻʷʵʶʺʼ())
+		float num = ((!gameManager.IsPaused) ? note.SortKey : (note.EndTime - (float)gameManager.TimeInGreenNotes)) * noteSpeed;
+		ColorConverter.NoteCursor enumerator = ColorConverter.FromMask(note.FretMask).GetCursor();
+		while (enumerator.MoveNext())
 		{
-			byte lane = (byte)enumerator.ʹʺʻʴˀʴʶʲʹʳʿ;
-			bool flag = (note.ʿˀʸʻʺʸʳʺʴʻʿ & 0x40) != 0;
+			byte lane = (byte)enumerator.Index;
+			bool flag = (note.FretMask & 0x40) != 0;
 			SpriteRenderer spriteRenderer;
 			SpriteRenderer spriteRenderer2;
 			if (flag)
@@ -200,19 +200,19 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 				spriteRenderer.sprite = Sustains[4];
 				if (basePlayer.IsStarPowerEnabled)
 				{
-					spriteRenderer2.color = SharedMask.ʲʳʾˀʴʾʵʽʽʻʾ;
-					spriteRenderer.color = SharedMask.ʲʳʾˀʴʾʵʽʽʻʾ;
+					spriteRenderer2.color = SharedMask.GuitarSustainSpActive;
+					spriteRenderer.color = SharedMask.GuitarSustainSpActive;
 				}
-				else if (note.ʷˀʾˀʶʿʼˁʺʿʾ && (basePlayer as BaseGuitarPlayer).StringChangeTimer > 0f)
+				else if (note.IsHopo() && (basePlayer as BaseGuitarPlayer).StringChangeTimer > 0f)
 				{
-					Color color = ((!basePlayer.IsStarPowerEnabled) ? SharedMask.ʳʶˁʶʵʹʸʸʶʴˁ : SharedMask.ˀʸʽʲʼʼʺʳʵʹˁ);
+					Color color = ((!basePlayer.IsStarPowerEnabled) ? SharedMask.GuitarSustainSpPhrase : SharedMask.GuitarSustainSpPhraseActive);
 					spriteRenderer2.color = color;
 					spriteRenderer.color = color;
 				}
 				else
 				{
-					spriteRenderer2.color = SharedMask.ʳˀʲˁʽʷʹʽʶʴˁ;
-					spriteRenderer.color = SharedMask.ʳˀʲˁʽʷʹʽʶʴˁ;
+					spriteRenderer2.color = SharedMask.GuitarSustainOpen;
+					spriteRenderer.color = SharedMask.GuitarSustainOpen;
 				}
 				activeOpenSustainCount++;
 			}
@@ -228,26 +228,26 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 				spriteRenderer.sprite = Sustains[3];
 				if (basePlayer.IsStarPowerEnabled)
 				{
-					spriteRenderer.color = SharedMask.ʲʳʾˀʴʾʵʽʽʻʾ;
+					spriteRenderer.color = SharedMask.GuitarSustainSpActive;
 				}
-				else if (note.ʷˀʾˀʶʿʼˁʺʿʾ && (basePlayer as BaseGuitarPlayer).StringChangeTimer > 0f)
+				else if (note.IsHopo() && (basePlayer as BaseGuitarPlayer).StringChangeTimer > 0f)
 				{
-					spriteRenderer.color = ((!basePlayer.IsStarPowerEnabled) ? SharedMask.ʳʶˁʶʵʹʸʸʶʴˁ : SharedMask.ˀʸʽʲʼʼʺʳʵʹˁ);
+					spriteRenderer.color = ((!basePlayer.IsStarPowerEnabled) ? SharedMask.GuitarSustainSpPhrase : SharedMask.GuitarSustainSpPhraseActive);
 				}
 				else
 				{
-					spriteRenderer.color = SharedMask.ʼˀʷʽʷʴʶʶʲʳˁ[lane];
+					spriteRenderer.color = SharedMask.GuitarSustainColors[lane];
 				}
 				spriteRenderer2.color = spriteRenderer.color;
 				activeSustainCount++;
 			}
-			int channel = ChannelMapper.ʽʹʳʻʼʹʵʻʵʾʺ((!flag) ? lane : 5, basePlayer.Input.ʾʻʵʷʹʲʶʿʹʷʷ);
+			int channel = ChannelMapper.GetStarPowerSideForNumber((!flag) ? lane : 5, basePlayer.Input.starPowerType);
 			float num2 = (basePlayer as BaseGuitarPlayer).StrumAxis;
 			if (IsGamepadMode)
 			{
 				num2 = Mathf.Abs(num2);
 			}
-			ControllerLights.ChangeNotifier.ʲʷʸʳˁʿʴʸˀˀʺ(channel, num2);
+			ControllerLights.ChangeNotifier.ChangeMaterialByID(channel, num2);
 			SpriteRenderer spriteRenderer4;
 			Vector4 vector4;
 			if (flag)
@@ -260,7 +260,7 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 				spriteRenderer4 = SustainCapRenderers[activeSustainCount - 1];
 				vector4 = TailUvRect;
 			}
-			Vector4 vector = new Vector4(channel, num, scrollOffset, (ControllerLights.ChangeNotifier.ʲʳʾʹʷʻʲʻˀʼʶ + ControllerLights.ChangeNotifier.ʻʵʻʶʿʳʵʵʶʿʷ) / 1024f);
+			Vector4 vector = new Vector4(channel, num, scrollOffset, (ControllerLights.ChangeNotifier.redSideRow + ControllerLights.ChangeNotifier.redFlippedSideRow) / 1024f);
 			spriteRenderer4.GetPropertyBlock(PropertyBlock);
 			PropertyBlock.SetVector(SustainPropertiesId, vector);
 			PropertyBlock.SetVector(UvPropertiesId, vector4);
@@ -292,13 +292,13 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 
 	protected void PositionOpenSustainNotes(Note note, float zPosition)
 	{
-		float num = note.ʻʾʺʸʾʹʿʳʴʸʽ * noteSpeed;
-		ColorConverter.NoteCursor enumerator = ColorConverter.ʸˀʺʻʶʺʺˀʴˁʹ(note.ʿˀʸʻʺʸʳʺʴʻʿ).ʼˀʸʹʴʻʾʶʼʷˁ();
-		while (enumerator.ʿʵʷʻʵʻʷʵʶʺʼ())
+		float num = note.SortKey * noteSpeed;
+		ColorConverter.NoteCursor enumerator = ColorConverter.FromMask(note.FretMask).GetCursor();
+		while (enumerator.MoveNext())
 		{
-			byte lane = (byte)enumerator.ʹʺʻʴˀʴʶʲʹʳʿ;
+			byte lane = (byte)enumerator.Index;
 			float num2 = num + Mathf.Min(0f, zPosition - -0.7f);
-			if (note.ʿˀʸʻʺʸʳʺʴʻʿ == 64)
+			if (note.FretMask == 64)
 			{
 				if (IsOpenSustainPoolFull())
 				{
@@ -309,21 +309,21 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 				OpenSustainCapRenderers[activeOpenSustainCount].enabled = false;
 				gameObject.SetActive(!modChartActive);
 				gameObject.transform.localPosition = new Vector3(0f, 0f, Mathf.Max(zPosition, -0.7f));
-				if (note.ˁʼʲˁʼʸʲʺˁʹˀ)
+				if (note.IsReleased)
 				{
 					spriteRenderer.color = Color.gray;
 				}
 				else if (basePlayer.IsStarPowerEnabled)
 				{
-					spriteRenderer.color = SharedMask.ʲʳʾˀʴʾʵʽʽʻʾ;
+					spriteRenderer.color = SharedMask.GuitarSustainSpActive;
 				}
 				else
 				{
-					spriteRenderer.color = SharedMask.ʳˀʲˁʽʷʹʽʶʴˁ;
+					spriteRenderer.color = SharedMask.GuitarSustainOpen;
 				}
 				spriteRenderer.sprite = Sustains[4];
 				spriteRenderer.GetPropertyBlock(PropertyBlock);
-				PropertyBlock.SetVector(SustainPropertiesId, new Vector4(1f, num2, scrollOffset, (ControllerLights.ChangeNotifier.ʲʳʾʹʷʻʲʻˀʼʶ + ControllerLights.ChangeNotifier.ʻʵʻʶʿʳʵʵʶʿʷ) / 1024f));
+				PropertyBlock.SetVector(SustainPropertiesId, new Vector4(1f, num2, scrollOffset, (ControllerLights.ChangeNotifier.redSideRow + ControllerLights.ChangeNotifier.redFlippedSideRow) / 1024f));
 				PropertyBlock.SetVector(UvPropertiesId, openBodyUvRect);
 				spriteRenderer.SetPropertyBlock(PropertyBlock);
 				activeOpenSustainCount++;
@@ -339,7 +339,7 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 			SustainCapRenderers[activeSustainCount].enabled = false;
 			gameObject2.SetActive(!modChartActive);
 			gameObject2.transform.localPosition = new Vector3(firstNoteXPos + laneSpacing * (float)lane, 0f, Mathf.Max(zPosition, -0.7f));
-			if (note.ˁʼʲˁʼʸʲʺˁʹˀ)
+			if (note.IsReleased)
 			{
 				spriteRenderer2.color = Color.white;
 				spriteRenderer2.sprite = Sustains[2];
@@ -348,13 +348,13 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 			{
 				if (basePlayer.IsStarPowerEnabled)
 				{
-					spriteRenderer2.color = SharedMask.ʲʳʾˀʴʾʵʽʽʻʾ;
+					spriteRenderer2.color = SharedMask.GuitarSustainSpActive;
 				}
 				else
 				{
-					spriteRenderer2.color = SharedMask.ʼˀʷʽʷʴʶʶʲʳˁ[lane];
+					spriteRenderer2.color = SharedMask.GuitarSustainColors[lane];
 				}
-				spriteRenderer2.sprite = ((!note.ʵʼʾʿʶʷʳʹʿʵʾ) ? Sustains[0] : Sustains[1]);
+				spriteRenderer2.sprite = ((!note.IsExtendedSustain) ? Sustains[0] : Sustains[1]);
 			}
 			spriteRenderer2.GetPropertyBlock(PropertyBlock);
 			PropertyBlock.SetFloat(TailLengthId, num2);
@@ -374,7 +374,7 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 
 	private void CreateSustainPool()
 	{
-		float getFloatPercent = GameOptions.ʳʸʶˁʲʲʵˁʶʵˀ.GetFloatPercent;
+		float getFloatPercent = GameOptions.noteSize.GetFloatPercent;
 		Vector2 vector = new Vector2(0.13f * getFloatPercent, 100.2f);
 		Vector2 vector2 = new Vector2(0.3f * getFloatPercent, 101.2f);
 		Vector2 vector3 = new Vector2(0.9f * getFloatPercent, 100.2f);
@@ -417,7 +417,7 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 
 	protected override void Start()
 	{
-		IsGamepadMode = basePlayer.Input.ʲʼʽʺʿʹʽʻʵʺʶ.IsGamepadMode();
+		IsGamepadMode = basePlayer.Input.Profile.IsGamepadMode();
 		SustainBorderRatio = Sustains[0].border[3] / 2f / Sustains[0].rect.height;
 		SustainPixelRatio = 1f / (Sustains[0].rect.height / Sustains[0].pixelsPerUnit);
 		PropertyBlock = new MaterialPropertyBlock();
@@ -432,11 +432,11 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 
 	private void ApplyAltTaps()
 	{
-		if (!basePlayer.Input.ʲʼʽʺʿʹʽʻʵʺʶ.IsGHLController)
+		if (!basePlayer.Input.Profile.IsGHLController)
 		{
 			for (int i = 0; i < noteRenderers.Length; i++)
 			{
-				noteRenderers[i].ʷʳʳʺʽʸʿʻʶʺʻ = basePlayer.Input.ʲʼʽʺʿʹʽʻʵʺʶ.altTaps;
+				noteRenderers[i].altTaps = basePlayer.Input.Profile.altTaps;
 			}
 		}
 	}
@@ -444,17 +444,17 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 	protected void PositionOpenFlagNotes(Note note, float zPosition)
 	{
 		Vector3 a = default(Vector3);
-		ColorConverter.NoteCursor enumerator = ColorConverter.ʸˀʺʻʶʺʺˀʴˁʹ(note.ʿˀʸʻʺʸʳʺʴʻʿ).ʼˀʸʹʴʻʾʶʼʷˁ();
-		while (enumerator.ʿʵʷʻʵʻʷʵʶʺʼ())
+		ColorConverter.NoteCursor enumerator = ColorConverter.FromMask(note.FretMask).GetCursor();
+		while (enumerator.MoveNext())
 		{
-			byte lane = (byte)enumerator.ʹʺʻʴˀʴʶʲʹʳʿ;
+			byte lane = (byte)enumerator.Index;
 			if (IsNotePoolFull())
 			{
 				break;
 			}
-			bool flag = note.ʿˀʸʻʺʸʳʺʴʻʿ == 64;
+			bool flag = note.FretMask == 64;
 			noteObjects[activeNoteCount].SetActive(!modChartActive);
-			if (BaseMenu.ʶʷʽʾʻʾˀˁʷʴˀ && UnityEngine.Random.Range(0, 33) == 23)
+			if (BaseMenu.upsideDown && UnityEngine.Random.Range(0, 33) == 23)
 			{
 				a.x = firstNoteXPos + laneSpacing * UnityEngine.Random.Range(0, 5);
 				a.y = 0f;
@@ -466,7 +466,7 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 				a.y = 0f;
 				a.z = zPosition;
 			}
-			noteRenderers[activeNoteCount].ʿʼʷʲʹʺʽʶˀˀʾ(a, lane, note, basePlayer.IsStarPowerEnabled, false);
+			noteRenderers[activeNoteCount].SetPositions(a, lane, note, basePlayer.IsStarPowerEnabled, false);
 			activeNoteCount++;
 		}
 	}

@@ -40,12 +40,12 @@ public class Paddle : MonoBehaviour
         startPosition = cachedTransform.localPosition;
         PlayerControl firstPlayer = null;
         PlayerControl secondPlayer = null;
-        if (GlobalVariables.ʷʲʺʷʻʳʾʶˁˀʷ)
+        if (GlobalVariables.Instance)
         {
             for (int i = 0; i < 4; i++)
             {
-                PlayerControl candidate = GlobalVariables.ʷʲʺʷʻʳʾʶˁˀʷ.ʸʽʲʲʷʵʵʳˀʽʿ[i];
-                if (candidate != null && candidate.ʼʺʾʲˀʾʶʵʼʳʽ)
+                PlayerControl candidate = GlobalVariables.Instance.Players[i];
+                if (candidate != null && candidate.IsActive)
                 {
                     if (firstPlayer == null)
                     {
@@ -106,21 +106,21 @@ public class Paddle : MonoBehaviour
         }
         else if (player != null)
         {
-            if (player.ʾʵʻʳʷʴʼʲʻʶʷ.GetButtonDown(1))
+            if (player.RewiredPlayer.GetButtonDown(1))
             {
                 SceneManager.LoadScene("Main Menu");
                 return;
             }
-            else if (player.ʾʵʻʳʷʴʼʲʻʶʷ.GetButtonDown(2))
+            else if (player.RewiredPlayer.GetButtonDown(2))
             {
                 mainCamera.clearFlags = mainCamera.clearFlags == CameraClearFlags.SolidColor ? CameraClearFlags.Nothing : CameraClearFlags.SolidColor;
                 return;
             }
-            else if (player.ʾʵʻʳʷʴʼʲʻʶʷ.GetButton(5))
+            else if (player.RewiredPlayer.GetButton(5))
             {
                 position.y = Mathf.Clamp(position.y + moveSpeed * Time.deltaTime * Random.Range(0.7f, 1), minY, maxY);
             }
-            else if (player.ʾʵʻʳʷʴʼʲʻʶʷ.GetButton(14))
+            else if (player.RewiredPlayer.GetButton(14))
             {
                 position.y = Mathf.Clamp(position.y - moveSpeed * Time.deltaTime * Random.Range(0.7f, 1), minY, maxY);
             }

@@ -234,4 +234,19 @@ public class Fret_Animator : BaseFretAnimator
 		ApplyFretPosition();
 		UpdateMask();
 	}
+
+	protected virtual void ApplyNormalColors()
+	{
+		ApplyColors();
+	}
+
+	protected virtual void HideFretVisuals()
+	{
+		ApplyStateColors();
+	}
+
+	public virtual void ApplyWobblePosition()
+	{
+		ApplyFretPosition();
+	}
 }

@@ -12,6 +12,7 @@ namespace Rewired
 		public bool GetButtonDown(int actionId) => down.Contains(actionId);
 		public bool GetButtonUp(int actionId) => up.Contains(actionId);
 		public float GetAxis(int actionId) => axes.TryGetValue(actionId, out var v) ? v : 0f;
+		public bool GetAnyButtonDown() => down.Count > 0;
 
 		/// <summary>Host side: presses or releases a button for the coming frame.</summary>
 		public void SetButton(int actionId, bool pressed)

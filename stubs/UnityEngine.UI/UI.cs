@@ -4,6 +4,8 @@ namespace UnityEngine.UI
 	public class Graphic : Behaviour
 	{
 		public Color color = Color.white;
+		public Material material;
+		public RectTransform rectTransform => transform as RectTransform;
 	}
 
 	public class Image : Graphic
@@ -12,8 +14,20 @@ namespace UnityEngine.UI
 		public float fillAmount = 1f;
 	}
 
+	public class RawImage : Graphic
+	{
+		public Texture2D texture;
+		public int UpdateCount { get; private set; }
+		public void GraphicUpdateComplete() => UpdateCount++;
+	}
+
 	public class Text : Graphic
 	{
 		public string text = "";
+	}
+
+	public class Slider : Behaviour
+	{
+		public float value;
 	}
 }

@@ -22,6 +22,8 @@ namespace UnityEngine
 		public static Action<string> SceneBuilder;
 		/// <summary>Sets the input state for the coming frame; the host program sets it.</summary>
 		public static Action BeforeFrame;
+		/// <summary>Runs at the end of each frame, for the stand-ins that keep time (audio).</summary>
+		public static event Action FrameEnded;
 		internal static string pendingScene;
 		public static bool QuitRequested { get; internal set; }
 
@@ -132,6 +134,7 @@ namespace UnityEngine
 			foreach (var o in destroyQueue.ToList()) DestroyNow(o);
 			destroyQueue.Clear();
 			all.RemoveAll(c => c.destroyed);
+			FrameEnded?.Invoke();
 			if (pendingScene != null)
 			{
 				string scene = pendingScene;

@@ -69,6 +69,11 @@ public class SongSyncManager
 		}
 	}
 
+	public void OnExit()
+	{
+		this.isSyncing = false;
+	}
+
 	public void ResetScan()
 	{
 		this.scanIndex = 0;
@@ -130,7 +135,7 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 		{
 			return;
 		}
-		this.gameManager.Players[(int)this.updatePacket.PlayerIndex].SoloStats.ApplyUpdate(this.updatePacket);
+		this.gameManager.Players[(int)this.updatePacket.PlayerIndex].SoloStats.ApplyStatus(this.updatePacket);
 	}
 
 	private bool IsValidPlayerIndex(int playerIndex)
@@ -154,6 +159,12 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 			}
 			this.gameManager.GetComponent<ScoreManager_Versus>().RemovePlayer(playerIndex);
 		}
+	}
+
+	public void HideFullCombo()
+	{
+		this.spawnPacket.PlayerIndex = (byte)OnlineLobbyMenu.Instance.LocalPeerIndex;
+		this.SendSpawnRequest();
 	}
 
 	public void SendSpawnRequest()

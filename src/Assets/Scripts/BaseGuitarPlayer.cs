@@ -147,7 +147,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
 
     protected void RetireNote(Note note, int index)
     {
-        neckController.HideSustain(note.FretMask);
+        neckController.OnSustainChanged(note.FretMask);
         note.WasReleased = true;
 
         if (note.SustainLength > 0)
@@ -224,7 +224,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
                         }
                     }
 
-                    ScoreNote(ControllerLights.ConvertSustainTicks(ref amt, parsingNote.IsSustainComplete));
+                    ScoreSustain(ControllerLights.ConvertSustainTicks(ref amt, parsingNote.IsSustainComplete));
                     if (!parsingNote.IsSustainComplete)
                     {
                         parsingNote.SustainLength += amt;
@@ -327,7 +327,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
         ghostInputCount = 0;
         ghostResetTimer = ghostResetDuration;
 
-        if (note.IsHopo && IsStrumAllowed())
+        if (note.IsHopo() && IsStrumAllowed())
         {
             if (StrumLockTimer > 0f)
             {
@@ -345,12 +345,12 @@ public abstract class BaseGuitarPlayer : BasePlayer
             AutoHoldTimer = NoteWindowTimer;
         }
 
-        if (HiddenNotes && note.IsHopo)
+        if (HiddenNotes && note.IsHopo())
         {
             AutoStrumTimer = AutoPlayDelay;
         }
 
-        if (note.IsTap || IsStrumAllowed() && note.IsHopo)
+        if (note.IsTap || IsStrumAllowed() && note.IsHopo())
         {
             StrumLockTimer = 0f;
         }
@@ -371,7 +371,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
 
             ActiveNotes.Clear();
             activeNoteTimes.Clear();
-            neckController.HideAllSustains();
+            neckController.ClearPendingNotes();
         }
 
         Note.ChordEnumerator chord = note.Chord.GetEnumerator();
@@ -399,7 +399,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
                 AddActiveNote(n);
             }
 
-            neckController.ShowNoteHit(n, HitEffectColor, IsStarPowerEnabled);
+            neckController.HandleNoteEvent(n, AnimateHits, IsStarPowerEnabled);
         }
     }
 
@@ -596,7 +596,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
             }
         }
 
-        if (CountdownTimer.IsActive)
+        if (CountdownTimer.isRunning)
         {
             strummed = false;
         }
@@ -691,7 +691,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
             {
                 if (nextNote.IsNaturalHopo || nextNote.IsForcedHopo && (CurrentCombo != 0 || GlobalVariables.Instance.IsPracticeMode && !FcIndicatorHidden))
                 {
-                    if (CanSustainNote(nextNote) && nextNote.IsHopo && !nextNote.HasExtraHold)
+                    if (CanSustainNote(nextNote) && nextNote.IsHopo() && !nextNote.HasExtraHold)
                     {
                         nextNote.HasExtraHold = true;
                         ExtraHoldTimer = nextNote.Time - (float)ControllerLights.SongTime;
@@ -704,7 +704,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
 
         if (InstantSwitch)
         {
-            if (!NoStarPowers && !HiddenNotes || ((NoStarPowers || HiddenNotes) && (nextNote != null && !nextNote.IsHopo) || CurrentCombo == 0))
+            if (!NoStarPowers && !HiddenNotes || ((NoStarPowers || HiddenNotes) && (nextNote != null && !nextNote.IsHopo()) || CurrentCombo == 0))
             {
                 strummed = true;
             }
@@ -798,7 +798,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
                         }
                     }
 
-                    if (note.IsTap || note.IsHopo && IsStrumAllowed())
+                    if (note.IsTap || note.IsHopo() && IsStrumAllowed())
                     {
                         if (StrumLockTimer > 0f)
                         {
@@ -854,7 +854,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
             PressedFretMask |= fret;
         }
 
-        if (nextNote.IsHopo && CurrentCombo > 0)
+        if (nextNote.IsHopo() && CurrentCombo > 0)
         {
             StrumWindowTimer = StrumWindowDuration;
             return;
@@ -928,7 +928,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
                 return;
             }
 
-            if (IsStrumAllowed() && CurrentCombo > 0 && NotesAddedCount > 0 && NoteBuffer[0].IsHopo)
+            if (IsStrumAllowed() && CurrentCombo > 0 && NotesAddedCount > 0 && NoteBuffer[0].IsHopo())
             {
                 return;
             }
@@ -943,11 +943,11 @@ public abstract class BaseGuitarPlayer : BasePlayer
 
                 ActiveNotes.Clear();
                 activeNoteTimes.Clear();
-                neckController.HideAllSustains();
+                neckController.ClearPendingNotes();
             }
 
             SfxManager.PlayRandomDrum();
-            OverstrumCount++;
+            Overstrums++;
         }
 
         ghostInputCount = 0;
@@ -983,4 +983,38 @@ public abstract class BaseGuitarPlayer : BasePlayer
             n.Time = (float)ControllerLights.SongTime;
         }
     }
+
+    // The hooks of the six-fret player: the five-fret player keeps these, which fall back on the
+    // members every guitar player has.
+    protected virtual void InitializePlayer() => Start();
+
+    protected virtual void PollFretsPrimary() => HandleHumanInput();
+
+    protected virtual void PollFretsAlternate() => HandleHumanInput();
+
+    protected virtual void PollFretsTertiary() => HandleHumanInput();
+
+    protected virtual void PollFretsQuaternary() => HandleHumanInput();
+
+    protected virtual bool CanHitNote2(Note note, ushort pressedMask) => CanHitNote(note, pressedMask);
+
+    protected virtual void SendFretState(Note note) => AddActiveNote(note);
+
+    protected virtual void SendStrumState(Note note) => AddActiveNote(note);
+
+    protected virtual void OnPlayerReset() => ResetState();
+
+    public virtual void ApplyLeftyFlipSecondary() => LoadChart();
+
+    public virtual void ApplyLeftyFlipTertiary() => LoadChart();
+
+    public virtual void ApplyLeftyFlipQuaternary() => LoadChart();
+
+    public virtual void ApplyLeftyFlipQuinary() => LoadChart();
+
+    public virtual ushort StrumCode() => OpenStrumMask;
+
+    public virtual ushort TapCode() => OpenStrumMask;
+
+    public virtual ushort SliderCode() => OpenStrumMask;
 }

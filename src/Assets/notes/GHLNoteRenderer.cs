@@ -33,17 +33,17 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 		switch (flag)
 		{
 		case 8:
-			return SharedMask.blueEmission;
+			return SharedMask.SixFretGuitarNoteWhiteLeft;
 		case 16:
-			return SharedMask.orangeEmission;
+			return SharedMask.SixFretGuitarNoteWhiteMiddle;
 		case 32:
-			return SharedMask.purpleEmission;
+			return SharedMask.SixFretGuitarNoteWhiteRight;
 		case 1:
-			return SharedMask.greenEmission;
+			return SharedMask.SixFretGuitarNoteBlackLeft;
 		case 2:
-			return SharedMask.redEmission;
+			return SharedMask.SixFretGuitarNoteBlackMiddle;
 		case 4:
-			return SharedMask.yellowEmission;
+			return SharedMask.SixFretGuitarNoteBlackRight;
 		default:
 			return Color.white;
 		}
@@ -62,7 +62,7 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 			return;
 		}
 		UpdateVisibleBounds();
-		scrollOffset += Time.deltaTime * (float)((NumericGameSetting<int>)basePlayer.Input.settings.noteSpeed).CurrentValue * ((!gameManager.isDown) ? 1f : 0f);
+		scrollOffset += Time.deltaTime * (float)((NumericGameSetting<int>)basePlayer.Input.settings.noteSpeed).CurrentValue * ((!gameManager.IsPaused) ? 1f : 0f);
 		Vector3 pos = Vector3.zero;
 		int num = 0;
 		int num2 = 0;
@@ -79,11 +79,11 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 				break;
 			}
 			Note noteStrumming = basePlayer.Notes[num4];
-			if (noteStrumming.timestampMS - gameManager.offset > timeScale)
+			if (noteStrumming.timestampMS - gameManager.TimeInGreenNotes > timeScale)
 			{
 				break;
 			}
-			float num5 = ColorConverter.CalcNoteYPosition(noteStrumming.timestampMS, gameManager.offset, timeOffset, noteSpeed);
+			float num5 = ColorConverter.CalcNoteYPosition(noteStrumming.timestampMS, gameManager.TimeInGreenNotes, timeOffset, noteSpeed);
 			float num6 = noteStrumming.sustain * noteSpeed;
 			if (num == 0 && noteStrumming.timestampMS + noteStrumming.sustain < visibleStart)
 			{
@@ -143,11 +143,11 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 						{
 							if (basePlayer.IsStarPowerEnabled)
 							{
-								spriteRenderer.color = SharedMask.starPowerColor;
+								spriteRenderer.color = SharedMask.SixFretGuitarSustainSpActive;
 							}
 							else
 							{
-								spriteRenderer.color = SharedMask.sustainColors[i];
+								spriteRenderer.color = SharedMask.SixFretSustainColors[i];
 							}
 							if (noteStrumming.isCrazySustain)
 							{
@@ -171,7 +171,7 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 		{
 			foreach (Note currentStarPowerStrumming in notes)
 			{
-				float num6 = ((!gameManager.isDown) ? currentStarPowerStrumming.sustain : (currentStarPowerStrumming.endTimestampMS - (float)gameManager.offset)) * noteSpeed;
+				float num6 = ((!gameManager.IsPaused) ? currentStarPowerStrumming.sustain : (currentStarPowerStrumming.endTimestampMS - (float)gameManager.TimeInGreenNotes)) * noteSpeed;
 				byte b = (byte)(currentStarPowerStrumming.noteFlag >> 3);
 				byte b2 = (byte)(currentStarPowerStrumming.noteFlag & 7);
 				byte b3 = (byte)(b | b2);
@@ -195,11 +195,11 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 					gameObject2.transform.localPosition = new Vector3(num9, 0f, timeOffset);
 					if (basePlayer.IsStarPowerEnabled || (currentStarPowerStrumming.isHOPO && ((BaseGuitarPlayer)basePlayer).StringChangeTimer > 0f))
 					{
-						spriteRenderer2.color = SharedMask.starPowerColor;
+						spriteRenderer2.color = SharedMask.SixFretGuitarSustainSpActive;
 					}
 					else
 					{
-						spriteRenderer2.color = SharedMask.sustainColors[j];
+						spriteRenderer2.color = SharedMask.SixFretSustainColors[j];
 					}
 					spriteRenderer2.sortingOrder = -27001;
 					spriteRenderer3.sortingOrder = -27000;

@@ -32,7 +32,7 @@ public class VersusHUD : MonoBehaviour
 
     private void Awake()
     {
-        if (GlobalVariables.ʷʲʺʷʻʳʾʶˁˀʷ.ʶʹʵʺʽʹʽʼʹʳˁ != StrikeCore.GameMode.VERSUS || GlobalVariables.ʷʲʺʷʻʳʾʶˁˀʷ.ʽʹʷʵʿʼʿʺʾʶʴ || GlobalVariables.ʷʲʺʷʻʳʾʶˁˀʷ.ʻʴʽʲʼʷˀˁʸʴʽ != 2)
+        if (GlobalVariables.Instance.CurrentGameMode != StrikeCore.GameMode.VERSUS || GlobalVariables.Instance.IsPracticeMode || GlobalVariables.Instance.PlayerCount != 2)
             this.gameObject.SetActive(false);
     }
 
@@ -43,15 +43,15 @@ public class VersusHUD : MonoBehaviour
     {
         GameManager gameManager = GameObject.Find("Game Manager").GetComponent<GameManager>();
 
-        while (gameManager.ʾʸˁʳʽʹʷʴʽʵʽ == null || gameManager.ʾʸˁʳʽʹʷʴʽʵʽ.Length == 0)
+        while (gameManager.Players == null || gameManager.Players.Length == 0)
             yield return null;
 
         players = new BasePlayer[2];
         int count = 0;
-        for (int i = 0; i < gameManager.ʾʸˁʳʽʹʷʴʽʵʽ.Length; i++)
+        for (int i = 0; i < gameManager.Players.Length; i++)
         {
-            if (gameManager.ʾʸˁʳʽʹʷʴʽʵʽ[i] != null)
-                players[count++] = gameManager.ʾʸˁʳʽʹʷʴʽʵʽ[i];
+            if (gameManager.Players[i] != null)
+                players[count++] = gameManager.Players[i];
         }
     }
 

@@ -47,7 +47,7 @@ public class ScoreManager : MonoBehaviour
 
 	public void RemovePlayerStars(int playerIndex)
 	{
-		starProgress.AddProgressFirstSegment(-players[playerIndex].CalculateBaseScore());
+		starProgress.AddProgressFromZero(-players[playerIndex].CalculateBaseScore());
 	}
 
 	private void UpdateStreakDisplay()
@@ -73,7 +73,7 @@ public class ScoreManager : MonoBehaviour
 
 	public void ReducePlayerStars(int playerIndex)
 	{
-		starProgress.AddProgressFirstSegment(-players[playerIndex].CalculateBaseScore());
+		starProgress.AddProgressFromZero(-players[playerIndex].CalculateBaseScore());
 	}
 
 	private System.Collections.IEnumerator Start()
@@ -115,7 +115,7 @@ public class ScoreManager : MonoBehaviour
 			if (!(basePlayer == null) && basePlayer.Input.IsActive)
 			{
 				totalScore += basePlayer.Score;
-				totalBonus += basePlayer.BonusScore;
+				totalBonus += basePlayer.SoloScore;
 				totalCombo += basePlayer.CurrentCombo;
 			}
 		}

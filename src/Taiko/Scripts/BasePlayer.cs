@@ -133,7 +133,7 @@ public abstract class BasePlayer : MonoBehaviour
 		{
 			spBar.gameObject.SetActive(false);
 			healthContainer.gameObject.SetActive(false);
-			neckController.DisableHighway();
+			neckController.HideToggleObjects();
 			StarPowerDrain = 0f;
 		}
 		else if(GameOptions.NoFail || CHNetManager.Instance.IsOnline || GlobalVariables.Instance.CurrentGameMode == GameMode.Versus)
@@ -541,8 +541,8 @@ public abstract class BasePlayer : MonoBehaviour
 
 			int count = ((note.NoteCount == -1) ? ColorConverter.CountBits(note.NoteMask) : note.NoteCount);
 			total += count * (BaseNoteScore + bonus) * factor;
-			if(note.Length >= Mathf.Ceil(gameManager.Chart.Resolution / 3f))
-				sustainTicks += note.Length;
+			if(note.TickLength >= Mathf.Ceil(gameManager.Chart.Resolution / 3f))
+				sustainTicks += note.TickLength;
 		}
 		if(Input.Profile.IsDrumsInstrument)
 			sustainTicks = 0;
@@ -609,7 +609,7 @@ public abstract class BasePlayer : MonoBehaviour
 	{
 		if (!InSolo) return;
 		InSolo = false;
-		SoloStats.ApplyRatedStatus();
+		SoloStats.EndSolo();
 	}
 	protected void UpdateAccuracyDisplay()
 	{
@@ -852,4 +852,13 @@ public abstract class BasePlayer : MonoBehaviour
 		NoteBuffer[NotesAddedCount] = note;
 		NotesAddedCount++;
 	}
+
+	// The hooks of the drums player, falling back on the checks every player has.
+	protected virtual bool MatchesLaneMask(Note note, ushort pressedMask) => CanHitNote(note, pressedMask);
+
+	protected virtual bool IsLaneHeldInRoll(Note note, ushort pressedMask) => CanHitNote(note, pressedMask);
+
+	protected virtual bool IsNoteHeld(Note note) => CanSustainNote(note);
+
+	protected bool AnimateHits => GameOptions.ShowSpriteAnimations;
 }

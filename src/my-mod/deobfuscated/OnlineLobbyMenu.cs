@@ -1,3 +1,4 @@
+using LiteNetLib;
 using System.Net;
 using StrikeCore;
 using UnityEngine;

@@ -32,7 +32,7 @@ public class StarProgress : MonoBehaviour
 		secondaryRenderer.sprite = (primaryRenderer.sprite = null);
 		markerTravel -= markerStartX;
 		markerY = markerTransform.localPosition.y;
-		if (!GameOptions.ˁʿʳʿˁʼʼʺʿʽʾ)
+		if (!GameOptions.ParticlesEnabled)
 		{
 			ParticleSystem.EmissionModule emission = starParticles.emission;
 			emission.enabled = false;
@@ -49,7 +49,7 @@ public class StarProgress : MonoBehaviour
 
 	public void AddProgressFromZero(int notes)
 	{
-		if (!GlobalVariables.ʷʲʺʷʻʳʾʶˁˀʷ.ʽʹʷʵʿʼʿʺʾʶʴ)
+		if (!GlobalVariables.Instance.IsPracticeMode)
 		{
 			totalNotes += notes;
 			Reset();

@@ -46,6 +46,12 @@ public abstract class BaseNoteRenderer : MonoBehaviour, ITrackRenderer, IFretLis
     protected float scrollOffset;
 
     public List<Note> notes;
+
+    public List<Note> SustainNotes
+    {
+        get => notes;
+        set => notes = value;
+    }
     protected TrackFadeManager trackFader;
     NoteColorPalette mc;
 
@@ -59,6 +65,12 @@ public abstract class BaseNoteRenderer : MonoBehaviour, ITrackRenderer, IFretLis
     {
         get => mc;
         set => mc = value;
+    }
+
+    public NoteColorPalette ColorPalette
+    {
+        get => SharedMask;
+        set => SharedMask = value;
     }
 
     protected virtual void Start ()

@@ -34,14 +34,14 @@ public class PracticeUI : MonoBehaviour
 
         TextMeshProUGUI[] texts = row.GetComponentsInChildren<TextMeshProUGUI>();
 
-        texts[0].text = Localization.Strings.ʳʵʻʾˁʷʲˀˀʻʶ(label);
+        texts[0].text = Localization.Strings.Get(label);
 
         return texts[1];
     }
 
     void Start()
     {
-        if (!GlobalVariables.ʷʲʺʷʻʳʾʶˁˀʷ.ʽʹʷʵʿʼʿʺʾʶʴ)
+        if (!GlobalVariables.Instance.IsPracticeMode)
         {
             Destroy(gameObject);
         }
@@ -49,7 +49,7 @@ public class PracticeUI : MonoBehaviour
 
     void Update()
     {
-        if (gameManager.ʼʷʻʵʶʾʹʾʶʼʼ != null)
+        if (gameManager.PracticePlayer != null)
         {
             if (!rowsCreated)
             {
@@ -57,9 +57,9 @@ public class PracticeUI : MonoBehaviour
                 CreateRows();
             }
 
-            if (notesHit < gameManager.ʼʷʻʵʶʾʹʾʶʼʼ.ʳʵˁʷˁˁʺʲʵʽʷ)
+            if (notesHit < gameManager.PracticePlayer.NotesHit)
             {
-                notesHit = gameManager.ʼʷʻʵʶʾʹʾʶʼʼ.ʳʵˁʷˁˁʺʲʵʽʷ;
+                notesHit = gameManager.PracticePlayer.NotesHit;
                 hitPercent = (int)(notesHit / (float)totalNotes * 100f);
 
                 hitPercentText.text = string.Format("<b>{0}</b>%", hitPercent);
@@ -67,12 +67,12 @@ public class PracticeUI : MonoBehaviour
 
                 if (fretGhostsText != null)
                 {
-                    fretGhostsText.text = string.Format("<b>{0}</b>", gameManager.ʼʷʻʵʶʾʹʾʶʼʼ.ʻʽʸˁʴˀʷʹʿʴʼ);
+                    fretGhostsText.text = string.Format("<b>{0}</b>", gameManager.PracticePlayer.FretsBetweenNotesValue);
                 }
 
                 if (dynamicsText != null)
                 {
-                    dynamicsText.text = string.Format("<b>{0}</b>/<b>{1}</b>", gameManager.ʼʷʻʵʶʾʹʾʶʼʼ.ʻʽʵʲʿʸˁʳʴʳʷ, gameManager.ʼʷʻʵʶʾʹʾʶʼʼ.ʴʻʺʺʻʷˀʺʿʹˁ);
+                    dynamicsText.text = string.Format("<b>{0}</b>/<b>{1}</b>", gameManager.PracticePlayer.GhostAndAccentNotes, gameManager.PracticePlayer.GhostAndAccentNotesTotal);
                 }
             }
         }
@@ -89,7 +89,7 @@ public class PracticeUI : MonoBehaviour
         sectionLength = length;
         UpdateAverageNps();
 
-        sectionDisplay.ʺʼʼʲʺʻʿʷˀʼʿ(sections);
+        sectionDisplay.LoadSections(sections);
     }
 
     public void LoadSongTotals(int noteCount, float length)
@@ -105,7 +105,7 @@ public class PracticeUI : MonoBehaviour
         sectionLength = length;
         UpdateAverageNps();
 
-        sectionDisplay.ʷʻʸʿʹˁʴˀʴˀʿ();
+        sectionDisplay.Clear();
     }
 
     public void SetSpeed(int newSpeed)
@@ -136,12 +136,12 @@ public class PracticeUI : MonoBehaviour
 
         if (dynamicsText != null)
         {
-            dynamicsText.text = string.Format("<b>0</b>/<b>{0}</b>", gameManager.ʼʷʻʵʶʾʹʾʶʼʼ.ʴʻʺʺʻʷˀʺʿʹˁ);
+            dynamicsText.text = string.Format("<b>0</b>/<b>{0}</b>", gameManager.PracticePlayer.GhostAndAccentNotesTotal);
         }
 
         hitNotesText.text = string.Format("<b>0</b>/<b>{0}</b>", totalNotes);
 
-        gameManager.ʼʷʻʵʶʾʹʾʶʼʼ.ʳʵˁʷˁˁʺʲʵʽʷ = 0;
+        gameManager.PracticePlayer.NotesHit = 0;
 
         notesHit = 0;
         UpdateAverageNps();
@@ -160,7 +160,7 @@ public class PracticeUI : MonoBehaviour
         hitNotesText = CreateRow("Hit Notes");
         averageNpsText = CreateRow("Avg. NPS");
 
-        if (gameManager.ʼʷʻʵʶʾʹʾʶʼʼ.ʾʵʻʳʷʴʼʲʻʶʷ.ʲʼʽʺʿʹʽʻʵʺʶ.IsAnyDrumsController)
+        if (gameManager.PracticePlayer.Input.Profile.IsAnyDrumsController)
         {
             dynamicsText = CreateRow("Dynamics");
         }

@@ -48,7 +48,7 @@ public class DrumsNeckController : BaseNeckController
             return;
         }
 
-        if (!GameOptions.ParticlesOn)
+        if (!GameOptions.ParticlesEnabled)
         {
             foreach (var item in noteParticles)
             {
@@ -211,22 +211,22 @@ public class DrumsNeckController : BaseNeckController
     // Start is called before the first frame update
     void Start()
     {
-        openHitAnimator.animEngineColor = NoteColors.SoloColorDull;
-        openHitAnimator.defaultColor = NoteColors.DrumOpenInactive;
+        openHitAnimator.animEngineColor = NoteColors2.SoloColorDull;
+        openHitAnimator.defaultColor = NoteColors2.DrumOpenInactive;
 
         foreach (Animator item in HeadAnimators)
         {
-            item.normalColor = NoteColors.GreenInactive;
-            item.highlightColor = NoteColors.SoloColorDull;
+            item.normalColor = NoteColors2.GreenInactive;
+            item.highlightColor = NoteColors2.SoloColorDull;
         }
 
         foreach (Animator item in ReleaseAnimators)
         {
-            item.normalColor = NoteColors.RedInactive;
+            item.normalColor = NoteColors2.RedInactive;
         }
 
-        noteColorWhite = new ParticleSystem.MinMaxGradient(NoteColors.DrumsColorLighter);
-        noteColorPurple = new ParticleSystem.MinMaxGradient(NoteColors.DrumsColor);
+        noteColorWhite = new ParticleSystem.MinMaxGradient(NoteColors2.DrumsColorLighter);
+        noteColorPurple = new ParticleSystem.MinMaxGradient(NoteColors2.DrumsColor);
 
         foreach (var item in noteParticles)
         {

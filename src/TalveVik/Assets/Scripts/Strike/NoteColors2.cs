@@ -67,4 +67,34 @@ public static class NoteColors2
 	public static readonly Color OpenNoteColor = new Color(0.86f, 0.2f, 0.98f);
 
 	public static readonly Color SoloColor = new Color(1f, 0.808f, 0.5255f);
+
+	public static readonly Color[] GlowColors = FretLightColors;
+
+	public static readonly Color[] OutlineColors = FretColors;
+
+	public static readonly Color OpenHitColor = OpenNoteColor;
+
+	public static readonly Color HeadColor = NeutralColor;
+
+	public static readonly Color GlowColor = NeutralColor;
+
+	public static readonly Color GlowHighlightColor = StarPowerColor;
+
+	public static readonly Color ShadowColor = new Color(0f, 0f, 0f, 0.5f);
+
+	public static readonly Color ParticleColor = NeutralColor;
+
+	public static readonly Color ParticleHighlightColor = StarPowerLightColor;
+
+	public static readonly Color SoloColorDull = SoloColor * 0.6f;
+
+	public static readonly Color DrumsColor = FretColors[5];
+
+	public static readonly Color DrumsColorLighter = NeutralColor;
+
+	public static readonly Color DrumOpenInactive = FretColors[4] * 0.6f;
+
+	public static readonly Color GreenInactive = DrumColors[3] * 0.6f;
+
+	public static readonly Color RedInactive = DrumColors[0] * 0.6f;
 }

@@ -119,7 +119,7 @@ public class DrumsPlayer : BasePlayer
 
         ResetDrumroll();
         BreakCombo(true);
-        OverhitCount++;
+        Overstrums++;
     }
 
     private void ProcessPadHits()
@@ -352,7 +352,7 @@ public class DrumsPlayer : BasePlayer
     {
         base.Update();
 
-        if (use_default_oldskin_enforcement && CountdownTimer.IsRunning && !manual_skinsize_yuck)
+        if (use_default_oldskin_enforcement && CountdownTimer.isRunning && !manual_skinsize_yuck)
         {
             manual_skinsize_yuck = true;
         }
@@ -370,7 +370,7 @@ public class DrumsPlayer : BasePlayer
             BassAudioManager.Instance.SetInstrumentLevel(ChartData.Instrument2.Drums, true, -1f);
         }
 
-        if (CountdownTimer.IsRunning || manual_skinsize_yuck || (NotesAddedCount == 0 && !HasPendingNote))
+        if (CountdownTimer.isRunning || manual_skinsize_yuck || (NotesAddedCount == 0 && !HasPendingNote))
         {
             PlayBassAudioTrack();
             return;
@@ -390,11 +390,11 @@ public class DrumsPlayer : BasePlayer
     {
         if (AnimateHits)
         {
-            neckController.UpdateTime(note, true, IsStarPowerEnabled);
+            neckController.HandleNoteEvent(note, true, IsStarPowerEnabled);
         }
         else
         {
-            neckController.UpdateTime(note, false, IsStarPowerEnabled);
+            neckController.HandleNoteEvent(note, false, IsStarPowerEnabled);
         }
 
         if (note.Lanes == KickFlag)
@@ -450,7 +450,7 @@ public class DrumsPlayer : BasePlayer
         base.OnNoteHit(eachNote);
         ScoreNote(eachNote, 50);
         PlayHitNote(eachNote);
-        int num = BassAudioManager.GetLaneIndexModern(AudioHandle, eachNote.IsCymbal, eachNote.IsTom, eachNote.Lanes == KickFlag, eachNote.IsOpen);
+        int num = BassAudioManager.GetLaneIndexModern(AudioHandle, eachNote.IsCymbal, eachNote.IsTom, eachNote.Lanes == KickFlag, eachNote.IsOpenNote);
         if (!InStarPowerWindow)
         {
             BassAudioManager.Instance.SetStemVolume(num, true, -1f);
@@ -581,7 +581,7 @@ public class DrumsPlayer : BasePlayer
             ResetDrumroll();
         }
         base.ProcessMissedNote(eachNote);
-        int num = BassAudioManager.GetLaneIndexModern(AudioHandle, eachNote.IsCymbal, eachNote.IsTom, eachNote.Lanes == KickFlag, eachNote.IsOpen);
+        int num = BassAudioManager.GetLaneIndexModern(AudioHandle, eachNote.IsCymbal, eachNote.IsTom, eachNote.Lanes == KickFlag, eachNote.IsOpenNote);
         if (!InStarPowerWindow)
         {
             BassAudioManager.Instance.SetStemVolume(num, false, -1f);

@@ -36,7 +36,7 @@ public class SoloCounter : MonoBehaviour
     {
         if (!Player.Input.IsRemote)
         {
-            Phrases = ChartProcessor.DetectSolos(chart, Player.Notes, Player.Input.GameplayParameters.Instrument == ChartData.Instrument2.ProDrums ? ChartData.Instrument2.Drums : Player.Input.GameplayParameters.Instrument, Player.Input.GameplayParameters.Difficulty);
+            Phrases = ChartProcessor.BuildSoloSections(chart, Player.Notes, Player.Input.GameplayParameters.Instrument == ChartData.Instrument2.ProDrums ? ChartData.Instrument2.Drums : Player.Input.GameplayParameters.Instrument, Player.Input.GameplayParameters.Difficulty);
         }
     }
 
@@ -216,7 +216,7 @@ public class SoloCounter : MonoBehaviour
             playSolo = solomessages[7];
         }
 
-        Player.SoloPoints += soloScore;
+        Player.SoloScore += soloScore;
         if (sendUpdates)
         {
             Effects.SendGameplayStateUpdate(Percent, true, count, noteCount, soloEndTime);

@@ -24,7 +24,11 @@ public class Note : ChartObject
 		DRUMS_ACCENT = 0x8000u,
 		DRUMS_CYMBAL = 0x10000u,
 		DRUMS_TOM = 0x20000u,
-		DRUMS_SNARE = 0x40000u
+		DRUMS_SNARE = 0x40000u,
+		FORCED = 0x80000u,
+		TAP = 0x100000u,
+		StarPower = STAR_POWER,
+		StarPowerEnd = STAR_POWER_END
 	}
 
 	[Flags]
@@ -190,7 +194,7 @@ public class Note : ChartObject
 		return !WasHit && WasMissed;
 	}
 
-	public int SustainLength
+	public int ChordSize
 	{
 		get
 		{
@@ -355,4 +359,138 @@ public class Note : ChartObject
 			linkCount = value;
 		}
 	}
+
+	public float HoldTime;
+
+	public bool IsSustainComplete;
+
+	public bool IsDynamicHit;
+
+	public bool HasExtraHold;
+
+	public bool UsesAlternateMask;
+
+	public ushort AlternateMask;
+
+	public uint Tick { get => Time2; set => Time2 = value; }
+
+	public uint notePosInTicks { get => Time2; set => Time2 = value; }
+
+	public int TickLength { get => LinkCount; set => LinkCount = value; }
+
+	public int SustainLength { get => LinkCount; set => LinkCount = value; }
+
+	public int sustainLength => LinkCount;
+
+	public float Length => SortKey;
+
+	public float sustain => SortKey;
+
+	public float Duration => SortKey;
+
+	public float StartTime => Time;
+
+	public float timestampMS => Time;
+
+	public float endTimestampMS => EndTime;
+
+	public ushort NoteMask { get => FretMask; set => FretMask = value; }
+
+	public ushort noteMask { get => FretMask; set => FretMask = value; }
+
+	public ushort Mask { get => FretMask; set => FretMask = value; }
+
+	public ushort Lanes => FretMask;
+
+	public ushort Frets => FretMask;
+
+	public ushort fret => FretMask;
+
+	public ushort noteFlag => FretMask;
+
+	public ushort ChordMask => LaneMask;
+
+	public ushort intendedNoteMask => LaneMask;
+
+	public bool HasChordMask => HasLinkedNotes;
+
+	public NoteFlags flags { get => Flags; set => Flags = value; }
+
+	public Note Next { get => NextNote; set => NextNote = value; }
+
+	public Note next { get => NextNote; set => NextNote = value; }
+
+	public Note Previous { get => PreviousNote; set => PreviousNote = value; }
+
+	public Note previous { get => PreviousNote; set => PreviousNote = value; }
+
+	public ChordEnumerator Chord => Siblings;
+
+	public ChordEnumerator ChordNotes => Siblings;
+
+	public ChordEnumerator chord => Siblings;
+
+	public int chordSize => ChordSize;
+
+	public int ChordCount => ChordSize;
+
+	public int NoteCount => FretCount;
+
+	public int fretCount { get => FretCount; set => FretCount = value; }
+
+	public Articulations.ArticulationType drumNoteType { get => Articulation; set => Articulation = value; }
+
+	public bool WasReleased { get => IsReleased; set => IsReleased = value; }
+
+	public bool isChord => IsChord;
+
+	public bool IsDisjoint => HasLinkedNotes;
+
+	public bool IsExtendedSustain => (Flags & NoteFlags.EXTENDED_SUSTAIN) != 0;
+
+	public bool isExtendedSustain => IsExtendedSustain;
+
+	public bool isCrazySustain => IsExtendedSustain;
+
+	public bool IsSoloStart => IsSoloBegin;
+
+	public bool IsActivationNote => IsDrumActivation;
+
+	public bool IsPhraseNote => IsStarPower;
+
+	public bool isSphere => IsHopo();
+
+	public bool isHOPO => IsHopo();
+
+	public bool IsForcedHopo => IsHopo() && (Flags & NoteFlags.FORCED) != 0;
+
+	public bool IsNaturalHopo => IsHopo() && (Flags & NoteFlags.FORCED) == 0;
+
+	public bool IsUnscored => IsSlave;
+
+	public bool HasExtraPoints => (Flags & NoteFlags.DRUMS_FLAM) != 0;
+
+	public bool HasBonus => HasExtraPoints;
+
+	public bool IsBonus => HasExtraPoints;
+
+	public bool isInvisible => WasHit;
+
+	public bool isUnplayable => WasHit;
+
+	public bool isCompleted => IsReleased;
+
+	public bool IsChordNoteNonSelected => IsSlave;
+
+	public bool hasAccent => IsAccent;
+
+	public bool ghostIsSingle => (Flags & NoteFlags.DRUMS_LANE_DOUBLE) == 0;
+
+	public bool ghostIsDouble => (Flags & NoteFlags.DRUMS_LANE_DOUBLE) != 0;
+
+	public int GetSustainTicks() => LinkCount;
+
+	public ushort position => FretMask;
+
+	public ushort Id => FretMask;
 }

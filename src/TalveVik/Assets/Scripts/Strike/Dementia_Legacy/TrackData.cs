@@ -3,6 +3,8 @@ using System.Collections.Generic;
 public class TrackData
 {
 	public double Duration;
+	public double StartTime;
+	public double EndTime;
 	public long StartTick;
 	public long EndTick;
 	public string Name;

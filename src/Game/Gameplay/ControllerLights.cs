@@ -1,0 +1,63 @@
+/// <summary>The running gameplay clock as the players read it, and the lights notifier of the controllers.</summary>
+public static class ControllerLights
+{
+    public static readonly LightNotifier ChangeNotifier = new LightNotifier();
+
+    public static double SongTime => GameManager.Instance.SongTime;
+    public static uint SongTick => GameManager.Instance.CurrentTick;
+    public static float FrameTime => GameManager.Instance.DeltaTime;
+    public static bool IsPaused => GameManager.Instance.IsPaused;
+    public static bool IsStarPowerActive => GameManager.Instance.IsStarPowerActive;
+
+    /// <summary>Sustain ticks at or below which a sustain counts as finished.</summary>
+    public static int SustainThreshold => (int)(GameManager.Instance.Chart.Resolution / 3f);
+
+    /// <summary>Turns sustain ticks into points (25 a beat); the ticks left over stay in ticks, or count as a point when complete.</summary>
+    public static int ConvertSustainTicks(ref int ticks, bool complete)
+    {
+        float ticksPerPoint = GameManager.Instance.Chart.Resolution / 25f;
+        int points = (int)(ticks / ticksPerPoint);
+        ticks -= (int)(points * ticksPerPoint);
+        if (complete && ticks > 0)
+        {
+            points++;
+            ticks = 0;
+        }
+        return points;
+    }
+
+    /// <summary>Star power gained by whammy in this frame.</summary>
+    public static float GetStarPowerGain() => GameManager.Instance.GetStarPowerDrain();
+}
+
+/// <summary>Keeps what the players last sent to the controllers' lights.</summary>
+public class LightNotifier
+{
+    public readonly float[] FretLightLevels = new float[6];
+    public readonly float[] ChannelValues = new float[8];
+    public int redSideRow;
+    public int redFlippedSideRow;
+    public ushort LastHitMask;
+    public byte FretLights;
+    public byte StrumLights;
+
+    public void OnNoteHit(BasePlayer player, Note note, ushort mask)
+    {
+        LastHitMask = mask;
+        ColorConverter.NoteCursor cursor = ColorConverter.FromMask(mask);
+        while (cursor.MoveNext())
+            if (cursor.Index < FretLightLevels.Length) FretLightLevels[cursor.Index] = 0f;
+    }
+
+    public void SetFretLights(BasePlayer player, Note note, byte mask) => FretLights = mask;
+
+    public void SetStrumLights(BasePlayer player, Note note, byte mask) => StrumLights = mask;
+
+    public void ChangeMaterialByID(int channel, float value) => ChannelValues[channel % ChannelValues.Length] = value;
+}
+
+public static class ChannelMapper
+{
+    /// <summary>The sustain shader channel of a lane: mirrored for the second star power side.</summary>
+    public static int GetStarPowerSideForNumber(int lane, int starPowerType) => starPowerType == 0 ? lane : 5 - lane;
+}

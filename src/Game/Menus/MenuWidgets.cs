@@ -1,0 +1,228 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>A yes/no popup over a menu.</summary>
+public class ConfirmationMenu : MonoBehaviour
+{
+    public TextMeshProUGUI HeaderText;
+    public TextMeshProUGUI MessageText;
+    public TextMeshProUGUI YesText;
+    public TextMeshProUGUI NoText;
+    public Color SelectedColor = Color.yellow;
+    Action yesAction, noAction;
+    bool yesSelected;
+
+    public bool isOpen { get; private set; }
+    public bool IsOpen => isOpen;
+
+    public void Show(string header, string yes, string no, Action onYes, Action onNo, Action onClose)
+    {
+        SetData(header, yes, no, onYes, onNo + onClose);
+    }
+
+    public void SetData(string header, string yes, string no, Action onYes = null, Action onNo = null, string message = null)
+    {
+        HeaderText.text = Localization.Strings.Get(header);
+        MessageText.text = message == null ? "" : Localization.Strings.Get(message);
+        YesText.text = Localization.Strings.Get(yes);
+        NoText.text = no == null ? "" : Localization.Strings.Get(no);
+        yesAction = onYes;
+        noAction = onNo;
+        yesSelected = true;
+        isOpen = true;
+        gameObject.SetActive(true);
+        Highlight();
+    }
+
+    void Update()
+    {
+        if (!isOpen) return;
+        if (MenuInput.Pressed(KeyCode.UpArrow, ActionIndex.Up) || MenuInput.Pressed(KeyCode.DownArrow, ActionIndex.Down))
+        {
+            yesSelected = !yesSelected || NoText.text == "";
+            Highlight();
+        }
+        else if (MenuInput.Pressed(KeyCode.Return, ActionIndex.Confirm))
+            Close(yesSelected ? yesAction : noAction);
+        else if (MenuInput.Pressed(KeyCode.Escape, ActionIndex.Cancel))
+            Close(noAction);
+    }
+
+    void Highlight()
+    {
+        YesText.color = yesSelected ? SelectedColor : Color.white;
+        NoText.color = yesSelected ? Color.white : SelectedColor;
+    }
+
+    void Close(Action action)
+    {
+        isOpen = false;
+        gameObject.SetActive(false);
+        action?.Invoke();
+    }
+}
+
+/// <summary>Fades a group of UI texts in and out.</summary>
+public class CanvasFader : MonoBehaviour
+{
+    public TextMeshProUGUI[] Texts = new TextMeshProUGUI[0];
+    public float FadeSeconds = 0.25f;
+    public float ShowSeconds = 2f;
+    float alpha = 1f, target = 1f, shownFor;
+    bool hideAfterDelay;
+
+    public bool IsVisible => alpha > 0f;
+
+    public void SetAlpha(float value)
+    {
+        alpha = target = value;
+        Apply();
+    }
+
+    public void FadeToAlpha(float value)
+    {
+        target = value;
+        hideAfterDelay = false;
+    }
+
+    public void FadeIn()
+    {
+        FadeToAlpha(1f);
+        shownFor = 0f;
+    }
+
+    /// <summary>Fades out, at once or after the texts have shown for a while.</summary>
+    public void FadeOut(bool afterDelay)
+    {
+        if (afterDelay)
+        {
+            hideAfterDelay = true;
+            shownFor = 0f;
+        }
+        else FadeToAlpha(0f);
+    }
+
+    public void RestartTimer()
+    {
+        shownFor = 0f;
+    }
+
+    void Update()
+    {
+        if (hideAfterDelay && (shownFor += Time.unscaledDeltaTime) >= ShowSeconds)
+            FadeToAlpha(0f);
+        alpha = Mathf.MoveTowards(alpha, target, Time.unscaledDeltaTime / FadeSeconds);
+        Apply();
+    }
+
+    void Apply()
+    {
+        foreach (TextMeshProUGUI text in Texts)
+        {
+            Color color = text.color;
+            color.a = alpha;
+            text.color = color;
+        }
+    }
+}
+
+/// <summary>The name and artist of the playing song.</summary>
+public class SongDetails : MonoBehaviour
+{
+    public TextMeshProUGUI NameText;
+    public TextMeshProUGUI ArtistText;
+
+    public void Refresh()
+    {
+        SongEntry song = GlobalVariables.Instance.CurrentSong;
+        NameText.text = song.Name_StrippedTags;
+        ArtistText.text = song.Artist;
+    }
+
+    public void Show()
+    {
+        Refresh();
+        NameText.enabled = ArtistText.enabled = true;
+    }
+
+    public void Hide()
+    {
+        NameText.enabled = ArtistText.enabled = false;
+    }
+}
+
+/// <summary>The options screen opened from the pause menu.</summary>
+public class InGameSettingsMenu : MonoBehaviour
+{
+}
+
+/// <summary>The song speed and stem volume screen opened from the pause menu.</summary>
+public class SongSettingsMenu : MonoBehaviour
+{
+}
+
+/// <summary>The black fade between scenes.</summary>
+public class FadeBehaviour : MonoBehaviour
+{
+    public static FadeBehaviour Instance;
+    public static FadeBehaviour instance => Instance;
+    public bool IsFading { get; private set; }
+
+    void Awake()
+    {
+        Instance = this;
+    }
+
+    public void LoadScene(string scene, float delay)
+    {
+        StartCoroutine(FadeAndLoad(scene, delay));
+    }
+
+    public void FadeToScene(string scene, float delay) => LoadScene(scene, delay);
+
+    public void FadeOut()
+    {
+        IsFading = false;
+    }
+
+    IEnumerator FadeAndLoad(string scene, float delay)
+    {
+        IsFading = true;
+        yield return new WaitForSecondsRealtime(delay);
+        SceneManager.LoadScene(scene);
+    }
+}
+
+/// <summary>The game's texts by key, from localization.ini in the data folder; a key without a text shows as itself.</summary>
+public static class Localization
+{
+    public static readonly LocalizedStrings Strings = new LocalizedStrings();
+}
+
+public class LocalizedStrings
+{
+    Dictionary<string, string> texts;
+
+    public string Get(string key)
+    {
+        if (texts == null) Load();
+        return texts.TryGetValue(key, out string text) ? text : key;
+    }
+
+    void Load()
+    {
+        texts = new Dictionary<string, string>();
+        string path = Path.Combine(Application.persistentDataPath, "localization.ini");
+        if (!File.Exists(path)) return;
+        foreach (string line in File.ReadAllLines(path))
+        {
+            int eq = line.IndexOf('=');
+            if (eq > 0) texts[line.Substring(0, eq).Trim()] = line.Substring(eq + 1).Trim().Replace("\\n", "\n");
+        }
+    }
+}

@@ -1,0 +1,128 @@
+using System.Collections.Generic;
+using System.Net;
+using LiteNetLib;
+using LiteNetLib.Utils;
+
+/// <summary>The client of an online lobby: the connection to the server, the messages it sends and
+/// receives, and the screens (behaviours) that the server's status updates switch between.</summary>
+public abstract class NetworkMenuBase
+{
+    protected readonly Dictionary<GameStateType, NetworkBehaviour> Behaviours = new Dictionary<GameStateType, NetworkBehaviour>();
+    protected readonly StatusMessage statusMessage = new StatusMessage();
+    protected readonly GameModeMessage gameModeMessage = new GameModeMessage();
+    protected readonly ProfileMessage profileMessage = new ProfileMessage();
+    protected readonly GameStateMessage gameStateMessage = new GameStateMessage();
+    protected readonly PeerDisconnectMessage peerDisconnectMessage = new PeerDisconnectMessage();
+    protected readonly ConnectedCountMessage connectedCountMessage = new ConnectedCountMessage();
+    protected readonly PlayerTextMessage textMessage = new PlayerTextMessage();
+    protected readonly GameSettingsMessage gameSettingsMessage = new GameSettingsMessage();
+    protected readonly PlayerListMessage playerListMessage = new PlayerListMessage();
+    protected readonly ClientCommandPacket clientCommandPacket = new ClientCommandPacket();
+    protected readonly HostChangeMessage hostChangeMessage = new HostChangeMessage();
+    protected readonly NetClient NetClient;
+    readonly EventBasedNetListener listener = new EventBasedNetListener();
+    readonly NetworkPeer reader = new NetworkPeer();
+    readonly NetDataWriter writer = new NetDataWriter();
+    readonly NetDataWriter sendWriter = new NetDataWriter();
+    readonly Queue<PendingMessage> pending = new Queue<PendingMessage>();
+    NetPeer server;
+    NetworkBehaviour current;
+
+    protected NetworkMenuBase()
+    {
+        NetClient = new NetClient(listener);
+        listener.PeerConnectedEvent += peer =>
+        {
+            server = peer;
+            OnConnectionSucceeded(peer);
+        };
+        listener.PeerDisconnectedEvent += (peer, info) =>
+        {
+            server = null;
+            OnConnectionFailed(peer, info);
+        };
+        listener.NetworkReceiveEvent += (peer, data, channel, method) =>
+        {
+            var opcode = (ServerOpcode)data.GetByte();
+            pending.Enqueue(new PendingMessage(reader, opcode, data.GetRemainingBytes()));
+            data.Recycle();
+        };
+    }
+
+    public bool IsConnected => server != null;
+
+    public abstract void HandleMessage(PendingMessage message);
+    public abstract void OnChatReceived(string text, string color);
+    public abstract void OnPeerConnected(IPEndPoint endPoint, ConnectRequest request, ConnectResponse response);
+    public abstract void OnSystemMessage(string text);
+    public abstract void OnConnectionFailed(NetPeer peer, DisconnectInfo disconnectInfo);
+    public abstract void OnConnectionSucceeded(NetPeer peer);
+    protected abstract void RegisterMessageTypes();
+    protected abstract void RegisterNetworkHandlers();
+
+    protected void Initialize()
+    {
+        NetworkEvents.Clear();
+        RegisterMessageTypes();
+        RegisterNetworkHandlers();
+        foreach (NetworkBehaviour behaviour in Behaviours.Values)
+            behaviour.RegisterAll();
+    }
+
+    /// <summary>A status update from the server: the screen it names becomes the current one.</summary>
+    protected virtual void OnEnter()
+    {
+        reader.Read(statusMessage);
+        if (!Behaviours.TryGetValue(statusMessage.State, out NetworkBehaviour next))
+        {
+            current?.OnStateChanged(statusMessage.State);
+            return;
+        }
+        current?.OnExit();
+        current = next;
+        current.Prepare();
+        current.OnEnter();
+    }
+
+    public bool HasBehaviour(GameStateType state) => Behaviours.ContainsKey(state);
+    public NetworkBehaviour GetBehaviour(GameStateType state) => Behaviours[state];
+    public NetworkBehaviour GetCurrentBehaviour() => current;
+    public NetworkPeer GetReader() => reader;
+    public NetworkPeer GetActivePeer() => reader;
+    public NetDataWriter GetWriter() => writer;
+
+    public void SendNetMessage(NetMessage message, DeliveryMode mode, int channel)
+    {
+        sendWriter.Reset();
+        sendWriter.Put((byte)message.Opcode);
+        message.Serialize(sendWriter);
+        server?.Send(sendWriter, (byte)channel, (DeliveryMethod)mode);
+    }
+
+    public void SendPacket(NetMessage message, DeliveryMode mode, int channel) => SendNetMessage(message, mode, channel);
+
+    public void SendToServer(NetMessage message, DeliveryMode mode, int channel) => SendNetMessage(message, mode, channel);
+
+    /// <summary>Leaves the song for the lobby's online menu.</summary>
+    public void ReturnToLobby()
+    {
+        statusMessage.State = GameStateType.OnlineMenu;
+        SendNetMessage(statusMessage, DeliveryMode.ReliableOrdered, 0);
+    }
+
+    /// <summary>Receives what the server sent and hands it to its handlers, then lets the current screen run.</summary>
+    public void Update()
+    {
+        NetClient.PollEvents();
+        while (pending.Count > 0)
+            HandleMessage(pending.Dequeue());
+        current?.UpdateGameplay();
+    }
+
+    public void Stop()
+    {
+        server?.Disconnect();
+        NetClient.Stop();
+        server = null;
+    }
+}

@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+
+/// <summary>The lobby chat: system messages (localised keys) and players' lines.</summary>
+public static class CHNetChatBox
+{
+    public static readonly List<string> Lines = new List<string>();
+
+    public static void AddMessage(string text, string color, bool localize)
+    {
+        string line = "<color=#" + color + ">" + (localize ? Localization.Strings.Get(text) : text) + "</color>";
+        Lines.Add(line);
+        Debug.Log("Chat: " + (localize ? Localization.Strings.Get(text) : text));
+    }
+
+    public static void AddPlayerMessage(int playerIndex, string text)
+    {
+        string name = GlobalVariables.Instance.Players[playerIndex].Profile.playerName.CurrentValueNoTags;
+        Lines.Add(name + ": " + text);
+        Debug.Log("Chat: " + name + ": " + text);
+    }
+
+    public static void Clear()
+    {
+        Lines.Clear();
+    }
+}
+
+/// <summary>A player's name plate in the online lobby.</summary>
+public class PlayerProfileMenu : MonoBehaviour
+{
+    public static int LocalPlayer = -1;
+    public int PlayerIndex;
+    public TextMeshProUGUI nameText;
+
+    public static void SetLocalPlayer(int playerIndex)
+    {
+        LocalPlayer = playerIndex;
+    }
+
+    public static void SetProfileName(int playerIndex, string name)
+    {
+        foreach (PlayerProfileMenu menu in FindObjectsOfType<PlayerProfileMenu>())
+            if (menu.PlayerIndex == playerIndex)
+                menu.nameText.text = name;
+    }
+}
+
+/// <summary>The online menu screen.</summary>
+public class OnlineMenu : MonoBehaviour
+{
+    public TextMeshProUGUI latencyText;
+    public TextMeshProUGUI gameModeText;
+
+    public void UpdateGameModeDisplay()
+    {
+        gameModeText.text = Localization.Strings.Get(GlobalVariables.Instance.GameMode.ToString());
+    }
+
+    public void OnEnter()
+    {
+        gameObject.SetActive(true);
+        UpdateGameModeDisplay();
+    }
+
+    public void Back()
+    {
+        OnlineLobbyMenu.Instance.ReturnToMainMenu();
+    }
+}
+
+/// <summary>The online setlist screen.</summary>
+public class SetlistMenu : MonoBehaviour
+{
+    public TextMeshProUGUI ListText;
+    public readonly List<string> Entries = new List<string>();
+    public bool Started { get; private set; }
+
+    public void AddSong(SongEntry song, ushort songSpeed, string requester)
+    {
+        SongLibrary.Setlist.Add(song);
+        Entries.Add(song.Name_StrippedTags + " (" + songSpeed + "%) - " + requester);
+        ListText.text = string.Join("\n", Entries);
+    }
+
+    public void StartSetlist(bool local)
+    {
+        Started = true;
+        GlobalVariables.Instance.IsPlayingSetlist = true;
+        GlobalVariables.Instance.SetlistIndex = 0;
+        GlobalVariables.Instance.CurrentSong = SongLibrary.Setlist[0];
+    }
+
+    public void ResetReadyState()
+    {
+        Started = false;
+    }
+}
+
+/// <summary>The online player selection screen.</summary>
+public class PlayerSelectionCanvas : MonoBehaviour
+{
+    public void HandleButtonU()
+    {
+        OnlineLobbyMenu.Instance.SetReadyState(1);
+    }
+
+    public void GoBack()
+    {
+        OnlineLobbyMenu.Instance.SetReadyState(0);
+    }
+}
+
+/// <summary>One player's panel on the selection screen.</summary>
+public class PlayerSelectionMenu : MonoBehaviour
+{
+    public int PlayerIndex;
+    public TextMeshProUGUI PingText;
+    public TextMeshProUGUI StatusText;
+
+    public void UpdatePing(int ping)
+    {
+        PingText.text = ping + " ms";
+    }
+
+    public void SetReady()
+    {
+        StatusText.text = Localization.Strings.Get("Ready");
+    }
+}
+
+/// <summary>One player's results panel.</summary>
+public class PlayerStatsBox : MonoBehaviour
+{
+    public int PlayerIndex;
+    public TextMeshProUGUI PingText;
+    public TextMeshProUGUI StatusText;
+
+    public void UpdatePing(int ping)
+    {
+        PingText.text = ping + " ms";
+    }
+
+    public void SetStatusText(string status)
+    {
+        StatusText.text = Localization.Strings.Get(status);
+    }
+}
+
+/// <summary>The results screen at the end of a song.</summary>
+public class EndOfSong : MonoBehaviour
+{
+    public void Hide()
+    {
+        gameObject.SetActive(false);
+    }
+
+    public void ReturnToMenu()
+    {
+        Hide();
+        FadeBehaviour.Instance.LoadScene("Main Menu", 0f);
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for Rewired's control mapper screen (Rewired.UI.ControlMapper): opens and closes, maps nothing.
+namespace Rewired.UI.ControlMapper
+{
+	public class ControlMapper : UnityEngine.Behaviour
+	{
+		public bool isOpen { get; private set; }
+		public void Open() => isOpen = true;
+		public void Close() => isOpen = false;
+	}
+}

@@ -1,0 +1,40 @@
+// Stand-in for Unity's web requests (UnityEngine.Networking). There is no network here: a request for a
+// file: URL or a path reads the file, any other fails with a connection error.
+using System;
+using System.IO;
+
+namespace UnityEngine.Networking
+{
+	public class UnityWebRequest
+	{
+		public enum Result { InProgress, Success, ConnectionError }
+
+		public string url;
+		public Result result { get; private set; }
+		public string error { get; private set; }
+		public readonly DownloadHandler downloadHandler = new DownloadHandler();
+
+		public static UnityWebRequest Get(string url) => new UnityWebRequest { url = url };
+
+		public System.Collections.IEnumerator SendWebRequest()
+		{
+			string path = url.StartsWith("file://") ? new Uri(url).LocalPath : url;
+			if (File.Exists(path))
+			{
+				downloadHandler.text = File.ReadAllText(path);
+				result = Result.Success;
+			}
+			else
+			{
+				error = "Cannot connect to destination host";
+				result = Result.ConnectionError;
+			}
+			yield break;
+		}
+	}
+
+	public class DownloadHandler
+	{
+		public string text;
+	}
+}
