@@ -12,7 +12,7 @@ namespace UnityEngine.Video
 		public bool isPlaying { get; private set; }
 		public bool isPrepared { get; private set; }
 		public double time;
-		/// <summary>Seconds; a file of the form NAME.LENGTH.ext or any other readable file counts 10 s a megabyte, as no decoder is here.</summary>
+		/// <summary>Seconds: with no decoder here, a file counts 10 s a megabyte, at least 1 s.</summary>
 		public double length { get; private set; }
 		public event Action<VideoPlayer> loopPointReached;
 		public event Action<VideoPlayer> prepareCompleted;

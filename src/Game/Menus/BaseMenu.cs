@@ -188,9 +188,9 @@ public static class MenuInput
     public static bool Pressed(KeyCode key, ActionIndex action)
     {
         if (Input.GetKeyDown(key)) return true;
-        if (!GlobalVariables.Controllers.MenuInputEnabled || GlobalVariables.Instance == null) return false;
+        if (!GlobalVariables.Controllers.MenuInputEnabled) return false;
         foreach (PlayerControl player in GlobalVariables.Instance.Players)
-            if (player.RewiredPlayer != null && player.RewiredPlayer.GetButtonDown((int)action)) return true;
+            if (player.RewiredPlayer.GetButtonDown((int)action)) return true;
         return false;
     }
 }
