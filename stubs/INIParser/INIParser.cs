@@ -7,7 +7,7 @@ using System.Text;
 
 public class INIParser
 {
-	readonly Dictionary<string, Dictionary<string, string>> sections = new Dictionary<string, Dictionary<string, string>>();
+	readonly Dictionary<string, Dictionary<string, string>> sections = new Dictionary<string, Dictionary<string, string>>(System.StringComparer.OrdinalIgnoreCase);
 	readonly List<string> order = new List<string>();
 	string path;
 
@@ -45,7 +45,7 @@ public class INIParser
 	{
 		if (!sections.TryGetValue(name, out var keys))
 		{
-			sections[name] = keys = new Dictionary<string, string>();
+			sections[name] = keys = new Dictionary<string, string>(System.StringComparer.OrdinalIgnoreCase);
 			order.Add(name);
 		}
 		return keys;

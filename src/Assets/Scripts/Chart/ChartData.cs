@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 /// <summary>A song's chart: resolution, tempo map, events and one track per instrument and difficulty.</summary>
 public class ChartData
@@ -92,10 +93,8 @@ public class ChartData
         tempos.Add(new TempoChange { Tick = tick, Time = time, SecondsPerTick = 60000.0 / milliBpm / Resolution });
     }
 
-    public static ChartData Load(string path)
-    {
-        throw new NotImplementedException();
-    }
+    /// <summary>Reads a .chart file: [Song], [SyncTrack], [Events] and one section per instrument and difficulty.</summary>
+    public static ChartData Load(string path) => ChartReader.Read(File.ReadAllLines(path));
 }
 
 public class BeatMap

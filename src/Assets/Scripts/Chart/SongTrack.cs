@@ -84,8 +84,17 @@ public class Articulations
     public Articulations ChordParent;
     public readonly List<Articulations> Chord = new List<Articulations>();
 
-    /// <summary>The fret mask: bits 0 to 4 for green to orange, 0x20 for an open note.</summary>
-    public int Mask => Color == PadColor.OPEN ? 0x20 : Color <= PadColor.ORANGE ? 1 << (int)Color : 0;
+    /// <summary>The fret mask of the note's chord: bits 0 to 4 for green to orange, 0x20 for an open note.</summary>
+    public int Mask
+    {
+        get
+        {
+            int mask = 0;
+            foreach (Articulations note in ChordParent.Chord)
+                mask |= note.Color == PadColor.OPEN ? 0x20 : note.Color <= PadColor.ORANGE ? 1 << (int)note.Color : 0;
+            return mask;
+        }
+    }
 
     public IEnumerable<Articulations> GetChord() => ChordParent.Chord;
     public bool IsChord => ChordParent.Chord.Count > 1;
