@@ -124,7 +124,6 @@ public static class BassNative
 	public static void PluginFree(int plugin) { }
 	public static void Configure(ConfigOption option, int value) => config[option] = value;
 	public static void Configure(ConfigOption option, bool value) => config[option] = value ? 1 : 0;
-	public static int GetConfig(ConfigOption option) => config.TryGetValue(option, out int v) ? v : 0;
 	public static void SetPlaybackBufferLength(int ms) => Configure(ConfigOption.PlaybackBufferLength, ms);
 	public static void SetUpdatePeriod(int ms) => Configure(ConfigOption.UpdatePeriod, ms);
 	public static void SetDeviceBufferLength(int ms) => Configure(ConfigOption.DeviceBufferLength, ms);

@@ -52,7 +52,6 @@ namespace UnityEngine
 		{
 			foreach (var g in roots.Where(g => !g.keep).ToList()) DestroyNow(g);
 			SceneManager.activeScene = new Scene { name = name };
-			Time.levelLoadTime = Time.time;
 			BeginBuild();
 			SceneBuilder?.Invoke(name);
 			EndBuild();
@@ -184,6 +183,7 @@ namespace UnityEngine
 			bool wasBuilding = building;
 			building = true;
 			var copy = CopyTree(source, map);
+			copy.name = source.name + "(Clone)";
 			foreach (var pair in map) if (pair.Value is Component c && !(c is Transform)) Remap(c, map);
 			if (parent != null) copy.transform.SetParent(parent, false);
 			building = wasBuilding;
@@ -195,7 +195,7 @@ namespace UnityEngine
 
 		static GameObject CopyTree(GameObject source, Dictionary<Object, Object> map)
 		{
-			var copy = new GameObject(source.name) { tag = source.tag, layer = source.layer, activeSelf_ = source.activeSelf_ };
+			var copy = new GameObject(source.name) { tag = source.tag, activeSelf_ = source.activeSelf_ };
 			map[source] = copy;
 			map[source.transform] = copy.transform;
 			copy.transform.localPosition = source.transform.localPosition;
@@ -203,7 +203,7 @@ namespace UnityEngine
 			copy.transform.localRotation = source.transform.localRotation;
 			if (source.transform is RectTransform rt)
 			{
-				var crt = new RectTransform { gameObject = copy, sizeDelta = rt.sizeDelta, anchoredPosition = rt.anchoredPosition };
+				var crt = new RectTransform { gameObject = copy, anchoredPosition = rt.anchoredPosition };
 				copy.components[0] = crt;
 				all[all.IndexOf(copy.transform)] = crt;
 				typeof(GameObject).GetField("transform").SetValue(copy, crt);

@@ -19,9 +19,6 @@ namespace UnityEngine
 		public void StopCoroutine(Coroutine c) { if (c != null) { c.done = true; coroutines.Remove(c); } }
 		public void StopCoroutine(IEnumerator routine) => StopCoroutine(coroutines.Find(c => c.Root == routine));
 		public void StopAllCoroutines() { foreach (var c in coroutines) c.done = true; coroutines.Clear(); }
-		public void Invoke(string method, float delay) => StartCoroutine(Delayed(method, delay));
-		IEnumerator Delayed(string method, float delay) { yield return new WaitForSeconds(delay); Engine.Call(this, method); }
-		public static void print(object message) => Debug.Log(message);
 	}
 
 	public class YieldInstruction { }
@@ -50,12 +47,6 @@ namespace UnityEngine
 		readonly Func<bool> predicate;
 		public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
 		public override bool keepWaiting => !predicate();
-	}
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-		public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting => predicate();
 	}
 
 	public sealed class Coroutine : YieldInstruction

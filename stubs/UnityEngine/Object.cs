@@ -49,7 +49,6 @@ namespace UnityEngine
 		internal readonly List<Component> components = new List<Component>();
 		internal bool activeSelf_ = true, keep;
 		public string tag = "Untagged";
-		public int layer;
 		public readonly Transform transform;
 
 		public GameObject() : this("New Game Object") { }
@@ -92,12 +91,6 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
 			Engine.Subtree(this).Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToArray();
-		public T GetComponentInParent<T>()
-		{
-			for (var t = transform; t != null; t = t.parent)
-				if (t.gameObject.GetComponent<T>() is T found && found != null) return found;
-			return default;
-		}
 
 		public static GameObject Find(string path)
 		{
@@ -110,8 +103,6 @@ namespace UnityEngine
 			}
 			return null;
 		}
-		public static GameObject FindWithTag(string t) => Engine.AllGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == t);
-		public static GameObject FindGameObjectWithTag(string t) => FindWithTag(t);
 	}
 
 	public class Component : Object
@@ -126,7 +117,6 @@ namespace UnityEngine
 		public T[] GetComponents<T>() => gameObject.GetComponents<T>();
 		public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
-		public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
 	}
 
 	public class Behaviour : Component
@@ -172,13 +162,10 @@ namespace UnityEngine
 			set => localPosition = parent_ == null ? value : value - parent_.position;
 		}
 		public Quaternion rotation { get => localRotation; set => localRotation = value; }
-		public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation.eulerAngles = value; }
-		public Vector3 eulerAngles { get => localRotation.eulerAngles; set => localRotation.eulerAngles = value; }
 		public void Rotate(Vector3 axis, float angle) => localRotation.eulerAngles += axis * angle;
 		public Transform root => parent_ == null ? this : parent_.root;
 		public int childCount => children.Count;
 		public Transform GetChild(int i) => children[i];
-		public int GetSiblingIndex() => parent_ == null ? 0 : parent_.children.IndexOf(this);
 		public Transform Find(string path)
 		{
 			Transform t = this;
@@ -191,6 +178,6 @@ namespace UnityEngine
 
 	public class RectTransform : Transform
 	{
-		public Vector2 sizeDelta, anchoredPosition;
+		public Vector2 anchoredPosition;
 	}
 }

@@ -9,7 +9,6 @@ namespace UnityEngine
 	{
 		public Vector2 velocity;
 		public bool freezeRotation;
-		public bool isKinematic;
 	}
 
 	public class Collider2D : Behaviour
@@ -37,7 +36,7 @@ namespace UnityEngine
 		internal static void Step()
 		{
 			foreach (var body in Object.FindObjectsOfType<Rigidbody2D>())
-				if (!body.isKinematic) body.transform.position += (Vector3)(body.velocity * Time.fixedDeltaTime);
+				body.transform.position += (Vector3)(body.velocity * Time.fixedDeltaTime);
 			var colliders = Object.FindObjectsOfType<Collider2D>().Where(c => c.enabled).ToList();
 			foreach (var circle in colliders.OfType<CircleCollider2D>())
 				foreach (var box in colliders.OfType<BoxCollider2D>().Where(b => b.gameObject != circle.gameObject))

@@ -45,8 +45,6 @@ namespace UnityEngine
 		public readonly Dictionary<int, object> Values = new Dictionary<int, object>();
 		public void SetFloat(int id, float value) => Values[id] = value;
 		public void SetVector(int id, Vector4 value) => Values[id] = value;
-		public float GetFloat(int id) => Values.TryGetValue(id, out object v) ? (float)v : 0f;
-		public Vector4 GetVector(int id) => Values.TryGetValue(id, out object v) ? (Vector4)v : new Vector4();
 	}
 
 	public enum SpriteMaskInteraction { None, VisibleInsideMask, VisibleOutsideMask }
@@ -87,7 +85,6 @@ namespace UnityEngine
 	public class Camera : Behaviour
 	{
 		public static Camera main => FindObjectOfType<Camera>();
-		public Color backgroundColor;
 		public CameraClearFlags clearFlags = CameraClearFlags.SolidColor;
 	}
 

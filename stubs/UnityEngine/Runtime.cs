@@ -16,10 +16,8 @@ namespace UnityEngine
 		public static float unscaledTime { get; private set; }
 		public static float realtimeSinceStartup => unscaledTime;
 		public static int frameCount { get; private set; }
-		internal static float levelLoadTime;
-		public static float timeSinceLevelLoad => time - levelLoadTime;
 		internal static void Advance() { frameCount++; time += deltaTime; unscaledTime += unscaledDeltaTime; }
-		internal static void Reset() { timeScale = 1f; time = unscaledTime = levelLoadTime = 0f; frameCount = 0; }
+		internal static void Reset() { timeScale = 1f; time = unscaledTime = 0f; frameCount = 0; }
 	}
 
 	public static class Debug
@@ -27,7 +25,6 @@ namespace UnityEngine
 		/// <summary>Every line logged goes here; the host prints them as they come.</summary>
 		public static Action<string> Logged = Console.WriteLine;
 		public static void Log(object message) => Logged?.Invoke(message?.ToString());
-		public static void LogWarning(object message) => Logged?.Invoke("Warning: " + message);
 		public static void LogError(object message) => Logged?.Invoke("Error: " + message);
 		public static void LogException(Exception e) => Logged?.Invoke("Exception: " + e);
 	}
@@ -47,7 +44,6 @@ namespace UnityEngine
 		public static bool GetKey(KeyCode k) => held.Contains(k);
 		public static bool GetKeyDown(KeyCode k) => down.Contains(k);
 		public static bool GetKeyUp(KeyCode k) => up.Contains(k);
-		public static bool anyKeyDown => down.Count > 0;
 		/// <summary>Host side: presses or releases a key for the coming frame.</summary>
 		public static void SetKey(KeyCode k, bool pressed)
 		{
@@ -69,10 +65,7 @@ namespace UnityEngine
 
 	public static class Application
 	{
-		public static string persistentDataPath = ".", dataPath = ".", streamingAssetsPath = ".";
-		public static string version = "1.0";
-		public static int targetFrameRate = -1;
-		public static bool isFocused = true;
+		public static string persistentDataPath = ".", dataPath = ".";
 		public static void Quit() => Engine.QuitRequested = true;
 		public static void OpenURL(string url) => Debug.Log("OpenURL " + url);
 	}

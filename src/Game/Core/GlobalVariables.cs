@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using StrikeCore;
 using UnityEngine;
 
@@ -67,34 +68,11 @@ public class GlobalVariables : MonoBehaviour
         DontDestroyOnLoad(gameObject);
     }
 
-    public int PlayerCount
-    {
-        get
-        {
-            int count = 0;
-            foreach (PlayerControl player in Players)
-                if (player.IsActive) count++;
-            return count;
-        }
-    }
+    public int PlayerCount => Players.Count(player => player.IsActive);
 
-    public int NumberOfLocalUsers
-    {
-        get
-        {
-            int count = 0;
-            foreach (PlayerControl player in Players)
-                if (player.LocalUser) count++;
-            return count;
-        }
-    }
+    public int NumberOfLocalUsers => Players.Count(player => player.LocalUser);
 
-    public bool AreModifiersActive()
-    {
-        foreach (PlayerControl player in Players)
-            if (player.IsActive && player.Profile.modifiers.CurrentValue != 0) return true;
-        return false;
-    }
+    public bool AreModifiersActive() => Players.Any(player => player.IsActive && player.Profile.modifiers.CurrentValue != 0);
 
     public string GetScoreKey()
     {

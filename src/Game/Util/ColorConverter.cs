@@ -74,27 +74,21 @@ public static class ColorConverter
             .Where(path => extensions.Contains(Path.GetExtension(path).ToLowerInvariant())).ToArray();
     }
 
+    /// <summary>Walks the set bits of a fret mask, each as its bit value.</summary>
     public struct FretMaskEnumerable
     {
-        readonly ushort mask;
-        int bit;
+        NoteCursor cursor;
 
         public FretMaskEnumerable(ushort mask)
         {
-            this.mask = mask;
-            bit = -1;
+            cursor = new NoteCursor(mask);
         }
 
         public FretMaskEnumerable GetEnumerator() => this;
 
-        public bool MoveNext()
-        {
-            while (++bit < 16)
-                if ((mask & (1 << bit)) != 0) return true;
-            return false;
-        }
+        public bool MoveNext() => cursor.MoveNext();
 
-        public int Current => 1 << bit;
+        public int Current => 1 << cursor.Index;
     }
 
     /// <summary>Walks the lanes (bit indices) of a fret mask.</summary>

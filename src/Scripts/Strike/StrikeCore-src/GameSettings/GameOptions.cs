@@ -38,8 +38,6 @@ public static class GameOptions
     public static readonly IntSetting isADV = new IntSetting(SectionKey.Settings, "advanced_drum_effects", 1);
     public static readonly IntSetting mouse = new IntSetting(SectionKey.Settings, "mouse_cursor", 0);
 
-    public static IntSetting ParticlesOn => ParticlesEnabled;
-
     static IntSetting[] CreateStemVolumes()
     {
         var volumes = new IntSetting[BassAudioManager.StemNames.Length];

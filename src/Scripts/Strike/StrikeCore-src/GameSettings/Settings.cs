@@ -22,21 +22,23 @@ namespace StrikeCore
             registered.Add(new KeyValuePair<SectionKey, IGameSetting>(section, setting));
         }
 
+        /// <summary>Reads every registered setting from the INI file, writing the keys it lacks.</summary>
         public static void Load(string path)
         {
-            var iniFile = new INIParser();
-            iniFile.Open(path);
-            foreach (var pair in registered)
-                pair.Value.ReadIni(iniFile, pair.Key.ToString());
-            iniFile.Close();
+            ForEachSetting(path, (setting, iniFile, section) => setting.ReadIni(iniFile, section));
         }
 
         public static void Save(string path)
         {
+            ForEachSetting(path, (setting, iniFile, section) => setting.WriteIni(iniFile, section));
+        }
+
+        static void ForEachSetting(string path, System.Action<IGameSetting, INIParser, string> action)
+        {
             var iniFile = new INIParser();
             iniFile.Open(path);
             foreach (var pair in registered)
-                pair.Value.WriteIni(iniFile, pair.Key.ToString());
+                action(pair.Value, iniFile, pair.Key.ToString());
             iniFile.Close();
         }
     }
