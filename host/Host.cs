@@ -28,7 +28,15 @@ public static class Host
 				default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
 			}
 		}
-		Start(scene, input == null ? "" : File.ReadAllText(input));
+		try
+		{
+			Start(scene, input == null ? "" : File.ReadAllText(input));
+		}
+		catch (ArgumentException e)
+		{
+			Console.Error.WriteLine(e.Message);
+			return 2;
+		}
 		Run(seconds);
 		Console.Write(Screen());
 		return 0;

@@ -360,7 +360,10 @@ public class Note : ChartObject
 		}
 	}
 
-	public float HoldTime;
+	private float? holdTime;
+
+	/// <summary>The sustain time left to hold, in seconds: the note's length until play changes it.</summary>
+	public float HoldTime { get => holdTime ?? SortKey; set => holdTime = value; }
 
 	public bool IsSustainComplete;
 
