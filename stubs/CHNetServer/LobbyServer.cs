@@ -158,9 +158,7 @@ namespace CHNet.Server
 					peer.Disconnect();
 					break;
 				default:
-					var body = new NetDataWriter();
-					body.Put(reader.GetRemainingBytes());
-					Relay(opcode, body.CopyData(), peer);
+					Relay(opcode, reader.GetRemainingBytes(), peer);
 					break;
 			}
 		}
