@@ -11,6 +11,8 @@ using UnityEngine;
 public static class Host
 {
 	public static string DataDir = ".";
+	/// <summary>The song folder that song select would have chosen, for a direct start of the Gameplay scene.</summary>
+	public static string SongFolder;
 	static readonly List<(float time, string[] words)> script = new List<(float, string[])>();
 
 	public static int Main(string[] args)
@@ -24,6 +26,7 @@ public static class Host
 				case "--scene": scene = args[i + 1]; break;
 				case "--data": DataDir = args[i + 1]; break;
 				case "--input": input = args[i + 1]; break;
+				case "--song": SongFolder = args[i + 1]; break;
 				case "--seconds": seconds = float.Parse(args[i + 1], CultureInfo.InvariantCulture); break;
 				default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
 			}
@@ -46,7 +49,8 @@ public static class Host
 	public static void Start(string scene, string inputScript = "")
 	{
 		Engine.Reset();
-		Application.persistentDataPath = Application.dataPath = DataDir;
+		Application.persistentDataPath = DataDir;
+		Application.dataPath = Path.Combine(AppContext.BaseDirectory, "data");
 		script.Clear();
 		foreach (var line in inputScript.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#")))
 		{
@@ -57,6 +61,8 @@ public static class Host
 		Engine.SceneBuilder = Scenes.Build;
 		Engine.BeforeFrame = ApplyInput;
 		Engine.LoadScene(scene);
+		if (SongFolder != null)
+			GlobalVariables.Instance.CurrentSong = SongEntry.Load(SongFolder);
 	}
 
 	/// <summary>Runs frames for the given game time, or until the game quits.</summary>
@@ -105,6 +111,10 @@ public static class Host
 				output.AppendLine($"{PathOf(g)}: sprite {sprite.sprite.name}");
 			foreach (var image in g.GetComponents<UnityEngine.UI.Image>().Where(r => r.enabled && r.sprite != null))
 				output.AppendLine($"{PathOf(g)}: sprite {image.sprite.name}");
+			foreach (var image in g.GetComponents<UnityEngine.UI.RawImage>().Where(r => r.enabled))
+				output.AppendLine($"{PathOf(g)}: texture {(image.texture == null ? "none" : image.texture.name)} {image.color}");
+			foreach (var slider in g.GetComponents<UnityEngine.UI.Slider>().Where(s => s.enabled))
+				output.AppendLine($"{PathOf(g)}: slider {slider.value.ToString("0.000", CultureInfo.InvariantCulture)}");
 		}
 		return output.ToString();
 	}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using StrikeCore;
 using UnityEngine;
@@ -32,8 +33,10 @@ public class GlobalVariables : MonoBehaviour
     public GameMode CurrentGameMode;
     public GameMode GameMode { get => CurrentGameMode; set => CurrentGameMode = value; }
     public GameMode mode { get => CurrentGameMode; set => CurrentGameMode = value; }
-    public bool isStandard, isVersus;
     public bool IsPracticeMode, ReturnFromPractice;
+    // The main menu writes the song select's mode under these names; practice and the return to song select read the ones above.
+    public bool isStandard { get => ReturnFromPractice; set => ReturnFromPractice = value; }
+    public bool isVersus { get => IsPracticeMode; set => IsPracticeMode = value; }
     public bool IsSetlistActive, IsPlayingSetlist;
     public int SetlistIndex;
     public bool SongFailed, IsPacifist, HideCountdown, Translucency;
@@ -46,7 +49,8 @@ public class GlobalVariables : MonoBehaviour
     public LobbySettings Settings = new LobbySettings();
     public LobbySettings OnlineSettings => Settings;
 
-    public bool checkedNewSongs, canPlayNewSongs, canShowOnlineMenu, canPatchBCM;
+    public bool checkedNewSongs, canShowOnlineMenu, canPatchBCM;
+    public bool canPlayNewSongs { get => OpenSongSelect; set => OpenSongSelect = value; }
     public bool showErrorMessage, rescanSongsError;
     public string currentBuild = "";
     public string[] buildTagStrings = new string[0];
@@ -66,6 +70,30 @@ public class GlobalVariables : MonoBehaviour
         }
         Instance = this;
         DontDestroyOnLoad(gameObject);
+        for (int i = 0; i < 4; i++)
+            Players.Add(new PlayerControl { PlayerIndex = i, RewiredPlayer = Rewired.ReInput.players.GetPlayer(i) });
+        LoadSettings();
+        for (int i = 0; i < Players.Count; i++)
+        {
+            string profile = Path.Combine(Application.persistentDataPath, "profiles", "player" + (i + 1) + ".ini");
+            if (!File.Exists(profile)) continue;
+            Players[i].Profile = ProfileManager.CreateProfile(true, false);
+            Players[i].Profile.Load(profile);
+        }
+    }
+
+    public static string SettingsPath => Path.Combine(Application.persistentDataPath, "settings.ini");
+
+    /// <summary>Registers every setting (GameOptions' fields register as they are made) and reads settings.ini.</summary>
+    public static void LoadSettings()
+    {
+        System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(GameOptions).TypeHandle);
+        StrikeCore.Settings.Load(SettingsPath);
+    }
+
+    private void OnApplicationQuit()
+    {
+        StrikeCore.Settings.Save(SettingsPath);
     }
 
     public int PlayerCount => Players.Count(player => player.IsActive);
@@ -74,19 +102,29 @@ public class GlobalVariables : MonoBehaviour
 
     public bool AreModifiersActive() => Players.Any(player => player.IsActive && player.Profile.modifiers.CurrentValue != 0);
 
+    /// <summary>The high score table's key: the mode and each active player's instrument and difficulty.</summary>
     public string GetScoreKey()
     {
-        throw new NotImplementedException();
+        return CurrentGameMode + string.Concat(Players.Where(player => player.IsActive)
+            .Select(player => "_" + player.Profile.instrument + "-" + player.Profile.Difficulty));
     }
 
+    /// <summary>Drops the players who joined for the song (remote ones, or every one unless the profiles are kept).</summary>
     public void ResetPlayers(bool keepProfiles)
     {
-        throw new NotImplementedException();
+        foreach (PlayerControl player in Players)
+            if (player.IsActive && (!keepProfiles || player.IsRemote))
+                player.Profile = null;
     }
 
+    /// <summary>Clears what one run of a song left behind.</summary>
     public void ResetSession(bool keepSong)
     {
-        throw new NotImplementedException();
+        SongFailed = false;
+        retrySong = false;
+        ScoreDisabledReason = ScoreDisableReason.None;
+        if (!keepSong)
+            CurrentSong = null;
     }
 
     public void SetMenuState(bool inMenu)

@@ -21,6 +21,7 @@ public class BaseMenu : MonoBehaviour
 
     protected int selectedIndex;
     protected bool menuHidden;
+    int enabledFrame = -1;
 
     public string SelectedOption => selectedIndex < menuStrings.Length ? menuStrings[selectedIndex] : null;
     protected string hoverObject => SelectedOption;
@@ -33,6 +34,7 @@ public class BaseMenu : MonoBehaviour
 
     protected virtual void OnEnable()
     {
+        enabledFrame = Time.frameCount;
         SetMenuHidden(false);
     }
 
@@ -43,7 +45,8 @@ public class BaseMenu : MonoBehaviour
 
     protected virtual void Update()
     {
-        if (menuHidden || menuStrings.Length == 0) return;
+        // The key that opened the menu is not one of its own.
+        if (menuHidden || menuStrings.Length == 0 || enabledFrame == Time.frameCount) return;
         if (MenuInput.Pressed(KeyCode.UpArrow, ActionIndex.Up)) MoveUp();
         else if (MenuInput.Pressed(KeyCode.DownArrow, ActionIndex.Down)) MoveDown();
         else if (MenuInput.Pressed(KeyCode.LeftArrow, ActionIndex.Left)) SeekBackward();

@@ -26,9 +26,17 @@ public class MenuMusic : MonoBehaviour
         }
         songIndex = (songIndex + 1) % SongLibrary.SongCount;
         SongEntry song = SongLibrary.Songs[songIndex];
-        BassAudioManager.Instance.CurrentSong = song;
+        BassAudioManager.Instance.CurrentSong = GlobalVariables.Instance.CurrentSong = song;
         BassAudioManager.Instance.LoadPreview(song);
         NowPlaying.text = song.Name_StrippedTags + " - " + song.Artist;
+    }
+
+    /// <summary>Starts the next song once songs are known and when one ends.</summary>
+    void Update()
+    {
+        BassAudioManager audio = BassAudioManager.Instance;
+        if (SongLibrary.SongCount > 0 && (!audio.IsPlaying || audio.GetPlaybackPosition() >= audio.LongestLength))
+            ChangeSong(true);
     }
 
     public void EnableVolume()

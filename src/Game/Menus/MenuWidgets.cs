@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -15,9 +16,11 @@ public class ConfirmationMenu : MonoBehaviour
     public TextMeshProUGUI NoText;
     public Color SelectedColor = Color.yellow;
     Action yesAction, noAction;
-    bool yesSelected;
+    bool yesSelected, open;
+    int openedFrame = -1, closedFrame = -1;
 
-    public bool isOpen { get; private set; }
+    /// <summary>Open, or closed in this frame: the key that answered the popup is not the menu's beneath.</summary>
+    public bool isOpen => open || closedFrame == Time.frameCount;
     public bool IsOpen => isOpen;
 
     public void Show(string header, string yes, string no, Action onYes, Action onNo, Action onClose)
@@ -34,14 +37,15 @@ public class ConfirmationMenu : MonoBehaviour
         yesAction = onYes;
         noAction = onNo;
         yesSelected = true;
-        isOpen = true;
+        open = true;
+        openedFrame = Time.frameCount;
         gameObject.SetActive(true);
         Highlight();
     }
 
     void Update()
     {
-        if (!isOpen) return;
+        if (!open || openedFrame == Time.frameCount) return;
         if (MenuInput.Pressed(KeyCode.UpArrow, ActionIndex.Up) || MenuInput.Pressed(KeyCode.DownArrow, ActionIndex.Down))
         {
             yesSelected = !yesSelected || NoText.text == "";
@@ -61,7 +65,8 @@ public class ConfirmationMenu : MonoBehaviour
 
     void Close(Action action)
     {
-        isOpen = false;
+        open = false;
+        closedFrame = Time.frameCount;
         gameObject.SetActive(false);
         action?.Invoke();
     }
@@ -156,9 +161,47 @@ public class SongDetails : MonoBehaviour
     }
 }
 
-/// <summary>The options screen opened from the pause menu.</summary>
-public class InGameSettingsMenu : MonoBehaviour
+/// <summary>The settings screen, opened from the main menu and the pause menu: every registered setting with its
+/// value; left and right change the selected one, back saves settings.ini and returns.</summary>
+public class InGameSettingsMenu : BaseMenu
 {
+    public GameObject ReturnTo;
+
+    public static IEnumerable<StrikeCore.IntSetting> IntSettings => StrikeCore.Settings.Registered.OfType<StrikeCore.IntSetting>();
+
+    protected override void OnEnable()
+    {
+        ShowValues();
+        base.OnEnable();
+    }
+
+    void ShowValues()
+    {
+        menuStrings = IntSettings.Select(setting => setting.Name + ": " + setting.CurrentValue).ToArray();
+    }
+
+    public override void SeekForward() => Change(1);
+
+    public override void SeekBackward() => Change(-1);
+
+    void Change(int step)
+    {
+        IntSettings.ElementAt(selectedIndex).CurrentValue += step;
+        ShowValues();
+        SelectOption(selectedIndex, true);
+    }
+
+    public override void HandleSelection()
+    {
+    }
+
+    public override void OnResume()
+    {
+        StrikeCore.Settings.Save(GlobalVariables.SettingsPath);
+        BassAudioManager.Instance.PlayMenuSound(SoundEffect2.UICancel);
+        gameObject.SetActive(false);
+        ReturnTo.SetActive(true);
+    }
 }
 
 /// <summary>The song speed and stem volume screen opened from the pause menu.</summary>
@@ -217,7 +260,7 @@ public class LocalizedStrings
     void Load()
     {
         texts = new Dictionary<string, string>();
-        string path = Path.Combine(Application.persistentDataPath, "localization.ini");
+        string path = Path.Combine(Application.dataPath, "localization.ini");
         if (!File.Exists(path)) return;
         foreach (string line in File.ReadAllLines(path))
         {

@@ -54,7 +54,7 @@ public static class ColorConverter
         return (float)((position - timeOffset) / noteSpeed + songTime);
     }
 
-    public static string GetDataDirectory() => Application.persistentDataPath;
+    public static string GetDataDirectory() => Application.dataPath;
 
     public static string GetPluginDirectory() => Path.Combine(Application.persistentDataPath, "Plugins");
 

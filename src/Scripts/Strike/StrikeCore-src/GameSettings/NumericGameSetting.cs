@@ -8,6 +8,7 @@ namespace StrikeCore
     {
         protected readonly string name;
 
+        public string Name => name;
         public T DefaultValue { get; }
         public T CurrentValue { get; set; }
 

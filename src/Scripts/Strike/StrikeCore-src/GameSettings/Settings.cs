@@ -17,6 +17,8 @@ namespace StrikeCore
     {
         static readonly List<KeyValuePair<SectionKey, IGameSetting>> registered = new List<KeyValuePair<SectionKey, IGameSetting>>();
 
+        public static IEnumerable<IGameSetting> Registered => registered.ConvertAll(pair => pair.Value);
+
         public static void RegisterSetting(SectionKey section, IGameSetting setting)
         {
             registered.Add(new KeyValuePair<SectionKey, IGameSetting>(section, setting));
