@@ -65,13 +65,14 @@ public static class Host
 			GlobalVariables.Instance.CurrentSong = SongEntry.Load(SongFolder);
 	}
 
-	/// <summary>Runs frames for the given game time, or until the game quits.</summary>
-	public static void Run(float seconds)
+	/// <summary>Runs frames for the given game time, or until the game quits; then quits, unless told to go on later.</summary>
+	public static void Run(float seconds, bool quit = true)
 	{
 		int frames = (int)Math.Round(seconds * 60);
 		for (int i = 0; i < frames && !Engine.QuitRequested; i++)
 			Engine.Frame();
-		Engine.Quit();
+		if (quit)
+			Engine.Quit();
 	}
 
 	static void ApplyInput()

@@ -46,6 +46,7 @@ public static partial class Scenes
 		songSelect.MainMenuObject = menu.gameObject;
 		Set(menu, "songSelect", songSelect.gameObject);
 
+		GlobalVariables.RegisterSettings();
 		var settings = Make("Canvas/Settings", typeof(RectTransform), typeof(InGameSettingsMenu)).GetComponent<InGameSettingsMenu>();
 		Set(settings, "optionTexts", Texts("Canvas/Settings/Setting", InGameSettingsMenu.IntSettings.Count()));
 		settings.ReturnTo = menu.gameObject;

@@ -84,10 +84,15 @@ public class GlobalVariables : MonoBehaviour
 
     public static string SettingsPath => Path.Combine(Application.persistentDataPath, "settings.ini");
 
-    /// <summary>Registers every setting (GameOptions' fields register as they are made) and reads settings.ini.</summary>
-    public static void LoadSettings()
+    /// <summary>Registers every setting: GameOptions' fields register as they are made.</summary>
+    public static void RegisterSettings()
     {
         System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(GameOptions).TypeHandle);
+    }
+
+    public static void LoadSettings()
+    {
+        RegisterSettings();
         StrikeCore.Settings.Load(SettingsPath);
     }
 

@@ -74,9 +74,12 @@ public class NetPlayerProfile
             ((ColorSetting)setting).CurrentValue = UnityEngine.Random.Range(0, 0x1000000);
     }
 
+    /// <summary>Hides the notes of every highway that this profile plays, as when the control mapper opens over it.</summary>
     public void HideAllNotes()
     {
-        throw new NotImplementedException();
+        foreach (BasePlayer player in UnityEngine.Object.FindObjectsOfType<BasePlayer>())
+            if (player.Input?.Profile == this)
+                player.GetComponent<BaseNeckController>()?.HideAllNotes();
     }
 }
 

@@ -1,0 +1,71 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class MainMenuTests
+{
+	static string Press(float time, string key) => $"{time} key {key} down\n{time + 0.05f} key {key} up\n";
+
+	static string Button(float time, int action) => $"{time} button 0 {action} down\n{time + 0.05f} button 0 {action} up\n";
+
+	[Fact]
+	public void QuickplayScansThenSongSelectPlaysTheChosenSongWhileTheMenuMusicRuns()
+	{
+		new GameData().Song("a", "Alpha", seconds: 30).Song("b", "Beta").Profile(1);
+		Host.Start("Main Menu", Press(0.5f, "Return") + Press(1f, "Escape"));
+		Host.Run(3f, quit: false);
+		Assert.Contains("Canvas/Song Scan/Status: \"2 songs found\"", Host.Screen());
+		Assert.Contains("Canvas/Main Menu/Menu Music/Now Playing: \"Alpha - Tester\"", Host.Screen());
+		Assert.True(BassAudioManager.Instance.IsPlaying);
+		Assert.True(Object.FindObjectOfType<UnityEngine.UI.Slider>().value > 0f);
+
+		Host.Start("Main Menu", Press(0.5f, "Return") + Press(1f, "DownArrow") + Press(1.5f, "Return"));
+		Host.Run(1.2f, quit: false);
+		Assert.Contains("Canvas/Song Select/Song 2: \"Beta\"", Host.Screen());
+		Host.Run(1f);
+		Assert.Equal("Gameplay", SceneManager.GetActiveScene().name);
+		Assert.Equal("Beta", GlobalVariables.Instance.CurrentSong.Name);
+		Assert.False(GlobalVariables.Instance.IsPracticeMode);
+	}
+
+	[Fact]
+	public void SettingChangedByControllerIsSavedAndTheColourProfileReachesThePalette()
+	{
+		var data = new GameData().Profile(1, "color_profile = Neon\n").File("profiles/colors/Neon.ini", "[Colors]\nguitar_note_green = #00FF00\n");
+		Host.Start("Main Menu", Button(0.5f, 5) + Button(0.6f, 5) + Button(0.8f, 0) + Button(1f, 4) + Button(1.2f, 1));
+		Host.Run(1.1f, quit: false);
+		Assert.Contains("Canvas/Settings/Setting 1: \"audio_driver: 1\"", Host.Screen());
+		Host.Run(1f);
+		Assert.Contains("audio_driver = 1", data.Read("settings.ini"));
+		Assert.True(GameObject.Find("Canvas/Main Menu"));
+
+		var palette = new NoteColorPalette();
+		palette.ApplySettings(GlobalVariables.Instance.Players[0].Profile.colorSettings);
+		Assert.Equal(Color.green, palette.GuitarNoteGreen);
+		Assert.False(GlobalVariables.Instance.Players[1].IsActive);
+	}
+
+	[Fact]
+	public void NoSongsAsksToScanQuitCanBeDeclinedAndNewsSteps()
+	{
+		new GameData().File("news.json", "{\"news\":[{\"name\":\"One\",\"date\":\"d1\",\"excerpt\":\"e1\",\"url\":\"u1\"},{\"name\":\"Two\",\"date\":\"d2\",\"excerpt\":\"e2\",\"url\":\"u2\"}]}");
+		Host.Start("Main Menu", Press(0.5f, "Return"));
+		Host.Run(1f);
+		Assert.Contains("Canvas/Confirm/Header: \"No songs were found!\"", Host.Screen());
+		Assert.Equal("Main Menu", SceneManager.GetActiveScene().name);
+
+		Host.Start("Main Menu", Press(0.5f, "UpArrow") + Press(0.7f, "Return") + Press(0.9f, "DownArrow") + Press(1.1f, "Return"));
+		Host.Run(1.5f);
+		Assert.False(Engine.QuitRequested);
+		Assert.DoesNotContain("Canvas/Confirm", Host.Screen());
+
+		var logged = new System.Collections.Generic.List<string>();
+		Debug.Logged = logged.Add;
+		Host.Start("Main Menu", Press(0.5f, "UpArrow") + Press(0.6f, "UpArrow") + Press(0.7f, "UpArrow") + Press(0.9f, "Return") + Press(1.1f, "RightArrow") + Press(1.3f, "Return"));
+		Host.Run(1.5f);
+		Debug.Logged = System.Console.WriteLine;
+		Assert.Contains("Canvas/Main Menu/News/Title: \"Two  d2\"", Host.Screen());
+		Assert.Contains("OpenURL u2", logged);
+	}
+}
