@@ -12,12 +12,14 @@ namespace UnityEngine
 		public static float unscaledDeltaTime => FrameSeconds;
 		public static float deltaTime => FrameSeconds * timeScale;
 		public static float fixedDeltaTime => FrameSeconds * timeScale;
-		public static float time { get; private set; }
-		public static float unscaledTime { get; private set; }
+		// Summed in double, as Unity keeps its clock: float sums drift a frame behind within a minute.
+		static double time_, unscaledTime_;
+		public static float time => (float)time_;
+		public static float unscaledTime => (float)unscaledTime_;
 		public static float realtimeSinceStartup => unscaledTime;
 		public static int frameCount { get; private set; }
-		internal static void Advance() { frameCount++; time += deltaTime; unscaledTime += unscaledDeltaTime; }
-		internal static void Reset() { timeScale = 1f; time = unscaledTime = 0f; frameCount = 0; }
+		internal static void Advance() { frameCount++; time_ += deltaTime; unscaledTime_ += unscaledDeltaTime; }
+		internal static void Reset() { timeScale = 1f; time_ = unscaledTime_ = 0; frameCount = 0; }
 	}
 
 	public static class Debug
