@@ -108,7 +108,7 @@ public static class Host
 			foreach (var text in g.GetComponents<UnityEngine.UI.Text>().Where(t => t.enabled))
 				output.AppendLine($"{PathOf(g)}: \"{text.text}\" {text.color}");
 			foreach (var sprite in g.GetComponents<SpriteRenderer>().Where(r => r.enabled && r.sprite != null))
-				output.AppendLine($"{PathOf(g)}: sprite {sprite.sprite.name}");
+				output.AppendLine($"{PathOf(g)}: sprite {sprite.sprite.name} at {(Vector2)g.transform.position}");
 			foreach (var image in g.GetComponents<UnityEngine.UI.Image>().Where(r => r.enabled && r.sprite != null))
 				output.AppendLine($"{PathOf(g)}: sprite {image.sprite.name}");
 			foreach (var image in g.GetComponents<UnityEngine.UI.RawImage>().Where(r => r.enabled))
