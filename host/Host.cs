@@ -114,6 +114,8 @@ public static class Host
 				output.AppendLine($"{PathOf(g)}: sprite {image.sprite.name}");
 			foreach (var image in g.GetComponents<UnityEngine.UI.RawImage>().Where(r => r.enabled))
 				output.AppendLine($"{PathOf(g)}: texture {(image.texture == null ? "none" : image.texture.name)} {image.color}");
+			foreach (var video in g.GetComponents<UnityEngine.Video.VideoPlayer>().Where(v => v.enabled && v.url != null))
+				output.AppendLine($"{PathOf(g)}: video {Path.GetFileName(video.url)} at {video.time.ToString("0.00", CultureInfo.InvariantCulture)} s {(video.isPlaying ? "playing" : "paused")}");
 			foreach (var slider in g.GetComponents<UnityEngine.UI.Slider>().Where(s => s.enabled))
 				output.AppendLine($"{PathOf(g)}: slider {slider.value.ToString("0.000", CultureInfo.InvariantCulture)}");
 		}

@@ -36,6 +36,7 @@ public class MusicVideo : MonoBehaviour
         _vp.url = _videoPath;
         _vp.isLooping = shouldLoop;
 		
+		_vp.prepareCompleted += OnPrepareCompleted;
 		_vp.Prepare();
 		if(_vp.length == 0){
 			isPrepared = true;
