@@ -1,10 +1,12 @@
 // The start: does Unity's part and no more. It builds the scenes (Scenes.cs), runs the frames,
 // feeds the input script, prints each Debug.Log line as it comes and, at the end, the screen.
+// With --server it runs the lobby server stand-in instead.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using TMPro;
 using UnityEngine;
 
@@ -17,12 +19,19 @@ public static class Host
 
 	public static int Main(string[] args)
 	{
-		string scene = "Main Menu", input = null;
+		string scene = "Main Menu", input = null, password = "";
 		float seconds = 10f;
+		int port = CHNet.Core.Protocol.DefaultPort;
+		bool server = args.Contains("--server");
+		if (server)
+			seconds = 0f;
+		args = args.Where(a => a != "--server").ToArray();
 		for (int i = 0; i + 1 < args.Length; i += 2)
 		{
 			switch (args[i])
 			{
+				case "--port": port = int.Parse(args[i + 1]); break;
+				case "--password": password = args[i + 1]; break;
 				case "--scene": scene = args[i + 1]; break;
 				case "--data": DataDir = args[i + 1]; break;
 				case "--input": input = args[i + 1]; break;
@@ -31,6 +40,8 @@ public static class Host
 				default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
 			}
 		}
+		if (server)
+			return RunServer(port, password, seconds);
 		try
 		{
 			Start(scene, input == null ? "" : File.ReadAllText(input));
@@ -65,13 +76,42 @@ public static class Host
 			GlobalVariables.Instance.CurrentSong = SongEntry.Load(SongFolder);
 	}
 
-	/// <summary>Runs frames for the given game time, or until the game quits.</summary>
+	/// <summary>Runs frames for the given game time, or until the game quits. While the game is online the frames
+	/// keep to the wall clock, as the network does.</summary>
 	public static void Run(float seconds)
 	{
 		int frames = (int)Math.Round(seconds * 60);
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		double next = 0;
 		for (int i = 0; i < frames && !Engine.QuitRequested; i++)
+		{
 			Engine.Frame();
+			next = Math.Max(next, clock.Elapsed.TotalSeconds) + Time.FrameSeconds;
+			if (CHNetManager.Instance && CHNetManager.Instance.Lobby != null)
+				Thread.Sleep(TimeSpan.FromSeconds(Math.Max(0, next - clock.Elapsed.TotalSeconds)));
+		}
 		Engine.Quit();
+	}
+
+	/// <summary>Runs the lobby server on 127.0.0.1 for the given seconds of wall-clock time (0: until stopped).</summary>
+	static int RunServer(int port, string password, float seconds)
+	{
+		var server = new CHNet.Server.LobbyServer(password);
+		if (!server.Start(port))
+		{
+			Console.Error.WriteLine("cannot listen on port " + port);
+			return 1;
+		}
+		Console.WriteLine("Server: listening on 127.0.0.1:" + server.Port);
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		while (seconds <= 0 || clock.Elapsed.TotalSeconds < seconds)
+		{
+			server.PollEvents();
+			Thread.Sleep(TimeSpan.FromSeconds(Time.FrameSeconds));
+		}
+		server.Stop();
+		Console.WriteLine("Server: stopped");
+		return 0;
 	}
 
 	static void ApplyInput()
@@ -87,6 +127,9 @@ public static class Host
 					break;
 				case "button":
 					Rewired.ReInput.players.GetPlayer(int.Parse(w[1])).SetButton(int.Parse(w[2]), w[3] == "down");
+					break;
+				case "chat":
+					OnlineLobbyMenu.Instance?.SendChatMessage(string.Join(" ", w.Skip(1)));
 					break;
 				case "axis":
 					Rewired.ReInput.players.GetPlayer(int.Parse(w[1])).SetAxis(int.Parse(w[2]), float.Parse(w[3], CultureInfo.InvariantCulture));
