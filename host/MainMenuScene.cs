@@ -51,9 +51,10 @@ public static partial class Scenes
 		settings.ReturnTo = menu.gameObject;
 		Set(menu, "settingsMenu", settings.gameObject);
 
-		var online = Make("Canvas/Online", typeof(RectTransform), typeof(OnlineMenu)).GetComponent<OnlineMenu>();
-		online.latencyText = Text("Canvas/Online/Latency");
-		online.gameModeText = Text("Canvas/Online/Game Mode");
+		var online = Make("Canvas/OnlineMenu", typeof(RectTransform), typeof(OnlineMenu)).GetComponent<OnlineMenu>();
+		online.latencyText = Text("Canvas/OnlineMenu/Latency");
+		online.gameModeText = Text("Canvas/OnlineMenu/Game Mode");
+		OnlineMenuScene(online, songSelect);
 		Set(menu, "onlineMenu", online.gameObject);
 
 		Set(menu, "analyticsDialog", Make("Canvas/Analytics Dialog", typeof(RectTransform)));

@@ -1,5 +1,7 @@
 // Stand-in for the game's online lobby server (CHNet.Server): a small LiteNetLib server on this machine
-// that admits up to four players and spectators, gives each a slot, and passes the lobby's messages on.
+// that admits up to four players and spectators, gives each a slot, and passes the lobby's messages on;
+// it turns song choices into requests, starts the setlist and the song when all players are in, and moves
+// the lobby to the results when all have sent theirs.
 using System.Collections.Generic;
 using System.Net;
 using CHNet.Core;
@@ -17,7 +19,9 @@ namespace CHNet.Server
 		readonly Dictionary<int, byte[]> profiles = new Dictionary<int, byte[]>();
 		readonly List<NetPeer> spectators = new List<NetPeer>();
 		readonly NetDataWriter writer = new NetDataWriter();
+		readonly HashSet<int> readied = new HashSet<int>(), started = new HashSet<int>(), finished = new HashSet<int>();
 		int hostIndex;
+		bool songStarted;
 		byte gameMode;
 		GameStateType state = GameStateType.OnlineMenu;
 
@@ -27,7 +31,7 @@ namespace CHNet.Server
 		public LobbyServer(string password)
 		{
 			this.password = password;
-			manager = new NetManager(listener);
+			manager = new NetManager(listener) { ChannelsCount = 2 };
 			listener.ConnectionRequestEvent += OnConnectionRequest;
 			listener.PeerConnectedEvent += OnPeerConnected;
 			listener.PeerDisconnectedEvent += OnPeerDisconnected;
@@ -42,9 +46,10 @@ namespace CHNet.Server
 		{
 			NetDataReader data = request.Data;
 			RejectReason? reason = null;
+			bool spectate = false;
 			if (data.GetString() != Protocol.Version) reason = RejectReason.ServerVersionDidntMatch;
 			else if (data.GetString() != password) reason = RejectReason.PasswordNotMatched;
-			else if (data.GetBool())
+			else if (spectate = data.GetBool())
 			{
 				if (slots.Count == 0) reason = RejectReason.NoPlayersToSpectateFound;
 			}
@@ -56,11 +61,9 @@ namespace CHNet.Server
 				request.Reject(rejection);
 				return;
 			}
+			byte[] profile = spectate ? null : data.GetBytesWithLength();
 			NetPeer peer = request.Accept();
-			data = request.Data;
-			data.GetString();
-			data.GetString();
-			if (data.GetBool())
+			if (spectate)
 			{
 				spectators.Add(peer);
 				return;
@@ -69,7 +72,7 @@ namespace CHNet.Server
 			while (slots.ContainsValue(slot)) slot++;
 			if (slots.Count == 0) hostIndex = slot;
 			slots[peer] = slot;
-			profiles[slot] = data.GetBytesWithLength();
+			profiles[slot] = profile;
 		}
 
 		void OnPeerConnected(NetPeer peer)
@@ -83,6 +86,7 @@ namespace CHNet.Server
 				Broadcast(new ProfileMessage { PlayerIndex = slot, Data = profiles[slot] }, peer);
 			Send(peer, new StatusMessage { State = state });
 			Broadcast(new ConnectedCountMessage { ConnectedCount = spectators.Count }, null);
+			System.Console.WriteLine("Server: " + (slot >= 0 ? "player " + slot : "spectator") + " joined");
 		}
 
 		void OnPeerDisconnected(NetPeer peer, DisconnectInfo info)
@@ -93,14 +97,19 @@ namespace CHNet.Server
 				return;
 			}
 			if (!slots.TryGetValue(peer, out int slot)) return;
+			System.Console.WriteLine("Server: player " + slot + " left");
 			slots.Remove(peer);
 			profiles.Remove(slot);
+			readied.Remove(slot);
+			started.Remove(slot);
+			finished.Remove(slot);
 			Broadcast(new PeerDisconnectMessage { PlayerIndex = slot }, null);
 			if (slot == hostIndex && slots.Count > 0)
 			{
 				foreach (int other in slots.Values) { hostIndex = other; break; }
 				Broadcast(new HostChangeMessage { HostIndex = hostIndex }, null);
 			}
+			Advance();
 		}
 
 		void OnReceive(NetPeer peer, NetPacketReader reader, byte channel, DeliveryMethod method)
@@ -126,8 +135,7 @@ namespace CHNet.Server
 					var status = new StatusMessage();
 					status.Deserialize(reader);
 					if (slot != hostIndex) break;
-					state = status.State;
-					Broadcast(status, null);
+					SetState(status.State);
 					break;
 				case ServerOpcode.GameMode:
 					var mode = new GameModeMessage();
@@ -143,6 +151,35 @@ namespace CHNet.Server
 					break;
 				case ServerOpcode.ClientCommand:
 					Broadcast(new ClientCommandPacket { PlayerIndex = slot }, null);
+					if (slot >= 0 && state == GameStateType.Gameplay) started.Add(slot);
+					Advance();
+					break;
+				case ServerOpcode.SongSettings:
+					var song = new SongSettings();
+					song.Deserialize(reader);
+					Broadcast(new SongRequest { Checksum = song.SongHash, PlayerIndex = (byte)slot, SongSpeed = song.SongSpeed }, null);
+					break;
+				case ServerOpcode.SETLIST_STATE:
+					var setlist = new SetlistState();
+					setlist.Deserialize(reader);
+					if (slot < 0) break;
+					if (setlist.IsReady) readied.Add(slot);
+					else
+					{
+						readied.Remove(slot);
+						Broadcast(setlist, null);
+					}
+					Advance();
+					break;
+				case ServerOpcode.PlayerState:
+				case ServerOpcode.GameplayUpdate:
+				case ServerOpcode.PlayerSlot:
+					// The player's index comes first in each of these: the sender's slot.
+					byte[] body = reader.GetRemainingBytes();
+					body[0] = (byte)slot;
+					Relay(opcode, body, peer);
+					if (opcode == ServerOpcode.PlayerSlot && state == GameStateType.Gameplay) finished.Add(slot);
+					Advance();
 					break;
 				case ServerOpcode.PING:
 					var ready = new PlayerStatus();
@@ -161,6 +198,35 @@ namespace CHNet.Server
 					Relay(opcode, reader.GetRemainingBytes(), peer);
 					break;
 			}
+		}
+
+		/// <summary>A screen's state becomes the lobby's; the others (restart, next song...) pass within the song's.</summary>
+		void SetState(GameStateType next)
+		{
+			if (next <= GameStateType.Results) state = next;
+			readied.Clear();
+			started.Clear();
+			finished.Clear();
+			songStarted = false;
+			Broadcast(new StatusMessage { State = next }, null);
+		}
+
+		/// <summary>Moves the lobby on once every player has readied the setlist, asked for the start, or sent results.</summary>
+		void Advance()
+		{
+			if (slots.Count == 0) return;
+			if (state == GameStateType.SongSelection && readied.Count == slots.Count)
+			{
+				Broadcast(new SetlistState { IsReady = true }, null);
+				SetState(GameStateType.Gameplay);
+			}
+			else if (state == GameStateType.Gameplay && started.Count == slots.Count && !songStarted)
+			{
+				songStarted = true;
+				Broadcast(new PlayerState { PlayerIndex = 5 }, null);
+			}
+			else if (state == GameStateType.Gameplay && finished.Count == slots.Count)
+				SetState(GameStateType.Results);
 		}
 
 		short[] SlotIdentifiers()

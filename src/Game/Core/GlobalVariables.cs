@@ -127,13 +127,19 @@ public class GlobalVariables : MonoBehaviour
             CurrentSong = null;
     }
 
+    /// <summary>Back to the menus: the main menu opens the lobby again while the game is online.</summary>
     public void SetMenuState(bool inMenu)
     {
-        throw new NotImplementedException();
+        canShowOnlineMenu = inMenu && CHNetManager.Instance.IsOnline;
     }
 
+    /// <summary>Local play: each slot back with its own controller, as the lobby's slot swap left them.</summary>
     public void SetLocalMode(bool local)
     {
-        throw new NotImplementedException();
+        IsOnlineSession = IsNetworkGame = !local;
+        if (!local) return;
+        Players.Sort((a, b) => a.RewiredPlayer.id.CompareTo(b.RewiredPlayer.id));
+        for (int i = 0; i < Players.Count; i++)
+            Players[i].PlayerIndex = i;
     }
 }

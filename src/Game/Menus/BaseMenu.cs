@@ -193,7 +193,7 @@ public static class MenuInput
         if (Input.GetKeyDown(key)) return true;
         if (!GlobalVariables.Controllers.MenuInputEnabled) return false;
         foreach (PlayerControl player in GlobalVariables.Instance.Players)
-            if (player.RewiredPlayer.GetButtonDown((int)action)) return true;
+            if (player.RewiredPlayer?.GetButtonDown((int)action) == true) return true;
         return false;
     }
 }

@@ -20,6 +20,8 @@ public class SongSelect : BaseMenu
 
     public override void HandleSelection()
     {
+        // Online, songs are added with Y and the setlist readied with X.
+        if (CHNetManager.Instance.IsOnline) return;
         SongEntry song = SongLibrary.Songs[selectedIndex];
         GlobalVariables.Instance.CurrentSong = song;
         BassAudioManager.Instance.CurrentSong = song;
@@ -29,18 +31,21 @@ public class SongSelect : BaseMenu
 
     public override void OnResume()
     {
+        if (CHNetManager.Instance.IsOnline) return;
         BassAudioManager.Instance.PlayMenuSound(SoundEffect2.UICancel);
         gameObject.SetActive(false);
         MainMenuObject.SetActive(true);
     }
 
+    /// <summary>Online: asks the lobby to add the selected song to the setlist.</summary>
     public void HandleButtonY()
     {
-        throw new NotImplementedException();
+        ((SongSelectionScreen)OnlineLobbyMenu.Instance.GetBehaviour(GameStateType.SongSelection)).AddSong(SongLibrary.Songs[selectedIndex]);
     }
 
+    /// <summary>Online: this player is ready to play the setlist.</summary>
     public void HandleButtonX()
     {
-        throw new NotImplementedException();
+        ((SongSelectionScreen)OnlineLobbyMenu.Instance.GetBehaviour(GameStateType.SongSelection)).SetReadyRemote(true);
     }
 }

@@ -50,11 +50,28 @@ public class CHNetManager : MonoBehaviour
         Lobby = null;
     }
 
+    /// <summary>The buttons that the online screens take: keyboard keys, or controller actions of any player.</summary>
+    static readonly (KeyCode key, int action, GameStateType button)[] Buttons =
+    {
+        (KeyCode.Escape, (int)ActionIndex.Cancel, GameStateType.BUTTON_B),
+        (KeyCode.U, 7, GameStateType.BUTTON_U),
+        (KeyCode.X, 6, GameStateType.BUTTON_X),
+        (KeyCode.Y, 2, GameStateType.BUTTON_Y)
+    };
+
     void Update()
     {
         if (Lobby == null) return;
         Lobby.Update();
-        Lobby.Session?.UpdateSync();
+        Lobby?.Session?.UpdateSync();
+        foreach (var button in Buttons)
+            if (Lobby?.GetCurrentBehaviour() != null && MenuInput.Pressed(button.key, (ActionIndex)button.action))
+                Lobby.GetCurrentBehaviour().HandleAction(button.button);
+    }
+
+    void OnApplicationQuit()
+    {
+        Shutdown();
     }
 }
 

@@ -73,21 +73,26 @@ public enum RejectReason : byte
 
 public delegate void ActionCallback();
 
-/// <summary>The handlers of the messages from the server, by opcode.</summary>
+/// <summary>The handlers of the messages from the server, by opcode: the lobby's own, and each screen's,
+/// which take the message while their screen is the current one.</summary>
 public static class NetworkEvents
 {
-    static readonly Dictionary<ServerOpcode, ActionCallback> handlers = new Dictionary<ServerOpcode, ActionCallback>();
+    static readonly Dictionary<(NetworkBehaviour, ServerOpcode), ActionCallback> handlers = new Dictionary<(NetworkBehaviour, ServerOpcode), ActionCallback>();
+
+    /// <summary>The screen whose handlers are being registered; null for the lobby's.</summary>
+    public static NetworkBehaviour Owner;
 
     public static void Register(ServerOpcode opcode, ActionCallback callback)
     {
-        handlers[opcode] = callback;
+        handlers[(Owner, opcode)] = callback;
     }
 
     public static void Subscribe(ServerOpcode opcode, ActionCallback callback) => Register(opcode, callback);
 
     public static void RegisterHandler(ServerOpcode opcode, ActionCallback callback) => Register(opcode, callback);
 
-    public static bool TryGet(ServerOpcode opcode, out ActionCallback callback) => handlers.TryGetValue(opcode, out callback);
+    public static bool TryGet(ServerOpcode opcode, out ActionCallback callback) =>
+        handlers.TryGetValue((OnlineLobbyMenu.Instance?.GetCurrentBehaviour(), opcode), out callback) || handlers.TryGetValue((null, opcode), out callback);
 
     public static void Clear()
     {
@@ -200,7 +205,7 @@ public class NetClient
 
     public NetClient(INetEventListener listener)
     {
-        manager = new NetManager(listener) { UnconnectedMessagesEnabled = false, DisconnectTimeout = 5000 };
+        manager = new NetManager(listener) { UnconnectedMessagesEnabled = false, DisconnectTimeout = 5000, ChannelsCount = 2 };
     }
 
     public bool Start() => manager.Start();
@@ -226,12 +231,17 @@ public abstract class NetworkBehaviour
 
     public void RegisterAll()
     {
+        NetworkEvents.Owner = this;
         RegisterHandlers();
+        NetworkEvents.Owner = null;
     }
 
     protected abstract void RegisterHandlers();
 
-    public virtual void Prepare() { }
+    public virtual void Prepare()
+    {
+        ResetState();
+    }
 
     public virtual void OnEnter() { }
 
@@ -241,7 +251,10 @@ public abstract class NetworkBehaviour
 
     public virtual bool OnStateChanged(GameStateType state) => false;
 
-    public virtual void OnPlayerQuit(int playerIndex) { }
+    public virtual void OnPlayerQuit(int playerIndex)
+    {
+        DeactivatePlayerSlot(playerIndex);
+    }
 
     public virtual void OnPlayerReady(ClientCommandPacket packet) { }
 

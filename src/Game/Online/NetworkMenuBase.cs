@@ -50,6 +50,9 @@ public abstract class NetworkMenuBase
     }
 
     public bool IsConnected => server != null;
+    public int Ping => server == null ? 0 : server.Ping;
+    /// <summary>Whether the current screen took the last status that named no screen.</summary>
+    protected bool StateHandled { get; private set; }
 
     public abstract void HandleMessage(PendingMessage message);
     public abstract void OnChatReceived(string text, string color);
@@ -75,7 +78,9 @@ public abstract class NetworkMenuBase
         reader.Read(statusMessage);
         if (!Behaviours.TryGetValue(statusMessage.State, out NetworkBehaviour next))
         {
-            current?.OnStateChanged(statusMessage.State);
+            StateHandled = current != null && current.OnStateChanged(statusMessage.State);
+            if (StateHandled)
+                current.ResetState();
             return;
         }
         current?.OnExit();

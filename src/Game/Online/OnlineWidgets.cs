@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 
@@ -17,7 +18,8 @@ public static class CHNetChatBox
 
     public static void AddPlayerMessage(int playerIndex, string text)
     {
-        string name = GlobalVariables.Instance.Players[playerIndex].Profile.playerName.CurrentValueNoTags;
+        // A spectator's line comes from no slot.
+        string name = playerIndex < 0 ? Localization.Strings.Get("spectator") : GlobalVariables.Instance.Players[playerIndex].Profile.playerName.CurrentValueNoTags;
         Lines.Add(name + ": " + text);
         Debug.Log("Chat: " + name + ": " + text);
     }
@@ -48,11 +50,52 @@ public class PlayerProfileMenu : MonoBehaviour
     }
 }
 
-/// <summary>The online menu screen.</summary>
+/// <summary>The online menu screen: it connects with the settings' address, port, password and spectate flag, and
+/// shows the chat, the game mode and the latency; the host picks the game mode (left, right) and goes on to song
+/// selection (confirm), which shows the song select and the setlist.</summary>
 public class OnlineMenu : MonoBehaviour
 {
     public TextMeshProUGUI latencyText;
     public TextMeshProUGUI gameModeText;
+    public TextMeshProUGUI chatText;
+    public GameObject[] songSelection = new GameObject[0];
+    public int chatLines = 8;
+
+    void OnEnable()
+    {
+        UpdateGameModeDisplay();
+        OnlineLobbyMenu lobby = CHNetManager.Instance.Lobby;
+        if (lobby != null)
+        {
+            // Back from a song: the host brings the lobby back to this screen.
+            if (lobby.IsHost && !(lobby.GetCurrentBehaviour() is OnlineMenuScreen))
+                lobby.ReturnToLobby();
+            return;
+        }
+        var settings = new ConnectionSettings(GameOptions.ServerAddress, GameOptions.ServerPort, GameOptions.ServerPassword, GameOptions.Spectate);
+        if (!CHNetManager.Instance.Connect(settings))
+        {
+            CHNetChatBox.AddMessage("connectionfailed", "FF0000", true);
+            Back();
+        }
+    }
+
+    void Update()
+    {
+        chatText.text = string.Join("\n", CHNetChatBox.Lines.Skip(Math.Max(0, CHNetChatBox.Lines.Count - chatLines)));
+        OnlineLobbyMenu lobby = CHNetManager.Instance.Lobby;
+        if (lobby == null || !lobby.IsConnected) return;
+        latencyText.text = Localization.Strings.Get("latency") + " " + lobby.Ping + " ms";
+        NetworkBehaviour screen = lobby.GetCurrentBehaviour();
+        foreach (GameObject panel in songSelection)
+            if (panel.activeSelf != screen is SongSelectionScreen)
+                panel.SetActive(screen is SongSelectionScreen);
+        if (!(screen is OnlineMenuScreen) || !lobby.IsHost) return;
+        if (MenuInput.Pressed(KeyCode.Return, ActionIndex.Confirm))
+            lobby.SetPlayerStatus(GameStateType.SongSelection);
+        else if (MenuInput.Pressed(KeyCode.LeftArrow, ActionIndex.Left) || MenuInput.Pressed(KeyCode.RightArrow, ActionIndex.Right))
+            lobby.SetGameMode(GlobalVariables.Instance.GameMode == StrikeCore.GameMode.Versus ? StrikeCore.GameMode.Standard : StrikeCore.GameMode.Versus);
+    }
 
     public void UpdateGameModeDisplay()
     {
@@ -91,6 +134,9 @@ public class SetlistMenu : MonoBehaviour
         GlobalVariables.Instance.IsPlayingSetlist = true;
         GlobalVariables.Instance.SetlistIndex = 0;
         GlobalVariables.Instance.CurrentSong = SongLibrary.Setlist[0];
+        BassAudioManager.Instance.CurrentSong = SongLibrary.Setlist[0];
+        GlobalVariables.Instance.SetMenuState(false);
+        FadeBehaviour.Instance.LoadScene("Gameplay", 0f);
     }
 
     public void ResetReadyState()
@@ -160,6 +206,7 @@ public class EndOfSong : MonoBehaviour
     public void ReturnToMenu()
     {
         Hide();
+        GlobalVariables.Instance.SetMenuState(true);
         FadeBehaviour.Instance.LoadScene("Main Menu", 0f);
     }
 }

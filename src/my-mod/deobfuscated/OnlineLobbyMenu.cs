@@ -22,7 +22,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
     protected override void OnEnter()
     {
         base.OnEnter();
-        if (!HasBehaviour(statusMessage.State))
+        if (!HasBehaviour(statusMessage.State) && !StateHandled)
         {
             ReturnToMainMenu();
         }

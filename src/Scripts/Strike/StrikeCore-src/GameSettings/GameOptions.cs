@@ -37,6 +37,11 @@ public static class GameOptions
     public static readonly IntSetting ApplyRemoteSettings = new IntSetting(SectionKey.Settings, "apply_remote_settings", 1);
     public static readonly IntSetting isADV = new IntSetting(SectionKey.Settings, "advanced_drum_effects", 1);
     public static readonly IntSetting mouse = new IntSetting(SectionKey.Settings, "mouse_cursor", 0);
+    // Where the online menu connects: a lobby server on this machine unless settings.ini says otherwise.
+    public static readonly StringSetting ServerAddress = new StringSetting(SectionKey.Settings, "server_address", "127.0.0.1");
+    public static readonly IntSetting ServerPort = new IntSetting(SectionKey.Settings, "server_port", CHNet.Core.Protocol.DefaultPort);
+    public static readonly StringSetting ServerPassword = new StringSetting(SectionKey.Settings, "server_password", "");
+    public static readonly IntSetting Spectate = new IntSetting(SectionKey.Settings, "spectate", 0);
 
     static IntSetting[] CreateStemVolumes()
     {

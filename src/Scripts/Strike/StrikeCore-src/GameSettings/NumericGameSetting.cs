@@ -82,6 +82,11 @@ namespace StrikeCore
             DefaultValue = CurrentValue = defaultValue;
         }
 
+        public StringSetting(SectionKey section, string name, string defaultValue) : this(name, defaultValue)
+        {
+            Settings.RegisterSetting(section, this);
+        }
+
         public string CurrentValueNoTags => Regex.Replace(CurrentValue, "<[^>]*>", "");
         public string CurrentValueDisplay => CurrentValue;
 

@@ -1,0 +1,24 @@
+// The online screens of the Main Menu scene (what Unity would load from its asset): the lobby's chat and
+// player name plates, and the setlist and spectator count shown with the song select while songs are chosen.
+using TMPro;
+using UnityEngine;
+
+public static partial class Scenes
+{
+	static void OnlineMenuScene(OnlineMenu online, SongSelect songSelect)
+	{
+		online.chatText = Text("Canvas/OnlineMenu/Chat");
+		for (int i = 0; i < 4; i++)
+		{
+			var plate = Make("Canvas/OnlineMenu/Player " + (i + 1), typeof(RectTransform), typeof(TextMeshProUGUI), typeof(PlayerProfileMenu)).GetComponent<PlayerProfileMenu>();
+			plate.PlayerIndex = i;
+			plate.nameText = plate.GetComponent<TextMeshProUGUI>();
+			plate.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, -40 * i);
+		}
+		var setlist = Make("Canvas/OnlineMenu/Setlist", typeof(RectTransform), typeof(TextMeshProUGUI), typeof(SetlistMenu)).GetComponent<SetlistMenu>();
+		setlist.ListText = setlist.GetComponent<TextMeshProUGUI>();
+		Make("Canvas/OnlineMenu/Setlist/Spectators", typeof(RectTransform), typeof(TextMeshProUGUI), typeof(SpectatorCount));
+		setlist.gameObject.SetActive(false);
+		online.songSelection = new[] { songSelect.gameObject, setlist.gameObject };
+	}
+}
