@@ -1,0 +1,237 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using CHNet.Server;
+using LiteNetLib;
+using LiteNetLib.Utils;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>Online play: the lobby server in-process on 127.0.0.1, the game as one player and a raw LiteNetLib peer as another.</summary>
+public class OnlineTests
+{
+	const string ToOnline = "0.1 key DownArrow down\n0.15 key DownArrow up\n0.2 key DownArrow down\n0.25 key DownArrow up\n"
+		+ "0.3 key DownArrow down\n0.35 key DownArrow up\n0.4 key Return down\n0.45 key Return up\n";
+
+	/// <summary>A second player (or spectator) speaking the protocol directly.</summary>
+	class RawPeer
+	{
+		readonly NetManager manager;
+		public NetPeer Server;
+		public readonly List<(ServerOpcode opcode, byte[] body)> Received = new List<(ServerOpcode, byte[])>();
+
+		public RawPeer(int port, string name, string password = "", bool spectate = false)
+		{
+			var listener = new EventBasedNetListener();
+			manager = new NetManager(listener) { ChannelsCount = 2 };
+			listener.PeerConnectedEvent += peer => Server = peer;
+			listener.NetworkReceiveEvent += (peer, reader, channel, method) =>
+			{
+				Received.Add(((ServerOpcode)reader.GetByte(), reader.GetRemainingBytes()));
+				reader.Recycle();
+			};
+			manager.Start();
+			var data = new NetDataWriter();
+			data.Put(CHNet.Core.Protocol.Version);
+			data.Put(password);
+			data.Put(spectate);
+			var profile = new NetPlayerProfile();
+			profile.playerName.CurrentValue = name;
+			var message = new ProfileMessage();
+			message.SetProfile(profile);
+			data.PutBytesWithLength(message.Data);
+			manager.Connect("127.0.0.1", port, data);
+		}
+
+		public void Poll() => manager.PollEvents();
+		public void Stop() => manager.Stop();
+
+		public void Send(NetMessage message)
+		{
+			var writer = new NetDataWriter();
+			writer.Put((byte)message.Opcode);
+			message.Serialize(writer);
+			Server.Send(writer, DeliveryMethod.ReliableOrdered);
+		}
+
+		public List<T> Read<T>(ServerOpcode opcode) where T : NetMessage, new() =>
+			Received.Where(r => r.opcode == opcode).Select(r =>
+			{
+				var message = new T();
+				message.Deserialize(new NetDataReader(r.body));
+				return message;
+			}).ToList();
+
+		public bool Has(GameStateType state) => Read<StatusMessage>(ServerOpcode.StatusUpdate).Any(s => s.State == state);
+	}
+
+	/// <summary>A data folder with a profile, a song and the connection settings.</summary>
+	static SongEntry MakeData(string name, int port, string password = "", int spectate = 0)
+	{
+		Host.DataDir = Path.Combine(Path.GetTempPath(), "online-" + Guid.NewGuid().ToString("N"));
+		string song = Path.Combine(Host.DataDir, "songs", "song1");
+		Directory.CreateDirectory(song);
+		Directory.CreateDirectory(Path.Combine(Host.DataDir, "profiles"));
+		File.Copy(ChartFixture.PathOf("five.chart"), Path.Combine(song, "notes.chart"));
+		File.WriteAllText(Path.Combine(song, "song.ini"), "[song]\nname = Test Song\nartist = Tester\n");
+		File.WriteAllText(Path.Combine(Host.DataDir, "profiles", "player1.ini"), "[Profile]\nplayer_name = " + name + "\n");
+		File.WriteAllText(Path.Combine(Host.DataDir, "settings.ini"),
+			$"[Settings]\nserver_address = 127.0.0.1\nserver_port = {port}\nserver_password = {password}\nspectate = {spectate}\n");
+		return SongEntry.Load(song);
+	}
+
+	/// <summary>Starts the game with the input script; each frame the server and the peers are polled and then act.</summary>
+	static (string log, string screen) Run(string script, float seconds, LobbyServer server, Func<RawPeer[]> peers, Action act = null)
+	{
+		var log = new List<string>();
+		Action<string> print = Debug.Logged;
+		Debug.Logged = line => log.Add(line);
+		try
+		{
+			Host.Start("Main Menu", script);
+			Action input = Engine.BeforeFrame;
+			Engine.BeforeFrame = () =>
+			{
+				input();
+				server?.PollEvents();
+				foreach (RawPeer peer in peers())
+					peer?.Poll();
+				act?.Invoke();
+			};
+			Host.Run(seconds);
+			return (string.Join("\n", log), Host.Screen());
+		}
+		finally
+		{
+			Debug.Logged = print;
+		}
+	}
+
+	[Fact]
+	public void TwoPlayersMeetChatChooseASongGetTheStartAndResults()
+	{
+		var server = new LobbyServer("");
+		Assert.True(server.Start(0));
+		SongEntry song = MakeData("Alice", server.Port);
+		RawPeer bob = null;
+		bool chatted = false, readied = false, sent = false;
+		try
+		{
+			string script = ToOnline + "1.5 chat hello Bob\n2 key Return down\n2.05 key Return up\n2.5 key Y down\n2.55 key Y up\n3 key X down\n3.05 key X up\n";
+			var (log, screen) = Run(script, 4.5f, server, () => new[] { bob }, () =>
+			{
+				if (bob == null && server.PlayerCount == 1)
+					bob = new RawPeer(server.Port, "Bob");
+				if (bob?.Server == null) return;
+				if (!chatted && (chatted = bob.Read<PlayerTextMessage>(ServerOpcode.Chat).Count == 1))
+					bob.Send(new PlayerTextMessage { Text = "hi Alice" });
+				if (!readied && (readied = bob.Read<SongRequest>(ServerOpcode.SONG_REQUEST).Count == 1))
+					bob.Send(new SetlistState { IsReady = true });
+				if (!sent && bob.Has(GameStateType.Gameplay) && OnlineLobbyMenu.Instance.GetCurrentBehaviour() is GameplayPlayerSync)
+				{
+					// Bob asks for the start and plays; the game sends its own state and results as GameplayPlayerSync does.
+					sent = true;
+					bob.Send(new ClientCommandPacket());
+					bob.Send(new PlayerState { PlayerIndex = 3, Score = 456 });
+					bob.Send(new PlayerSlot { playerIndex = 3, statsTemp = new PlayerStats { score = 4560 } });
+					OnlineLobbyMenu.Instance.SendPacket(new PlayerState { Score = 123 }, DeliveryMode.Unreliable, 0);
+					OnlineLobbyMenu.Instance.SendPacket(new PlayerSlot { statsTemp = new PlayerStats { score = 1230 } }, DeliveryMode.Reliable, 0);
+				}
+			});
+			Assert.DoesNotContain("Exception:", log);
+
+			// Connected, each sees the other's profile, and the chat both ways.
+			Assert.Contains("Chat: Joined: Bob", log);
+			Assert.Contains("Chat: Alice: hello Bob", log);
+			Assert.Contains("Chat: Bob: hi Alice", log);
+			Assert.Equal(1, bob.Read<GameStateMessage>(ServerOpcode.GameState).Single().PlayerIndex);
+			var alice = new NetPlayerProfile();
+			var profile = bob.Read<ProfileMessage>(ServerOpcode.ProfileUpdate).Single();
+			profile.ReadProfile(alice, false);
+			Assert.Equal((0, "Alice"), (profile.PlayerIndex, alice.playerName.CurrentValue));
+
+			// The host's song is requested for all, and the setlist starts when both are ready.
+			var request = bob.Read<SongRequest>(ServerOpcode.SONG_REQUEST).Single();
+			Assert.Equal((song.checksum, 0), (request.Checksum, (int)request.PlayerIndex));
+			Assert.True(bob.Read<SetlistState>(ServerOpcode.SETLIST_STATE).Single().IsReady);
+			Assert.Equal("Gameplay", SceneManager.GetActiveScene().name);
+			Assert.Equal("Test Song", GlobalVariables.Instance.CurrentSong.Name);
+
+			// The start waits for every player's request: the game has no Game Manager to ask for it here.
+			Assert.True(sent);
+			Assert.DoesNotContain(bob.Read<PlayerState>(ServerOpcode.PlayerState), state => state.PlayerIndex == 5);
+
+			// Updates and results carry the sender's index; with both results in, the lobby shows them.
+			Assert.Equal((0, 123), bob.Read<PlayerState>(ServerOpcode.PlayerState).Select(s => ((int)s.PlayerIndex, s.Score)).Single());
+			Assert.Equal(0, bob.Read<PlayerSlot>(ServerOpcode.PlayerSlot).Single().playerIndex);
+			Assert.Equal(4560, VersusScoring.Players[1].score);
+			Assert.True(bob.Has(GameStateType.Results));
+			Assert.Equal("ResultsScreen", OnlineLobbyMenu.Instance.GetCurrentBehaviour().GetType().Name);
+		}
+		finally
+		{
+			bob?.Stop();
+			server.Stop();
+		}
+	}
+
+	[Fact]
+	public void FailuresShowTheirMessageAndTheOtherPlayerLeavingMakesTheGameHost()
+	{
+		var server = new LobbyServer("secret");
+		Assert.True(server.Start(0));
+		int port = server.Port;
+		RawPeer bob = null;
+		try
+		{
+			// No server on the port: the connection times out and the game is back in the main menu.
+			server.Stop();
+			MakeData("Alice", port, "secret");
+			var (log, screen) = Run(ToOnline, 8f, null, () => new RawPeer[0]);
+			Assert.Contains("Chat: Could not connect to the server.", log);
+			Assert.Contains("Canvas/Main Menu/Option 4: \"Online\"", screen);
+			Assert.Null(CHNetManager.Instance.Lobby);
+
+			Assert.True(server.Start(port));
+			MakeData("Alice", port, "wrong");
+			(log, screen) = Run(ToOnline, 2f, server, () => new RawPeer[0]);
+			Assert.Contains("Chat: Wrong server password.", log);
+			Assert.Contains("Canvas/Main Menu/Option 4: \"Online\"", screen);
+
+			// A spectator needs someone to watch; the local player gets the slot back.
+			MakeData("Sam", port, "secret", 1);
+			(log, screen) = Run(ToOnline, 2f, server, () => new RawPeer[0]);
+			Assert.Contains("Chat: There are no players to spectate.", log);
+			Assert.Equal("Sam", GlobalVariables.Instance.Players[0].Profile.playerName.CurrentValue);
+			Assert.Null(GlobalVariables.Instance.SpectatorPlayer);
+
+			// Bob is the host; when he leaves, the game stays in the lobby and becomes the host.
+			bob = new RawPeer(port, "Bob", "secret");
+			for (int i = 0; i < 200 && bob.Server == null; i++)
+			{
+				server.PollEvents();
+				bob.Poll();
+				System.Threading.Thread.Sleep(10);
+			}
+			MakeData("Alice", port, "secret");
+			(log, screen) = Run(ToOnline, 2f, server, () => new[] { bob }, () =>
+			{
+				if (server.PlayerCount == 2 && CHNetChatBox.Lines.Any(line => line.Contains("Joined: Bob")))
+					bob.Stop();
+			});
+			Assert.DoesNotContain("Exception:", log);
+			Assert.Contains("Chat: Disconnected: Bob", log);
+			Assert.Contains("Chat: You are the host now.", log);
+			Assert.Equal(1, OnlineLobbyMenu.Instance.LocalPeerIndex);
+			Assert.Equal("Alice", GlobalVariables.Instance.Players[1].Profile.playerName.CurrentValue);
+			Assert.Contains("Canvas/OnlineMenu/Game Mode: \"Quickplay\"", screen);
+		}
+		finally
+		{
+			bob?.Stop();
+			server.Stop();
+		}
+	}
+}
