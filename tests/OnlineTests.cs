@@ -119,7 +119,7 @@ public class OnlineTests
 		bool chatted = false, readied = false, sent = false;
 		try
 		{
-			string script = ToOnline + "1.5 chat hello Bob\n2 key Return down\n2.05 key Return up\n2.5 key Y down\n2.55 key Y up\n3 key X down\n3.05 key X up\n";
+			string script = ToOnline + "1.5 chat hello Bob\n1.7 key RightArrow down\n1.75 key RightArrow up\n2 key Return down\n2.05 key Return up\n2.5 key Y down\n2.55 key Y up\n3 key X down\n3.05 key X up\n";
 			var (log, screen) = Run(script, 4.5f, server, () => new[] { bob }, () =>
 			{
 				if (bob == null && server.PlayerCount == 1)
@@ -151,6 +151,10 @@ public class OnlineTests
 			var profile = bob.Read<ProfileMessage>(ServerOpcode.ProfileUpdate).Single();
 			profile.ReadProfile(alice, false);
 			Assert.Equal((0, "Alice"), (profile.PlayerIndex, alice.playerName.CurrentValue));
+
+			// The host's game mode reaches both.
+			Assert.Equal(StrikeCore.GameMode.Versus, bob.Read<GameModeMessage>(ServerOpcode.GameMode).Single().GameMode);
+			Assert.Equal(StrikeCore.GameMode.Versus, GlobalVariables.Instance.GameMode);
 
 			// The host's song is requested for all, and the setlist starts when both are ready.
 			var request = bob.Read<SongRequest>(ServerOpcode.SONG_REQUEST).Single();
