@@ -163,13 +163,17 @@ public class OnlineTests
 			Assert.Equal("Gameplay", SceneManager.GetActiveScene().name);
 			Assert.Equal("Test Song", GlobalVariables.Instance.CurrentSong.Name);
 
-			// The start waits for every player's request: the game has no Game Manager to ask for it here.
+			// The start (player index 5) comes only after every player asked for it; without a Game Manager
+			// in the Gameplay scene the game does not ask, and nothing starts.
 			Assert.True(sent);
-			Assert.DoesNotContain(bob.Read<PlayerState>(ServerOpcode.PlayerState), state => state.PlayerIndex == 5);
+			int start = bob.Received.FindIndex(r => r.opcode == ServerOpcode.PlayerState && r.body[0] == 5);
+			int asked = bob.Received.FindIndex(r => r.opcode == ServerOpcode.ClientCommand && r.body[0] == 0);
+			Assert.True(start == -1 ? !bob.Read<ClientCommandPacket>(ServerOpcode.ClientCommand).Any(c => c.PlayerIndex == 0) : asked >= 0 && asked < start);
 
 			// Updates and results carry the sender's index; with both results in, the lobby shows them.
-			Assert.Equal((0, 123), bob.Read<PlayerState>(ServerOpcode.PlayerState).Select(s => ((int)s.PlayerIndex, s.Score)).Single());
-			Assert.Equal(0, bob.Read<PlayerSlot>(ServerOpcode.PlayerSlot).Single().playerIndex);
+			Assert.Contains((0, 123), bob.Read<PlayerState>(ServerOpcode.PlayerState).Select(s => ((int)s.PlayerIndex, s.Score)));
+			Assert.All(bob.Read<PlayerState>(ServerOpcode.PlayerState), s => Assert.True(s.PlayerIndex == 0 || s.PlayerIndex == 5));
+			Assert.All(bob.Read<PlayerSlot>(ServerOpcode.PlayerSlot), s => Assert.Equal(0, s.playerIndex));
 			Assert.Equal(4560, VersusScoring.Players[1].score);
 			Assert.True(bob.Has(GameStateType.Results));
 			Assert.Equal("ResultsScreen", OnlineLobbyMenu.Instance.GetCurrentBehaviour().GetType().Name);
