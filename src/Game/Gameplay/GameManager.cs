@@ -11,6 +11,9 @@ public class GameManager : MonoBehaviour
     public BasePlayer[] Players = new BasePlayer[0];
     public StarProgress Stats;
     public GameObject SectionSelectMenu;
+    /// <summary>The player rig of each controller kind that the scene offers; PrefabFor chooses among them.</summary>
+    public GameObject FiveFretPrefab;
+    public EndOfSong Results;
     public ProgressTracker ProgressTracker;
     public NoteTrack NoteTrack = new NoteTrack();
     public float SongTime { get; set; }

@@ -152,6 +152,9 @@ public class PlayerStatsBox : MonoBehaviour
 /// <summary>The results screen at the end of a song.</summary>
 public class EndOfSong : MonoBehaviour
 {
+    public TextMeshProUGUI TitleText;
+    public TextMeshProUGUI StatsText;
+
     public void Hide()
     {
         gameObject.SetActive(false);
