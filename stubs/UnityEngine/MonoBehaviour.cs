@@ -74,7 +74,16 @@ namespace UnityEngine
 			while (stack.Count > 0)
 			{
 				var top = stack.Peek();
-				if (!top.MoveNext())
+				bool more;
+				try { more = top.MoveNext(); }
+				catch (Exception e)
+				{
+					// As Unity: the exception is logged and the coroutine ends; the frame goes on.
+					Debug.LogException(e);
+					stack.Clear();
+					break;
+				}
+				if (!more)
 				{
 					stack.Pop();
 					continue;
