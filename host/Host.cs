@@ -11,7 +11,7 @@ using UnityEngine;
 public static class Host
 {
 	public static string DataDir = ".";
-	/// <summary>The song folder that song select would have chosen, for a direct start of the Gameplay scene.</summary>
+	/// <summary>The song folder that song select would have chosen, for a direct start of the Gameplay scene: a path, or a folder name under the data folder's songs/.</summary>
 	public static string SongFolder;
 	static readonly List<(float time, string[] words)> script = new List<(float, string[])>();
 
@@ -62,7 +62,7 @@ public static class Host
 		Engine.BeforeFrame = ApplyInput;
 		Engine.LoadScene(scene);
 		if (SongFolder != null)
-			GlobalVariables.Instance.CurrentSong = SongEntry.Load(SongFolder);
+			GlobalVariables.Instance.CurrentSong = SongEntry.Load(Directory.Exists(SongFolder) ? SongFolder : Path.Combine(DataDir, "songs", SongFolder));
 	}
 
 	/// <summary>Runs frames for the given game time, or until the game quits.</summary>

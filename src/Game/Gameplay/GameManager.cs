@@ -72,24 +72,91 @@ public class GameManager : MonoBehaviour
         return DeltaTime / (secondsPerBeat * 32f);
     }
 
+    /// <summary>The chart time at which the song ends: its end event, else a second after the last note.</summary>
+    public float EndTime;
+
+    /// <summary>The rig for a profile's controller and instrument, or null where this scene has none.</summary>
+    public GameObject PrefabFor(NetPlayerProfile profile)
+    {
+        switch (profile.controllerType.GetControllerType)
+        {
+            case StrikeCore.ControllerType.FiveFret:
+                return profile.instrument < StrikeCore.Instrument.GHLGuitar ? FiveFretPrefab : null;
+            default:
+                return null;
+        }
+    }
+
+    /// <summary>Loads the current song's chart, makes a player for each joined slot that has a rig, loads the stems and starts the song.</summary>
+    void Start()
+    {
+        SongEntry song = Globals.CurrentSong;
+        Chart = ChartData.Load(song.ChartPath);
+        var players = new List<BasePlayer>();
+        EndTime = 0f;
+        foreach (PlayerControl control in Globals.Players)
+        {
+            GameObject prefab = control.IsActive ? PrefabFor(control.Profile) : null;
+            if (prefab == null) continue;
+            GameObject rig = Instantiate(prefab);
+            rig.name = "Player " + (control.PlayerIndex + 1);
+            rig.transform.localPosition = new Vector3(players.Count * 3f, 0f, 0f);
+            BasePlayer player = rig.GetComponent<BasePlayer>();
+            player.Input = control;
+            rig.SetActive(true);
+            player.LoadChart();
+            Stats.AddProgressFromZero(player.CalculateBaseScore());
+            if (player.Notes != null && player.Notes.Count > 0)
+                EndTime = Mathf.Max(EndTime, player.Notes[player.Notes.Count - 1].EndTime + 1f);
+            players.Add(player);
+        }
+        Players = players.ToArray();
+        SectionMarker end = Chart.Sections.Find(section => section.Name == "_endofsong");
+        if (end != null) EndTime = end.Time;
+        BassAudioManager.Instance.LoadSong(song, !GameOptions.SongSpeed.IsPresetValue);
+        songTotalTime = song.Length > 0 ? song.Length : Math.Max(BassAudioManager.Instance.TotalLength, EndTime);
+        StartSong();
+    }
+
+    void Update()
+    {
+        if (Players.Length == 0 || SongEnded) return;
+        SongTime = (float)BassAudioManager.Instance.GetPlaybackPosition();
+        if (SongTime >= EndTime)
+        {
+            SongEnded = true;
+            Results.Show(this, false);
+        }
+    }
+
+    /// <summary>Plays the loaded stems at their volumes and readies each player's whammy pitch effect.</summary>
     public void StartSong()
     {
-        throw new NotImplementedException();
+        BassAudioManager audio = BassAudioManager.Instance;
+        audio.ResumeStems();
+        foreach (BasePlayer player in Players)
+            audio.StopInstrument(player.Input.Profile.Instrument);
+        Debug.Log("Song started: " + Globals.CurrentSong.Name_StrippedTags + " at " + Time.time.ToString("0.000", System.Globalization.CultureInfo.InvariantCulture) + " s");
     }
 
     public void StopSong(bool restarting)
     {
-        throw new NotImplementedException();
+        SongEnded = true;
+        BassAudioManager.Instance.ResetSong();
+        if (restarting)
+            Globals.ResetSession(true);
     }
 
     public void FailSong()
     {
-        throw new NotImplementedException();
+        StopSong(false);
+        Results.Show(this, true);
     }
 
     public void Restart()
     {
-        throw new NotImplementedException();
+        StopSong(true);
+        FadeBehaviour.Instance.LoadScene("Gameplay", 0f);
     }
 
     public void Unpause(Action onResumed)

@@ -154,6 +154,35 @@ public class EndOfSong : MonoBehaviour
 {
     public TextMeshProUGUI TitleText;
     public TextMeshProUGUI StatsText;
+    int shownFrame = -1;
+
+    /// <summary>Shows each player's score, notes hit of the total, best streak and stars.</summary>
+    public void Show(GameManager game, bool failed)
+    {
+        TitleText.text = failed ? Localization.Strings.Get("Song Failed") : GlobalVariables.Instance.CurrentSong.Name_StrippedTags;
+        var lines = new List<string>();
+        foreach (BasePlayer player in game.Players)
+        {
+            int baseScore = player.CalculateBaseScore(), stars = 0;
+            while (stars < 7 && player.Score >= Mathf.CeilToInt(baseScore * StarProgress.StepValues[stars]))
+                stars++;
+            lines.Add(string.Format("{0}: score {1}, notes {2}/{3}, best streak {4}, stars {5}", player.Input.Profile.playerName.CurrentValueNoTags,
+                player.TotalScore, player.NotesHit, player.Notes.FindAll(note => !note.IsSlave).Count, player.MaxCombo, stars));
+        }
+        StatsText.text = string.Join("\n", lines);
+        shownFrame = Time.frameCount;
+        gameObject.SetActive(true);
+    }
+
+    /// <summary>Confirm goes back to song select.</summary>
+    void Update()
+    {
+        if (Time.frameCount == shownFrame || !MenuInput.Pressed(KeyCode.Return, ActionIndex.Confirm)) return;
+        GlobalVariables.Instance.OpenSongSelect = true;
+        GlobalVariables.Instance.ResetSession(true);
+        BassAudioManager.Instance.ResetSong();
+        ReturnToMenu();
+    }
 
     public void Hide()
     {
