@@ -327,7 +327,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
         ghostInputCount = 0;
         ghostResetTimer = ghostResetDuration;
 
-        if (note.IsHopo() && IsStrumAllowed())
+        if (note.IsStrummable && IsStrumAllowed())
         {
             if (StrumLockTimer > 0f)
             {
@@ -345,12 +345,12 @@ public abstract class BaseGuitarPlayer : BasePlayer
             AutoHoldTimer = NoteWindowTimer;
         }
 
-        if (HiddenNotes && note.IsHopo())
+        if (HiddenNotes && note.IsStrummable)
         {
             AutoStrumTimer = AutoPlayDelay;
         }
 
-        if (note.IsTap || IsStrumAllowed() && note.IsHopo())
+        if (note.IsTap || IsStrumAllowed() && note.IsStrummable)
         {
             StrumLockTimer = 0f;
         }
@@ -691,7 +691,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
             {
                 if (nextNote.IsNaturalHopo || nextNote.IsForcedHopo && (CurrentCombo != 0 || GlobalVariables.Instance.IsPracticeMode && !FcIndicatorHidden))
                 {
-                    if (CanSustainNote(nextNote) && nextNote.IsHopo() && !nextNote.HasExtraHold)
+                    if (CanSustainNote(nextNote) && nextNote.IsStrummable && !nextNote.HasExtraHold)
                     {
                         nextNote.HasExtraHold = true;
                         ExtraHoldTimer = nextNote.Time - (float)ControllerLights.SongTime;
@@ -704,7 +704,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
 
         if (InstantSwitch)
         {
-            if (!NoStarPowers && !HiddenNotes || ((NoStarPowers || HiddenNotes) && (nextNote != null && !nextNote.IsHopo()) || CurrentCombo == 0))
+            if (!NoStarPowers && !HiddenNotes || ((NoStarPowers || HiddenNotes) && (nextNote != null && !nextNote.IsStrummable) || CurrentCombo == 0))
             {
                 strummed = true;
             }
@@ -798,7 +798,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
                         }
                     }
 
-                    if (note.IsTap || note.IsHopo() && IsStrumAllowed())
+                    if (note.IsTap || note.IsStrummable && IsStrumAllowed())
                     {
                         if (StrumLockTimer > 0f)
                         {
@@ -928,7 +928,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
                 return;
             }
 
-            if (IsStrumAllowed() && CurrentCombo > 0 && NotesAddedCount > 0 && NoteBuffer[0].IsHopo())
+            if (IsStrumAllowed() && CurrentCombo > 0 && NotesAddedCount > 0 && NoteBuffer[0].IsStrummable)
             {
                 return;
             }

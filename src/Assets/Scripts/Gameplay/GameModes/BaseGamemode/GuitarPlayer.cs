@@ -49,7 +49,7 @@ public sealed class GuitarPlayer : BaseGuitarPlayer
             return true;
         }
 
-        if (note.IsHopo())
+        if (note.IsHopoOrTap)
         {
             if (note.IsTap)
             {

@@ -371,9 +371,10 @@ public class Note : ChartObject
 
 	public bool HasExtraHold;
 
-	public bool UsesAlternateMask;
+	/// <summary>A chord of sustains of different lengths is split into linked notes; each is hit by the whole chord's frets.</summary>
+	public bool UsesAlternateMask => HasLinkedNotes;
 
-	public ushort AlternateMask;
+	public ushort AlternateMask => ChordMask;
 
 	public uint Tick { get => Time2; set => Time2 = value; }
 
@@ -465,9 +466,12 @@ public class Note : ChartObject
 
 	public bool isHOPO => IsHopo();
 
+	/// <summary>What the guitar players' strum paths read as IsHopo: a note that a strum may hit (a strum note or a HOPO, not a tap).</summary>
+	public bool IsStrummable => !IsTap;
+
 	public bool IsForcedHopo => IsHopo() && (Flags & NoteFlags.FORCED) != 0;
 
-	public bool IsNaturalHopo => IsHopo() && (Flags & NoteFlags.FORCED) == 0;
+	public bool IsNaturalHopo => IsHopoOrTap && (Flags & NoteFlags.FORCED) == 0;
 
 	public bool IsUnscored => IsSlave;
 
