@@ -52,6 +52,8 @@ public static class Host
 		Application.persistentDataPath = DataDir;
 		Application.dataPath = Path.Combine(AppContext.BaseDirectory, "data");
 		script.Clear();
+		BassNative.PlayedSamples.Clear();
+		heard = "";
 		foreach (var line in inputScript.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#")))
 		{
 			var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -71,7 +73,23 @@ public static class Host
 		int frames = (int)Math.Round(seconds * 60);
 		for (int i = 0; i < frames && !Engine.QuitRequested; i++)
 			Engine.Frame();
+		heard = Heard();
 		Engine.Quit();
+	}
+
+	static string heard = "";
+
+	/// <summary>What is heard at the end of the run: each playing stream of a file, and the sound effects played.</summary>
+	static string Heard()
+	{
+		var output = new System.Text.StringBuilder();
+		foreach (int handle in BassNative.channels.Where(c => c.Value.Path != null && !c.Value.FromSample).Select(c => c.Key).ToList())
+			if (BassNative.ChannelIsActive(handle) == PlaybackState.Playing && BassNative.ChannelGetAttribute(handle, ChannelAttribute.Volume, out float volume))
+				output.AppendLine(string.Format(CultureInfo.InvariantCulture, "Audio: {0} at {1:0.000} s, volume {2:0.00}", Path.GetFileName(BassNative.channels[handle].Path),
+					BassNative.ChannelBytes2Seconds(handle, BassNative.ChannelGetPosition(handle, PlayFlags.Bytes)), volume));
+		if (BassNative.PlayedSamples.Count > 0)
+			output.AppendLine("Sounds played: " + string.Join(", ", BassNative.PlayedSamples));
+		return output.ToString();
 	}
 
 	static void ApplyInput()
@@ -97,7 +115,7 @@ public static class Host
 
 	public static string PathOf(GameObject g) => g.transform.parent == null ? g.name : PathOf(g.transform.parent.gameObject) + "/" + g.name;
 
-	/// <summary>The text of each active text component and the sprite of each active sprite renderer or image, by object path.</summary>
+	/// <summary>The text of each active text component and the sprite of each active sprite renderer or image, by object path; then what was heard when the run ended.</summary>
 	public static string Screen()
 	{
 		var output = new System.Text.StringBuilder();
@@ -116,6 +134,7 @@ public static class Host
 			foreach (var slider in g.GetComponents<UnityEngine.UI.Slider>().Where(s => s.enabled))
 				output.AppendLine($"{PathOf(g)}: slider {slider.value.ToString("0.000", CultureInfo.InvariantCulture)}");
 		}
+		output.Append(heard);
 		return output.ToString();
 	}
 }

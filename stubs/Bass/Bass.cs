@@ -1,7 +1,8 @@
 // Stand-in for the BASS audio library (BassNative, BassMixNative, BassFxNative and their enums and
-// structs). No sound card: a stream made from a file has the file's real length (WAV read directly),
-// channels play, pause, seek and slide attributes on the frame clock, and attributes and effects are
-// kept so that they can be read back.
+// structs). No sound card: a stream made from a file has the file's real length (WAV read directly, OGG
+// through NVorbis), channels play, pause, seek and slide attributes on the frame clock (a mixer's or
+// tempo stream's tempo moves the channels it plays too), and attributes and effects are kept so that
+// they can be read back.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -56,7 +57,7 @@ public static class BassNative
 		public double Position;
 		public float PlayClock;
 		public bool Playing, Paused, IsMixer, IsSample, FromSample;
-		public int Source;
+		public int Source, Parent;
 		public string Path;
 		public readonly List<int> Sources = new List<int>();
 		public readonly Dictionary<ChannelAttribute, float> Attributes = new Dictionary<ChannelAttribute, float>();
@@ -95,11 +96,29 @@ public static class BassNative
 		return null;
 	}
 
+	// The speed of a channel: its own tempo times that of the mixer or tempo stream that plays it.
+	static double RateOf(Channel c)
+	{
+		float tempo = c.Attributes.TryGetValue(ChannelAttribute.Tempo, out float t) ? t : 0f;
+		return (1 + tempo / 100.0) * (channels.TryGetValue(c.Parent, out Channel parent) ? RateOf(parent) : 1.0);
+	}
+
+	// Sets a playing channel's position, and those of the channels it plays, as of now (before its speed changes).
+	static void Rebase(Channel c)
+	{
+		if (c.Playing)
+		{
+			c.Position = PositionOf(c);
+			c.PlayClock = Clock;
+		}
+		foreach (int source in c.Sources)
+			if (Get(source) is Channel s) Rebase(s);
+	}
+
 	static double PositionOf(Channel c)
 	{
 		if (!c.Playing) return c.Position;
-		float tempo = c.Attributes.TryGetValue(ChannelAttribute.Tempo, out float t) ? t : 0f;
-		double position = c.Position + (Clock - c.PlayClock) * (1 + tempo / 100.0);
+		double position = c.Position + (Clock - c.PlayClock) * RateOf(c);
 		return c.IsMixer || c.Length <= 0 ? position : Math.Min(position, c.Length);
 	}
 
@@ -131,7 +150,7 @@ public static class BassNative
 	public static void GetDeviceInfo(ref DeviceInfo info) => info.index = initialized ? 1 : 0;
 	public static void GetErrorInfo(int code, ref ErrorInfo info) => info.message = ((Errors)code).ToString();
 
-	/// <summary>A stream of a file: a WAV file's header gives its length; other formats fail to open.</summary>
+	/// <summary>A stream of a file: a WAV file's header or an OGG file's Vorbis stream gives its length; other formats fail to open.</summary>
 	public static int CreateStream(string file, StreamFlags flags)
 	{
 		if (!File.Exists(file))
@@ -139,7 +158,7 @@ public static class BassNative
 			lastError = Errors.FileOpen;
 			return 0;
 		}
-		Channel channel = ReadWav(file);
+		Channel channel = System.IO.Path.GetExtension(file).ToLowerInvariant() == ".ogg" ? ReadOgg(file) : ReadWav(file);
 		if (channel == null)
 		{
 			lastError = Errors.FileFormat;
@@ -174,6 +193,19 @@ public static class BassNative
 					return new Channel { Frequency = rate, Channels = channelCount, Length = (double)size / (rate * channelCount * bits / 8), Path = file };
 				else reader.BaseStream.Position += size;
 			}
+			return null;
+		}
+	}
+
+	static Channel ReadOgg(string file)
+	{
+		try
+		{
+			using (var reader = new NVorbis.VorbisReader(file))
+				return new Channel { Frequency = reader.SampleRate, Channels = reader.Channels, Length = reader.TotalTime.TotalSeconds, Path = file };
+		}
+		catch (Exception)
+		{
 			return null;
 		}
 	}
@@ -257,11 +289,8 @@ public static class BassNative
 	{
 		Channel c = Get(handle);
 		if (c == null) return false;
-		if (attribute == ChannelAttribute.Tempo && c.Playing)
-		{
-			c.Position = PositionOf(c);
-			c.PlayClock = Clock;
-		}
+		if (attribute == ChannelAttribute.Tempo)
+			Rebase(c);
 		c.Slides.Remove(attribute);
 		c.Attributes[attribute] = value;
 		return true;
@@ -358,6 +387,7 @@ public static class BassMixNative
 		BassNative.Channel m = BassNative.Get(mixer);
 		if (m == null || BassNative.Get(handle) == null) return false;
 		m.Sources.Add(handle);
+		BassNative.Get(handle).Parent = mixer;
 		return true;
 	}
 
@@ -374,7 +404,7 @@ public static class BassFxNative
 		if (s == null) return 0;
 		var tempo = new BassNative.Channel { Frequency = s.Frequency, Channels = s.Channels, IsMixer = true, Source = source };
 		tempo.Sources.Add(source);
-		return BassNative.Add(tempo);
+		return s.Parent = BassNative.Add(tempo);
 	}
 
 	public static int TempoGetSource(int handle) => BassNative.Get(handle)?.Source ?? 0;

@@ -634,7 +634,7 @@ public class BassAudioManager : MonoBehaviour
             SetStemVolumes(-1);
         }
 
-        BassNative.ChannelPlay(mixerHandle, true);
+        BassNative.ChannelPause(mixerHandle);
 
         IsPlaying = false;
         isStopping = true;

@@ -55,6 +55,7 @@ public class Animator : MonoBehaviour
     {
         IsPlaying = false;
         Frame = 0;
+        if (Frames.Length > 0) Renderer.sprite = null;
     }
 
     void Update()
