@@ -79,6 +79,10 @@ public static class Host
 
 	static string heard = "";
 
+	/// <summary>A disabled camera renders nothing: the objects under it are not on the screen.</summary>
+	static bool UnderDisabledCamera(GameObject g) =>
+		g.GetComponents<Camera>().Any(c => !c.enabled) || g.transform.parent != null && UnderDisabledCamera(g.transform.parent.gameObject);
+
 	/// <summary>What is heard at the end of the run: each playing stream of a file, and the sound effects played.</summary>
 	static string Heard()
 	{
@@ -119,7 +123,7 @@ public static class Host
 	public static string Screen()
 	{
 		var output = new System.Text.StringBuilder();
-		foreach (var g in Engine.AllGameObjects().Where(g => g.activeInHierarchy))
+		foreach (var g in Engine.AllGameObjects().Where(g => g.activeInHierarchy && !UnderDisabledCamera(g)))
 		{
 			foreach (var text in g.GetComponents<TMP_Text>().Where(t => t.enabled))
 				output.AppendLine($"{PathOf(g)}: \"{text.text}\" {text.color}");
