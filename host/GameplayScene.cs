@@ -135,6 +135,7 @@ public static partial class Scenes
 	{
 		var fret = Make(path, typeof(Fret_Animator)).GetComponent<Fret_Animator>();
 		fret.Priority = lane;
+		fret.transform.localPosition = new Vector3(lane * 0.5f - 1f, 0f, 0f);
 		fret.BaseRenderer = Renderer(path + "/Base", "fret " + (lane + 1));
 		fret.FirstRenderer = Renderer(path + "/Back", null);
 		fret.SecondRenderer = Renderer(path + "/Cover", null);

@@ -83,14 +83,15 @@ public static class Host
 	static bool UnderDisabledCamera(GameObject g) =>
 		g.GetComponents<Camera>().Any(c => !c.enabled) || g.transform.parent != null && UnderDisabledCamera(g.transform.parent.gameObject);
 
-	/// <summary>What is heard at the end of the run: each playing stream of a file, and the sound effects played.</summary>
+	/// <summary>What is heard at the end of the run: each playing stream of a file (position, volume, whammy pitch), and the sound effects played.</summary>
 	static string Heard()
 	{
 		var output = new System.Text.StringBuilder();
 		foreach (int handle in BassNative.channels.Where(c => c.Value.Path != null && !c.Value.FromSample).Select(c => c.Key).ToList())
 			if (BassNative.ChannelIsActive(handle) == PlaybackState.Playing && BassNative.ChannelGetAttribute(handle, ChannelAttribute.Volume, out float volume))
-				output.AppendLine(string.Format(CultureInfo.InvariantCulture, "Audio: {0} at {1:0.000} s, volume {2:0.00}", Path.GetFileName(BassNative.channels[handle].Path),
-					BassNative.ChannelBytes2Seconds(handle, BassNative.ChannelGetPosition(handle, PlayFlags.Bytes)), volume));
+				output.AppendLine(string.Format(CultureInfo.InvariantCulture, "Audio: {0} at {1:0.000} s, volume {2:0.00}, pitch {3:0.00}", Path.GetFileName(BassNative.channels[handle].Path),
+					BassNative.ChannelBytes2Seconds(handle, BassNative.ChannelGetPosition(handle, PlayFlags.Bytes)), volume,
+					BassNative.channels[handle].Effects.Values.Select(e => e.PitchShift).DefaultIfEmpty(1f).First()));
 		if (BassNative.PlayedSamples.Count > 0)
 			output.AppendLine("Sounds played: " + string.Join(", ", BassNative.PlayedSamples));
 		return output.ToString();
