@@ -13,7 +13,7 @@ using UnityEngine;
 public static class Host
 {
 	public static string DataDir = ".";
-	/// <summary>The song folder that song select would have chosen, for a direct start of the Gameplay scene.</summary>
+	/// <summary>The song folder that song select would have chosen, for a direct start of the Gameplay scene: a path, or a folder name under the data folder's songs/.</summary>
 	public static string SongFolder;
 	static readonly List<(float time, string[] words)> script = new List<(float, string[])>();
 
@@ -63,6 +63,8 @@ public static class Host
 		Application.persistentDataPath = DataDir;
 		Application.dataPath = Path.Combine(AppContext.BaseDirectory, "data");
 		script.Clear();
+		BassNative.PlayedSamples.Clear();
+		heard = "";
 		foreach (var line in inputScript.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#")))
 		{
 			var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -73,7 +75,7 @@ public static class Host
 		Engine.BeforeFrame = ApplyInput;
 		Engine.LoadScene(scene);
 		if (SongFolder != null)
-			GlobalVariables.Instance.CurrentSong = SongEntry.Load(SongFolder);
+			GlobalVariables.Instance.CurrentSong = SongEntry.Load(Directory.Exists(SongFolder) ? SongFolder : Path.Combine(DataDir, "songs", SongFolder));
 	}
 
 	/// <summary>Runs frames for the given game time, or until the game quits; then quits, unless told to go on later.
@@ -90,6 +92,7 @@ public static class Host
 			if (CHNetManager.Instance && CHNetManager.Instance.Lobby != null)
 				Thread.Sleep(TimeSpan.FromSeconds(Math.Max(0, next - clock.Elapsed.TotalSeconds)));
 		}
+		heard = Heard();
 		if (quit)
 			Engine.Quit();
 	}
@@ -113,6 +116,26 @@ public static class Host
 		server.Stop();
 		Console.WriteLine("Server: stopped");
 		return 0;
+	}
+
+	static string heard = "";
+
+	/// <summary>A disabled camera renders nothing: the objects under it are not on the screen.</summary>
+	static bool UnderDisabledCamera(GameObject g) =>
+		g.GetComponents<Camera>().Any(c => !c.enabled) || g.transform.parent != null && UnderDisabledCamera(g.transform.parent.gameObject);
+
+	/// <summary>What is heard at the end of the run: each playing stream of a file (position, volume, whammy pitch), and the sound effects played.</summary>
+	static string Heard()
+	{
+		var output = new System.Text.StringBuilder();
+		foreach (int handle in BassNative.channels.Where(c => c.Value.Path != null && !c.Value.FromSample).Select(c => c.Key).ToList())
+			if (BassNative.ChannelIsActive(handle) == PlaybackState.Playing && BassNative.ChannelGetAttribute(handle, ChannelAttribute.Volume, out float volume))
+				output.AppendLine(string.Format(CultureInfo.InvariantCulture, "Audio: {0} at {1:0.000} s, volume {2:0.00}, pitch {3:0.00}", Path.GetFileName(BassNative.channels[handle].Path),
+					BassNative.ChannelBytes2Seconds(handle, BassNative.ChannelGetPosition(handle, PlayFlags.Bytes)), volume,
+					BassNative.channels[handle].Effects.Values.Select(e => e.PitchShift).DefaultIfEmpty(1f).First()));
+		if (BassNative.PlayedSamples.Count > 0)
+			output.AppendLine("Sounds played: " + string.Join(", ", BassNative.PlayedSamples));
+		return output.ToString();
 	}
 
 	static void ApplyInput()
@@ -141,11 +164,11 @@ public static class Host
 
 	public static string PathOf(GameObject g) => g.transform.parent == null ? g.name : PathOf(g.transform.parent.gameObject) + "/" + g.name;
 
-	/// <summary>The text of each active text component and the sprite of each active sprite renderer or image, by object path.</summary>
+	/// <summary>The text of each active text component and the sprite of each active sprite renderer or image, by object path; then what was heard when the run ended.</summary>
 	public static string Screen()
 	{
 		var output = new System.Text.StringBuilder();
-		foreach (var g in Engine.AllGameObjects().Where(g => g.activeInHierarchy))
+		foreach (var g in Engine.AllGameObjects().Where(g => g.activeInHierarchy && !UnderDisabledCamera(g)))
 		{
 			foreach (var text in g.GetComponents<TMP_Text>().Where(t => t.enabled))
 				output.AppendLine($"{PathOf(g)}: \"{text.text}\" {text.color}");
@@ -162,6 +185,7 @@ public static class Host
 			foreach (var slider in g.GetComponents<UnityEngine.UI.Slider>().Where(s => s.enabled))
 				output.AppendLine($"{PathOf(g)}: slider {slider.value.ToString("0.000", CultureInfo.InvariantCulture)}");
 		}
+		output.Append(heard);
 		return output.ToString();
 	}
 }
