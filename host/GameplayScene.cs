@@ -41,6 +41,7 @@ public static partial class Scenes
 		results.StatsText = Text("Canvas/Results/Stats");
 		results.gameObject.SetActive(false);
 		game.Results = results;
+		game.Video = Make("Background Video", typeof(Image), typeof(UnityEngine.Video.VideoPlayer), typeof(MusicVideo)).GetComponent<MusicVideo>();
 
 		game.FiveFretPrefab = FiveFretPlayer();
 		game.FiveFretPrefab.GetComponent<GuitarNoteRenderer>().noteTemplate = NotePrefabs();

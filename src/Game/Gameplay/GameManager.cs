@@ -14,6 +14,7 @@ public class GameManager : MonoBehaviour
     /// <summary>The player rig of each controller kind that the scene offers; PrefabFor chooses among them.</summary>
     public GameObject FiveFretPrefab;
     public EndOfSong Results;
+    public MusicVideo Video;
     public ProgressTracker ProgressTracker;
     public NoteTrack NoteTrack = new NoteTrack();
     public float SongTime { get; set; }
@@ -115,6 +116,7 @@ public class GameManager : MonoBehaviour
         if (end != null) EndTime = end.Time;
         BassAudioManager.Instance.LoadSong(song, !GameOptions.SongSpeed.IsPresetValue);
         songTotalTime = song.Length > 0 ? song.Length : Math.Max(BassAudioManager.Instance.TotalLength, EndTime);
+        Video.PrepareVideo();
         StartSong();
     }
 
@@ -136,6 +138,8 @@ public class GameManager : MonoBehaviour
         audio.ResumeStems();
         foreach (BasePlayer player in Players)
             audio.StopInstrument(player.Input.Profile.Instrument);
+        Video.GetComponent<UnityEngine.Video.VideoPlayer>().playbackSpeed = GameOptions.SongSpeed.GetFloatPercent;
+        Video.PlayOrDelay();
         Debug.Log("Song started: " + Globals.CurrentSong.Name_StrippedTags + " at " + Time.time.ToString("0.000", System.Globalization.CultureInfo.InvariantCulture) + " s");
     }
 
