@@ -44,6 +44,7 @@ public static partial class Scenes
 
 		game.FiveFretPrefab = FiveFretPlayer();
 		game.FiveFretPrefab.GetComponent<GuitarNoteRenderer>().noteTemplate = NotePrefabs();
+		PauseMenuScene(game);
 	}
 
 	/// <summary>The five-fret player rig: the highway, the neck with its frets and effects, and the player's own overlay.</summary>

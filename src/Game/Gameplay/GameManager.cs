@@ -11,6 +11,8 @@ public class GameManager : MonoBehaviour
     public BasePlayer[] Players = new BasePlayer[0];
     public StarProgress Stats;
     public GameObject SectionSelectMenu;
+    public PauseMenu PauseMenu;
+    public PracticeUI PracticeUI;
     /// <summary>The player rig of each controller kind that the scene offers; PrefabFor chooses among them.</summary>
     public GameObject FiveFretPrefab;
     public EndOfSong Results;
@@ -115,12 +117,13 @@ public class GameManager : MonoBehaviour
         if (end != null) EndTime = end.Time;
         BassAudioManager.Instance.LoadSong(song, !GameOptions.SongSpeed.IsPresetValue);
         songTotalTime = song.Length > 0 ? song.Length : Math.Max(BassAudioManager.Instance.TotalLength, EndTime);
+        if (Globals.IsPracticeMode && Players.Length > 0) StartPractice();
         StartSong();
     }
 
     void Update()
     {
-        if (Players.Length == 0 || SongEnded) return;
+        if (Players.Length == 0 || SongEnded || IsPaused) return;
         SongTime = (float)BassAudioManager.Instance.GetPlaybackPosition();
         if (SongTime >= EndTime)
         {
@@ -159,24 +162,69 @@ public class GameManager : MonoBehaviour
         FadeBehaviour.Instance.LoadScene("Gameplay", 0f);
     }
 
+    /// <summary>Closes the pause menu and plays the song on from where it was held.</summary>
     public void Unpause(Action onResumed)
     {
-        throw new NotImplementedException();
+        IsPaused = false;
+        Time.timeScale = 1f;
+        PauseMenu.gameObject.SetActive(false);
+        BassAudioManager.Instance.ResumeStems();
+        if (FindObjectOfType<MusicVideo>() is MusicVideo video) video.ResumePlayback();
+        onResumed?.Invoke();
     }
 
+    /// <summary>The pause (a player's Start): holds the song and opens the pause menu; from the fourth pause on the score is not saved.</summary>
     public void ResetTrack(PlayerControl player)
     {
-        throw new NotImplementedException();
+        if (SongEnded) return;
+        IsPaused = true;
+        if (++PauseCount > 3 && Globals.ScoreDisabledReason == ScoreDisableReason.None)
+            Globals.ScoreDisabledReason = ScoreDisableReason.Pause;
+        Time.timeScale = 0f;
+        BassAudioManager.Instance.SavePausePosition();
+        BassAudioManager.Instance.PauseStems();
+        if (FindObjectOfType<MusicVideo>() is MusicVideo video) video.PauseVideo();
+        PauseMenu.gameObject.SetActive(true);
     }
 
+    /// <summary>Practice: the full track is kept as the source of the practised part, and the practice panel shows the song speed.</summary>
+    void StartPractice()
+    {
+        Globals.LoadedSong = Globals.CurrentSong;
+        NoteTrack.SourceTrack = new NoteTrack { Notes = PracticePlayer.Notes };
+        PracticeUI.ResetHitCounts();
+        PracticeUI.SetSpeed(GameOptions.SongSpeed.CurrentValue);
+        ResetPracticeState();
+    }
+
+    /// <summary>Practice: the notes from A (the practice start) to B (the practice end, else the song end) are played afresh;
+    /// the practice panel counts them, with the chart's sections there when no A/B position is set.</summary>
     public void ResetPracticeState()
     {
-        throw new NotImplementedException();
+        if (PracticeEndTick == 0) PracticeEndTick = Chart.TimeToTick(EndTime, true);
+        NoteTrack.ResetHitState();
+        NoteTrack.Notes = NoteTrack.SourceTrack.Notes.FindAll(note => note.Tick >= PracticeStartTick && note.Tick < PracticeEndTick);
+        PracticePlayer.Notes = NoteTrack.Notes;
+        foreach (BasePlayer player in Players)
+            player.ResetState();
+        int noteCount = NoteTrack.Notes.FindAll(note => !note.IsSlave).Count;
+        float length = Chart.TimeBetween(PracticeStartTick, PracticeEndTick);
+        if (APositionTick > 0 || BPositionTick > 0)
+        {
+            PracticeUI.LoadSongTotals(noteCount, length);
+            PracticeUI.ResetDisplay();
+        }
+        else
+            PracticeUI.LoadSongSections(Chart.Sections.FindAll(section => section.Tick >= PracticeStartTick && section.Tick < PracticeEndTick), noteCount, length);
     }
 
+    /// <summary>Practice: the song plays on from the practice start.</summary>
     public void SeekToPracticeStart()
     {
-        throw new NotImplementedException();
+        SongTime = Chart.TickToTime(PracticeStartTick);
+        BassAudioManager.Instance.SeekTo(SongTime);
+        if (FindObjectOfType<MusicVideo>() is MusicVideo video) video.SeekRelativeMs(SongTime);
+        Unpause(null);
     }
 }
 

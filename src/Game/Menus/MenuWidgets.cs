@@ -83,6 +83,12 @@ public class CanvasFader : MonoBehaviour
 
     public bool IsVisible => alpha > 0f;
 
+    /// <summary>The texts show when their object does.</summary>
+    void OnEnable()
+    {
+        SetAlpha(1f);
+    }
+
     public void SetAlpha(float value)
     {
         alpha = target = value;
@@ -141,6 +147,11 @@ public class SongDetails : MonoBehaviour
 {
     public TextMeshProUGUI NameText;
     public TextMeshProUGUI ArtistText;
+
+    void OnEnable()
+    {
+        Show();
+    }
 
     public void Refresh()
     {
@@ -204,9 +215,82 @@ public class InGameSettingsMenu : BaseMenu
     }
 }
 
-/// <summary>The song speed and stem volume screen opened from the pause menu.</summary>
-public class SongSettingsMenu : MonoBehaviour
+/// <summary>The song settings screen opened from the pause menu: the song speed, 50 to 100 % in steps of 5 by left and right;
+/// a change makes the pause menu ask for a restart; back returns to the pause menu.</summary>
+public class SongSettingsMenu : BaseMenu
 {
+    public PauseMenu PauseMenu;
+
+    protected override void OnEnable()
+    {
+        ShowValues();
+        base.OnEnable();
+    }
+
+    void ShowValues()
+    {
+        menuStrings = new[] { "Song Speed: " + GameOptions.SongSpeed.CurrentValue + "%" };
+    }
+
+    public override void SeekForward() => Change(5);
+
+    public override void SeekBackward() => Change(-5);
+
+    void Change(int step)
+    {
+        int speed = Mathf.Clamp(GameOptions.SongSpeed.CurrentValue + step, 50, 100);
+        if (speed == GameOptions.SongSpeed.CurrentValue) return;
+        GameOptions.SongSpeed.CurrentValue = speed;
+        PauseMenu.SettingsChanged = true;
+        ShowValues();
+        SelectOption(selectedIndex, true);
+    }
+
+    public override void HandleSelection()
+    {
+    }
+
+    public override void OnResume()
+    {
+        BassAudioManager.Instance.PlayMenuSound(SoundEffect2.UICancel);
+        gameObject.SetActive(false);
+        PauseMenu.gameObject.SetActive(true);
+    }
+}
+
+/// <summary>Practice: the chart's sections (the pause menu's New Section). Confirm practises the chosen section, from its start to the
+/// next section; back returns to the pause menu.</summary>
+public class PracticeSectionMenu : BaseMenu
+{
+    public GameManager Game;
+    public PauseMenu PauseMenu;
+    List<SectionMarker> sections;
+
+    protected override void OnEnable()
+    {
+        sections = Game.Chart.Sections.FindAll(section => section.Name != "_endofsong");
+        menuStrings = sections.Select(section => section.Name).ToArray();
+        base.OnEnable();
+    }
+
+    public override void HandleSelection()
+    {
+        int next = Game.Chart.Sections.IndexOf(sections[selectedIndex]) + 1;
+        Game.PracticeStartTick = sections[selectedIndex].Tick;
+        Game.PracticeEndTick = next < Game.Chart.Sections.Count ? Game.Chart.Sections[next].Tick : 0u;
+        Game.APositionTick = Game.BPositionTick = 0u;
+        gameObject.SetActive(false);
+        Game.ResetPracticeState();
+        Game.SeekToPracticeStart();
+    }
+
+    public override void OnResume()
+    {
+        BassAudioManager.Instance.PlayMenuSound(SoundEffect2.UICancel);
+        gameObject.SetActive(false);
+        PauseMenu.gameObject.SetActive(false);
+        PauseMenu.gameObject.SetActive(true);
+    }
 }
 
 /// <summary>The black fade between scenes.</summary>
@@ -237,6 +321,7 @@ public class FadeBehaviour : MonoBehaviour
     {
         IsFading = true;
         yield return new WaitForSecondsRealtime(delay);
+        Time.timeScale = 1f;
         SceneManager.LoadScene(scene);
     }
 }
