@@ -46,13 +46,14 @@ public class BaseMenu : MonoBehaviour
     protected virtual void Update()
     {
         // The key that opened the menu is not one of its own.
-        if (menuHidden || menuStrings.Length == 0 || enabledFrame == Time.frameCount) return;
-        if (MenuInput.Pressed(KeyCode.UpArrow, ActionIndex.Up)) MoveUp();
+        if (menuHidden || enabledFrame == Time.frameCount) return;
+        if (MenuInput.Pressed(KeyCode.Escape, ActionIndex.Cancel)) OnResume();
+        else if (menuStrings.Length == 0) return;
+        else if (MenuInput.Pressed(KeyCode.UpArrow, ActionIndex.Up)) MoveUp();
         else if (MenuInput.Pressed(KeyCode.DownArrow, ActionIndex.Down)) MoveDown();
         else if (MenuInput.Pressed(KeyCode.LeftArrow, ActionIndex.Left)) SeekBackward();
         else if (MenuInput.Pressed(KeyCode.RightArrow, ActionIndex.Right)) MoveRight();
         else if (MenuInput.Pressed(KeyCode.Return, ActionIndex.Confirm)) HandleSelection();
-        else if (MenuInput.Pressed(KeyCode.Escape, ActionIndex.Cancel)) OnResume();
     }
 
     public virtual void MoveUp()
