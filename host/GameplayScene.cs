@@ -44,6 +44,8 @@ public static partial class Scenes
 
 		game.FiveFretPrefab = FiveFretPlayer();
 		game.FiveFretPrefab.GetComponent<GuitarNoteRenderer>().noteTemplate = NotePrefabs();
+		game.SixFretPrefab = SixFretPlayer();
+		game.DrumsPrefab = DrumKitPlayer();
 	}
 
 	/// <summary>The five-fret player rig: the highway, the neck with its frets and effects, and the player's own overlay.</summary>

@@ -13,6 +13,7 @@ public class GameManager : MonoBehaviour
     public GameObject SectionSelectMenu;
     /// <summary>The player rig of each controller kind that the scene offers; PrefabFor chooses among them.</summary>
     public GameObject FiveFretPrefab;
+    public GameObject SixFretPrefab, DrumsPrefab;
     public EndOfSong Results;
     public ProgressTracker ProgressTracker;
     public NoteTrack NoteTrack = new NoteTrack();
@@ -82,6 +83,10 @@ public class GameManager : MonoBehaviour
         {
             case StrikeCore.ControllerType.FiveFret:
                 return profile.instrument < StrikeCore.Instrument.GHLGuitar ? FiveFretPrefab : null;
+            case StrikeCore.ControllerType.GHLiveGuitar:
+                return profile.instrument >= StrikeCore.Instrument.GHLGuitar && profile.instrument <= StrikeCore.Instrument.GHLCoop ? SixFretPrefab : null;
+            case StrikeCore.ControllerType.Drums:
+                return profile.IsDrumsInstrument ? DrumsPrefab : null;
             default:
                 return null;
         }

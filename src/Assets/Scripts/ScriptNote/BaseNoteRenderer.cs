@@ -73,6 +73,9 @@ public abstract class BaseNoteRenderer : MonoBehaviour, ITrackRenderer, IFretLis
         set => SharedMask = value;
     }
 
+    /// <summary>The colour of one fret's or pad's note, as the renderer of the instrument gives it.</summary>
+    public Color NoteColor(ushort fret) => GetNoteColor(fret);
+
     protected virtual void Start ()
     {
         gameManager = GameObject.Find("Game Manager").GetComponent<GameManager>();
