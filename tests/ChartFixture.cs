@@ -20,7 +20,7 @@ static class ChartFixture
 		profile.controllerType.CurrentValue = (int)controller;
 		profile.modifiers.CurrentValue = (int)modifiers;
 		var gameObject = new GameObject("Player");
-		BasePlayer player = controller == ControllerType.Drums ? gameObject.AddComponent<DrumsPlayer>()
+		BasePlayer player = profile.IsAnyDrumsController ? gameObject.AddComponent<DrumsPlayer>()
 			: controller == ControllerType.GHLiveGuitar ? (BasePlayer)gameObject.AddComponent<GHLPlayer>() : gameObject.AddComponent<GuitarPlayer>();
 		player.Input = new PlayerControl { Profile = profile };
 		return ChartProcessor.LoadTrack(player, data ?? ChartData.Load(PathOf(chart)), true);

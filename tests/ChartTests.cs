@@ -41,7 +41,7 @@ public class ChartTests
 		var track = ChartFixture.Load("drums.chart", Instrument.ProDrums, ControllerType.Drums);
 		var notes = track.Notes;
 
-		Assert.Equal("128 1 16 4 1 64 1 4 4 4 4 1 16 4 1 4", Masks(track));
+		Assert.Equal("128 1 16 4 1 64 1 4 4 4 4 1 16 2 1 2", Masks(track));
 		Assert.True(notes[0].HasLinkedNotes && notes[0].NextNote == notes[1]);
 		Assert.True(notes[2].IsCymbal && notes[3].IsTom);
 		Assert.True(notes[3].IsAccent && notes[4].IsGhost);
@@ -53,7 +53,9 @@ public class ChartTests
 		Assert.True((notes[11].Flags & Flags.DRUMS_DISCO) != 0);
 		Assert.True((notes[14].Flags & Flags.DRUMS_FLAM) != 0 && notes[14].IsChord);
 
-		Assert.Equal("128 1 2 4 1 8 1 4 4 4 4 2 1 4 1 4", Masks(ChartFixture.Load("drums.chart", Instrument.Drums, ControllerType.Drums)));
+		Assert.Equal("128 1 2 4 1 8 1 4 4 4 4 2 1 2 1 2", Masks(ChartFixture.Load("drums.chart", Instrument.Drums, ControllerType.Drums)));
+		// A five-lane kit has no yellow tom: a yellow tom goes to blue (to red when its chord has blue), the flam's second pad too.
+		Assert.Equal("128 1 16 4 1 64 1 4 4 4 4 1 16 4 1 4", Masks(ChartFixture.Load("drums.chart", Instrument.ProDrums, ControllerType.FiveLaneDrums)));
 	}
 
 	[Fact]
@@ -94,9 +96,9 @@ public class ChartTests
 	[Fact]
 	public void DrumModifiersKeepDoubleKickDropKicksAndMirrorPads()
 	{
-		Assert.Equal("128 1 2 4 1 128 8 1 4 4 4 4 2 1 4 1 4", Masks(ChartFixture.Load("drums.chart", Instrument.Drums, ControllerType.Drums, Modifier.AllStrums)));
-		Assert.Equal("1 2 4 1 8 1 4 4 4 4 2 1 4 1 4", Masks(ChartFixture.Load("drums.chart", Instrument.Drums, ControllerType.Drums, Modifier.AllHopos)));
-		Assert.Equal("128 8 64 2 8 16 8 2 2 2 2 8 32 2 8 2", Masks(ChartFixture.Load("drums.chart", Instrument.ProDrums, ControllerType.Drums, Modifier.MirrorMode)));
+		Assert.Equal("128 1 2 4 1 128 8 1 4 4 4 4 2 1 2 1 2", Masks(ChartFixture.Load("drums.chart", Instrument.Drums, ControllerType.Drums, Modifier.AllStrums)));
+		Assert.Equal("1 2 4 1 8 1 4 4 4 4 2 1 2 1 2", Masks(ChartFixture.Load("drums.chart", Instrument.Drums, ControllerType.Drums, Modifier.AllHopos)));
+		Assert.Equal("128 8 64 2 8 16 8 2 2 2 2 8 32 4 8 4", Masks(ChartFixture.Load("drums.chart", Instrument.ProDrums, ControllerType.Drums, Modifier.MirrorMode)));
 	}
 
 	[Fact]

@@ -711,7 +711,7 @@ public static class ChartProcessor
 			{
 				ChartNoteProcessor.RemoveMarkedNotes(loaded.Notes, instrument);
 			}
-			if (controllerType == StrikeCore.ControllerType.Drums)
+			if (controllerType == StrikeCore.ControllerType.FiveLaneDrums)
 			{
 				ChartNoteProcessor.ResolveSustainStates(loaded.Notes, instrument);
 			}

@@ -35,7 +35,8 @@ namespace StrikeCore
     {
         FiveFret,
         GHLiveGuitar,
-        Drums
+        Drums,
+        FiveLaneDrums
     }
 
     public enum GameMode

@@ -86,6 +86,7 @@ public class GameManager : MonoBehaviour
             case StrikeCore.ControllerType.GHLiveGuitar:
                 return profile.instrument >= StrikeCore.Instrument.GHLGuitar && profile.instrument <= StrikeCore.Instrument.GHLCoop ? SixFretPrefab : null;
             case StrikeCore.ControllerType.Drums:
+            case StrikeCore.ControllerType.FiveLaneDrums:
                 return profile.IsDrumsInstrument ? DrumsPrefab : null;
             default:
                 return null;

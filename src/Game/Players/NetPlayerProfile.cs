@@ -64,7 +64,7 @@ public class NetPlayerProfile
     public bool HasModifier(Modifier modifier) => ((Modifier)modifiers.CurrentValue & modifier) != 0;
     public bool HasModChartModifier => HasModifier(Modifier.GrimAce);
     public bool IsDrumsInstrument => instrument == StrikeCore.Instrument.Drums || instrument == StrikeCore.Instrument.ProDrums;
-    public bool IsAnyDrumsController => controllerType.GetControllerType == ControllerType.Drums;
+    public bool IsAnyDrumsController => controllerType.GetControllerType == ControllerType.Drums || controllerType.GetControllerType == ControllerType.FiveLaneDrums;
     public bool IsGHLController => controllerType.GetControllerType == ControllerType.GHLiveGuitar;
     public bool IsGamepadMode() => gamepadMode;
 
