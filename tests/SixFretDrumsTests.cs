@@ -1,6 +1,5 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -13,7 +12,7 @@ public class SixFretDrumsTests
 	static readonly List<string> Log = new List<string>();
 
 	/// <summary>A data folder with song "s" (the chart, a stem of the instrument and a backing stem), player 1's profile and settings; the Gameplay scene started on it.</summary>
-	static GameData Start(string chart, string profile, string input, string stem, string colors = "", int seconds = 10)
+	static void Start(string chart, string profile, string input, string stem, string colors = "")
 	{
 		var data = new GameData()
 			.File("profiles/colors/test.ini", "[Colors]\n" + colors)
@@ -21,14 +20,13 @@ public class SixFretDrumsTests
 			.File("songs/s/song.ini", "[song]\nname = Test Song\n")
 			.File("profiles/player1.ini", "[Profile]\nplayer_name = Ana\n" + profile)
 			.File("settings.ini", "[Settings]\nsong_speed = 100\n");
-		data.Wav("songs/s/" + stem + ".wav", seconds);
-		data.Wav("songs/s/song.wav", seconds);
+		data.Wav("songs/s/" + stem + ".wav", 10);
+		data.Wav("songs/s/song.wav", 10);
 		Log.Clear();
 		Debug.Logged = Log.Add;
 		Host.SongFolder = "s";
 		Host.Start("Gameplay", input);
 		Host.SongFolder = null;
-		return data;
 	}
 
 	/// <summary>The screen print, once the run has logged no exception.</summary>
@@ -156,5 +154,233 @@ public class SixFretDrumsTests
 		Host.Run(6.5f, false);
 		Assert.Equal(12, Player.NotesHit);
 		Assert.Contains("Canvas/Results/Stats: \"Ana: score 855, notes 12/12, best streak 12, stars 3\"", Screen());
+	}
+
+	// Drums, 120 BPM: kick + red, yellow cymbal, yellow tom, blue accent, red ghost, green cymbal + double kick, red and blue
+	// (two star power phrases), a blue roll (4.5-5.0 s), a fill (6.0-6.5 s) ended by a green tom, a disco flip (7.0-7.5 s:
+	// red, yellow cymbal), a red flam (7.5 s), kick + green cymbal (8.0 s); the song ends at 9.0 s.
+	const string Drums = Tempo + @"[Events]
+{
+  3456 = E ""end""
+}
+[ExpertDrums]
+{
+  768 = N 0 0
+  768 = N 1 0
+  864 = N 2 0
+  864 = N 66 0
+  960 = N 2 0
+  1056 = N 3 0
+  1056 = N 36 0
+  1152 = N 1 0
+  1152 = N 40 0
+  1248 = N 4 0
+  1248 = N 68 0
+  1248 = N 32 0
+  1344 = S 2 96
+  1344 = N 1 0
+  1536 = S 2 96
+  1536 = N 3 0
+  1728 = S 65 192
+  1728 = N 3 0
+  1776 = N 3 0
+  1824 = N 3 0
+  1872 = N 3 0
+  1920 = N 3 0
+  2304 = S 64 192
+  2496 = N 4 0
+  2688 = E mix_3_drums0d
+  2688 = N 1 0
+  2784 = N 2 0
+  2784 = N 66 0
+  2880 = E mix_3_drums0
+  2880 = N 1 0
+  2880 = N 109 0
+  3072 = N 0 0
+  3072 = N 4 0
+  3072 = N 68 0
+}";
+
+	// Pads are buttons 1 (red), 2 (yellow), 3 (blue), 0 (green), cymbals 37-39, kick 4 or 24; a pad's velocity is the axis of
+	// its id. A snare (velocity 76) and a kick before the first note; every note but two of the roll's, a stray yellow at 5.8 s;
+	// the disco flip's red on the yellow cymbal and its yellow cymbal on red; the flam with red and yellow.
+	const string DrumsPlay = @"
+1.00 axis 0 1 0.8
+1.00 button 0 1 down
+1.05 button 0 1 up
+1.20 button 0 4 down
+1.25 button 0 4 up
+2.00 button 0 4 down
+2.00 button 0 1 down
+2.05 button 0 4 up
+2.05 button 0 1 up
+2.25 button 0 37 down
+2.30 button 0 37 up
+2.50 button 0 2 down
+2.55 button 0 2 up
+2.75 axis 0 3 1
+2.75 button 0 3 down
+2.80 button 0 3 up
+3.00 axis 0 1 0.6
+3.00 button 0 1 down
+3.05 button 0 1 up
+3.25 button 0 39 down
+3.25 button 0 24 down
+3.30 button 0 39 up
+3.30 button 0 24 up
+3.50 axis 0 1 1
+3.50 button 0 1 down
+3.55 button 0 1 up
+4.00 button 0 3 down
+4.05 button 0 3 up
+4.50 button 0 3 down
+4.55 button 0 3 up
+4.75 button 0 3 down
+4.80 button 0 3 up
+5.00 button 0 3 down
+5.05 button 0 3 up
+5.80 button 0 2 down
+5.85 button 0 2 up
+6.50 button 0 0 down
+6.55 button 0 0 up
+7.00 button 0 37 down
+7.05 button 0 37 up
+7.25 button 0 1 down
+7.30 button 0 1 up
+7.50 button 0 1 down
+7.50 button 0 2 down
+7.55 button 0 1 up
+7.55 button 0 2 up
+8.00 button 0 4 down
+8.00 button 0 39 down";
+
+	[Fact]
+	public void DrumsPlayHitsPadsCymbalsKicksRollFlamAndDiscoFlipOverhitsOnceAndTheFillActivatesStarPower()
+	{
+		Start(Drums, "instrument = 10\ncontroller_type = 2\nmodifiers = 1\n", DrumsPlay, "drums");
+		Host.Run(5.82f, false);
+		string screen = Screen();
+		Assert.Contains("Player 1/Neck/Pad 2/Light: sprite pad 2 hit", screen);
+		Assert.DoesNotContain("Pad 1/Light", screen);
+		Host.Run(2.21f, false);
+		var notes = Player.Notes;
+		Assert.Equal("128 1 16 2 4 1 64 128 1 4 4 4 4 4 4 8 16 1 1 2 128 64", string.Join(" ", notes.Select(n => n.FretMask)));
+		Assert.All(notes, n => Assert.True(n.WasHit));
+		Assert.Equal(22, Player.NotesHit);
+		Assert.Equal(1, Player.Overstrums);
+		Assert.Equal(15, Player.MaxCombo);
+		Assert.Equal(2, Player.StarPowersHitCount);
+		Assert.True(Player.StarPowerActive);
+		Assert.Equal(1880, Player.TotalScore);
+		screen = Screen();
+		Assert.Contains("HUD/Streak/x1: sprite 7 ", screen);
+		Assert.Contains("Player 1/Overlay/Combo/Multiplier: sprite x2 star power", screen);
+		Assert.Contains("Player 1/Neck/Pad 4/Light: sprite pad 4 hit", screen);
+		Assert.Contains("Player 1/Neck/Kick Hit/Flash 1: sprite kick hit 1", screen);
+		Assert.Contains("Sounds played: Snare 2 1, Kick 2 1, sp_awarded, sp_awarded", screen);
+	}
+
+	/// <summary>Input lines for pad hits "T B" or "T B V": button B pressed at T s for 0.05 s, with the axis of B at V first.</summary>
+	static string Hits(params string[] hits) => string.Join("\n", hits.Select(h => h.Split(' ')).Select(h =>
+		(h.Length > 2 ? $"{h[0]} axis 0 {h[1]} {h[2]}\n" : "") + $"{h[0]} button 0 {h[1]} down\n{(float.Parse(h[0], CultureInfo.InvariantCulture) + 0.05f).ToString("0.00", CultureInfo.InvariantCulture)} button 0 {h[1]} up"));
+
+	static string Pads(string chartNotes) => Tempo + "[ExpertDrums]\n{\n" + chartNotes + "}";
+
+	[Fact]
+	public void AccentsAndGhostsScoreDoubleOnlyWhenHitAtTheirVelocity()
+	{
+		// Blue accents at 2.0 and 2.5 s, red ghosts at 3.0 and 3.5 s; each hit hard (axis 1: velocity 127) or soft (0.6: 25).
+		string chart = Pads("  768 = N 3 0\n  768 = N 36 0\n  960 = N 3 0\n  960 = N 36 0\n  1152 = N 1 0\n  1152 = N 40 0\n  1344 = N 1 0\n  1344 = N 40 0\n");
+		string input = Hits("2.00 3 1", "2.50 3 0.6", "3.00 1 0.6", "3.50 1 1");
+		string Dynamic(string profile)
+		{
+			Start(chart, "instrument = 10\ncontroller_type = 2\n" + profile, input, "drums");
+			Host.Run(4f, false);
+			Screen();
+			return string.Join(" ", Player.Notes.Select(n => n.IsDynamicHit ? "D" : n.WasHit ? "h" : "-")) + " " + Player.TotalScore;
+		}
+
+		Assert.Equal("D h D h 300", Dynamic(""));
+		var stats = Player.BuildPlayerStats(GameManager.Instance.Chart.Sections);
+		Assert.Equal((1, 2, 1, 2), (stats.accentNotes, stats.accentNotesTotal, stats.ghostNotes, stats.ghostNotesTotal));
+		Assert.Equal("D D h h 300", Dynamic("velocity_threshold = 20\n"));
+		Assert.Equal("h h h h 200", Dynamic("dynamics_mode = -1\n"));
+		// Dynamics required (the force-strum modifier on drums): a hit at the wrong velocity does not count.
+		Assert.Equal("D - D - 200", Dynamic("modifiers = " + (int)StrikeCore.Modifier.ForceStrum + "\n"));
+	}
+
+	[Fact]
+	public void AFillActivatesStarPowerOnlyWithHalfABarAndWhenItStartsLateEnough()
+	{
+		// Fills at 1.0, 2.5 and 3.5 s, ended by green toms at 1.5, 3.0 and 4.0 s; star power phrases end at 2.0 and 2.25 s,
+		// a quarter bar each: the bar is half full 0.25 s before the second fill, too soon for it (and the first fill is past).
+		Start(Pads("  384 = S 64 192\n  576 = N 4 0\n  768 = S 2 96\n  768 = N 1 0\n  864 = S 2 96\n  864 = N 1 0\n" +
+			"  960 = S 64 192\n  1152 = N 4 0\n  1344 = S 64 192\n  1536 = N 4 0\n  1728 = N 1 0\n"), "instrument = 10\ncontroller_type = 2\n",
+			Hits("1.50 0", "2.00 1", "2.25 1", "3.00 0", "4.00 0", "4.50 1"), "drums");
+		Host.Run(1.6f, false);
+		var notes = Player.Notes;
+		Assert.True(notes[0].IsDrumActivation && notes[0].WasHit && !Player.StarPowerActive);
+		Host.Run(1.5f, false);
+		Assert.Equal("False False True", string.Join(" ", new[] { 0, 3, 4 }.Select(i => notes[i].IsDrumActivation)));
+		Assert.True(notes[3].WasHit && !Player.StarPowerActive);
+		Host.Run(1f, false);
+		Assert.True(notes[4].WasHit && Player.StarPowerActive);
+		Assert.Contains("Player 1/Star Power Glow: sprite star power neck", Screen());
+	}
+
+	[Fact]
+	public void TheDiscoFlipSwapsRedAndTheYellowCymbalInsideItsMarkersOnProDrumsOnly()
+	{
+		// Red (2.0 s) and the yellow cymbal (2.5 s) inside the expert disco flip, red after it (3.0 s).
+		string chart = Tempo.Replace("[SyncTrack]", "[ExpertDrums]\n{\n  768 = E mix_3_drums0d\n  768 = N 1 0\n  960 = N 2 0\n  960 = N 66 0\n" +
+			"  1152 = E mix_3_drums0\n  1152 = N 1 0\n}\n[SyncTrack]");
+		Start(chart, "instrument = 10\ncontroller_type = 2\n", Hits("2.00 37", "2.50 1", "3.00 1"), "drums");
+		Host.Run(3.5f, false);
+		Assert.Equal("16 1 1", string.Join(" ", Player.Notes.Select(n => n.FretMask)));
+		Assert.Equal((3, 0), (Player.NotesHit, Player.Overstrums));
+		Screen();
+
+		Start(chart, "instrument = 9\ncontroller_type = 2\n", Hits("2.00 1", "2.50 2", "3.00 1"), "drums");
+		Host.Run(3.5f, false);
+		Assert.Equal("1 2 1", string.Join(" ", Player.Notes.Select(n => n.FretMask)));
+		Assert.Equal(3, Player.NotesHit);
+		Screen();
+	}
+
+	[Fact]
+	public void FreestyleSamplesSoundByVelocityBeforeTheFirstNoteAndInTheCodaFillButNotBetweenNotes()
+	{
+		// Red at 2.0 s, the coda's fill from 2.5 to 3.5 s, red at 4.0 s. Hits: a soft and a hard snare, a hi-hat with no velocity
+		// (full) and a kick before the first note, red on the note, yellow between the notes (an overhit), blue in the coda.
+		Start(Tempo + "[Events]\n{\n  960 = E \"coda\"\n}\n" + Pads("  768 = N 1 0\n  960 = S 64 384\n  1536 = N 1 0\n"), "instrument = 10\ncontroller_type = 2\n",
+			Hits("1.00 1 0.6", "1.20 1 1", "1.40 37", "1.60 4", "2.00 1", "2.25 2", "3.00 3", "4.00 1"), "drums");
+		Host.Run(3.05f, false);
+		string screen = Screen();
+		Assert.Contains("Sounds played: Snare 1 1, Snare 2 1, Hihat 2 1, Kick 2 1, Tom2 2 1", screen);
+		Assert.Matches("Audio: drums.wav at [0-9.]+ s, volume 0.15", screen);
+		Host.Run(1.5f, false);
+		Assert.Equal((2, 1), (Player.NotesHit, Player.Overstrums));
+		Assert.Contains("Sounds played: Snare 1 1, Snare 2 1, Hihat 2 1, Kick 2 1, Tom2 2 1\n", Screen());
+	}
+
+	[Fact]
+	public void AFiveLaneChartPlaysOnProPadsAndFourLanePadsAlsoByTheDigitalButtons()
+	{
+		// Five-lane pads: green, orange, yellow, blue, red, orange + green.
+		string chart = Pads("  768 = N 5 0\n  960 = N 4 0\n  1152 = N 2 0\n  1344 = N 3 0\n  1536 = N 1 0\n  1728 = N 4 0\n  1728 = N 5 0\n");
+		Start(chart, "instrument = 10\ncontroller_type = 2\n", Hits("2.00 0", "2.50 39", "3.00 37", "3.50 3", "4.00 1", "4.50 39", "4.50 3"), "drums");
+		Host.Run(5f, false);
+		Assert.Equal("8 64 16 4 1 64 4", string.Join(" ", Player.Notes.Select(n => n.FretMask)));
+		Assert.Equal(7, Player.NotesHit);
+		Screen();
+
+		// Four-lane drums on a gamepad: cymbals are the pads of their colour; the buttons are held, a press is a hit.
+		Start(chart, "instrument = 9\ncontroller_type = 2\ngamepad_mode = 1\n",
+			"1.95 button 0 0 down\n2.20 button 0 0 up\n2.45 button 0 0 down\n2.70 button 0 0 up\n2.95 button 0 2 down\n3.20 button 0 2 up\n" +
+			"3.45 button 0 3 down\n3.70 button 0 3 up\n3.95 button 0 1 down\n4.20 button 0 1 up\n4.45 button 0 0 down\n4.45 button 0 3 down", "drums");
+		Host.Run(5f, false);
+		Assert.Equal("8 8 2 4 1 8 4", string.Join(" ", Player.Notes.Select(n => n.FretMask)));
+		Assert.Equal(7, Player.NotesHit);
+		Screen();
 	}
 }
