@@ -15,6 +15,7 @@ public class GameManager : MonoBehaviour
     public PracticeUI PracticeUI;
     /// <summary>The player rig of each controller kind that the scene offers; PrefabFor chooses among them.</summary>
     public GameObject FiveFretPrefab;
+    public GameObject SixFretPrefab, DrumsPrefab;
     public EndOfSong Results;
     public MusicVideo Video;
     public ProgressTracker ProgressTracker;
@@ -85,6 +86,11 @@ public class GameManager : MonoBehaviour
         {
             case StrikeCore.ControllerType.FiveFret:
                 return profile.instrument < StrikeCore.Instrument.GHLGuitar ? FiveFretPrefab : null;
+            case StrikeCore.ControllerType.GHLiveGuitar:
+                return profile.instrument >= StrikeCore.Instrument.GHLGuitar && profile.instrument <= StrikeCore.Instrument.GHLCoop ? SixFretPrefab : null;
+            case StrikeCore.ControllerType.Drums:
+            case StrikeCore.ControllerType.FiveLaneDrums:
+                return profile.IsDrumsInstrument ? DrumsPrefab : null;
             default:
                 return null;
         }
