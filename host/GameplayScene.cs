@@ -32,6 +32,10 @@ public static partial class Scenes
 		game.Stats.frameSprites = Sprites("stars {0}", 9);
 		Set(game.Stats, "starParticles", Make("HUD/Stars/Particles", typeof(ParticleSystem)).GetComponent<ParticleSystem>());
 
+		var versus = Make("HUD/Versus", typeof(RectTransform), typeof(VersusHUD)).GetComponent<VersusHUD>();
+		versus.needleImage = UiImage("HUD/Versus/Needle", "versus needle");
+		versus.rotationScale = 60f;
+
 		var progress = manager.GetComponent<SongProgress>();
 		progress.fillTransform = Make("HUD/Song Progress/Fill").transform;
 		progress.markerTransform = Make("HUD/Song Progress/Marker").transform;

@@ -162,6 +162,9 @@ public static class Host
 		}
 	}
 
+	/// <summary>An object's turn about the screen's axis, where the game sets one.</summary>
+	static string Turn(GameObject g) => g.transform.rotation.eulerAngles.z == 0f ? "" : string.Format(CultureInfo.InvariantCulture, " turned {0:0.0} degrees", g.transform.rotation.eulerAngles.z);
+
 	public static string PathOf(GameObject g) => g.transform.parent == null ? g.name : PathOf(g.transform.parent.gameObject) + "/" + g.name;
 
 	/// <summary>The text of each active text component and the sprite of each active sprite renderer or image, by object path; then what was heard when the run ended.</summary>
@@ -175,9 +178,9 @@ public static class Host
 			foreach (var text in g.GetComponents<UnityEngine.UI.Text>().Where(t => t.enabled))
 				output.AppendLine($"{PathOf(g)}: \"{text.text}\" {text.color}");
 			foreach (var sprite in g.GetComponents<SpriteRenderer>().Where(r => r.enabled && r.sprite != null))
-				output.AppendLine($"{PathOf(g)}: sprite {sprite.sprite.name} at {(Vector2)g.transform.position}");
+				output.AppendLine($"{PathOf(g)}: sprite {sprite.sprite.name} at {(Vector2)g.transform.position}{Turn(g)}");
 			foreach (var image in g.GetComponents<UnityEngine.UI.Image>().Where(r => r.enabled && r.sprite != null))
-				output.AppendLine($"{PathOf(g)}: sprite {image.sprite.name}");
+				output.AppendLine($"{PathOf(g)}: sprite {image.sprite.name}{Turn(g)}");
 			foreach (var image in g.GetComponents<UnityEngine.UI.RawImage>().Where(r => r.enabled))
 				output.AppendLine($"{PathOf(g)}: texture {(image.texture == null ? "none" : image.texture.name)} {image.color}");
 			foreach (var video in g.GetComponents<UnityEngine.Video.VideoPlayer>().Where(v => v.enabled && v.url != null))

@@ -98,6 +98,7 @@ public class GameManager : MonoBehaviour
         {
             GameObject prefab = control.IsActive ? PrefabFor(control.Profile) : null;
             if (prefab == null) continue;
+            while (players.Count < Globals.Players.IndexOf(control)) players.Add(null); // indexed by slot (the lobby's, online)
             GameObject rig = Instantiate(prefab);
             rig.name = "Player " + (control.PlayerIndex + 1);
             rig.transform.localPosition = new Vector3(players.Count * 3f, 0f, 0f);
@@ -113,6 +114,7 @@ public class GameManager : MonoBehaviour
         Players = players.ToArray();
         SectionMarker end = Chart.Sections.Find(section => section.Name == "_endofsong");
         if (end != null) EndTime = end.Time;
+        else Chart.Sections.Add(new SectionMarker { Tick = Chart.TimeToTick(EndTime, false), Time = EndTime, Name = "_endofsong" });
         BassAudioManager.Instance.LoadSong(song, !GameOptions.SongSpeed.IsPresetValue);
         songTotalTime = song.Length > 0 ? song.Length : Math.Max(BassAudioManager.Instance.TotalLength, EndTime);
         StartSong();
@@ -125,6 +127,8 @@ public class GameManager : MonoBehaviour
         if (SongTime >= EndTime)
         {
             SongEnded = true;
+            VersusScoring.BuildPlayerStats(Chart, Players);
+            VersusScoring.ComputeTeamTotals();
             Results.Show(this, false);
         }
     }
@@ -135,7 +139,7 @@ public class GameManager : MonoBehaviour
         BassAudioManager audio = BassAudioManager.Instance;
         audio.ResumeStems();
         foreach (BasePlayer player in Players)
-            audio.StopInstrument(player.Input.Profile.Instrument);
+            if (player != null) audio.StopInstrument(player.Input.Profile.Instrument);
         Debug.Log("Song started: " + Globals.CurrentSong.Name_StrippedTags + " at " + Time.time.ToString("0.000", System.Globalization.CultureInfo.InvariantCulture) + " s");
     }
 

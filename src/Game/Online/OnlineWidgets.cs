@@ -202,18 +202,29 @@ public class EndOfSong : MonoBehaviour
     public TextMeshProUGUI StatsText;
     int shownFrame = -1;
 
-    /// <summary>Shows each player's score, notes hit of the total, best streak and stars.</summary>
+    /// <summary>Shows each player's score, notes hit of the total, best streak and stars; in versus, the team's score and stars and the winner.</summary>
     public void Show(GameManager game, bool failed)
     {
         TitleText.text = failed ? Localization.Strings.Get("Song Failed") : GlobalVariables.Instance.CurrentSong.Name_StrippedTags;
         var lines = new List<string>();
-        foreach (BasePlayer player in game.Players)
+        var winners = new List<string>();
+        bool versus = !failed && GlobalVariables.Instance.CurrentGameMode == StrikeCore.GameMode.Versus;
+        for (int p = 0; p < game.Players.Length; p++)
         {
+            BasePlayer player = game.Players[p];
+            if (player == null) continue;
+            if (versus && VersusScoring.Players[p].versusWinner)
+                winners.Add(player.Input.Profile.playerName.CurrentValueNoTags);
             int baseScore = player.CalculateBaseScore(), stars = 0;
             while (stars < 7 && player.Score >= Mathf.CeilToInt(baseScore * StarProgress.StepValues[stars]))
                 stars++;
             lines.Add(string.Format("{0}: score {1}, notes {2}/{3}, best streak {4}, stars {5}", player.Input.Profile.playerName.CurrentValueNoTags,
                 player.TotalScore, player.NotesHit, player.Notes.FindAll(note => !note.IsSlave).Count, player.MaxCombo, stars));
+        }
+        if (versus)
+        {
+            lines.Add(string.Format("Team: score {0}, stars {1}", VersusScoring.TeamScore, VersusScoring.TeamStars));
+            lines.Add("Winner: " + string.Join(" and ", winners));
         }
         StatsText.text = string.Join("\n", lines);
         shownFrame = Time.frameCount;
