@@ -43,6 +43,7 @@ public static partial class Scenes
 		var results = Make("Canvas/Results", typeof(RectTransform), typeof(EndOfSong)).GetComponent<EndOfSong>();
 		results.TitleText = Text("Canvas/Results/Title");
 		results.StatsText = Text("Canvas/Results/Stats");
+		OnlineGameplayScene();
 		results.gameObject.SetActive(false);
 		game.Results = results;
 

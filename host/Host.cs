@@ -155,6 +155,9 @@ public static class Host
 				case "chat":
 					OnlineLobbyMenu.Instance?.SendChatMessage(string.Join(" ", w.Skip(1)));
 					break;
+				case "screen":
+					Console.Write("Screen at " + Time.unscaledTime.ToString("0.00", CultureInfo.InvariantCulture) + " s:\n" + Screen());
+					break;
 				case "axis":
 					Rewired.ReInput.players.GetPlayer(int.Parse(w[1])).SetAxis(int.Parse(w[2]), float.Parse(w[3], CultureInfo.InvariantCulture));
 					break;

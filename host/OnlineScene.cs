@@ -1,5 +1,6 @@
 // The online screens of the Main Menu scene (what Unity would load from its asset): the lobby's chat and
-// player name plates, and the setlist and spectator count shown with the song select while songs are chosen.
+// player name plates, and the setlist and spectator count shown with the song select while songs are chosen;
+// and those of the Gameplay scene: the spectator count and each player's status on the results.
 using TMPro;
 using UnityEngine;
 
@@ -20,5 +21,18 @@ public static partial class Scenes
 		Make("Canvas/OnlineMenu/Setlist/Spectators", typeof(RectTransform), typeof(TextMeshProUGUI), typeof(SpectatorCount));
 		setlist.gameObject.SetActive(false);
 		online.songSelection = new[] { songSelect.gameObject, setlist.gameObject };
+	}
+
+	static void OnlineGameplayScene()
+	{
+		Make("HUD/Spectators", typeof(RectTransform), typeof(TextMeshProUGUI), typeof(SpectatorCount));
+		for (int i = 0; i < 4; i++)
+		{
+			string path = "Canvas/Results/Player " + (i + 1);
+			var box = Make(path, typeof(RectTransform), typeof(PlayerStatsBox)).GetComponent<PlayerStatsBox>();
+			box.PlayerIndex = i;
+			box.PingText = Text(path + "/Ping");
+			box.StatusText = Text(path + "/Status");
+		}
 	}
 }

@@ -67,19 +67,17 @@ public class OnlineTests
 		public bool Has(GameStateType state) => Read<StatusMessage>(ServerOpcode.StatusUpdate).Any(s => s.State == state);
 	}
 
+	// Three green notes at 0.5, 0.75 and 1.0 s; the song ends at 1.5 s.
+	const string Chart = "[Song]\n{\n  Resolution = 192\n}\n[SyncTrack]\n{\n  0 = B 120000\n}\n[Events]\n{\n  576 = E \"end\"\n}\n[ExpertSingle]\n{\n  192 = N 0 0\n  288 = N 0 0\n  384 = N 0 0\n}";
+
 	/// <summary>A data folder with a profile, a song and the connection settings.</summary>
 	static SongEntry MakeData(string name, int port, string password = "", int spectate = 0)
 	{
-		Host.DataDir = Path.Combine(Path.GetTempPath(), "online-" + Guid.NewGuid().ToString("N"));
-		string song = Path.Combine(Host.DataDir, "songs", "song1");
-		Directory.CreateDirectory(song);
-		Directory.CreateDirectory(Path.Combine(Host.DataDir, "profiles"));
-		File.Copy(ChartFixture.PathOf("five.chart"), Path.Combine(song, "notes.chart"));
-		File.WriteAllText(Path.Combine(song, "song.ini"), "[song]\nname = Test Song\nartist = Tester\n");
-		File.WriteAllText(Path.Combine(Host.DataDir, "profiles", "player1.ini"), "[Profile]\nplayer_name = " + name + "\n");
-		File.WriteAllText(Path.Combine(Host.DataDir, "settings.ini"),
-			$"[Settings]\nserver_address = 127.0.0.1\nserver_port = {port}\nserver_password = {password}\nspectate = {spectate}\n");
-		return SongEntry.Load(song);
+		var data = new GameData().File("songs/song1/notes.chart", Chart).File("songs/song1/song.ini", "[song]\nname = Test Song\nartist = Tester\n")
+			.File("profiles/player1.ini", "[Profile]\nplayer_name = " + name + "\n")
+			.File("settings.ini", $"[Settings]\nserver_address = 127.0.0.1\nserver_port = {port}\nserver_password = {password}\nspectate = {spectate}\n");
+		data.Wav("songs/song1/song.wav", 3);
+		return SongEntry.Load(data.PathOf("songs/song1"));
 	}
 
 	/// <summary>Starts the game with the input script; each frame the server and the peers are polled and then act.</summary>
@@ -110,17 +108,19 @@ public class OnlineTests
 	}
 
 	[Fact]
-	public void TwoPlayersMeetChatChooseASongGetTheStartAndResults()
+	public void TwoPlayersMeetChatChooseASongPlayItTogetherAndGetBothResults()
 	{
 		var server = new LobbyServer("");
 		Assert.True(server.Start(0));
 		SongEntry song = MakeData("Alice", server.Port);
 		RawPeer bob = null;
-		bool chatted = false, readied = false, sent = false;
+		bool chatted = false, readied = false, asked = false, played = false, finished = false;
 		try
 		{
-			string script = ToOnline + "1.5 chat hello Bob\n1.7 key RightArrow down\n1.75 key RightArrow up\n2 key Return down\n2.05 key Return up\n2.5 key Y down\n2.55 key Y up\n3 key X down\n3.05 key X up\n";
-			var (log, screen) = Run(script, 4.5f, server, () => new[] { bob }, () =>
+			// Alice hosts: chat, versus, song selection, adds the song (Y) and readies (X); in the song she holds green and strums.
+			string script = ToOnline + "1.5 chat hello Bob\n1.7 key RightArrow down\n1.75 key RightArrow up\n2 key Return down\n2.05 key Return up\n2.5 key Y down\n2.55 key Y up\n3 key X down\n3.05 key X up\n"
+				+ "3.3 button 0 0 down\n" + string.Concat(Enumerable.Range(0, 20).Select(i => $"{3.4 + i * 0.1:0.00} button 0 5 down\n{3.43 + i * 0.1:0.00} button 0 5 up\n"));
+			var (log, screen) = Run(script, 6f, server, () => new[] { bob }, () =>
 			{
 				if (bob == null && server.PlayerCount == 1)
 					bob = new RawPeer(server.Port, "Bob");
@@ -129,16 +129,13 @@ public class OnlineTests
 					bob.Send(new PlayerTextMessage { Text = "hi Alice" });
 				if (!readied && (readied = bob.Read<SongRequest>(ServerOpcode.SONG_REQUEST).Count == 1))
 					bob.Send(new SetlistState { IsReady = true });
-				if (!sent && bob.Has(GameStateType.Gameplay) && OnlineLobbyMenu.Instance.GetCurrentBehaviour() is GameplayPlayerSync)
-				{
-					// Bob asks for the start and plays; the game sends its own state and results as GameplayPlayerSync does.
-					sent = true;
+				// Bob asks for the start, plays once it comes, and sends his results once Alice's are in.
+				if (!asked && (asked = bob.Has(GameStateType.Gameplay)))
 					bob.Send(new ClientCommandPacket());
-					bob.Send(new PlayerState { PlayerIndex = 3, Score = 456 });
-					bob.Send(new PlayerSlot { playerIndex = 3, statsTemp = new PlayerStats { score = 4560 } });
-					OnlineLobbyMenu.Instance.SendPacket(new PlayerState { Score = 123 }, DeliveryMode.Unreliable, 0);
-					OnlineLobbyMenu.Instance.SendPacket(new PlayerSlot { statsTemp = new PlayerStats { score = 1230 } }, DeliveryMode.Reliable, 0);
-				}
+				if (!played && (played = bob.Read<PlayerState>(ServerOpcode.PlayerState).Any(p => p.PlayerIndex == 5)))
+					bob.Send(new PlayerState { Score = 456, Combo = 3 });
+				if (!finished && (finished = bob.Read<PlayerSlot>(ServerOpcode.PlayerSlot).Count == 1))
+					bob.Send(new PlayerSlot { statsTemp = new PlayerStats { score = 4560, notesHit = 2, totalNotes = 3, combo = 2 } });
 			});
 			Assert.DoesNotContain("Exception:", log);
 
@@ -163,20 +160,26 @@ public class OnlineTests
 			Assert.Equal("Gameplay", SceneManager.GetActiveScene().name);
 			Assert.Equal("Test Song", GlobalVariables.Instance.CurrentSong.Name);
 
-			// The start (player index 5) comes only after every player asked for it; without a Game Manager
-			// in the Gameplay scene the game does not ask, and nothing starts.
-			Assert.True(sent);
+			// Both players by slot; the song starts once, on the start (player index 5) that comes after both asked for it.
+			GameManager game = GameManager.Instance;
+			Assert.Equal(new[] { "Alice", "Bob" }, game.Players.Select(p => p.Input.Profile.playerName.CurrentValue));
+			Assert.Single(log.Split('\n'), line => line.StartsWith("Song started: Test Song"));
 			int start = bob.Received.FindIndex(r => r.opcode == ServerOpcode.PlayerState && r.body[0] == 5);
-			int asked = bob.Received.FindIndex(r => r.opcode == ServerOpcode.ClientCommand && r.body[0] == 0);
-			Assert.True(start == -1 ? !bob.Read<ClientCommandPacket>(ServerOpcode.ClientCommand).Any(c => c.PlayerIndex == 0) : asked >= 0 && asked < start);
+			int aliceAsked = bob.Received.FindIndex(r => r.opcode == ServerOpcode.ClientCommand && r.body[0] == 0);
+			Assert.True(aliceAsked >= 0 && aliceAsked < start);
 
-			// Updates and results carry the sender's index; with both results in, the lobby shows them.
-			Assert.Contains((0, 123), bob.Read<PlayerState>(ServerOpcode.PlayerState).Select(s => ((int)s.PlayerIndex, s.Score)));
-			Assert.All(bob.Read<PlayerState>(ServerOpcode.PlayerState), s => Assert.True(s.PlayerIndex == 0 || s.PlayerIndex == 5));
-			Assert.All(bob.Read<PlayerSlot>(ServerOpcode.PlayerSlot), s => Assert.Equal(0, s.playerIndex));
-			Assert.Equal(4560, VersusScoring.Players[1].score);
+			// Bob's state moves his player; the game sends Alice's, and her results at the song's end, with her slot.
+			Assert.Equal((456, 3), (game.Players[1].Score, game.Players[1].CurrentCombo));
+			Assert.Contains(bob.Read<PlayerState>(ServerOpcode.PlayerState), s => s.PlayerIndex == 0 && s.Score > 0);
+			PlayerSlot results = bob.Read<PlayerSlot>(ServerOpcode.PlayerSlot).Single();
+			Assert.Equal((0, game.Players[0].Score, 3), (results.playerIndex, results.statsTemp.score, results.statsTemp.notesHit));
+
+			// With both results in, the lobby shows them: Bob's as he sent them, the team and the winner.
 			Assert.True(bob.Has(GameStateType.Results));
 			Assert.Equal("ResultsScreen", OnlineLobbyMenu.Instance.GetCurrentBehaviour().GetType().Name);
+			Assert.Equal(4560, VersusScoring.Players[1].score);
+			Assert.Contains($"Canvas/Results/Stats: \"Alice: score {results.statsTemp.score}, notes 3/3, best streak 1, stars", screen);
+			Assert.Contains("Bob: score 4560, notes 2/3, best streak 2, stars 7\nTeam: score " + (results.statsTemp.score + 4560) + ", stars 7\nWinner: Bob\"", screen);
 		}
 		finally
 		{

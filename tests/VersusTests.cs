@@ -40,7 +40,7 @@ public class VersusTests
 	}
 
 	[Fact]
-	public void TiesShareTheWinTeamStarsLeaveOutSoloBonusesRemoteSlotsAreReplacedAndNoLocalPlayerHasNoWinner()
+	public void TiesShareTheWinTeamStarsLeaveOutSoloBonusesRemoteResultsCountAndNoPlayerLeftHasNoWinner()
 	{
 		// Two bots: equal scores, both win; the team's stars count the note scores only, its score adds the solo bonuses.
 		Start("bot = 1\n", "bot = 1\n");
@@ -54,18 +54,22 @@ public class VersusTests
 		Assert.Equal(VersusScoring.ComputeStarLevel(2 * one.score, 2 * one.chartBaseScore), VersusScoring.TeamStars);
 		Assert.Equal(3, one.stars);
 
-		// A remote player's stats are not built here: they come in their results message, keeping the chart's base score.
+		// A remote player's stats are not built here, only marked; their results message replaces them, keeping the chart's
+		// base score, and they count for the team and the win.
 		GameManager game = GameManager.Instance;
 		GlobalVariables.Instance.Players[1].Profile.isRemotePlayer = true;
 		VersusScoring.BuildPlayerStats(game.Chart, game.Players);
-		VersusScoring.ComputeTeamTotals();
-		Assert.Equal(one.score + one.soloScore, VersusScoring.TeamScore);
+		Assert.True(VersusScoring.Players[1].isRemotePlayer && !VersusScoring.Players[0].isRemotePlayer);
 		VersusScoring.ReplacePlayerSlot(new PlayerSlot { playerIndex = 1, statsTemp = new PlayerStats { score = 99 } });
 		Assert.Equal((99, one.chartBaseScore, true), (VersusScoring.Players[1].score, VersusScoring.Players[1].chartBaseScore, VersusScoring.Players[1].isRemotePlayer));
+		VersusScoring.ComputeTeamTotals();
+		Assert.Equal(one.score + one.soloScore + 99, VersusScoring.TeamScore);
+		Assert.True(VersusScoring.Players[0].versusWinner && !VersusScoring.Players[1].versusWinner);
 
-		// With no local player left nobody wins, and the scores are logged.
-		GlobalVariables.Instance.Players[0].Profile.isRemotePlayer = true;
+		// With no player left nobody wins, and that is logged.
 		VersusScoring.ReplacePlayerSlot(new PlayerSlot { playerIndex = 0, statsTemp = new PlayerStats { score = 98 } });
+		VersusScoring.ReplacePlayerSlot(new PlayerSlot { playerIndex = 1, statsTemp = new PlayerStats { score = 98 } });
+		GlobalVariables.Instance.Players.ForEach(player => player.Profile = null);
 		VersusScoring.ComputeTeamTotals();
 		Assert.Equal(0, VersusScoring.TeamScore);
 		Assert.Contains("No Winner for Test Song!", Log);

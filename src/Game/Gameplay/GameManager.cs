@@ -117,11 +117,14 @@ public class GameManager : MonoBehaviour
         else Chart.Sections.Add(new SectionMarker { Tick = Chart.TimeToTick(EndTime, false), Time = EndTime, Name = "_endofsong" });
         BassAudioManager.Instance.LoadSong(song, !GameOptions.SongSpeed.IsPresetValue);
         songTotalTime = song.Length > 0 ? song.Length : Math.Max(BassAudioManager.Instance.TotalLength, EndTime);
-        StartSong();
+        if (!CHNetManager.Instance.IsOnline) // online, the lobby's start message starts the song (GameplayPlayerSync)
+            StartSong();
     }
 
     void Update()
     {
+        foreach (BasePlayer player in Players) // a player who left the lobby has no profile: their rig goes
+            if (player != null && player.gameObject.activeSelf && !player.Input.IsActive) player.gameObject.SetActive(false);
         if (Players.Length == 0 || SongEnded) return;
         SongTime = (float)BassAudioManager.Instance.GetPlaybackPosition();
         if (SongTime >= EndTime)

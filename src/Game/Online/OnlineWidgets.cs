@@ -67,7 +67,10 @@ public class OnlineMenu : MonoBehaviour
         OnlineLobbyMenu lobby = CHNetManager.Instance.Lobby;
         if (lobby != null)
         {
-            // Back from a song: the host brings the lobby back to this screen.
+            // Back from a song: the other players' name plates, and the host brings the lobby back to this screen.
+            foreach (PlayerControl player in GlobalVariables.Instance.Players)
+                if (player.IsActive && player.IsRemote)
+                    PlayerProfileMenu.SetProfileName(player.PlayerIndex, player.Profile.playerName.CurrentValueNoTags);
             if (lobby.IsHost && !(lobby.GetCurrentBehaviour() is OnlineMenuScreen))
                 lobby.ReturnToLobby();
             return;
@@ -201,25 +204,51 @@ public class EndOfSong : MonoBehaviour
     public TextMeshProUGUI TitleText;
     public TextMeshProUGUI StatsText;
     int shownFrame = -1;
+    GameManager game;
+    bool failed, allResults;
 
     /// <summary>Shows each player's score, notes hit of the total, best streak and stars; in versus, the team's score and stars and the winner.</summary>
     public void Show(GameManager game, bool failed)
     {
+        this.game = game;
+        this.failed = failed;
+        allResults = false;
         TitleText.text = failed ? Localization.Strings.Get("Song Failed") : GlobalVariables.Instance.CurrentSong.Name_StrippedTags;
+        WriteStats();
+        shownFrame = Time.frameCount;
+        gameObject.SetActive(true);
+    }
+
+    /// <summary>Online, once the lobby has every player's results: the remote players' own results, and the team's again.</summary>
+    public void ShowAllResults()
+    {
+        allResults = true;
+        VersusScoring.ComputeTeamTotals();
+        WriteStats();
+    }
+
+    void WriteStats()
+    {
         var lines = new List<string>();
         var winners = new List<string>();
-        bool versus = !failed && GlobalVariables.Instance.CurrentGameMode == StrikeCore.GameMode.Versus;
+        // Online, the team and the winner wait for the other players' results.
+        bool versus = !failed && GlobalVariables.Instance.CurrentGameMode == StrikeCore.GameMode.Versus && (allResults || !CHNetManager.Instance.IsOnline);
         for (int p = 0; p < game.Players.Length; p++)
         {
             BasePlayer player = game.Players[p];
-            if (player == null) continue;
+            if (player == null || !player.Input.IsActive) continue;
+            string name = player.Input.Profile.playerName.CurrentValueNoTags;
             if (versus && VersusScoring.Players[p].versusWinner)
-                winners.Add(player.Input.Profile.playerName.CurrentValueNoTags);
-            int baseScore = player.CalculateBaseScore(), stars = 0;
-            while (stars < 7 && player.Score >= Mathf.CeilToInt(baseScore * StarProgress.StepValues[stars]))
-                stars++;
-            lines.Add(string.Format("{0}: score {1}, notes {2}/{3}, best streak {4}, stars {5}", player.Input.Profile.playerName.CurrentValueNoTags,
-                player.TotalScore, player.NotesHit, player.Notes.FindAll(note => !note.IsSlave).Count, player.MaxCombo, stars));
+                winners.Add(name);
+            const string line = "{0}: score {1}, notes {2}/{3}, best streak {4}, stars {5}";
+            if (allResults && player.Input.IsRemote)
+            {
+                PlayerStats stats = VersusScoring.Players[p];
+                lines.Add(string.Format(line, name, stats.TotalScore, stats.notesHit, stats.totalNotes, stats.combo, VersusScoring.ComputeStarLevel(stats.score, player.CalculateBaseScore())));
+            }
+            else
+                lines.Add(string.Format(line, name, player.TotalScore, player.NotesHit, player.Notes.FindAll(note => !note.IsSlave).Count, player.MaxCombo,
+                    VersusScoring.ComputeStarLevel(player.Score, player.CalculateBaseScore())));
         }
         if (versus)
         {
@@ -227,8 +256,6 @@ public class EndOfSong : MonoBehaviour
             lines.Add("Winner: " + string.Join(" and ", winners));
         }
         StatsText.text = string.Join("\n", lines);
-        shownFrame = Time.frameCount;
-        gameObject.SetActive(true);
     }
 
     /// <summary>Confirm goes back to song select.</summary>

@@ -25,7 +25,8 @@ public class PlayerControl
     public bool isJoined => IsActive;
     public bool IsRemote => Profile.isRemotePlayer;
     public bool IsAutoPlay => Profile.isBot;
-    public bool LocalUser => IsActive && !IsRemote;
+    /// <summary>A slot that takes part in this game's song: a local player, or a remote one shown here (the versus stats tell them apart).</summary>
+    public bool LocalUser => IsActive;
 
     public bool UsesDigitalPads() => Profile.IsAnyDrumsController && Profile.IsGamepadMode();
 }

@@ -484,7 +484,7 @@ public abstract class BasePlayer : MonoBehaviour
 			return;
 		InStarPowerPhrase = note.IsStarPower;
 		BreakCombo(false);
-		if(!Input.IsAutoPlay)
+		if(!Input.IsAutoPlay && !Input.IsRemote)
 		{
 			if(InSolo && note.IsSoloEnd)
 				EndSolo();
@@ -516,7 +516,7 @@ public abstract class BasePlayer : MonoBehaviour
 			{
 				FCIndicator.SetActive(false);
 				FcIndicatorHidden = true;
-				if (CHNetManager.Instance.IsOnline)
+				if (CHNetManager.Instance.IsOnline && !Input.IsRemote)
 				{
 					SoloStats.Effects.HideFullCombo();
 				}

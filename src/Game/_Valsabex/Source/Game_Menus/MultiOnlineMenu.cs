@@ -5,6 +5,13 @@ public class OnlineMenuScreen : NetworkBehaviourBase
 {
     public override void OnEnter()
     {
+        if (!UnityEngine.Object.FindObjectOfType<OnlineMenu>())
+        {
+            // Back from a song: the main menu opens the lobby again.
+            GlobalVariables.Instance.SetMenuState(true);
+            FadeBehaviour.Instance.LoadScene("Main Menu", 0f);
+            return;
+        }
         UnityEngine.Object.FindObjectOfType<OnlineMenu>().OnEnter();
     }
 

@@ -6,6 +6,8 @@ internal class ResultsScreen : NetworkBehaviourBase
 {
     public override void OnEnter()
     {
+        this.statsBoxes = UnityEngine.Object.FindObjectsOfType<PlayerStatsBox>();
+        UnityEngine.Object.FindObjectOfType<EndOfSong>()?.ShowAllResults();
     }
 
     protected override void RegisterHandlers()
