@@ -15,6 +15,10 @@ public class OnlineTests
 	const string ToOnline = "0.1 key DownArrow down\n0.15 key DownArrow up\n0.2 key DownArrow down\n0.25 key DownArrow up\n"
 		+ "0.3 key DownArrow down\n0.35 key DownArrow up\n0.4 key Return down\n0.45 key Return up\n";
 
+	// The host picks versus, song selection, adds the song (Y) and readies (X); in the song she holds green and strums.
+	static readonly string HostsAndPlays = "1.7 key RightArrow down\n1.75 key RightArrow up\n2 key Return down\n2.05 key Return up\n2.5 key Y down\n2.55 key Y up\n3 key X down\n3.05 key X up\n"
+		+ "3.3 button 0 0 down\n" + string.Concat(Enumerable.Range(0, 20).Select(i => $"{3.4 + i * 0.1:0.00} button 0 5 down\n{3.43 + i * 0.1:0.00} button 0 5 up\n"));
+
 	/// <summary>A second player (or spectator) speaking the protocol directly.</summary>
 	class RawPeer
 	{
@@ -71,11 +75,11 @@ public class OnlineTests
 	const string Chart = "[Song]\n{\n  Resolution = 192\n}\n[SyncTrack]\n{\n  0 = B 120000\n}\n[Events]\n{\n  576 = E \"end\"\n}\n[ExpertSingle]\n{\n  192 = N 0 0\n  288 = N 0 0\n  384 = N 0 0\n}";
 
 	/// <summary>A data folder with a profile, a song and the connection settings.</summary>
-	static SongEntry MakeData(string name, int port, string password = "", int spectate = 0)
+	static SongEntry MakeData(string name, int port, string password = "", int spectate = 0, int songSpeed = 100)
 	{
 		var data = new GameData().File("songs/song1/notes.chart", Chart).File("songs/song1/song.ini", "[song]\nname = Test Song\nartist = Tester\n")
 			.File("profiles/player1.ini", "[Profile]\nplayer_name = " + name + "\n")
-			.File("settings.ini", $"[Settings]\nserver_address = 127.0.0.1\nserver_port = {port}\nserver_password = {password}\nspectate = {spectate}\n");
+			.File("settings.ini", $"[Settings]\nserver_address = 127.0.0.1\nserver_port = {port}\nserver_password = {password}\nspectate = {spectate}\nsong_speed = {songSpeed}\n");
 		data.Wav("songs/song1/song.wav", 3);
 		return SongEntry.Load(data.PathOf("songs/song1"));
 	}
@@ -112,15 +116,12 @@ public class OnlineTests
 	{
 		var server = new LobbyServer("");
 		Assert.True(server.Start(0));
-		SongEntry song = MakeData("Alice", server.Port);
+		SongEntry song = MakeData("Alice", server.Port, songSpeed: 110);
 		RawPeer bob = null;
 		bool chatted = false, readied = false, asked = false, played = false, finished = false;
 		try
 		{
-			// Alice hosts: chat, versus, song selection, adds the song (Y) and readies (X); in the song she holds green and strums.
-			string script = ToOnline + "1.5 chat hello Bob\n1.7 key RightArrow down\n1.75 key RightArrow up\n2 key Return down\n2.05 key Return up\n2.5 key Y down\n2.55 key Y up\n3 key X down\n3.05 key X up\n"
-				+ "3.3 button 0 0 down\n" + string.Concat(Enumerable.Range(0, 20).Select(i => $"{3.4 + i * 0.1:0.00} button 0 5 down\n{3.43 + i * 0.1:0.00} button 0 5 up\n"));
-			var (log, screen) = Run(script, 6f, server, () => new[] { bob }, () =>
+			var (log, screen) = Run(ToOnline + "1.5 chat hello Bob\n" + HostsAndPlays, 6f, server, () => new[] { bob }, () =>
 			{
 				if (bob == null && server.PlayerCount == 1)
 					bob = new RawPeer(server.Port, "Bob");
@@ -153,6 +154,11 @@ public class OnlineTests
 			Assert.Equal(StrikeCore.GameMode.Versus, bob.Read<GameModeMessage>(ServerOpcode.GameMode).Single().GameMode);
 			Assert.Equal(StrikeCore.GameMode.Versus, GlobalVariables.Instance.GameMode);
 
+			// The lobby's settings, with the host's song speed, reach both before the song selection.
+			Assert.Equal(110, bob.Read<GameSettingsMessage>(ServerOpcode.GameSettings).Single().SongSpeed);
+			Assert.True(bob.Received.FindIndex(r => r.opcode == ServerOpcode.GameSettings) < bob.Received.FindIndex(r => r.opcode == ServerOpcode.StatusUpdate && r.body[0] == (byte)GameStateType.SongSelection));
+			Assert.Equal((110, true), (GlobalVariables.Instance.Settings.SongSpeed, GlobalVariables.Instance.Settings.IsDirty));
+
 			// The host's song is requested for all, and the setlist starts when both are ready.
 			var request = bob.Read<SongRequest>(ServerOpcode.SONG_REQUEST).Single();
 			Assert.Equal((song.checksum, 0), (request.Checksum, (int)request.PlayerIndex));
@@ -180,6 +186,43 @@ public class OnlineTests
 			Assert.Equal(4560, VersusScoring.Players[1].score);
 			Assert.Contains($"Canvas/Results/Stats: \"Alice: score {results.statsTemp.score}, notes 3/3, best streak 1, stars", screen);
 			Assert.Contains("Bob: score 4560, notes 2/3, best streak 2, stars 7\nTeam: score " + (results.statsTemp.score + 4560) + ", stars 7\nWinner: Bob\"", screen);
+		}
+		finally
+		{
+			bob?.Stop();
+			server.Stop();
+		}
+	}
+
+	[Fact]
+	public void TheOtherPlayerLeavingMidSongLosesTheirSlotAndTheResultsComeWithoutThem()
+	{
+		var server = new LobbyServer("");
+		Assert.True(server.Start(0));
+		MakeData("Alice", server.Port);
+		RawPeer bob = null;
+		bool readied = false, asked = false, left = false;
+		try
+		{
+			var (log, screen) = Run(ToOnline + HostsAndPlays, 6f, server, () => new[] { bob }, () =>
+			{
+				if (bob == null && server.PlayerCount == 1)
+					bob = new RawPeer(server.Port, "Bob");
+				if (bob?.Server == null || left) return;
+				if (!readied && (readied = bob.Read<SongRequest>(ServerOpcode.SONG_REQUEST).Count == 1))
+					bob.Send(new SetlistState { IsReady = true });
+				if (!asked && (asked = bob.Has(GameStateType.Gameplay)))
+					bob.Send(new ClientCommandPacket());
+				if (left = bob.Read<PlayerState>(ServerOpcode.PlayerState).Any(p => p.PlayerIndex == 5))
+					bob.Stop();
+			});
+			Assert.DoesNotContain("Exception:", log);
+			Assert.Contains("Chat: Disconnected: Bob", log);
+			GameManager game = GameManager.Instance;
+			Assert.False(game.Players[1].gameObject.activeSelf);
+			Assert.Contains(1, game.GetComponent<ScoreManager_Versus>().RemovedPlayers);
+			Assert.Equal("ResultsScreen", OnlineLobbyMenu.Instance.GetCurrentBehaviour().GetType().Name);
+			Assert.Matches("Canvas/Results/Stats: \"Alice: score [1-9][0-9]*, notes 3/3, best streak 1, stars [0-9]\nTeam: score [1-9][0-9]*, stars [0-9]\nWinner: Alice\"", screen);
 		}
 		finally
 		{

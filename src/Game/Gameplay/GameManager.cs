@@ -115,6 +115,8 @@ public class GameManager : MonoBehaviour
         SectionMarker end = Chart.Sections.Find(section => section.Name == "_endofsong");
         if (end != null) EndTime = end.Time;
         else Chart.Sections.Add(new SectionMarker { Tick = Chart.TimeToTick(EndTime, false), Time = EndTime, Name = "_endofsong" });
+        if (CHNetManager.Instance.IsOnline && Globals.Settings.IsDirty) // online, the song plays at the lobby's speed
+            GameOptions.SongSpeed.CurrentValue = Globals.Settings.SongSpeed;
         BassAudioManager.Instance.LoadSong(song, !GameOptions.SongSpeed.IsPresetValue);
         songTotalTime = song.Length > 0 ? song.Length : Math.Max(BassAudioManager.Instance.TotalLength, EndTime);
         if (!CHNetManager.Instance.IsOnline) // online, the lobby's start message starts the song (GameplayPlayerSync)

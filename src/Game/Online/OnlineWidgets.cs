@@ -95,7 +95,12 @@ public class OnlineMenu : MonoBehaviour
                 panel.SetActive(screen is SongSelectionScreen);
         if (!(screen is OnlineMenuScreen) || !lobby.IsHost) return;
         if (MenuInput.Pressed(KeyCode.Return, ActionIndex.Confirm))
+        {
+            // The lobby's game settings go to every game first; the host's song speed is the lobby's.
+            GlobalVariables.Instance.Settings.SongSpeed = GameOptions.SongSpeed.CurrentValue;
+            lobby.SendGameSettings(GlobalVariables.Instance.Settings);
             lobby.SetPlayerStatus(GameStateType.SongSelection);
+        }
         else if (MenuInput.Pressed(KeyCode.LeftArrow, ActionIndex.Left) || MenuInput.Pressed(KeyCode.RightArrow, ActionIndex.Right))
             lobby.SetGameMode(GlobalVariables.Instance.GameMode == StrikeCore.GameMode.Versus ? StrikeCore.GameMode.Standard : StrikeCore.GameMode.Versus);
     }
