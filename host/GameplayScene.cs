@@ -32,6 +32,10 @@ public static partial class Scenes
 		game.Stats.frameSprites = Sprites("stars {0}", 9);
 		Set(game.Stats, "starParticles", Make("HUD/Stars/Particles", typeof(ParticleSystem)).GetComponent<ParticleSystem>());
 
+		var versus = Make("HUD/Versus", typeof(RectTransform), typeof(VersusHUD)).GetComponent<VersusHUD>();
+		versus.needleImage = UiImage("HUD/Versus/Needle", "versus needle");
+		versus.rotationScale = 60f;
+
 		var progress = manager.GetComponent<SongProgress>();
 		progress.fillTransform = Make("HUD/Song Progress/Fill").transform;
 		progress.markerTransform = Make("HUD/Song Progress/Marker").transform;
@@ -39,6 +43,7 @@ public static partial class Scenes
 		var results = Make("Canvas/Results", typeof(RectTransform), typeof(EndOfSong)).GetComponent<EndOfSong>();
 		results.TitleText = Text("Canvas/Results/Title");
 		results.StatsText = Text("Canvas/Results/Stats");
+		OnlineGameplayScene();
 		results.gameObject.SetActive(false);
 		game.Results = results;
 		game.Video = Make("Background Video", typeof(Image), typeof(UnityEngine.Video.VideoPlayer), typeof(MusicVideo)).GetComponent<MusicVideo>();

@@ -38,7 +38,7 @@ public class GameManager : MonoBehaviour
     public float CalibrationOffset => -GameOptions.VideoLatency.CurrentValue / 1000f;
     public double TimeInGreenNotes => SongTime + CalibrationOffset;
 
-    public BasePlayer PracticePlayer => Players.Length == 0 ? null : Players[0];
+    public BasePlayer PracticePlayer => Array.Find(Players, player => player != null);
 
     public bool IsStarPowerActive
     {
@@ -107,6 +107,7 @@ public class GameManager : MonoBehaviour
         {
             GameObject prefab = control.IsActive ? PrefabFor(control.Profile) : null;
             if (prefab == null) continue;
+            while (players.Count < Globals.Players.IndexOf(control)) players.Add(null); // indexed by slot (the lobby's, online)
             GameObject rig = Instantiate(prefab);
             rig.name = "Player " + (control.PlayerIndex + 1);
             rig.transform.localPosition = new Vector3(players.Count * 3f, 0f, 0f);
@@ -122,20 +123,28 @@ public class GameManager : MonoBehaviour
         Players = players.ToArray();
         SectionMarker end = Chart.Sections.Find(section => section.Name == "_endofsong");
         if (end != null) EndTime = end.Time;
+        else Chart.Sections.Add(new SectionMarker { Tick = Chart.TimeToTick(EndTime, false), Time = EndTime, Name = "_endofsong" });
+        if (CHNetManager.Instance.IsOnline && Globals.Settings.IsDirty) // online, the song plays at the lobby's speed
+            GameOptions.SongSpeed.CurrentValue = Globals.Settings.SongSpeed;
         BassAudioManager.Instance.LoadSong(song, !GameOptions.SongSpeed.IsPresetValue);
         songTotalTime = song.Length > 0 ? song.Length : Math.Max(BassAudioManager.Instance.TotalLength, EndTime);
         Video.PrepareVideo();
         if (Globals.IsPracticeMode && Players.Length > 0) StartPractice();
-        StartSong();
+        if (!CHNetManager.Instance.IsOnline) // online, the lobby's start message starts the song (GameplayPlayerSync)
+            StartSong();
     }
 
     void Update()
     {
+        foreach (BasePlayer player in Players) // a player who left the lobby has no profile: their rig goes
+            if (player != null && player.gameObject.activeSelf && !player.Input.IsActive) player.gameObject.SetActive(false);
         if (Players.Length == 0 || SongEnded || IsPaused) return;
         SongTime = (float)BassAudioManager.Instance.GetPlaybackPosition();
         if (SongTime >= EndTime)
         {
             SongEnded = true;
+            VersusScoring.BuildPlayerStats(Chart, Players);
+            VersusScoring.ComputeTeamTotals();
             Results.Show(this, false);
         }
     }
@@ -146,7 +155,7 @@ public class GameManager : MonoBehaviour
         BassAudioManager audio = BassAudioManager.Instance;
         audio.ResumeStems();
         foreach (BasePlayer player in Players)
-            audio.StopInstrument(player.Input.Profile.Instrument);
+            if (player != null) audio.StopInstrument(player.Input.Profile.Instrument);
         Video.GetComponent<UnityEngine.Video.VideoPlayer>().playbackSpeed = GameOptions.SongSpeed.GetFloatPercent;
         Video.PlayOrDelay();
         Debug.Log("Song started: " + Globals.CurrentSong.Name_StrippedTags + " at " + Time.time.ToString("0.000", System.Globalization.CultureInfo.InvariantCulture) + " s");
@@ -216,7 +225,7 @@ public class GameManager : MonoBehaviour
         NoteTrack.Notes = NoteTrack.SourceTrack.Notes.FindAll(note => note.Tick >= PracticeStartTick && note.Tick < PracticeEndTick);
         PracticePlayer.Notes = NoteTrack.Notes;
         foreach (BasePlayer player in Players)
-            player.ResetState();
+            player?.ResetState();
         int noteCount = NoteTrack.Notes.FindAll(note => !note.IsSlave).Count;
         float length = Chart.TimeBetween(PracticeStartTick, PracticeEndTick);
         if (APositionTick > 0 || BPositionTick > 0)

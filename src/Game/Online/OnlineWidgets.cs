@@ -67,7 +67,10 @@ public class OnlineMenu : MonoBehaviour
         OnlineLobbyMenu lobby = CHNetManager.Instance.Lobby;
         if (lobby != null)
         {
-            // Back from a song: the host brings the lobby back to this screen.
+            // Back from a song: the other players' name plates, and the host brings the lobby back to this screen.
+            foreach (PlayerControl player in GlobalVariables.Instance.Players)
+                if (player.IsActive && player.IsRemote)
+                    PlayerProfileMenu.SetProfileName(player.PlayerIndex, player.Profile.playerName.CurrentValueNoTags);
             if (lobby.IsHost && !(lobby.GetCurrentBehaviour() is OnlineMenuScreen))
                 lobby.ReturnToLobby();
             return;
@@ -92,7 +95,12 @@ public class OnlineMenu : MonoBehaviour
                 panel.SetActive(screen is SongSelectionScreen);
         if (!(screen is OnlineMenuScreen) || !lobby.IsHost) return;
         if (MenuInput.Pressed(KeyCode.Return, ActionIndex.Confirm))
+        {
+            // The lobby's game settings go to every game first; the host's song speed is the lobby's.
+            GlobalVariables.Instance.Settings.SongSpeed = GameOptions.SongSpeed.CurrentValue;
+            lobby.SendGameSettings(GlobalVariables.Instance.Settings);
             lobby.SetPlayerStatus(GameStateType.SongSelection);
+        }
         else if (MenuInput.Pressed(KeyCode.LeftArrow, ActionIndex.Left) || MenuInput.Pressed(KeyCode.RightArrow, ActionIndex.Right))
             lobby.SetGameMode(GlobalVariables.Instance.GameMode == StrikeCore.GameMode.Versus ? StrikeCore.GameMode.Standard : StrikeCore.GameMode.Versus);
     }
@@ -201,23 +209,58 @@ public class EndOfSong : MonoBehaviour
     public TextMeshProUGUI TitleText;
     public TextMeshProUGUI StatsText;
     int shownFrame = -1;
+    GameManager game;
+    bool failed, allResults;
 
-    /// <summary>Shows each player's score, notes hit of the total, best streak and stars.</summary>
+    /// <summary>Shows each player's score, notes hit of the total, best streak and stars; in versus, the team's score and stars and the winner.</summary>
     public void Show(GameManager game, bool failed)
     {
+        this.game = game;
+        this.failed = failed;
+        allResults = false;
         TitleText.text = failed ? Localization.Strings.Get("Song Failed") : GlobalVariables.Instance.CurrentSong.Name_StrippedTags;
-        var lines = new List<string>();
-        foreach (BasePlayer player in game.Players)
-        {
-            int baseScore = player.CalculateBaseScore(), stars = 0;
-            while (stars < 7 && player.Score >= Mathf.CeilToInt(baseScore * StarProgress.StepValues[stars]))
-                stars++;
-            lines.Add(string.Format("{0}: score {1}, notes {2}/{3}, best streak {4}, stars {5}", player.Input.Profile.playerName.CurrentValueNoTags,
-                player.TotalScore, player.NotesHit, player.Notes.FindAll(note => !note.IsSlave).Count, player.MaxCombo, stars));
-        }
-        StatsText.text = string.Join("\n", lines);
+        WriteStats();
         shownFrame = Time.frameCount;
         gameObject.SetActive(true);
+    }
+
+    /// <summary>Online, once the lobby has every player's results: the remote players' own results, and the team's again.</summary>
+    public void ShowAllResults()
+    {
+        allResults = true;
+        VersusScoring.ComputeTeamTotals();
+        WriteStats();
+    }
+
+    void WriteStats()
+    {
+        var lines = new List<string>();
+        var winners = new List<string>();
+        // Online, the team and the winner wait for the other players' results.
+        bool versus = !failed && GlobalVariables.Instance.CurrentGameMode == StrikeCore.GameMode.Versus && (allResults || !CHNetManager.Instance.IsOnline);
+        for (int p = 0; p < game.Players.Length; p++)
+        {
+            BasePlayer player = game.Players[p];
+            if (player == null || !player.Input.IsActive) continue;
+            string name = player.Input.Profile.playerName.CurrentValueNoTags;
+            if (versus && VersusScoring.Players[p].versusWinner)
+                winners.Add(name);
+            const string line = "{0}: score {1}, notes {2}/{3}, best streak {4}, stars {5}";
+            if (allResults && player.Input.IsRemote)
+            {
+                PlayerStats stats = VersusScoring.Players[p];
+                lines.Add(string.Format(line, name, stats.TotalScore, stats.notesHit, stats.totalNotes, stats.combo, VersusScoring.ComputeStarLevel(stats.score, player.CalculateBaseScore())));
+            }
+            else
+                lines.Add(string.Format(line, name, player.TotalScore, player.NotesHit, player.Notes.FindAll(note => !note.IsSlave).Count, player.MaxCombo,
+                    VersusScoring.ComputeStarLevel(player.Score, player.CalculateBaseScore())));
+        }
+        if (versus)
+        {
+            lines.Add(string.Format("Team: score {0}, stars {1}", VersusScoring.TeamScore, VersusScoring.TeamStars));
+            lines.Add("Winner: " + string.Join(" and ", winners));
+        }
+        StatsText.text = string.Join("\n", lines);
     }
 
     /// <summary>Confirm goes back to song select.</summary>
