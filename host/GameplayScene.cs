@@ -59,114 +59,40 @@ public static partial class Scenes
 	static GameObject FiveFretPlayer()
 	{
 		const string root = "Five Fret Player";
-		var rig = Make(root, typeof(Camera), typeof(GuitarPlayer), typeof(GuitarNoteRenderer), typeof(NeckController), typeof(TrackFadeManager),
-			typeof(BeatRenderer), typeof(BrutalFader), typeof(HighwayScroll), typeof(CameraShake));
-		var player = rig.GetComponent<GuitarPlayer>();
-		player.camera = rig.GetComponent<Camera>();
-		player.Highway = rig.GetComponent<HighwayScroll>();
-		player.CameraShaker = rig.GetComponent<CameraShake>();
-		player.Fader = rig.GetComponent<BrutalFader>();
-		player.highwayObjects = new[] { Renderer(root + "/Highway", "highway").gameObject, Renderer(root + "/Highway Lines", "highway lines").gameObject };
-		player.Fader.Targets = player.highwayObjects.Select(h => h.GetComponent<SpriteRenderer>()).ToArray();
-		Set(player, "trackSidebarLeft", Sidebar(root + "/Sidebar Left"));
-		Set(player, "trackSidebarRight", Sidebar(root + "/Sidebar Right"));
-		var spGlow = Renderer(root + "/Star Power Glow", "star power neck").gameObject.AddComponent<SpNeckRenderer>();
-		spGlow.Glow = spGlow.GetComponent<SpriteRenderer>();
-		spGlow.Glow.enabled = false;
-		Set(player, "spNeckRenderer", spGlow);
-		Renderer(root + "/Hit Window", "hit window").gameObject.AddComponent<VisibleHitWindow>().GetComponent<SpriteRenderer>().enabled = false;
-		Make(root + "/PlayerOverlays/Versus");
-
+		var rig = PlayerRig(root, typeof(GuitarPlayer), typeof(GuitarNoteRenderer), typeof(NeckController), 5, -1f);
 		var neck = rig.GetComponent<NeckController>();
-		Set(player, "neckController", neck);
-		neck.FretAnimators = Enumerable.Range(1, 5).Select(i => (BaseFretAnimator)Fret(root + "/Neck/Fret " + i, i - 1)).ToArray();
-		neck.SpriteAnimators = Animators(root + "/Neck/Flame", "hit flame", 3);
-		neck.HeadAnimators = Animators(root + "/Neck/Head", null, 0);
-		neck.GlowAnimators = Animators(root + "/Neck/Sustain Glow", "sustain glow", 2);
-		neck.FlashAnimators = Animators(root + "/Neck/Flash", null, 0);
-		neck.ShadowAnimators = Animators(root + "/Neck/Shadow", null, 0);
+		neck.FretAnimators = Enumerable.Range(1, 5).Select(i => (BaseFretAnimator)Fret<Fret_Animator>(root + "/Neck/Fret " + i, i - 1, "fret " + i, "fret " + i + " pressed")).ToArray();
+		neck.SpriteAnimators = Animators(root + "/Neck/Flame", "hit flame", 3, 5);
+		neck.HeadAnimators = Animators(root + "/Neck/Head", null, 0, 5);
+		neck.GlowAnimators = Animators(root + "/Neck/Sustain Glow", "sustain glow", 2, 5);
+		neck.FlashAnimators = Animators(root + "/Neck/Flash", null, 0, 5);
+		neck.ShadowAnimators = Animators(root + "/Neck/Shadow", null, 0, 5);
 		var openHit = Make(root + "/Neck/Open Hit", typeof(OpenHitAnimator)).GetComponent<OpenHitAnimator>();
-		openHit.Flash = Animators(root + "/Neck/Open Hit/Flash", "open hit", 2)[0];
+		openHit.Flash = Animators(root + "/Neck/Open Hit/Flash", "open hit", 2, 1)[0];
 		Set(neck, "openHitAnimator", openHit);
 		Set(neck, "noteParticles", Enumerable.Range(1, 5).Select(i => Make(root + "/Neck/Note Particles " + i, typeof(ParticleSystem)).GetComponent<ParticleSystem>()).ToArray());
 		Set(neck, "sustainParticles", Enumerable.Range(1, 5).Select(i => Make(root + "/Neck/Sustain Particles " + i, typeof(ParticleSystem)).GetComponent<ParticleSystem>()).ToArray());
-		neck.ToggleObjects = new[] { player.highwayObjects[1] };
-
-		var notes = rig.GetComponent<GuitarNoteRenderer>();
-		Set(notes, "basePlayer", player);
-		Set(notes, "laneCount", 5f);
-		Set(notes, "firstNoteXPos", -1f);
-		notes.windowStart = -1f;
-		notes.windowEnd = 14f;
-		notes.firstTrackHeight = notes.secondTrackHeight = 0.5f;
-		Set(notes, "Sustains", Sprites("sustain {0}", 6));
-		Set(player, "noteRenderer", notes);
-
-		string overlay = root + "/Overlay";
-		var combo = Make(overlay + "/Combo", typeof(ComboColor)).GetComponent<ComboColor>();
-		combo.Ring = Renderer(overlay + "/Combo/Multiplier", "x1");
-		combo.MultiplierSprites = new[] { "x1", "x2", "x3", "x4", "x2 star power", "x4 star power", "x6 star power", "x8 star power" }.Select(s => new Sprite(s)).ToArray();
-		combo.Counter = Digits(overlay + "/Combo/Streak", 4);
-		player.comboCounter = combo;
-		var health = Make(overlay + "/Rock Meter", typeof(HealthContainer)).GetComponent<HealthContainer>();
-		health.Needle = Renderer(overlay + "/Rock Meter/Needle", "rock meter needle").transform;
-		Set(player, "healthContainer", health);
-		var spBar = Make(overlay + "/Star Power Bar", typeof(SPBar)).GetComponent<SPBar>();
-		spBar.FillRenderer = Renderer(overlay + "/Star Power Bar/Fill", "star power fill");
-		spBar.Fill = spBar.FillRenderer.transform;
-		Set(player, "spBar", spBar);
-		Set(player, "FCIndicator", Make(overlay + "/Full Combo"));
-		Renderer(overlay + "/Full Combo/Icon", "full combo").gameObject.AddComponent<DesaturateSprite>();
-
-		var solo = Make(overlay + "/Solo", typeof(RectTransform), typeof(SoloCounter)).GetComponent<SoloCounter>();
-		Set(solo, "textObject", Make(overlay + "/Solo/Text", typeof(RectTransform), typeof(UnityEngine.UI.Text)).GetComponent<UnityEngine.UI.Text>());
-		var soloBox = Make(overlay + "/Solo/Box", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
-		soloBox.sprite = new Sprite("solo box");
-		Set(solo, "Solo_HUD", soloBox);
-		player.SoloStats = solo;
-
-		var countdown = Make(overlay + "/Countdown", typeof(RectTransform), typeof(Countdown)).GetComponent<Countdown>();
-		Set(countdown, "fill", UiImage(overlay + "/Countdown/Fill", "countdown fill"));
-		Set(countdown, "timerImage", UiImage(overlay + "/Countdown/Timer", "countdown"));
-		Set(countdown, "timerText", Text(overlay + "/Countdown/Text"));
-		Set(countdown, "player", player);
-		player.CountdownTimer = countdown;
-
-		player.PlayerNameLabel = Text(overlay + "/Name");
-		player.PlayerNameLabel.gameObject.SetActive(false);
-		player.AccuracyDisplay = Make(overlay + "/Accuracy", typeof(RectTransform));
-		player.AccuracyText = Text(overlay + "/Accuracy/Text");
+		Set(rig.GetComponent<GuitarNoteRenderer>(), "Sustains", Sprites("sustain {0}", 6));
 		rig.SetActive(false);
 		return rig;
 	}
 
-	static Fret_Animator Fret(string path, int lane)
+	/// <summary>A fret or pad with its layered renderers; the light shows the pressed sprite.</summary>
+	static T Fret<T>(string path, int lane, string sprite, string pressed) where T : Fret_Animator
 	{
-		var fret = Make(path, typeof(Fret_Animator)).GetComponent<Fret_Animator>();
+		var fret = Make(path, typeof(T)).GetComponent<T>();
 		fret.Priority = lane;
 		fret.transform.localPosition = new Vector3(lane * 0.5f - 1f, 0f, 0f);
-		fret.BaseRenderer = Renderer(path + "/Base", "fret " + (lane + 1));
+		fret.BaseRenderer = Renderer(path + "/Base", sprite);
 		fret.FirstRenderer = Renderer(path + "/Back", null);
 		fret.SecondRenderer = Renderer(path + "/Cover", null);
 		fret.ThirdRenderer = Renderer(path + "/Ring", null);
 		fret.FourthRenderer = Renderer(path + "/Glow", null);
-		fret.FifthRenderer = Renderer(path + "/Light", "fret " + (lane + 1) + " pressed");
+		fret.FifthRenderer = Renderer(path + "/Light", pressed);
 		fret.FifthRenderer.enabled = false;
 		fret.SixthRenderer = Renderer(path + "/Rim", null);
 		fret.FretMask = Make(path + "/Mask", typeof(SpriteMask)).GetComponent<SpriteMask>();
 		return fret;
-	}
-
-	/// <summary>Five sprite animators named path 1 … path 5, with the given number of frames.</summary>
-	static Animator[] Animators(string path, string frames, int frameCount)
-	{
-		return Enumerable.Range(1, 5).Select(i =>
-		{
-			var animator = Renderer(path + " " + i, null).gameObject.AddComponent<Animator>();
-			animator.Renderer = animator.GetComponent<SpriteRenderer>();
-			animator.Frames = Sprites(frames + " {0}", frameCount);
-			return animator;
-		}).ToArray();
 	}
 
 	/// <summary>The note template, and the two sustain prefabs (a body and a cap each) as resources.</summary>

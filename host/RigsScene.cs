@@ -1,4 +1,4 @@
-// The Gameplay scene's six-fret and drums player rigs (prefabs the game instantiates, built inactive outside the
+// The Gameplay scene's player rigs (prefabs the game instantiates, built inactive outside the
 // scene): each has the highway and overlay of the five-fret rig around its own player, note renderer and neck.
 using System;
 using System.Linq;
@@ -53,19 +53,8 @@ public static partial class Scenes
 		var neck = rig.GetComponent<DrumsNeckController>();
 		neck.FretAnimators = Enumerable.Range(0, 4).Select(i =>
 		{
-			string path = root + "/Neck/Pad " + (i + 1);
-			var pad = Make(path, typeof(DrumsFretAnimator)).GetComponent<DrumsFretAnimator>();
-			pad.Priority = i;
+			var pad = Fret<DrumsFretAnimator>(root + "/Neck/Pad " + (i + 1), i, "pad " + (i + 1), "pad " + (i + 1) + " hit");
 			pad.transform.localPosition = new Vector3(i * 0.5f - 0.75f, 0f, 0f);
-			pad.BaseRenderer = Renderer(path + "/Base", "pad " + (i + 1));
-			pad.FirstRenderer = Renderer(path + "/Back", null);
-			pad.SecondRenderer = Renderer(path + "/Cover", null);
-			pad.ThirdRenderer = Renderer(path + "/Ring", null);
-			pad.FourthRenderer = Renderer(path + "/Glow", null);
-			pad.FifthRenderer = Renderer(path + "/Light", "pad " + (i + 1) + " hit");
-			pad.FifthRenderer.enabled = false;
-			pad.SixthRenderer = Renderer(path + "/Rim", null);
-			pad.FretMask = Make(path + "/Mask", typeof(SpriteMask)).GetComponent<SpriteMask>();
 			return (BaseFretAnimator)pad;
 		}).ToArray();
 		neck.HeadAnimators = Animators(root + "/Neck/Head", null, 0, 4);
