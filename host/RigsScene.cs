@@ -1,5 +1,6 @@
 // The Gameplay scene's player rigs (prefabs the game instantiates, built inactive outside the
-// scene): each has the highway and overlay of the five-fret rig around its own player, note renderer and neck.
+// scene): PlayerRig builds what every rig has around its own player, note renderer and neck; the six-fret and
+// drums rigs add their necks here, the five-fret rig in GameplayScene.cs.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -76,7 +77,7 @@ public static partial class Scenes
 		return rig;
 	}
 
-	/// <summary>What every player rig has, as on the five-fret rig: camera, highway, sidebars, star power glow, hit window,
+	/// <summary>What every player rig has: camera, highway, sidebars, star power glow, hit window,
 	/// the player wired to its note renderer and neck, and the overlay (combo, rock meter, star power bar, full combo,
 	/// solo, countdown, name, accuracy).</summary>
 	static GameObject PlayerRig(string root, Type playerType, Type rendererType, Type neckType, int lanes, float firstLaneX)
