@@ -42,6 +42,11 @@ public static class Host
 		}
 		if (server)
 			return RunServer(port, password, seconds);
+		if (scene == "Gameplay" && SongFolder == null)
+		{
+			Console.Error.WriteLine("--scene Gameplay needs --song FOLDER (song select would have chosen it)");
+			return 2;
+		}
 		try
 		{
 			Start(scene, input == null ? "" : File.ReadAllText(input));
