@@ -175,7 +175,7 @@ public static class Host
 
 	public static string PathOf(GameObject g) => g.transform.parent == null ? g.name : PathOf(g.transform.parent.gameObject) + "/" + g.name;
 
-	/// <summary>The text of each active text component and the sprite of each active sprite renderer or image, by object path; then what was heard when the run ended.</summary>
+	/// <summary>By object path: each active text, sprite (with its position and turn), raw image, video and slider; then what was heard when the run ended.</summary>
 	public static string Screen()
 	{
 		var output = new System.Text.StringBuilder();

@@ -107,7 +107,7 @@ public class GameManager : MonoBehaviour
         {
             GameObject prefab = control.IsActive ? PrefabFor(control.Profile) : null;
             if (prefab == null) continue;
-            while (players.Count < Globals.Players.IndexOf(control)) players.Add(null); // indexed by slot (the lobby's, online)
+            while (players.Count < control.PlayerIndex) players.Add(null); // indexed by slot (the lobby's, online)
             GameObject rig = Instantiate(prefab);
             rig.name = "Player " + (control.PlayerIndex + 1);
             rig.transform.localPosition = new Vector3(players.Count * 3f, 0f, 0f);
