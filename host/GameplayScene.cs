@@ -37,8 +37,8 @@ public static partial class Scenes
 		versus.rotationScale = 60f;
 
 		var progress = manager.GetComponent<SongProgress>();
-		progress.fillTransform = Make("HUD/Song Progress/Fill").transform;
-		progress.markerTransform = Make("HUD/Song Progress/Marker").transform;
+		progress.fillTransform = Renderer("HUD/Song Progress/Fill", "song progress fill").transform;
+		progress.markerTransform = Renderer("HUD/Song Progress/Marker", "song progress marker").transform;
 
 		var results = Make("Canvas/Results", typeof(RectTransform), typeof(EndOfSong)).GetComponent<EndOfSong>();
 		results.TitleText = Text("Canvas/Results/Title");

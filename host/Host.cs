@@ -129,14 +129,18 @@ public static class Host
 	static bool UnderDisabledCamera(GameObject g) =>
 		g.GetComponents<Camera>().Any(c => !c.enabled) || g.transform.parent != null && UnderDisabledCamera(g.transform.parent.gameObject);
 
-	/// <summary>What is heard at the end of the run: each playing stream of a file (position, volume, whammy pitch), and the sound effects played.</summary>
+	/// <summary>A channel's volume as heard: its own times that of each mixer or tempo stream that plays it.</summary>
+	static float HeardVolume(int handle) =>
+		BassNative.ChannelGetAttribute(handle, ChannelAttribute.Volume, out float volume) ? volume * (BassNative.channels[handle].Parent == 0 ? 1f : HeardVolume(BassNative.channels[handle].Parent)) : 0f;
+
+	/// <summary>What is heard now: each playing stream of a file (position, volume heard, whammy pitch), and the sound effects played.</summary>
 	static string Heard()
 	{
 		var output = new System.Text.StringBuilder();
 		foreach (int handle in BassNative.channels.Where(c => c.Value.Path != null && !c.Value.FromSample).Select(c => c.Key).ToList())
-			if (BassNative.ChannelIsActive(handle) == PlaybackState.Playing && BassNative.ChannelGetAttribute(handle, ChannelAttribute.Volume, out float volume))
+			if (BassNative.ChannelIsActive(handle) == PlaybackState.Playing)
 				output.AppendLine(string.Format(CultureInfo.InvariantCulture, "Audio: {0} at {1:0.000} s, volume {2:0.00}, pitch {3:0.00}", Path.GetFileName(BassNative.channels[handle].Path),
-					BassNative.ChannelBytes2Seconds(handle, BassNative.ChannelGetPosition(handle, PlayFlags.Bytes)), volume,
+					BassNative.ChannelBytes2Seconds(handle, BassNative.ChannelGetPosition(handle, PlayFlags.Bytes)), HeardVolume(handle),
 					BassNative.channels[handle].Effects.Values.Select(e => e.PitchShift).DefaultIfEmpty(1f).First()));
 		if (BassNative.PlayedSamples.Count > 0)
 			output.AppendLine("Sounds played: " + string.Join(", ", BassNative.PlayedSamples));
@@ -161,6 +165,7 @@ public static class Host
 					OnlineLobbyMenu.Instance?.SendChatMessage(string.Join(" ", w.Skip(1)));
 					break;
 				case "screen":
+					heard = Heard();
 					Console.Write("Screen at " + Time.unscaledTime.ToString("0.00", CultureInfo.InvariantCulture) + " s:\n" + Screen());
 					break;
 				case "axis":
@@ -172,6 +177,18 @@ public static class Host
 
 	/// <summary>An object's turn about the screen's axis, where the game sets one.</summary>
 	static string Turn(GameObject g) => g.transform.rotation.eulerAngles.z == 0f ? "" : string.Format(CultureInfo.InvariantCulture, " turned {0:0.0} degrees", g.transform.rotation.eulerAngles.z);
+
+	/// <summary>An object's place on the screen, with its depth along the highway where it has one.</summary>
+	static string Place(GameObject g) => g.transform.position.z == 0f ? ((Vector2)g.transform.position).ToString() : g.transform.position.ToString();
+
+	/// <summary>An object's size, where the game scales it (its own scale times its parents').</summary>
+	static string Scale(GameObject g)
+	{
+		Vector3 scale = Vector3.one;
+		for (Transform t = g.transform; t != null; t = t.parent)
+			scale = new Vector3(scale.x * t.localScale.x, scale.y * t.localScale.y, scale.z * t.localScale.z);
+		return scale == Vector3.one ? "" : " scale " + (Vector2)scale;
+	}
 
 	public static string PathOf(GameObject g) => g.transform.parent == null ? g.name : PathOf(g.transform.parent.gameObject) + "/" + g.name;
 
@@ -186,7 +203,7 @@ public static class Host
 			foreach (var text in g.GetComponents<UnityEngine.UI.Text>().Where(t => t.enabled))
 				output.AppendLine($"{PathOf(g)}: \"{text.text}\" {text.color}");
 			foreach (var sprite in g.GetComponents<SpriteRenderer>().Where(r => r.enabled && r.sprite != null))
-				output.AppendLine($"{PathOf(g)}: sprite {sprite.sprite.name} at {(Vector2)g.transform.position}{Turn(g)}");
+				output.AppendLine($"{PathOf(g)}: sprite {sprite.sprite.name} at {Place(g)}{Turn(g)}{Scale(g)}{(sprite.color == Color.white ? "" : " " + sprite.color)}");
 			foreach (var image in g.GetComponents<UnityEngine.UI.Image>().Where(r => r.enabled && r.sprite != null))
 				output.AppendLine($"{PathOf(g)}: sprite {image.sprite.name}{Turn(g)}");
 			foreach (var image in g.GetComponents<UnityEngine.UI.RawImage>().Where(r => r.enabled))
