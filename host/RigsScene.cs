@@ -115,7 +115,8 @@ public static partial class Scenes
 		string overlay = root + "/Overlay";
 		var combo = Make(overlay + "/Combo", typeof(ComboColor)).GetComponent<ComboColor>();
 		combo.Ring = Renderer(overlay + "/Combo/Multiplier", "x1");
-		combo.MultiplierSprites = new[] { "x1", "x2", "x3", "x4", "x2 star power", "x4 star power", "x6 star power", "x8 star power" }.Select(s => new Sprite(s)).ToArray();
+		combo.MultiplierSprites = Enumerable.Range(1, 8).Select(i => new Sprite("x" + i)).ToArray();
+		combo.Player = player;
 		combo.Counter = Digits(overlay + "/Combo/Streak", 4);
 		player.comboCounter = combo;
 		var health = Make(overlay + "/Rock Meter", typeof(HealthContainer)).GetComponent<HealthContainer>();

@@ -79,17 +79,14 @@ public static class AudioSync
 public class LatencySpreadDisplay : MonoBehaviour
 {
     public TextMeshProUGUI SpreadText;
-    public readonly List<float> Latencies = new List<float>();
 
     public void Reset()
     {
-        Latencies.Clear();
         SpreadText.text = "";
     }
 
     public void PlotLatency(float latency)
     {
-        Latencies.Add(latency);
         SpreadText.text = string.Format("{0} ms", Mathf.RoundToInt(latency * 1000f));
     }
 }

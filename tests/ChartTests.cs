@@ -115,9 +115,9 @@ public class ChartTests
 
 		string folder = Directory.CreateTempSubdirectory().FullName;
 		File.Copy(ChartFixture.PathOf("five.chart"), Path.Combine(folder, "notes.chart"));
-		File.WriteAllText(Path.Combine(folder, "song.ini"), "[Song]\nname = Test Song\nartist = Band\ncharter = Me\npreview_start_time = 12000\nsong_length = 61500\n");
+		File.WriteAllText(Path.Combine(folder, "song.ini"), "[Song]\nname = Test Song\nartist = Band\npreview_start_time = 12000\nsong_length = 61500\n");
 		SongEntry song = SongEntry.Load(folder);
-		Assert.Equal(("Test Song", "Band", "Me", 12000f, 61.5), (song.Name, song.Artist, song.Charter, song.previewStart, song.Length));
+		Assert.Equal(("Test Song", "Band", 12000f, 61.5), (song.Name, song.Artist, song.previewStart, song.Length));
 		Assert.Equal(SongHash.Of(File.ReadAllBytes(ChartFixture.PathOf("five.chart"))), song.checksum);
 	}
 }

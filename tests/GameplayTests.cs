@@ -260,8 +260,7 @@ public class GameplayTests
 		Assert.Equal(2, Player.NotesHit);
 		RunShort(Modifier.None, "", "lefty_flip = 1\nbot = 1\n");
 		Assert.Equal(1f, GameObject.Find("Player 1/Neck/Fret 1").transform.localPosition.x);
-		RunShort(Modifier.NoSustains);
-		Assert.Equal(SidebarMode.PrecisionMode, GameObject.Find("Player 1/Sidebar Left").GetComponent<TrackSidebarColoring>().Mode);
+		Assert.Matches("Player 1/Sidebar Left: sprite sidebar .* RGBA\\(1.000, 0.500, 0.000, 1.000\\)", RunShort(Modifier.NoSustains));
 		RunShort(Modifier.SoloTrackOnly);
 		Assert.Equal(ScoreDisableReason.Modifier, GlobalVariables.Instance.ScoreDisabledReason);
 		RunShort(Modifier.Brutal, "", "");

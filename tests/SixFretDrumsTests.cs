@@ -139,7 +139,7 @@ public class SixFretDrumsTests
 		string screen = Screen();
 		Assert.Contains("Player 1/Neck/Fret 1/Black: sprite six fret pressed", screen);
 		Assert.Contains("Player 1/Neck/Fret 1/White: sprite six fret at", screen);
-		Assert.Contains("Player 1/Overlay/Combo/Multiplier: sprite x2 star power", screen);
+		Assert.Matches("Player 1/Overlay/Combo/Multiplier: sprite x2 at .* RGBA\\(0.000, 1.000, 1.000, 1.000\\)", screen);
 		Assert.Matches("HUD/Score/x100: sprite 8 .*\nHUD/Score/x10: sprite 5 .*\nHUD/Score/x1: sprite 5 ", screen);
 	}
 
@@ -274,7 +274,7 @@ public class SixFretDrumsTests
 		Assert.Equal(1880, Player.TotalScore);
 		screen = Screen();
 		Assert.Contains("HUD/Streak/x1: sprite 7 ", screen);
-		Assert.Contains("Player 1/Overlay/Combo/Multiplier: sprite x2 star power", screen);
+		Assert.Matches("Player 1/Overlay/Combo/Multiplier: sprite x2 at .* RGBA\\(0.000, 1.000, 1.000, 1.000\\)", screen);
 		Assert.Contains("Player 1/Neck/Pad 4/Light: sprite pad 4 hit", screen);
 		Assert.Contains("Player 1/Neck/Kick Hit/Flash 1: sprite kick hit 1", screen);
 		Assert.Contains("Sounds played: Snare 2 1, Kick 2 1, sp_awarded, sp_awarded", screen);

@@ -67,7 +67,7 @@ public static class SfxManager
             Debug.LogError("Tried to initialize the already initialized sound effects!");
             return;
         }
-        soundEffects = new SoundEffect[(int)SoundEffect2.FreestyleSnare];
+        soundEffects = new SoundEffect[Enum.GetNames(typeof(SoundEffect2)).Length - 1];
         soundEffects[0] = new SoundEffect("notes_ripple_up_01", 1f, 1);
         soundEffects[1] = new SoundEffect("sp_awarded", 0.5f, 4);
         soundEffects[2] = new SoundEffect("star_available", 0.5f, 4);

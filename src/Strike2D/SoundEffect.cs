@@ -32,18 +32,14 @@ public enum SoundEffect2
 }
 
 /// <summary>A sound effect sample from the data folder's Sounds/ (or FreestyleDrums/ for the drum kit).</summary>
-public class SoundEffect
+public struct SoundEffect
 {
-    public readonly string Name;
     public readonly float Volume;
-    public readonly int MaxPlaybacks;
     public readonly int Handle;
 
     public SoundEffect(string name, float volume, int maxPlaybacks)
     {
-        Name = name;
         Volume = volume;
-        MaxPlaybacks = maxPlaybacks;
         string data = ColorConverter.GetDataDirectory();
         string file = ColorConverter.FindFile(Path.Combine(data, "Sounds", name), BassAudioManager.AudioExtensions, 3)
             ?? ColorConverter.FindFile(Path.Combine(data, "FreestyleDrums", name), BassAudioManager.AudioExtensions, 3);

@@ -27,9 +27,13 @@ public abstract class BaseFretAnimator : MonoBehaviour, IFretListener
 
 	public abstract void Advance();
 
-	public abstract void ResetFretState(bool frozen, bool shown);
+	public virtual void ResetFretState(bool frozen, bool shown)
+	{
+	}
 
-	public abstract void ReopenFret();
+	public virtual void ReopenFret()
+	{
+	}
 
 	public void Press()
 	{
@@ -56,27 +60,22 @@ public abstract class BaseFretAnimator : MonoBehaviour, IFretListener
 
 	public virtual void SettleWithDelay()
 	{
-		Reset();
 	}
 
 	public virtual void SettleWithLift()
 	{
-		ReopenFret();
 	}
 
 	public virtual void HandleHold()
 	{
-		Advance();
 	}
 
 	public virtual void HandleDamp()
 	{
-		Advance();
 	}
 
 	public virtual void HandleRelease()
 	{
-		Advance();
 	}
 }
 
@@ -116,17 +115,6 @@ public class GHLFret_Animator : BaseFretAnimator
 	}
 
 	public override void Advance()
-	{
-		IsActive = true;
-	}
-
-	public override void ResetFretState(bool frozen, bool shown)
-	{
-		IsPaused = frozen;
-		IsActive = false;
-	}
-
-	public override void ReopenFret()
 	{
 		IsActive = true;
 	}

@@ -237,16 +237,13 @@ public class Fret_Animator : BaseFretAnimator
 
 	protected virtual void ApplyNormalColors()
 	{
-		ApplyColors();
 	}
 
 	protected virtual void HideFretVisuals()
 	{
-		ApplyStateColors();
 	}
 
 	public virtual void ApplyWobblePosition()
 	{
-		ApplyFretPosition();
 	}
 }

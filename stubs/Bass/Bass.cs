@@ -24,7 +24,6 @@ public delegate void SyncProcedure(int handle, int channel, int data, IntPtr use
 public class PitchShiftParams
 {
 	public float PitchShift = 1f;
-	public float Semitones;
 	public int FftSize = 2048;
 	public int Oversampling = 8;
 	public FxPriority Channel = FxPriority.All;

@@ -59,11 +59,7 @@ public class INIParser
 		double.TryParse(ReadValue(section, key, ""), NumberStyles.Float, CultureInfo.InvariantCulture, out var v) ? v : defaultValue;
 	public int ReadValue(string section, string key, int defaultValue) =>
 		int.TryParse(ReadValue(section, key, ""), NumberStyles.Integer, CultureInfo.InvariantCulture, out var v) ? v : defaultValue;
-	public bool ReadValue(string section, string key, bool defaultValue) =>
-		bool.TryParse(ReadValue(section, key, ""), out var v) ? v : ReadValue(section, key, defaultValue ? 1 : 0) != 0;
 
 	public void WriteValue(string section, string key, string value) => Section(section)[key] = value;
 	public void WriteValue(string section, string key, double value) => WriteValue(section, key, value.ToString(CultureInfo.InvariantCulture));
-	public void WriteValue(string section, string key, int value) => WriteValue(section, key, value.ToString(CultureInfo.InvariantCulture));
-	public void WriteValue(string section, string key, bool value) => WriteValue(section, key, value ? "1" : "0");
 }

@@ -10,7 +10,6 @@ namespace Rewired
 		public int id { get; internal set; }
 		public bool GetButton(int actionId) => held.Contains(actionId);
 		public bool GetButtonDown(int actionId) => down.Contains(actionId);
-		public bool GetButtonUp(int actionId) => up.Contains(actionId);
 		public float GetAxis(int actionId) => axes.TryGetValue(actionId, out var v) ? v : 0f;
 		public bool GetAnyButtonDown() => down.Count > 0;
 

@@ -16,6 +16,5 @@ namespace UnityEngine
 public class DiscordController
 {
 	public static readonly DiscordController instance = new DiscordController();
-	public int PresenceUpdates { get; private set; }
-	public void UpdatePresence() => PresenceUpdates++;
+	public void UpdatePresence() { }
 }

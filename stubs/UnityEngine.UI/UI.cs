@@ -17,8 +17,7 @@ namespace UnityEngine.UI
 	public class RawImage : Graphic
 	{
 		public Texture2D texture;
-		public int UpdateCount { get; private set; }
-		public void GraphicUpdateComplete() => UpdateCount++;
+		public void GraphicUpdateComplete() { }
 	}
 
 	public class Text : Graphic

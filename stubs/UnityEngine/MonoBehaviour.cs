@@ -17,7 +17,6 @@ namespace UnityEngine
 			return c;
 		}
 		public void StopCoroutine(Coroutine c) { if (c != null) { c.done = true; coroutines.Remove(c); } }
-		public void StopCoroutine(IEnumerator routine) => StopCoroutine(coroutines.Find(c => c.Root == routine));
 		public void StopAllCoroutines() { foreach (var c in coroutines) c.done = true; coroutines.Clear(); }
 	}
 

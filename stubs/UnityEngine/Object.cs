@@ -23,7 +23,6 @@ namespace UnityEngine
 		public override int GetHashCode() => base.GetHashCode();
 
 		public static T Instantiate<T>(T original) where T : Object => Engine.Instantiate(original, null);
-		public static T Instantiate<T>(T original, Transform parent) where T : Object => Engine.Instantiate(original, parent);
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
 		{
 			T copy = Engine.Instantiate(original, null);
@@ -51,7 +50,6 @@ namespace UnityEngine
 		public string tag = "Untagged";
 		public readonly Transform transform;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name, params Type[] types)
 		{
 			this.name = name;
@@ -115,9 +113,7 @@ namespace UnityEngine
 		public string tag { get => gameObject.tag; set => gameObject.tag = value; }
 		public bool CompareTag(string t) => gameObject.CompareTag(t);
 		public T GetComponent<T>() => gameObject.GetComponent<T>();
-		public Component GetComponent(Type t) => gameObject.GetComponent(t);
 		public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-		public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
 	}
 
@@ -166,8 +162,6 @@ namespace UnityEngine
 		public Quaternion rotation { get => localRotation; set => localRotation = value; }
 		public void Rotate(Vector3 axis, float angle) => localRotation.eulerAngles += axis * angle;
 		public Transform root => parent_ == null ? this : parent_.root;
-		public int childCount => children.Count;
-		public Transform GetChild(int i) => children[i];
 		public Transform Find(string path)
 		{
 			Transform t = this;

@@ -24,9 +24,6 @@ namespace UnityEngine
 	{
 		public Collider2D collider { get; internal set; }
 		public Collider2D otherCollider { get; internal set; }
-		public GameObject gameObject => collider.gameObject;
-		public Transform transform => collider.transform;
-		public Rigidbody2D rigidbody => collider.GetComponent<Rigidbody2D>();
 	}
 
 	public static class Physics2D

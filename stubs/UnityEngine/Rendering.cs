@@ -54,7 +54,6 @@ namespace UnityEngine
 		readonly MaterialPropertyBlock block = new MaterialPropertyBlock();
 		public bool enabled = true;
 		public int sortingOrder;
-		public Material material;
 		public void GetPropertyBlock(MaterialPropertyBlock properties)
 		{
 			properties.Values.Clear();
@@ -77,14 +76,12 @@ namespace UnityEngine
 
 	public class SpriteMask : Behaviour
 	{
-		public Sprite sprite;
 	}
 
 	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
 
 	public class Camera : Behaviour
 	{
-		public static Camera main => FindObjectOfType<Camera>();
 		public CameraClearFlags clearFlags = CameraClearFlags.SolidColor;
 	}
 

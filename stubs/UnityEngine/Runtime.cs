@@ -62,7 +62,6 @@ namespace UnityEngine
 		/// <summary>Host side: registers what Resources.Load gives for a path.</summary>
 		public static void Register(string path, Object asset) => prefabs[path] = asset;
 		public static Object Load(string path) => prefabs.TryGetValue(path, out var o) ? o : null;
-		public static T Load<T>(string path) where T : Object => Load(path) as T;
 	}
 
 	public static class Application
@@ -100,6 +99,5 @@ namespace UnityEngine.SceneManagement
 		public static Scene GetActiveScene() => activeScene;
 		/// <summary>Loads at the end of the frame, as Unity does.</summary>
 		public static void LoadScene(string name) => Engine.pendingScene = name;
-		public static void LoadScene(int index) => Engine.pendingScene = index == 0 ? "Main Menu" : index.ToString();
 	}
 }

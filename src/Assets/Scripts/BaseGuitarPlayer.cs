@@ -984,37 +984,72 @@ public abstract class BaseGuitarPlayer : BasePlayer
         }
     }
 
-    // The hooks of the six-fret player: the five-fret player keeps these, which fall back on the
-    // members every guitar player has.
-    protected virtual void InitializePlayer() => Start();
+    // The hooks that the six-fret player overrides.
+    protected virtual void InitializePlayer()
+    {
+    }
 
-    protected virtual void PollFretsPrimary() => HandleHumanInput();
+    protected virtual void PollFretsPrimary()
+    {
+    }
 
-    protected virtual void PollFretsAlternate() => HandleHumanInput();
+    protected virtual void PollFretsAlternate()
+    {
+    }
 
-    protected virtual void PollFretsTertiary() => HandleHumanInput();
+    protected virtual void PollFretsTertiary()
+    {
+    }
 
-    protected virtual void PollFretsQuaternary() => HandleHumanInput();
+    protected virtual void PollFretsQuaternary()
+    {
+    }
 
-    protected virtual bool CanHitNote2(Note note, ushort pressedMask) => CanHitNote(note, pressedMask);
+    protected virtual bool CanHitNote2(Note note, ushort pressedMask)
+    {
+        return false;
+    }
 
-    protected virtual void SendFretState(Note note) => AddActiveNote(note);
+    protected virtual void SendFretState(Note note)
+    {
+    }
 
-    protected virtual void SendStrumState(Note note) => AddActiveNote(note);
+    protected virtual void SendStrumState(Note note)
+    {
+    }
 
-    protected virtual void OnPlayerReset() => ResetState();
+    protected virtual void OnPlayerReset()
+    {
+    }
 
-    public virtual void ApplyLeftyFlipSecondary() => LoadChart();
+    public virtual void ApplyLeftyFlipSecondary()
+    {
+    }
 
-    public virtual void ApplyLeftyFlipTertiary() => LoadChart();
+    public virtual void ApplyLeftyFlipTertiary()
+    {
+    }
 
-    public virtual void ApplyLeftyFlipQuaternary() => LoadChart();
+    public virtual void ApplyLeftyFlipQuaternary()
+    {
+    }
 
-    public virtual void ApplyLeftyFlipQuinary() => LoadChart();
+    public virtual void ApplyLeftyFlipQuinary()
+    {
+    }
 
-    public virtual ushort StrumCode() => OpenStrumMask;
+    public virtual ushort StrumCode()
+    {
+        return 0;
+    }
 
-    public virtual ushort TapCode() => OpenStrumMask;
+    public virtual ushort TapCode()
+    {
+        return 0;
+    }
 
-    public virtual ushort SliderCode() => OpenStrumMask;
+    public virtual ushort SliderCode()
+    {
+        return 0;
+    }
 }

@@ -34,26 +34,27 @@ public static class ControllerLights
 public class LightNotifier
 {
     public readonly float[] FretLightLevels = new float[6];
-    public readonly float[] ChannelValues = new float[8];
     public int redSideRow;
     public int redFlippedSideRow;
-    public ushort LastHitMask;
-    public byte FretLights;
-    public byte StrumLights;
 
     public void OnNoteHit(BasePlayer player, Note note, ushort mask)
     {
-        LastHitMask = mask;
         ColorConverter.NoteCursor cursor = ColorConverter.FromMask(mask);
         while (cursor.MoveNext())
             if (cursor.Index < FretLightLevels.Length) FretLightLevels[cursor.Index] = 0f;
     }
 
-    public void SetFretLights(BasePlayer player, Note note, byte mask) => FretLights = mask;
+    public void SetFretLights(BasePlayer player, Note note, byte mask)
+    {
+    }
 
-    public void SetStrumLights(BasePlayer player, Note note, byte mask) => StrumLights = mask;
+    public void SetStrumLights(BasePlayer player, Note note, byte mask)
+    {
+    }
 
-    public void ChangeMaterialByID(int channel, float value) => ChannelValues[channel % ChannelValues.Length] = value;
+    public void ChangeMaterialByID(int channel, float value)
+    {
+    }
 }
 
 public static class ChannelMapper

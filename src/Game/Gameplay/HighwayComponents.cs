@@ -8,7 +8,6 @@ public interface IFretListener
 
 public interface ITrackRenderer
 {
-    FadeChannel Notes { get; }
 }
 
 public enum FadeChannel
@@ -37,11 +36,8 @@ public class TrackSidebarColoring : MonoBehaviour
     public Color NormalColor = Color.white;
     public Color PrecisionColor = new Color(1f, 0.5f, 0f);
     public Color DrunkColor = new Color(0.6f, 0f, 1f);
-    public SidebarMode Mode { get; private set; }
-
     public void SetMode(SidebarMode mode)
     {
-        Mode = mode;
         Sidebar.color = mode == SidebarMode.PrecisionMode ? PrecisionColor : mode == SidebarMode.DrunkMode ? DrunkColor : NormalColor;
     }
 
@@ -54,18 +50,14 @@ public class TrackSidebarColoring : MonoBehaviour
 /// <summary>Fades the notes of a track in and out along the highway.</summary>
 public class TrackFadeManager : MonoBehaviour
 {
-    public ITrackRenderer Renderer { get; private set; }
-
     public void initNoteRenderer(ITrackRenderer renderer)
     {
-        Renderer = renderer;
     }
 }
 
 /// <summary>Scrolls the highway texture with the song.</summary>
 public class HighwayScroll : MonoBehaviour
 {
-    public float Offset;
 }
 
 /// <summary>Shakes the camera when a combo breaks or a kick lands.</summary>
@@ -102,10 +94,7 @@ public class CameraShake : MonoBehaviour
 /// <summary>The beat lines on the highway.</summary>
 public class BeatRenderer : MonoBehaviour
 {
-    public int BeatIndex { get; private set; }
-
     public void Reset()
     {
-        BeatIndex = 0;
     }
 }

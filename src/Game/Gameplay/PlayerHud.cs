@@ -6,31 +6,29 @@ public class ComboColor : MonoBehaviour
 {
     public SpriteFont Counter;
     public SpriteRenderer Ring;
+    /// <summary>x1 to x8, by the player's multiplier.</summary>
     public Sprite[] MultiplierSprites;
+    public BasePlayer Player;
     public Color StarPowerColor = new Color(0f, 1f, 1f);
-    public int Combo { get; private set; }
-    public bool InStarPower { get; private set; }
 
     public void SetCombo(int combo)
     {
-        Combo = combo;
         Counter.SetNumericValue(combo);
-        int multiplier = combo >= 30 ? 4 : combo / 10 + 1;
-        Ring.sprite = MultiplierSprites[(multiplier - 1) + (InStarPower ? 4 : 0)];
+    }
+
+    void LateUpdate()
+    {
+        Ring.sprite = MultiplierSprites[Player.ScoreMultiplier - 1];
     }
 
     public void StartStarPower()
     {
-        InStarPower = true;
         Ring.color = StarPowerColor;
-        SetCombo(Combo);
     }
 
     public void EndStarPower()
     {
-        InStarPower = false;
         Ring.color = Color.white;
-        SetCombo(Combo);
     }
 }
 
@@ -55,11 +53,9 @@ public class SPBar : MonoBehaviour
     public SpriteRenderer FillRenderer;
     public Color ActiveColor = new Color(0f, 1f, 1f);
     public Color InactiveColor = new Color(0f, 0.6f, 1f);
-    public float Value { get; private set; }
 
     public void SetValue(float value, bool active)
     {
-        Value = value;
         Fill.localScale = new Vector3(Mathf.Clamp01(value), 1f, 1f);
         FillRenderer.color = active ? ActiveColor : InactiveColor;
     }

@@ -10,7 +10,6 @@ public class SongEntry
     public string folderPath;
     public string Name = "";
     public string Artist = "";
-    public string Charter = "";
     public float previewStart = -1f;
     public int startTime;
     public double Length;
@@ -32,7 +31,6 @@ public class SongEntry
         const string section = "song";
         song.Name = ini.ReadValue(section, "name", Path.GetFileName(folder));
         song.Artist = ini.ReadValue(section, "artist", "");
-        song.Charter = ini.ReadValue(section, "charter", "");
         song.previewStart = ini.ReadValue(section, "preview_start_time", -1);
         song.startTime = ini.ReadValue(section, "video_start_time", 0);
         song.Length = ini.ReadValue(section, "song_length", 0) / 1000.0;

@@ -853,12 +853,21 @@ public abstract class BasePlayer : MonoBehaviour
 		NotesAddedCount++;
 	}
 
-	// The hooks of the drums player, falling back on the checks every player has.
-	protected virtual bool MatchesLaneMask(Note note, ushort pressedMask) => CanHitNote(note, pressedMask);
+	// The hooks that the drums player overrides.
+	protected virtual bool MatchesLaneMask(Note note, ushort pressedMask)
+	{
+		return false;
+	}
 
-	protected virtual bool IsLaneHeldInRoll(Note note, ushort pressedMask) => CanHitNote(note, pressedMask);
+	protected virtual bool IsLaneHeldInRoll(Note note, ushort pressedMask)
+	{
+		return false;
+	}
 
-	protected virtual bool IsNoteHeld(Note note) => CanSustainNote(note);
+	protected virtual bool IsNoteHeld(Note note)
+	{
+		return false;
+	}
 
 	protected bool AnimateHits => GameOptions.ShowSpriteAnimations;
 }

@@ -9,7 +9,6 @@ public class Animator : MonoBehaviour
     public Color normalColor = Color.white;
     public Color highlightColor = Color.white;
     public bool IsPlaying { get; private set; }
-    public bool IsHighlighted { get; private set; }
     public int Frame { get; private set; }
     float elapsed;
 
@@ -38,7 +37,6 @@ public class Animator : MonoBehaviour
 
     public void SetHighlight(bool highlighted)
     {
-        IsHighlighted = highlighted;
         Renderer.color = highlighted ? highlightColor : normalColor;
     }
 

@@ -67,65 +67,102 @@ public abstract class BaseNeckController : MonoBehaviour, IFretListener {
         set => CurrentState = value;
     }
 
-    // The hooks of the three neck kinds: each kind overrides its own, the others fall back on the
-    // members every kind has.
-    public virtual void OnNoteStateChanged(Note note, bool animateSprites, bool highlighted) => HandleNoteEvent(note, animateSprites, highlighted);
+    // The hooks that the three neck kinds override, each its own.
+    public virtual void OnNoteStateChanged(Note note, bool animateSprites, bool highlighted) {
+    }
 
-    public virtual void OnSpecialNoteStateChanged(Note note, bool animateSprites, bool highlighted) => HandleNoteEvent(note, animateSprites, highlighted);
+    public virtual void OnSpecialNoteStateChanged(Note note, bool animateSprites, bool highlighted) {
+    }
 
-    public virtual void ApplyFretInput(Note note, bool animateSprites, bool highlighted) => HandleNoteEvent(note, animateSprites, highlighted);
+    public virtual void ApplyFretInput(Note note, bool animateSprites, bool highlighted) {
+    }
 
-    public virtual void ApplyOpenStrum(Note note, bool animateSprites, bool highlighted) => HandleNoteEvent(note, animateSprites, highlighted);
+    public virtual void ApplyOpenStrum(Note note, bool animateSprites, bool highlighted) {
+    }
 
-    public virtual void ApplyHeldFrets(Note note, bool animateSprites, bool highlighted) => HandleNoteEvent(note, animateSprites, highlighted);
+    public virtual void ApplyHeldFrets(Note note, bool animateSprites, bool highlighted) {
+    }
 
-    public virtual void MirrorLowLanes() => EnableRemapOnReset();
+    public virtual void MirrorLowLanes() {
+    }
 
-    public virtual void MirrorHighLanes() => EnableRemapOnReset();
+    public virtual void MirrorHighLanes() {
+    }
 
-    public virtual void RotateAnimatorsDown() => EnableRemapOnReset();
+    public virtual void RotateAnimatorsDown() {
+    }
 
-    public virtual void RotateAnimatorsLeft() => EnableRemapOnReset();
+    public virtual void RotateAnimatorsLeft() {
+    }
 
-    public virtual void RotateAnimatorsRight() => EnableRemapOnReset();
+    public virtual void RotateAnimatorsRight() {
+    }
 
-    public virtual void EnableRemap() => EnableRemapOnReset();
+    public virtual void EnableRemap() {
+    }
 
-    public virtual void DisableRemap() => EnableRemapOnReset();
+    public virtual void DisableRemap() {
+    }
 
-    public virtual void ShowLanes() => SetFretsActive(true);
+    public virtual void ShowLanes() {
+    }
 
-    public virtual void ShowUpperLanes() => SetFretsActive(true);
+    public virtual void ShowUpperLanes() {
+    }
 
-    public virtual void ShowAllLanes() => SetFretsActive(true);
+    public virtual void ShowAllLanes() {
+    }
 
-    public virtual void ShowInitialPose() => SetFretsActive(true);
+    public virtual void ShowInitialPose() {
+    }
 
-    public virtual void ResetLeftLanes() => ClearPendingNotes();
+    public virtual void ResetLeftLanes() {
+    }
 
-    public virtual void ActivateLanes() => ClearPendingNotes();
+    public virtual void ActivateLanes() {
+    }
 
-    public virtual void SetLaneMaskCopy(ushort fretMask) => ApplyUpperFrets(fretMask);
+    public virtual void SetLaneMaskCopy(ushort fretMask) {
+    }
 
-    public virtual void ApplyLowerFrets(ushort fretMask) => ApplyUpperFrets(fretMask);
+    public virtual void ApplyLowerFrets(ushort fretMask) {
+    }
 
-    protected virtual IEnumerator BlinkLanesRoutine() => CreateNeckRoutine();
+    protected virtual IEnumerator BlinkLanesRoutine() {
+        yield break;
+    }
 
-    protected virtual IEnumerator BlinkLanesRoutineCopy() => CreateNeckRoutine();
+    protected virtual IEnumerator BlinkLanesRoutineCopy() {
+        yield break;
+    }
 
-    protected virtual IEnumerator ResumeBlinkLanesRoutine() => CreateNeckRoutine();
+    protected virtual IEnumerator ResumeBlinkLanesRoutine() {
+        yield break;
+    }
 
-    protected virtual IEnumerator PulseRoutine() => CreateNeckRoutine();
+    protected virtual IEnumerator PulseRoutine() {
+        yield break;
+    }
 
-    protected virtual IEnumerator StrobeRoutine() => CreateNeckRoutine();
+    protected virtual IEnumerator StrobeRoutine() {
+        yield break;
+    }
 
-    protected virtual IEnumerator SustainPulseRoutine() => CreateNeckRoutine();
+    protected virtual IEnumerator SustainPulseRoutine() {
+        yield break;
+    }
 
-    protected virtual IEnumerator CreateSustainRoutine() => CreateNeckRoutine();
+    protected virtual IEnumerator CreateSustainRoutine() {
+        yield break;
+    }
 
-    protected virtual IEnumerator CreateHitRoutine() => CreateNeckRoutine();
+    protected virtual IEnumerator CreateHitRoutine() {
+        yield break;
+    }
 
-    protected virtual IEnumerator CreateIdleRoutine() => CreateNeckRoutine();
+    protected virtual IEnumerator CreateIdleRoutine() {
+        yield break;
+    }
 
     public void HideFretboard() {
         HideSpriteAnimators();

@@ -390,15 +390,11 @@ public class Note : ChartObject
 
 	public float sustain => SortKey;
 
-	public float Duration => SortKey;
-
 	public float StartTime => Time;
 
 	public float timestampMS => Time;
 
 	public float endTimestampMS => EndTime;
-
-	public ushort NoteMask { get => FretMask; set => FretMask = value; }
 
 	public ushort noteMask { get => FretMask; set => FretMask = value; }
 
