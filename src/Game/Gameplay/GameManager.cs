@@ -138,9 +138,15 @@ public class GameManager : MonoBehaviour
     {
         foreach (BasePlayer player in Players) // a player who left the lobby has no profile: their rig goes
             if (player != null && player.gameObject.activeSelf && !player.Input.IsActive) player.gameObject.SetActive(false);
-        if (Players.Length == 0 || SongEnded || IsPaused) return;
+        if (Players.Length == 0 || SongEnded) return;
+        if (Globals.IsPracticeMode && CurrentTick >= PracticeEndTick) // practice: past B (or the song's end) the section again from A
+        {
+            if (IsPaused) RestartPending = true; // Resume restarts it
+            else { ResetPracticeState(); SeekToPracticeStart(); }
+        }
+        if (IsPaused) return;
         SongTime = (float)BassAudioManager.Instance.GetPlaybackPosition();
-        if (SongTime >= EndTime)
+        if (SongTime >= EndTime && !Globals.IsPracticeMode)
         {
             SongEnded = true;
             VersusScoring.BuildPlayerStats(Chart, Players);
