@@ -216,7 +216,7 @@ public class GameManager : MonoBehaviour
     void StartPractice()
     {
         Globals.LoadedSong = Globals.CurrentSong;
-        NoteTrack.SourceTrack = new NoteTrack { Notes = PracticePlayer.Notes };
+        NoteTrack.SourceTrack = new NoteTrack { Notes = PracticePlayer.Notes, Charted = PracticePlayer.Notes.ConvertAll(note => new Note(note)) };
         PracticeUI.ResetHitCounts();
         PracticeUI.SetSpeed(GameOptions.SongSpeed.CurrentValue);
         ResetPracticeState();
@@ -258,11 +258,17 @@ public class NoteTrack
 {
     public List<Note> Notes = new List<Note>();
     public NoteTrack SourceTrack;
+    /// <summary>The notes as the chart made them: a held sustain's play moves its tick, time and length.</summary>
+    public List<Note> Charted;
 
     public void ResetHitState()
     {
-        foreach (Note note in SourceTrack.Notes)
+        for (int i = 0; i < SourceTrack.Notes.Count; i++)
         {
+            Note note = SourceTrack.Notes[i], charted = SourceTrack.Charted[i];
+            note.Tick = charted.Tick;
+            note.Time = charted.Time;
+            note.SustainLength = charted.SustainLength;
             note.WasHit = note.WasMissed = note.IsHeld = note.IsReleased = note.IsSustainComplete = false;
             note.HoldTime = note.SortKey;
         }
