@@ -10,7 +10,24 @@ public class SongSelect : BaseMenu
     protected override void OnEnable()
     {
         menuStrings = SongLibrary.Songs.Select(song => song.Name_StrippedTags).ToArray();
+        if (!CHNetManager.Instance.IsOnline) SongLibrary.ClearSetlist(); // offline, each visit makes its own setlist
         base.OnEnable();
+    }
+
+    /// <summary>Offline: Y adds the selected song to the setlist, X plays the setlist from its first song.</summary>
+    protected override void Update()
+    {
+        base.Update();
+        if (CHNetManager.Instance.IsOnline) return;
+        if (MenuInput.Pressed(KeyCode.Y, (ActionIndex)2))
+            SongLibrary.Setlist.Add(SongLibrary.Songs[selectedIndex]);
+        else if (MenuInput.Pressed(KeyCode.X, (ActionIndex)6) && SongLibrary.Setlist.Count > 0)
+        {
+            GlobalVariables.Instance.IsSetlistActive = true;
+            GlobalVariables.Instance.SetlistIndex = 0;
+            SelectSong(SongLibrary.Setlist[0]);
+            HandleSelection();
+        }
     }
 
     public void SelectSong(SongEntry song)

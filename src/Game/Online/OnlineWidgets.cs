@@ -263,10 +263,18 @@ public class EndOfSong : MonoBehaviour
         StatsText.text = string.Join("\n", lines);
     }
 
-    /// <summary>Confirm goes back to song select.</summary>
+    /// <summary>Confirm plays the setlist's next song, else goes back to song select.</summary>
     void Update()
     {
         if (Time.frameCount == shownFrame || !MenuInput.Pressed(KeyCode.Return, ActionIndex.Confirm)) return;
+        GlobalVariables globals = GlobalVariables.Instance;
+        if (globals.IsSetlistActive && ++globals.SetlistIndex < SongLibrary.Setlist.Count)
+        {
+            globals.CurrentSong = SongLibrary.Setlist[globals.SetlistIndex];
+            game.Restart();
+            return;
+        }
+        globals.IsSetlistActive = false;
         GlobalVariables.Instance.OpenSongSelect = true;
         GlobalVariables.Instance.ResetSession(true);
         BassAudioManager.Instance.ResetSong();
