@@ -8,7 +8,7 @@ using Xunit;
 /// <summary>The pause menu and practice mode in the Gameplay scene, paused by Start (action 16); the bot plays.</summary>
 public class PauseTests
 {
-	// 120 BPM: a note every 0.5 s from 2.0 s to 9.5 s; sections Intro (0 s), Verse (4.0 s) and Chorus (7.0 s); the end at 12.5 s.
+	// 120 BPM: a note every 0.5 s from 2.0 s (a 0.5 s sustain) to 9.5 s; sections Intro (0 s), Verse (4.0 s) and Chorus (7.0 s); the end at 12.5 s.
 	const string Chart = "[Song]\n{\n  Resolution = 192\n}\n[SyncTrack]\n{\n  0 = B 120000\n}\n[Events]\n{\n  0 = E \"section Intro\"\n" +
 		"  1536 = E \"section Verse\"\n  2688 = E \"section Chorus\"\n  4800 = E \"end\"\n}\n[ExpertSingle]\n{\n";
 
@@ -20,13 +20,15 @@ public class PauseTests
 
 	static string Downs(float time, int count) => string.Concat(Enumerable.Range(0, count).Select(i => Press(time + i * 0.1f, "DownArrow")));
 
-	/// <summary>Song "t" (16 notes, 13 s), the bot's profile and settings; the scene starts with the given input.</summary>
-	static void Start(string scene, string input)
+	/// <summary>Songs "t" (16 notes, 13 s) and "u" (the same, Second Song), the bot's (or the given) profile and settings; the scene starts with the given input.</summary>
+	static void Start(string scene, string input, string profile = "bot = 1\n")
 	{
-		var data = new GameData().Profile(1, "bot = 1\n").File("settings.ini", "[Settings]\nsong_speed = 100\n")
-			.File("songs/t/song.ini", "[song]\nname = Pause Song\nartist = Tester\nsong_length = 13000\n")
-			.File("songs/t/notes.chart", Chart + string.Concat(Enumerable.Range(0, 16).Select(i => $"  {768 + i * 192} = N {i % 4} 0\n")) + "}\n");
+		string notes = Chart + string.Concat(Enumerable.Range(0, 16).Select(i => $"  {768 + i * 192} = N {i % 4} {(i == 0 ? 192 : 0)}\n")) + "}\n";
+		var data = new GameData().Profile(1, profile).File("settings.ini", "[Settings]\nsong_speed = 100\n")
+			.File("songs/t/song.ini", "[song]\nname = Pause Song\nartist = Tester\nsong_length = 13000\n").File("songs/t/notes.chart", notes)
+			.File("songs/u/song.ini", "[song]\nname = Second Song\nartist = Tester\nsong_length = 13000\n").File("songs/u/notes.chart", notes);
 		data.Wav("songs/t/song.wav", 14);
+		data.Wav("songs/u/song.wav", 14);
 		Log.Clear();
 		Debug.Logged = Log.Add;
 		Host.SongFolder = scene == "Gameplay" ? "t" : null;
@@ -84,7 +86,7 @@ public class PauseTests
 	}
 
 	[Fact]
-	public void PracticeSetsAAndBRestartsOnlyThatPartCountsItAndPlaysAChosenSection()
+	public void PracticeSetsAAndBRestartsOnlyThatPartLoopsItCountsItPlaysAChosenSectionAndRestartsAHeldSustainAsCharted()
 	{
 		// Paused at 5.18 s: B set there, A set there and moved back 8 steps of 0.25 s (3.18 s); then Restart Section.
 		string input = ToPractice + Pause(6.2f) + Downs(6.4f, 2) + Press(6.6f, "Return") + Press(6.7f, "UpArrow") + Press(6.8f, "Return") +
@@ -98,17 +100,21 @@ public class PauseTests
 		Assert.Contains("Canvas/Pause Menu/A Position: \"A: 00:00:03\"", screen);
 		Assert.Contains("Canvas/Pause Menu/B Position: \"B: 00:00:05\"", screen);
 
-		Host.Run(2.4f, quit: false);
+		Host.Run(2f, quit: false);
 		screen = Screen();
 		var game = GameManager.Instance;
 		Assert.Equal(16, game.NoteTrack.SourceTrack.Notes.Count);
 		Assert.Equal(new uint[] { 1344, 1536, 1728, 1920 }, game.PracticePlayer.Notes.Select(note => note.Tick));
 		Assert.Same(game.NoteTrack.Notes, game.PracticePlayer.Notes);
-		Assert.Contains("Audio: song.wav at 5.48", screen);
+		Assert.Contains("Audio: song.wav at 5.08", screen);
 		Assert.Contains("Canvas/Practice/Practice Row(Clone)/Value: \"<b>100</b>%\"", screen);
 		Assert.Contains("Canvas/Practice/Practice Row(Clone)/Value: \"<b>4</b>/<b>4</b>\"", screen);
 		Assert.Contains("Canvas/Practice/Practice Row(Clone)/Value: \"<b>1.5</b> nps\"", screen);
 		Assert.Contains("Canvas/Practice/Sections/Label: \"\"", screen);
+		Host.Run(0.4f, quit: false); // past B, A..B again, its hits counted afresh
+		screen = Screen();
+		Assert.Contains("Audio: song.wav at 3.46", screen);
+		Assert.Contains("Canvas/Practice/Practice Row(Clone)/Value: \"<b>0</b>/<b>4</b>\"", screen);
 
 		Host.Run(0.9f, quit: false);
 		Assert.Contains("Canvas/Sections/Section 2: \"Verse\"", Screen());
@@ -117,6 +123,28 @@ public class PauseTests
 		Assert.Contains("Canvas/Practice/Sections/Label: \"Verse\"", screen);
 		Assert.Contains("Canvas/Practice/Practice Row(Clone)/Value: \"<b>6</b>/<b>6</b>\"", screen);
 		Assert.Equal(1, SongStarts);
+
+		// By hand: the 2.0 s sustain struck and let go at 2.29 s; Restart Section (the song from 0 s at 4.3 s) and it is struck on time again.
+		static string Strike(float time, float hold) => $"{time - 0.05f} button 0 0 down\n{time} button 0 5 down\n{time + 0.05f} button 0 5 up\n{time + hold} button 0 0 up\n";
+		Start("Main Menu", ToPractice + Strike(3.017f, 0.29f) + Pause(3.6f) + Downs(3.8f, 4) + Press(4.3f, "Return") + Strike(6.3f, 0.1f), "");
+		Host.Run(6.6f);
+		Assert.Contains("Canvas/Practice/Practice Row(Clone)/Value: \"<b>1</b>/<b>16</b>\"", Screen());
+	}
+
+	[Fact]
+	public void OfflineSetlistSkipSongPlaysTheSecondSongWhoseResultsEndTheSetlistInSongSelect()
+	{
+		// Quickplay; Y on Pause Song and Second Song, X plays the setlist (0.917 s); paused, Skip Song, Yes.
+		Start("Main Menu", Press(0.3f, "Return") + Press(0.5f, "Y") + Downs(0.6f, 1) + Press(0.7f, "Y") + Press(0.9f, "X") +
+			Pause(2f) + Downs(2.2f, 2) + Press(2.4f, "Return") + Press(2.6f, "Return") + Press(15.7f, "Return"));
+		Host.Run(2.5f, quit: false);
+		Assert.Contains("Canvas/Pause Menu/Option 3: \"Skip Song\"", Screen());
+		Host.Run(13f, quit: false);
+		Assert.Equal(new[] { "Song started: Pause Song at 0.917 s", "Song started: Second Song at 2.017 s" }, Log.Where(line => line.StartsWith("Song started")));
+		Assert.Contains("Canvas/Results/Title: \"Second Song\"", Screen());
+		Host.Run(0.5f);
+		Assert.Contains("Canvas/Song Select/Song 2: \"Second Song\"", Screen());
+		Assert.False(GlobalVariables.Instance.IsSetlistActive);
 	}
 
 	[Fact]
