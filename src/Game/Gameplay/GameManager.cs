@@ -138,9 +138,15 @@ public class GameManager : MonoBehaviour
     {
         foreach (BasePlayer player in Players) // a player who left the lobby has no profile: their rig goes
             if (player != null && player.gameObject.activeSelf && !player.Input.IsActive) player.gameObject.SetActive(false);
-        if (Players.Length == 0 || SongEnded || IsPaused) return;
+        if (Players.Length == 0 || SongEnded) return;
+        if (Globals.IsPracticeMode && CurrentTick >= PracticeEndTick) // practice: past B (or the song's end) the section again from A
+        {
+            if (IsPaused) RestartPending = true; // Resume restarts it
+            else { ResetPracticeState(); SeekToPracticeStart(); }
+        }
+        if (IsPaused) return;
         SongTime = (float)BassAudioManager.Instance.GetPlaybackPosition();
-        if (SongTime >= EndTime)
+        if (SongTime >= EndTime && !Globals.IsPracticeMode)
         {
             SongEnded = true;
             VersusScoring.BuildPlayerStats(Chart, Players);
@@ -210,7 +216,7 @@ public class GameManager : MonoBehaviour
     void StartPractice()
     {
         Globals.LoadedSong = Globals.CurrentSong;
-        NoteTrack.SourceTrack = new NoteTrack { Notes = PracticePlayer.Notes };
+        NoteTrack.SourceTrack = new NoteTrack { Notes = PracticePlayer.Notes, Charted = PracticePlayer.Notes.ConvertAll(note => new Note(note)) };
         PracticeUI.ResetHitCounts();
         PracticeUI.SetSpeed(GameOptions.SongSpeed.CurrentValue);
         ResetPracticeState();
@@ -252,11 +258,17 @@ public class NoteTrack
 {
     public List<Note> Notes = new List<Note>();
     public NoteTrack SourceTrack;
+    /// <summary>The notes as the chart made them: a held sustain's play moves its tick, time and length.</summary>
+    public List<Note> Charted;
 
     public void ResetHitState()
     {
-        foreach (Note note in SourceTrack.Notes)
+        for (int i = 0; i < SourceTrack.Notes.Count; i++)
         {
+            Note note = SourceTrack.Notes[i], charted = SourceTrack.Charted[i];
+            note.Tick = charted.Tick;
+            note.Time = charted.Time;
+            note.SustainLength = charted.SustainLength;
             note.WasHit = note.WasMissed = note.IsHeld = note.IsReleased = note.IsSustainComplete = false;
             note.HoldTime = note.SortKey;
         }
