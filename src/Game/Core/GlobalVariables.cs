@@ -80,6 +80,7 @@ public class GlobalVariables : MonoBehaviour
             Players[i].Profile = ProfileManager.CreateProfile(true, false);
             Players[i].Profile.Load(profile);
         }
+        SongLibrary.ReadSongList();
     }
 
     public static string SettingsPath => Path.Combine(Application.persistentDataPath, "settings.ini");

@@ -12,9 +12,11 @@ public class MenuMusic : MonoBehaviour
 
     public void StartMusic()
     {
-        if (BassAudioManager.Instance.IsPlaying || SongLibrary.SongCount == 0) return;
-        ChangeSong(true);
+        if (BassAudioManager.Instance.IsPlaying) NowPlaying.text = Title(BassAudioManager.Instance.CurrentSong);
+        else if (SongLibrary.SongCount > 0) ChangeSong(true);
     }
+
+    static string Title(SongEntry song) => song.Name_StrippedTags + " - " + song.Artist;
 
     /// <summary>Moves to the next song; it is played when play is set, else the music stops.</summary>
     public void ChangeSong(bool play)
@@ -28,7 +30,7 @@ public class MenuMusic : MonoBehaviour
         SongEntry song = SongLibrary.Songs[songIndex];
         BassAudioManager.Instance.CurrentSong = GlobalVariables.Instance.CurrentSong = song;
         BassAudioManager.Instance.LoadPreview(song);
-        NowPlaying.text = song.Name_StrippedTags + " - " + song.Artist;
+        NowPlaying.text = Title(song);
     }
 
     /// <summary>Starts the next song once songs are known and when one ends.</summary>
@@ -96,6 +98,11 @@ public class SongScan : MonoBehaviour
     public TextMeshProUGUI StatusText;
     public bool isScanning { get; private set; }
     public bool rescanSongs = true;
+
+    void Awake()
+    {
+        ResetData(true);
+    }
 
     public void ScanForSongs()
     {

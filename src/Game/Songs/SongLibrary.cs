@@ -28,6 +28,24 @@ public static class SongLibrary
             Songs.Add(SongEntry.Load(folder));
         }
         Songs.Sort((a, b) => string.Compare(a.Name_StrippedTags, b.Name_StrippedTags, System.StringComparison.OrdinalIgnoreCase));
+        File.WriteAllLines(SongListPath, Songs.ConvertAll(song => song.folderPath));
+    }
+
+    /// <summary>The song folders that the last scan found, kept in the data folder.</summary>
+    public static string SongListPath => Path.Combine(Application.persistentDataPath, "songlist.txt");
+
+    /// <summary>At start: the songs of the kept list (those still there), so they are known before any scan.</summary>
+    public static void ReadSongList()
+    {
+        Songs.Clear();
+        songPaths.Clear();
+        if (!File.Exists(SongListPath)) return;
+        foreach (string folder in File.ReadAllLines(SongListPath))
+        {
+            if (!File.Exists(Path.Combine(folder, "notes.chart"))) continue;
+            songPaths.Add(folder);
+            Songs.Add(SongEntry.Load(folder));
+        }
     }
 
     public static SongHash GetSongHash(SongEntry song) => song.checksum;
