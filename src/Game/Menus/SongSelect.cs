@@ -24,6 +24,7 @@ public class SongSelect : BaseMenu
         if (CHNetManager.Instance.IsOnline) return;
         SongEntry song = SongLibrary.Songs[selectedIndex];
         GlobalVariables.Instance.CurrentSong = song;
+        GlobalVariables.Instance.SavedSongSpeed = GameOptions.SongSpeed.CurrentValue;
         BassAudioManager.Instance.CurrentSong = song;
         BassAudioManager.Instance.PlayMenuSound(SoundEffect2.UIConfirm);
         FadeBehaviour.Instance.LoadScene("Gameplay", 0f);
