@@ -36,7 +36,14 @@ namespace StrikeCore
         public virtual bool ReadIni(INIParser iniFile, string section)
         {
             double value = iniFile.ReadValue(section, name, Convert.ToDouble(DefaultValue, CultureInfo.InvariantCulture));
-            CurrentValue = (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
+            try
+            {
+                CurrentValue = (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
+            }
+            catch (OverflowException)
+            {
+                CurrentValue = DefaultValue; // a value that doesn't fit is malformed
+            }
             if (!iniFile.IsKeyExists(section, name)) WriteIni(iniFile, section);
             return true;
         }
