@@ -48,7 +48,7 @@ public static partial class Scenes
 
 		GlobalVariables.RegisterSettings();
 		var settings = Make("Canvas/Settings", typeof(RectTransform), typeof(InGameSettingsMenu)).GetComponent<InGameSettingsMenu>();
-		Set(settings, "optionTexts", Texts("Canvas/Settings/Setting", InGameSettingsMenu.IntSettings.Count()));
+		Set(settings, "optionTexts", Texts("Canvas/Settings/Setting", InGameSettingsMenu.IntSettings.Count() + 1));
 		settings.ReturnTo = menu.gameObject;
 		Set(menu, "settingsMenu", settings.gameObject);
 

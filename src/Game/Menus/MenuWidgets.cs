@@ -173,7 +173,8 @@ public class SongDetails : MonoBehaviour
 }
 
 /// <summary>The settings screen, opened from the main menu and the pause menu: every registered setting with its
-/// value; left and right change the selected one, back saves settings.ini and returns.</summary>
+/// value, then Calibration, which loads the Calibration scene; left and right change the selected setting, back saves
+/// settings.ini and returns.</summary>
 public class InGameSettingsMenu : BaseMenu
 {
     public GameObject ReturnTo;
@@ -188,7 +189,7 @@ public class InGameSettingsMenu : BaseMenu
 
     void ShowValues()
     {
-        menuStrings = IntSettings.Select(setting => setting.Name + ": " + setting.CurrentValue).ToArray();
+        menuStrings = IntSettings.Select(setting => setting.Name + ": " + setting.CurrentValue).Append("Calibration").ToArray();
     }
 
     public override void SeekForward() => Change(1);
@@ -197,6 +198,7 @@ public class InGameSettingsMenu : BaseMenu
 
     void Change(int step)
     {
+        if (SelectedOption == "Calibration") return;
         IntSettings.ElementAt(selectedIndex).CurrentValue += step;
         ShowValues();
         SelectOption(selectedIndex, true);
@@ -204,6 +206,7 @@ public class InGameSettingsMenu : BaseMenu
 
     public override void HandleSelection()
     {
+        if (SelectedOption == "Calibration") FadeBehaviour.Instance.LoadScene("Calibration", 0f);
     }
 
     public override void OnResume()
