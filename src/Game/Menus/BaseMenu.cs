@@ -58,7 +58,8 @@ public class BaseMenu : MonoBehaviour
 
     public virtual void MoveUp()
     {
-        SelectOption((selectedIndex + menuStrings.Length - 1) % menuStrings.Length, true);
+        SelectOption((selectedIndex + menuStrings.Length - 1) % menuStrings.Length, false);
+        BassAudioManager.Instance.PlayMenuSound(SoundEffect2.UIScrollUp);
     }
 
     public virtual void MoveDown()
