@@ -68,7 +68,14 @@ public class News : MonoBehaviour
         loadingNews = true;
         UnityWebRequest request = UnityWebRequest.Get(Path.Combine(Application.persistentDataPath, "news.json"));
         yield return request.SendWebRequest();
-        items = request.result == UnityWebRequest.Result.Success ? JsonUtility.FromJson<NewsCollection>(request.downloadHandler.text).news : new NewsItem[0];
+        try
+        {
+            items = request.result == UnityWebRequest.Result.Success ? JsonUtility.FromJson<NewsCollection>(request.downloadHandler.text).news : new NewsItem[0];
+        }
+        catch (System.Exception) // a broken news.json reads as a missing one
+        {
+            items = new NewsItem[0];
+        }
         loadingNews = false;
     }
 
