@@ -30,6 +30,23 @@ public class MainMenuTests
 	}
 
 	[Fact]
+	public void ASecondStartWithTheSongsKeptPlaysTheMenuMusicAtOnce()
+	{
+		var kept = new GameData().Song("a", "Alpha", seconds: 30).Profile(1);
+		Host.Start("Main Menu", Press(0.5f, "Return"));
+		Host.Run(1f);
+		new GameData().Song("b", "Beta");
+		Host.Start("Main Menu");
+		Host.Run(0.5f);
+		Assert.Contains("Canvas/Main Menu/Menu Music/Now Playing: \"\"", Host.Screen());
+
+		Host.DataDir = kept.Dir;
+		Host.Start("Main Menu");
+		Host.Run(0.5f);
+		Assert.Contains("Canvas/Main Menu/Menu Music/Now Playing: \"Alpha - Tester\"", Host.Screen());
+	}
+
+	[Fact]
 	public void SettingChangedByControllerIsSavedAndTheColourProfileReachesThePalette()
 	{
 		var data = new GameData().Profile(1, "color_profile = Neon\n").File("profiles/colors/Neon.ini", "[Colors]\nguitar_note_green = #00FF00\n");
