@@ -80,7 +80,10 @@ public static class Host
 		Engine.BeforeFrame = ApplyInput;
 		Engine.LoadScene(scene);
 		if (SongFolder != null)
+		{
 			GlobalVariables.Instance.CurrentSong = SongEntry.Load(Directory.Exists(SongFolder) ? SongFolder : Path.Combine(DataDir, "songs", SongFolder));
+			ScoreCollection.Read(new[] { GlobalVariables.Instance.CurrentSong });
+		}
 	}
 
 	/// <summary>Runs frames for the given game time, or until the game quits; then quits, unless told to go on later.

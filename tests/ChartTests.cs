@@ -19,6 +19,7 @@ public class ChartTests
 		Assert.Equal(new[] { Articulation.Strum, Articulation.Strum, Articulation.Hopo, Articulation.Strum, Articulation.Strum, Articulation.Tap,
 			Articulation.Strum, Articulation.Strum, Articulation.Hopo }, notes.Take(9).Select(n => n.Articulation));
 		Assert.True(notes[4].IsChord);
+		Assert.True(notes[8].IsForcedHopo && !notes[8].IsNaturalHopo && notes[2].IsNaturalHopo && (notes[5].Flags & Flags.TAP) != 0);
 		Assert.Equal(0.5f, notes[7].SortKey, 3);
 		Assert.Equal(4.25f, notes[12].Time, 3);
 		Assert.Equal(0.5f, notes[13].SortKey, 3);

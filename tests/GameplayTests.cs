@@ -196,8 +196,10 @@ public class GameplayTests
 		Assert.Equal(4, Player.CurrentCombo);
 		Assert.Equal(2, Player.StarPowersHitCount);
 		Assert.True(Player.StarPowerActive);
-		Assert.Equal(1665, Player.TotalScore);
-		Assert.Contains("HUD/Streak/x1: sprite 4", Screen());
+		Assert.Equal(1650, Player.TotalScore);
+		string screen = Screen();
+		Assert.Contains("HUD/Streak/x1: sprite 4", screen);
+		Assert.Contains("Sounds played: sp_awarded, sp_awarded, star_deployed, ", screen);
 	}
 
 	[Fact]
@@ -207,7 +209,7 @@ public class GameplayTests
 		Start(Song, "0.5 key Return down\n0.55 key Return up\n1.0 key Return down\n1.05 key Return up\n14.2 key Return down\n14.25 key Return up", "bot = 1\n", scene: "Main Menu");
 		Frames(14f);
 		Assert.Equal("Test Song", Text("Canvas/Results/Title"));
-		Assert.Equal("Ana: score 1765, notes 17/17, best streak 17, stars 3", Text("Canvas/Results/Stats"));
+		Assert.Equal("Ana: score 1750, notes 17/17, best streak 17, stars 3", Text("Canvas/Results/Stats"));
 		Host.Run(1f);
 		Assert.Contains("Canvas/Song Select/Song 1: \"Test Song\"", Screen());
 	}
@@ -242,10 +244,10 @@ public class GameplayTests
 	// Three strum notes at 2.0, 2.5 and 3.0 s.
 	const string Short = "[Song]\n{\n  Resolution = 192\n}\n[SyncTrack]\n{\n  0 = B 120000\n}\n[ExpertSingle]\n{\n  768 = N 0 0\n  960 = N 1 0\n  1152 = N 2 0\n}";
 
-	static string RunShort(Modifier modifiers, string input = "", string profile = "bot = 1\n")
+	static string RunShort(Modifier modifiers, string input = "", string profile = "bot = 1\n", float seconds = 3.5f)
 	{
 		Start(Short, input, profile + "modifiers = " + (int)modifiers + "\n");
-		Host.Run(3.5f);
+		Host.Run(seconds);
 		return Screen();
 	}
 
@@ -262,14 +264,55 @@ public class GameplayTests
 		Assert.Equal(1f, GameObject.Find("Player 1/Neck/Fret 1").transform.localPosition.x);
 		RunShort(Modifier.NoSustains);
 		Assert.Equal(SidebarMode.PrecisionMode, GameObject.Find("Player 1/Sidebar Left").GetComponent<TrackSidebarColoring>().Mode);
-		RunShort(Modifier.SoloTrackOnly);
+		RunShort(Modifier.SoloTrackOnly, "", "");
 		Assert.Equal(ScoreDisableReason.Modifier, GlobalVariables.Instance.ScoreDisabledReason);
 		RunShort(Modifier.Brutal, "", "");
 		Assert.True(GameObject.Find("Player 1/Highway").GetComponent<SpriteRenderer>().color.a < 1f);
 		Assert.DoesNotContain("Player 1/", RunShort(Modifier.AudioOnly));
-		Assert.DoesNotContain("Neck/Fret 1/Base", RunShort(Modifier.NoNotes));
+		// At 1 s the notes at 2.0 and 2.5 s are on the highway, in their colours (with no colour profile), but not with NoNotes.
+		Assert.Matches(@"Player 1/Note\(Clone\): sprite strum note at \(-1\.00, .* RGBA\(0\.000, 1\.000, 0\.000, 1\.000\)\n.*at \(-0\.50, .* RGBA\(1\.000, 0\.000, 0\.000", RunShort(Modifier.None, seconds: 1f));
+		string noNotes = RunShort(Modifier.NoNotes, seconds: 1f);
+		Assert.DoesNotContain("Neck/Fret 1/Base", noNotes);
+		Assert.DoesNotContain("Note(Clone)", noNotes);
 		Assert.Contains("Player 1/Highway: sprite highway", RunShort(Modifier.NoFretboard));
 		Assert.DoesNotContain("Player 1/Highway:", RunShort(Modifier.NoHighway));
+	}
+
+	[Fact]
+	public void AHeldSustainPaysItsBaseScoreAndAPlaysScoreIsKeptThenShownAndFlashedWhenPassedButNotABots()
+	{
+		// Green with a one-beat sustain at 2.0 s, red at 3.0 s, yellow at 3.5 s; the song ends at 4.5 s.
+		string chart = Short.Replace("768 = N 0 0\n  960 = N 1 0\n  1152 = N 2 0", "768 = N 0 192\n  1152 = N 1 0\n  1344 = N 2 0");
+		string green = "1.95 button 0 0 down\n2.01 button 0 5 down\n2.05 button 0 5 up\n2.60 button 0 0 up\n";
+		string all = green + "2.95 button 0 1 down\n3.01 button 0 5 down\n3.05 button 0 5 up\n3.10 button 0 1 up\n" +
+			"3.45 button 0 2 down\n3.51 button 0 5 down\n3.55 button 0 5 up\n3.60 button 0 2 up";
+		void Again(string input, string profile)
+		{
+			File.WriteAllText(Path.Combine(Host.DataDir, "profiles", "player1.ini"), "[Profile]\nplayer_name = Ana\n" + profile);
+			Host.SongFolder = "t";
+			Host.Start("Gameplay", input);
+			Host.SongFolder = null;
+		}
+
+		// The green note and its sustain held to the end: 50 and 25 points, kept at the song's end.
+		Start(chart, green, songMs: 5000);
+		Host.Run(5f);
+		Assert.Equal(75, Player.TotalScore);
+		Assert.Contains("HUD/High Score/Label: \"\"", Screen());
+		// The bot plays all three notes: its 175 is not kept.
+		Again("", "bot = 1\n");
+		Host.Run(5f);
+		Assert.Equal(175, Player.TotalScore);
+		// A new start shows the kept 75, flashes it when red passes it, and keeps the 175.
+		Again(all, "");
+		Host.Run(2.9f, false);
+		Assert.Contains("HUD/High Score/Label: \"High Score: 75\"", Screen());
+		Host.Run(0.3f, false);
+		Assert.DoesNotContain("HUD/High Score", Screen());
+		Host.Run(2f);
+		Again("", "");
+		Host.Run(0.1f);
+		Assert.Contains("HUD/High Score/Label: \"High Score: 175\"", Screen());
 	}
 
 	static string[] Player_Masks(Modifier modifiers)

@@ -30,20 +30,23 @@ public class MainMenuTests
 	}
 
 	[Fact]
-	public void SettingChangedByControllerIsSavedAndTheColourProfileReachesThePalette()
+	public void SettingChangedByControllerIsSavedAndTheProfilesColourProfileColoursItsNotes()
 	{
-		var data = new GameData().Profile(1, "color_profile = Neon\n").File("profiles/colors/Neon.ini", "[Colors]\nguitar_note_green = #00FF00\n");
+		var data = new GameData().Song("a", "Alpha").Profile(1, "color_profile = Neon\n").File("profiles/colors/Neon.ini", "[Colors]\nguitar_note_green = #FF00FF\n");
 		Host.Start("Main Menu", Button(0.5f, 5) + Button(0.6f, 5) + Button(0.8f, 0) + Button(1f, 4) + Button(1.2f, 1));
 		Host.Run(1.1f, quit: false);
 		Assert.Contains("Canvas/Settings/Setting 1: \"audio_driver: 1\"", Host.Screen());
 		Host.Run(1f);
 		Assert.Contains("audio_driver = 1", data.Read("settings.ini"));
 		Assert.True(GameObject.Find("Canvas/Main Menu"));
-
-		var palette = new NoteColorPalette();
-		palette.ApplySettings(GlobalVariables.Instance.Players[0].Profile.colorSettings);
-		Assert.Equal(Color.green, palette.GuitarNoteGreen);
 		Assert.False(GlobalVariables.Instance.Players[1].IsActive);
+
+		// Player 1 plays song "a": its green notes (the chord at 1.0 s) are Neon's magenta, its red ones the default red.
+		Host.SongFolder = "a";
+		Host.Start("Gameplay");
+		Host.SongFolder = null;
+		Host.Run(0.5f);
+		Assert.Matches(@"Note\(Clone\): sprite strum note at \(-1\.00, .* RGBA\(1\.000, 0\.000, 1\.000, 1\.000\)\n.*at \(-0\.50, .* RGBA\(1\.000, 0\.000, 0\.000", Host.Screen());
 	}
 
 	[Fact]

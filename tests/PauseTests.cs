@@ -20,10 +20,10 @@ public class PauseTests
 
 	static string Downs(float time, int count) => string.Concat(Enumerable.Range(0, count).Select(i => Press(time + i * 0.1f, "DownArrow")));
 
-	/// <summary>Song "t" (16 notes, 13 s), the bot's profile and settings; the scene starts with the given input.</summary>
-	static void Start(string scene, string input)
+	/// <summary>Song "t" (16 notes, 13 s), the bot's profile (or the given one) and settings; the scene starts with the given input.</summary>
+	static void Start(string scene, string input, string profile = "bot = 1\n")
 	{
-		var data = new GameData().Profile(1, "bot = 1\n").File("settings.ini", "[Settings]\nsong_speed = 100\n")
+		var data = new GameData().Profile(1, profile).File("settings.ini", "[Settings]\nsong_speed = 100\n")
 			.File("songs/t/song.ini", "[song]\nname = Pause Song\nartist = Tester\nsong_length = 13000\n")
 			.File("songs/t/notes.chart", Chart + string.Concat(Enumerable.Range(0, 16).Select(i => $"  {768 + i * 192} = N {i % 4} 0\n")) + "}\n");
 		data.Wav("songs/t/song.wav", 14);
@@ -58,6 +58,7 @@ public class PauseTests
 		Assert.Contains("Canvas/Pause Menu/Section Name: \"Intro\"", screen);
 		Assert.Contains("Canvas/Pause Menu/Song Details/Name: \"Pause Song\"", screen);
 		Assert.Contains("Canvas/Pause Menu/Option 1: \"Resume\"", screen);
+		Assert.Contains("Canvas/Pause Menu/Score Warning: \"Scores are not saved when a bot plays.\"", screen);
 		Assert.Contains("Canvas/Pause Menu/Option 7: \"Quit\"", screen);
 		Assert.DoesNotContain("Audio:", screen);
 		Assert.Equal(0f, Time.timeScale);
@@ -136,7 +137,7 @@ public class PauseTests
 		Assert.Equal(1, SongStarts);
 
 		// Four pauses, each resumed by Cancel: the third warns, the fourth stops the score being saved.
-		Start("Gameplay", string.Concat(Enumerable.Range(0, 4).Select(i => Pause(1f + i) + Press(1.5f + i, "Escape"))));
+		Start("Gameplay", string.Concat(Enumerable.Range(0, 4).Select(i => Pause(1f + i) + Press(1.5f + i, "Escape"))), "");
 		Host.Run(3.3f, quit: false);
 		Assert.Equal("Pausing again will stop the score from being saved.", Text("Canvas/Pause Menu/Score Warning"));
 		Host.Run(1f);

@@ -135,12 +135,12 @@ public class SixFretDrumsTests
 		Assert.Equal(11, Player.NotesHit);
 		Assert.Equal(10, Player.MaxCombo);
 		Assert.True(Player.StarPowerActive);
-		Assert.Equal(855, Player.TotalScore);
+		Assert.Equal(850, Player.TotalScore);
 		string screen = Screen();
 		Assert.Contains("Player 1/Neck/Fret 1/Black: sprite six fret pressed", screen);
 		Assert.Contains("Player 1/Neck/Fret 1/White: sprite six fret at", screen);
 		Assert.Contains("Player 1/Overlay/Combo/Multiplier: sprite x2 star power", screen);
-		Assert.Matches("HUD/Score/x100: sprite 8 .*\nHUD/Score/x10: sprite 5 .*\nHUD/Score/x1: sprite 5 ", screen);
+		Assert.Matches("HUD/Score/x100: sprite 8 .*\nHUD/Score/x10: sprite 5 .*\nHUD/Score/x1: sprite 0 ", screen);
 	}
 
 	[Fact]
@@ -153,7 +153,7 @@ public class SixFretDrumsTests
 		Assert.Equal("Fret 3", ((GHLNeckController)Player.GetComponent<BaseNeckController>()).FretAnimators[0].name);
 		Host.Run(6.5f, false);
 		Assert.Equal(12, Player.NotesHit);
-		Assert.Contains("Canvas/Results/Stats: \"Ana: score 855, notes 12/12, best streak 12, stars 3\"", Screen());
+		Assert.Contains("Canvas/Results/Stats: \"Ana: score 850, notes 12/12, best streak 12, stars 3\"", Screen());
 	}
 
 	// Drums, 120 BPM: kick + red, yellow cymbal, yellow tom, blue accent, red ghost, green cymbal + double kick, red and blue
@@ -292,9 +292,9 @@ public class SixFretDrumsTests
 		// Blue accents at 2.0 and 2.5 s, red ghosts at 3.0 and 3.5 s; each hit hard (axis 1: velocity 127) or soft (0.6: 25).
 		string chart = Pads("  768 = N 3 0\n  768 = N 36 0\n  960 = N 3 0\n  960 = N 36 0\n  1152 = N 1 0\n  1152 = N 40 0\n  1344 = N 1 0\n  1344 = N 40 0\n");
 		string input = Hits("2.00 3 1", "2.50 3 0.6", "3.00 1 0.6", "3.50 1 1");
-		string Dynamic(string profile)
+		string Dynamic(string profile, string notes = null, string hits = null)
 		{
-			Start(chart, "instrument = 10\ncontroller_type = 2\n" + profile, input, "drums");
+			Start(notes ?? chart, "instrument = 10\ncontroller_type = 2\n" + profile, hits ?? input, "drums");
 			Host.Run(4f, false);
 			Screen();
 			return string.Join(" ", Player.Notes.Select(n => n.IsDynamicHit ? "D" : n.WasHit ? "h" : "-")) + " " + Player.TotalScore;
@@ -307,6 +307,9 @@ public class SixFretDrumsTests
 		Assert.Equal("h h h h 200", Dynamic("dynamics_mode = -1\n"));
 		// Dynamics required (the force-strum modifier on drums): a hit at the wrong velocity does not count.
 		Assert.Equal("D - D - 200", Dynamic("modifiers = " + (int)StrikeCore.Modifier.ForceStrum + "\n"));
+		// Non-pro drums: green cymbal accents (2.0 and 2.5 s) hit hard, on the cymbal and on the green pad.
+		Assert.Equal("D D 200", Dynamic("instrument = 9\n", Pads("  768 = N 4 0\n  768 = N 68 0\n  768 = N 37 0\n  960 = N 4 0\n  960 = N 68 0\n  960 = N 37 0\n"),
+			Hits("2.00 39 1", "2.50 0 1")));
 	}
 
 	[Fact]

@@ -35,7 +35,7 @@ public class VersusTests
 		Assert.Matches("HUD/Versus/Needle: sprite versus needle turned -[0-9.]+ degrees", screen);
 		Assert.Contains("Player 1/Highway: sprite highway at (0.00, 0.00)", screen);
 		Assert.Contains("Player 2/Highway: sprite highway at (3.00, 0.00)", screen);
-		Assert.Equal("P1: score 0, notes 0/14, best streak 0, stars 0\nP2: score 1431, notes 14/14, best streak 14, stars 3\nTeam: score 1431, stars 2\nWinner: P2",
+		Assert.Equal("P1: score 0, notes 0/14, best streak 0, stars 0\nP2: score 1425, notes 14/14, best streak 14, stars 3\nTeam: score 1425, stars 2\nWinner: P2",
 			Text("Canvas/Results/Stats"));
 	}
 

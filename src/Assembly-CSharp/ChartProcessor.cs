@@ -610,6 +610,14 @@ public static class ChartProcessor
 			{
 				flags |= Note.NoteFlags.CHORD;
 			}
+			if (source.IsForced)
+			{
+				flags |= Note.NoteFlags.FORCED;
+			}
+			if (source.IsTap)
+			{
+				flags |= Note.NoteFlags.TAP;
+			}
 			if (source.IsDisco)
 			{
 				flags |= Note.NoteFlags.DRUMS_DISCO;

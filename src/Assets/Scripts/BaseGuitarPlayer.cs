@@ -224,7 +224,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
                         }
                     }
 
-                    ScoreSustain(ControllerLights.ConvertSustainTicks(ref amt, parsingNote.IsSustainComplete));
+                    ScoreSustain(ControllerLights.ConvertSustainTicks(ref amt, parsingNote.SustainLength));
                     if (!parsingNote.IsSustainComplete)
                     {
                         parsingNote.SustainLength += amt;

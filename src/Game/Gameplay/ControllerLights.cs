@@ -12,19 +12,18 @@ public static class ControllerLights
     /// <summary>Sustain ticks at or below which a sustain counts as finished.</summary>
     public static int SustainThreshold => (int)(GameManager.Instance.Chart.Resolution / 3f);
 
-    /// <summary>Turns sustain ticks into points (25 a beat); the ticks left over stay in ticks, or count as a point when complete.</summary>
-    public static int ConvertSustainTicks(ref int ticks, bool complete)
+    /// <summary>Turns the sustain ticks held since the last call into points, 25 a beat as the base score counts them: the
+    /// points of the ticks that were left of the sustain, less those of the ticks left now. Nothing is left over to carry.</summary>
+    public static int ConvertSustainTicks(ref int ticks, int ticksLeft)
     {
-        float ticksPerPoint = GameManager.Instance.Chart.Resolution / 25f;
-        int points = (int)(ticks / ticksPerPoint);
-        ticks -= (int)(points * ticksPerPoint);
-        if (complete && ticks > 0)
-        {
-            points++;
-            ticks = 0;
-        }
+        int resolution = (int)GameManager.Instance.Chart.Resolution;
+        int points = PointsOf(ticks + ticksLeft, resolution) - PointsOf(ticksLeft, resolution);
+        ticks = 0;
         return points;
     }
+
+    /// <summary>Sustain ticks in points, a part point counted whole.</summary>
+    static int PointsOf(int ticks, int resolution) => (ticks * 25 + resolution - 1) / resolution;
 
     /// <summary>Star power gained by whammy in this frame.</summary>
     public static float GetStarPowerGain() => GameManager.Instance.GetStarPowerDrain();

@@ -145,8 +145,20 @@ public class GameManager : MonoBehaviour
             SongEnded = true;
             VersusScoring.BuildPlayerStats(Chart, Players);
             VersusScoring.ComputeTeamTotals();
+            KeepHighScore();
             Results.Show(this, false);
         }
+    }
+
+    /// <summary>Keeps the players' score (with solo bonuses, as the HUD counts it) as the song's high score for their score key
+    /// when it beats it, unless the score may not be saved (modifiers, pauses, a bot) or this is practice.</summary>
+    void KeepHighScore()
+    {
+        if (Globals.ScoreDisabledReason != ScoreDisableReason.None || Globals.IsPracticeMode) return;
+        int score = 0;
+        foreach (BasePlayer player in Players)
+            if (player != null && player.Input.IsActive) score += player.TotalScore;
+        Globals.CurrentSong.scores.Keep(Globals.GetScoreKey(), score);
     }
 
     /// <summary>Plays the loaded stems at their volumes and readies each player's whammy pitch effect.</summary>

@@ -149,6 +149,12 @@ public class HighScoreDisplay : MonoBehaviour
     {
         Label.enabled = shown;
     }
+
+    /// <summary>Shows the song's high score for the players' score key; none shows nothing.</summary>
+    public void SetScore(int score)
+    {
+        Label.text = score > 0 ? "High Score: " + score : "";
+    }
 }
 
 /// <summary>The practice mode list of the chosen song sections.</summary>

@@ -62,7 +62,7 @@ public class NetPlayerProfile
     public string colorProfileName => colorProfile.CurrentValue;
 
     public bool HasModifier(Modifier modifier) => ((Modifier)modifiers.CurrentValue & modifier) != 0;
-    public bool HasModChartModifier => HasModifier(Modifier.GrimAce);
+    public bool HasModChartModifier => HasModifier(Modifier.NoNotes);
     public bool IsDrumsInstrument => instrument == StrikeCore.Instrument.Drums || instrument == StrikeCore.Instrument.ProDrums;
     public bool IsAnyDrumsController => controllerType.GetControllerType == ControllerType.Drums || controllerType.GetControllerType == ControllerType.FiveLaneDrums;
     public bool IsGHLController => controllerType.GetControllerType == ControllerType.GHLiveGuitar;

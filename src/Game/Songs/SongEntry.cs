@@ -74,15 +74,46 @@ public class ScoreEntry
     public int Score;
 }
 
+/// <summary>A song's high scores by score key, kept in the data folder's scores.ini: a section for each song's checksum,
+/// a score under each key. The file is read with the songs.</summary>
 public class ScoreCollection
 {
+    static string FilePath => Path.Combine(UnityEngine.Application.persistentDataPath, "scores.ini");
+
     readonly Dictionary<string, ScoreEntry> entries = new Dictionary<string, ScoreEntry>();
+    INIParser file;
+    string section;
+
+    /// <summary>Reads the scores file for these songs.</summary>
+    public static void Read(IEnumerable<SongEntry> songs)
+    {
+        var file = new INIParser();
+        file.Open(FilePath);
+        foreach (SongEntry song in songs)
+        {
+            song.scores.file = file;
+            song.scores.section = song.checksumString;
+            song.scores.entries.Clear();
+        }
+    }
 
     public ScoreEntry GetScoreEntry(string key)
     {
         if (!entries.TryGetValue(key, out ScoreEntry entry))
-            entries[key] = entry = new ScoreEntry();
+            entries[key] = entry = new ScoreEntry { Score = file == null ? 0 : file.ReadValue(section, key, 0) };
         return entry;
+    }
+
+    /// <summary>Keeps the score under the key, here and in the scores file, when it beats the entry.</summary>
+    public void Keep(string key, int score)
+    {
+        ScoreEntry entry = GetScoreEntry(key);
+        if (file == null || score <= entry.Score) return;
+        entry.Score = score;
+        var kept = new INIParser();
+        kept.Open(FilePath);
+        kept.WriteValue(section, key, score);
+        kept.Close();
     }
 }
 

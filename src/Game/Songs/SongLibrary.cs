@@ -28,6 +28,7 @@ public static class SongLibrary
             Songs.Add(SongEntry.Load(folder));
         }
         Songs.Sort((a, b) => string.Compare(a.Name_StrippedTags, b.Name_StrippedTags, System.StringComparison.OrdinalIgnoreCase));
+        ScoreCollection.Read(Songs);
     }
 
     public static SongHash GetSongHash(SongEntry song) => song.checksum;

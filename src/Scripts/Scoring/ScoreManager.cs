@@ -93,6 +93,7 @@ public class ScoreManager : MonoBehaviour
 		}
 		players = gameManager.Players;
 		highScore = GlobalVariables.Instance.CurrentSong.scores.GetScoreEntry(GlobalVariables.Instance.GetScoreKey()).Score;
+		highScoreDisplay.SetScore(highScore);
 		modifiersActive = GlobalVariables.Instance.AreModifiersActive();
 		base.enabled = true;
 	}

@@ -244,6 +244,7 @@ public abstract class BasePlayer : MonoBehaviour
             }
             else
             {
+				GlobalVariables.Instance.ScoreDisabledReason = ScoreDisableReason.Bot;
 				isPassivePlayer = true;
 				spBar.gameObject.SetActive(false);
 				healthContainer.gameObject.SetActive(false);
@@ -461,6 +462,7 @@ public abstract class BasePlayer : MonoBehaviour
 		Multiplier *= 2;
 		activations++;
 		if(!base.isActiveAndEnabled) return;
+		SfxManager.PlayEffect(SoundEffect2.StarPowerDeployed);
 		if(!Input.Profile.HasModChartModifier)
         {
 			spNeckRenderer.Show();
@@ -475,6 +477,7 @@ public abstract class BasePlayer : MonoBehaviour
 		StarPower = 0;
 		Multiplier /= 2;
 		if(!base.isActiveAndEnabled) return;
+		SfxManager.PlayEffect(SoundEffect2.StarPowerRelease);
 		spNeckRenderer.Hide();
 	}
 	public virtual void ProcessMissedNote( Note note )

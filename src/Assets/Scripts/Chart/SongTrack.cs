@@ -98,6 +98,8 @@ public class Articulations
 
     public IEnumerable<Articulations> GetChord() => ChordParent.Chord;
     public bool IsChord => ChordParent.Chord.Count > 1;
+    public bool IsForced => (Flags & RawNoteFlags.FORCED) != 0;
+    public bool IsTap => (Flags & RawNoteFlags.TAP) != 0;
     public bool IsDisco => (Flags & RawNoteFlags.DISCO) != 0;
     public bool IsFlam => (Flags & RawNoteFlags.FLAM) != 0;
     public bool IsAccent => (Flags & RawNoteFlags.ACCENT) != 0;

@@ -752,6 +752,19 @@ public class DrumsPlayer : BasePlayer
 
         if (!isProDrum)
         {
+            // A cymbal plays as the pad of its colour, and so does its velocity.
+            if ((PressedFretMask & Cymbal1Flag) != 0)
+            {
+                _plrStatus.Tom1 = _plrStatus.Cymbal1;
+            }
+            if ((PressedFretMask & Cymbal2Flag) != 0)
+            {
+                _plrStatus.Tom2 = _plrStatus.Cymbal2;
+            }
+            if ((PressedFretMask & Cymbal3Flag) != 0)
+            {
+                _plrStatus.Tom3 = _plrStatus.Cymbal3;
+            }
             PressedFretMask = (ushort)((PressedFretMask & LowPadsMask) | ((PressedFretMask & CymbalsMask) >> 3));
         }
         if (Input.Player.GetButtonDown(4) || Input.Player.GetButtonDown(24))
