@@ -60,6 +60,7 @@ public class PauseTests
 		Assert.Contains("Canvas/Pause Menu/Section Name: \"Intro\"", screen);
 		Assert.Contains("Canvas/Pause Menu/Song Details/Name: \"Pause Song\"", screen);
 		Assert.Contains("Canvas/Pause Menu/Option 1: \"Resume\"", screen);
+		Assert.Contains("Canvas/Pause Menu/Score Warning: \"Scores are not saved when a bot plays.\"", screen);
 		Assert.Contains("Canvas/Pause Menu/Option 7: \"Quit\"", screen);
 		Assert.DoesNotContain("Audio:", screen);
 		Assert.Equal(0f, Time.timeScale);
@@ -164,7 +165,7 @@ public class PauseTests
 		Assert.Equal(1, SongStarts);
 
 		// Four pauses, each resumed by Cancel: the third warns, the fourth stops the score being saved.
-		Start("Gameplay", string.Concat(Enumerable.Range(0, 4).Select(i => Pause(1f + i) + Press(1.5f + i, "Escape"))));
+		Start("Gameplay", string.Concat(Enumerable.Range(0, 4).Select(i => Pause(1f + i) + Press(1.5f + i, "Escape"))), "");
 		Host.Run(3.3f, quit: false);
 		Assert.Equal("Pausing again will stop the score from being saved.", Text("Canvas/Pause Menu/Score Warning"));
 		Host.Run(1f);

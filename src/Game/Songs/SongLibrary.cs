@@ -28,6 +28,7 @@ public static class SongLibrary
             Songs.Add(SongEntry.Load(folder));
         }
         Songs.Sort((a, b) => string.Compare(a.Name_StrippedTags, b.Name_StrippedTags, System.StringComparison.OrdinalIgnoreCase));
+        ScoreCollection.Read(Songs);
         File.WriteAllLines(SongListPath, Songs.ConvertAll(song => song.folderPath));
     }
 
@@ -46,6 +47,7 @@ public static class SongLibrary
             songPaths.Add(folder);
             Songs.Add(SongEntry.Load(folder));
         }
+        ScoreCollection.Read(Songs);
     }
 
     public static SongHash GetSongHash(SongEntry song) => song.checksum;
