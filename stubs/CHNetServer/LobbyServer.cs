@@ -1,8 +1,11 @@
 // Stand-in for the game's online lobby server (CHNet.Server): a small LiteNetLib server on this machine
 // that admits up to four players and spectators, gives each a slot, and passes the lobby's messages on;
-// it turns song choices into requests, starts the setlist and the song when all players are in, and moves
-// the lobby to the results when all have sent theirs.
+// it gathers the players' song lists and tells each game which of its songs all players have; it turns song
+// choices into requests, moves on from player selection, starts the setlist and the song when all players are
+// in, moves the lobby to the results when all have sent theirs, and passes the host's restart, skip and end of
+// the setlist to every game.
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using CHNet.Core;
 using LiteNetLib;
@@ -17,10 +20,12 @@ namespace CHNet.Server
 		readonly string password;
 		readonly Dictionary<NetPeer, int> slots = new Dictionary<NetPeer, int>();
 		readonly Dictionary<int, byte[]> profiles = new Dictionary<int, byte[]>();
+		readonly Dictionary<int, int> songCounts = new Dictionary<int, int>();
+		readonly Dictionary<int, List<SongHash>> libraries = new Dictionary<int, List<SongHash>>();
 		readonly List<NetPeer> spectators = new List<NetPeer>();
 		readonly NetDataWriter writer = new NetDataWriter();
 		readonly HashSet<int> readied = new HashSet<int>(), started = new HashSet<int>(), finished = new HashSet<int>();
-		int hostIndex;
+		int hostIndex, setlistCount, setlistIndex;
 		bool songStarted;
 		byte gameMode;
 		GameStateType state = GameStateType.OnlineMenu;
@@ -103,7 +108,10 @@ namespace CHNet.Server
 			readied.Remove(slot);
 			started.Remove(slot);
 			finished.Remove(slot);
+			songCounts.Remove(slot);
+			libraries.Remove(slot);
 			Broadcast(new PeerDisconnectMessage { PlayerIndex = slot }, null);
+			CheckSongs();
 			if (slot == hostIndex && slots.Count > 0)
 			{
 				foreach (int other in slots.Values) { hostIndex = other; break; }
@@ -135,7 +143,7 @@ namespace CHNet.Server
 					var status = new StatusMessage();
 					status.Deserialize(reader);
 					if (slot != hostIndex) break;
-					SetState(status.State);
+					SetState(status.State == GameStateType.Restarting ? GameStateType.Restart : status.State);
 					break;
 				case ServerOpcode.GameMode:
 					var mode = new GameModeMessage();
@@ -158,6 +166,7 @@ namespace CHNet.Server
 					var song = new SongSettings();
 					song.Deserialize(reader);
 					Broadcast(new SongRequest { Checksum = song.SongHash, PlayerIndex = (byte)slot, SongSpeed = song.SongSpeed }, null);
+					setlistCount++;
 					break;
 				case ServerOpcode.SETLIST_STATE:
 					var setlist = new SetlistState();
@@ -187,12 +196,39 @@ namespace CHNet.Server
 					ready.Slot = slot;
 					ready.Ping = peer.Ping;
 					Broadcast(ready, null);
+					if (slot < 0 || state != GameStateType.PlayerSelection) break;
+					if (ready.ReadyState == 0) readied.Remove(slot);
+					else if (readied.Add(slot)) Broadcast(new ClientCommandPacket { PlayerIndex = slot }, null);
+					Advance();
 					break;
 				case ServerOpcode.RequestPlayers:
 					Send(peer, new PlayerListMessage { SlotIdentifiers = SlotIdentifiers() });
+					// The host's Skip Song: the next song of the setlist, or the end of the setlist after the last.
+					if (slot == hostIndex && state == GameStateType.Gameplay)
+						SetState(++setlistIndex < setlistCount ? GameStateType.NextSong : GameStateType.MainMenu);
 					break;
 				case ServerOpcode.LeaveRequest:
-					peer.Disconnect();
+					// The host's End Setlist.
+					if (slot == hostIndex && state == GameStateType.Gameplay) SetState(GameStateType.MainMenu);
+					else peer.Disconnect();
+					break;
+				case ServerOpcode.SongInfo:
+					var info = new SongInfoPacket();
+					info.Deserialize(reader);
+					if (slot < 0) break;
+					songCounts[slot] = info.SongCount;
+					libraries[slot] = new List<SongHash>();
+					writer.Reset();
+					writer.Put((byte)ServerOpcode.SongSync);
+					peer.Send(writer, DeliveryMethod.ReliableOrdered);
+					CheckSongs();
+					break;
+				case ServerOpcode.SongChunk:
+					var chunk = new SongChunkPacket();
+					chunk.Deserialize(reader);
+					if (slot < 0) break;
+					libraries[slot].AddRange(chunk.Hashes);
+					CheckSongs();
 					break;
 				default:
 					Relay(opcode, reader.GetRemainingBytes(), peer);
@@ -200,22 +236,41 @@ namespace CHNet.Server
 			}
 		}
 
-		/// <summary>A screen's state becomes the lobby's; the others (restart, next song...) pass within the song's.</summary>
+		/// <summary>A screen's state becomes the lobby's; the others (restart, next song...) pass within the song's.
+		/// Each player's status (ping) follows it.</summary>
 		void SetState(GameStateType next)
 		{
 			if (next <= GameStateType.Results) state = next;
+			if (next == GameStateType.SongSelection) setlistCount = setlistIndex = 0;
 			readied.Clear();
 			started.Clear();
 			finished.Clear();
 			songStarted = false;
 			Broadcast(new StatusMessage { State = next }, null);
+			foreach (var player in slots)
+				Broadcast(new PlayerStatus { Slot = player.Value, Ping = player.Key.Ping }, null);
+		}
+
+		/// <summary>Once every player's song list is in, tells each game which of its songs every player has.</summary>
+		void CheckSongs()
+		{
+			foreach (int slot in slots.Values)
+				if (!libraries.TryGetValue(slot, out List<SongHash> songs) || songs.Count < songCounts[slot]) return;
+			foreach (var player in slots)
+			{
+				var check = new SongBatchReader();
+				check.SetFlags(libraries[player.Value].Select(song => libraries.Values.All(other => other.Contains(song))).ToArray());
+				Send(player.Key, check);
+			}
 		}
 
 		/// <summary>Moves the lobby on once every player has readied the setlist, asked for the start, or sent results.</summary>
 		void Advance()
 		{
 			if (slots.Count == 0) return;
-			if (state == GameStateType.SongSelection && readied.Count == slots.Count)
+			if (state == GameStateType.PlayerSelection && readied.Count == slots.Count)
+				SetState(GameStateType.SongSelection);
+			else if (state == GameStateType.SongSelection && readied.Count == slots.Count)
 			{
 				Broadcast(new SetlistState { IsReady = true }, null);
 				SetState(GameStateType.Gameplay);

@@ -273,7 +273,7 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 		}
 		else
 		{
-			if (this.gameManager.SongEnded)
+			if (this.gameManager.SongEnded && !this.gameManager.IsPaused)
 			{
 				if (!this.songEndSent)
 				{

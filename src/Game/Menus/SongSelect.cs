@@ -40,6 +40,7 @@ public class SongSelect : BaseMenu
     /// <summary>Online: asks the lobby to add the selected song to the setlist.</summary>
     public void HandleButtonY()
     {
+        if (!SongLibrary.Songs[selectedIndex].isAvailableOnline) return; // every player must have it
         ((SongSelectionScreen)OnlineLobbyMenu.Instance.GetBehaviour(GameStateType.SongSelection)).AddSong(SongLibrary.Songs[selectedIndex]);
     }
 

@@ -37,9 +37,11 @@ public class PlayerProfileMenu : MonoBehaviour
     public int PlayerIndex;
     public TextMeshProUGUI nameText;
 
+    /// <summary>The local player's plate shows its profile's name (a spectator has none).</summary>
     public static void SetLocalPlayer(int playerIndex)
     {
-        LocalPlayer = playerIndex;
+        if (playerIndex >= 0 && GlobalVariables.Instance.Players[playerIndex].IsActive)
+            SetProfileName(playerIndex, GlobalVariables.Instance.Players[playerIndex].Profile.playerName.CurrentValueNoTags);
     }
 
     public static void SetProfileName(int playerIndex, string name)
@@ -51,8 +53,8 @@ public class PlayerProfileMenu : MonoBehaviour
 }
 
 /// <summary>The online menu screen: it connects with the settings' address, port, password and spectate flag, and
-/// shows the chat, the game mode and the latency; the host picks the game mode (left, right) and goes on to song
-/// selection (confirm), which shows the song select and the setlist.</summary>
+/// shows the chat, the game mode and the latency; the host picks the game mode (left, right) and goes on to player
+/// selection (confirm), then song selection, which shows the song select and the setlist.</summary>
 public class OnlineMenu : MonoBehaviour
 {
     public TextMeshProUGUI latencyText;
@@ -67,9 +69,9 @@ public class OnlineMenu : MonoBehaviour
         OnlineLobbyMenu lobby = CHNetManager.Instance.Lobby;
         if (lobby != null)
         {
-            // Back from a song: the other players' name plates, and the host brings the lobby back to this screen.
+            // Back from a song: the players' name plates, and the host brings the lobby back to this screen.
             foreach (PlayerControl player in GlobalVariables.Instance.Players)
-                if (player.IsActive && player.IsRemote)
+                if (player.IsActive)
                     PlayerProfileMenu.SetProfileName(player.PlayerIndex, player.Profile.playerName.CurrentValueNoTags);
             if (lobby.IsHost && !(lobby.GetCurrentBehaviour() is OnlineMenuScreen))
                 lobby.ReturnToLobby();
@@ -81,6 +83,8 @@ public class OnlineMenu : MonoBehaviour
             CHNetChatBox.AddMessage("connectionfailed", "FF0000", true);
             Back();
         }
+        else // the first joined slot's plate, which the lobby's slot swap moves along
+            PlayerProfileMenu.SetLocalPlayer(CHNetManager.Instance.Lobby.LocalPeerIndex);
     }
 
     void Update()
@@ -99,7 +103,7 @@ public class OnlineMenu : MonoBehaviour
             // The lobby's game settings go to every game first; the host's song speed is the lobby's.
             GlobalVariables.Instance.Settings.SongSpeed = GameOptions.SongSpeed.CurrentValue;
             lobby.SendGameSettings(GlobalVariables.Instance.Settings);
-            lobby.SetPlayerStatus(GameStateType.SongSelection);
+            lobby.SetPlayerStatus(GameStateType.PlayerSelection);
         }
         else if (MenuInput.Pressed(KeyCode.LeftArrow, ActionIndex.Left) || MenuInput.Pressed(KeyCode.RightArrow, ActionIndex.Right))
             lobby.SetGameMode(GlobalVariables.Instance.GameMode == StrikeCore.GameMode.Versus ? StrikeCore.GameMode.Standard : StrikeCore.GameMode.Versus);
@@ -167,12 +171,20 @@ public class PlayerSelectionCanvas : MonoBehaviour
     }
 }
 
-/// <summary>One player's panel on the selection screen.</summary>
+/// <summary>One player's panel on the selection screen: name, ping and status, shown while the lobby is in player selection.</summary>
 public class PlayerSelectionMenu : MonoBehaviour
 {
     public int PlayerIndex;
+    public TextMeshProUGUI NameText;
     public TextMeshProUGUI PingText;
     public TextMeshProUGUI StatusText;
+
+    void Update()
+    {
+        PlayerControl player = GlobalVariables.Instance.Players[PlayerIndex];
+        NameText.text = player.IsActive ? player.Profile.playerName.CurrentValueNoTags : "";
+        NameText.enabled = PingText.enabled = StatusText.enabled = CHNetManager.Instance.Lobby?.GetCurrentBehaviour() is PlayerSelectionScreen;
+    }
 
     public void UpdatePing(int ping)
     {
@@ -217,17 +229,18 @@ public class EndOfSong : MonoBehaviour
     {
         this.game = game;
         this.failed = failed;
-        allResults = false;
         TitleText.text = failed ? Localization.Strings.Get("Song Failed") : GlobalVariables.Instance.CurrentSong.Name_StrippedTags;
         WriteStats();
         shownFrame = Time.frameCount;
         gameObject.SetActive(true);
     }
 
-    /// <summary>Online, once the lobby has every player's results: the remote players' own results, and the team's again.</summary>
+    /// <summary>Online, once the lobby has every player's results: the remote players' own results, and the team's again
+    /// (when the song still plays here, at its end).</summary>
     public void ShowAllResults()
     {
         allResults = true;
+        if (game == null) return;
         VersusScoring.ComputeTeamTotals();
         WriteStats();
     }

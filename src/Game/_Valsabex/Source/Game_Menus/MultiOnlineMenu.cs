@@ -5,6 +5,7 @@ public class OnlineMenuScreen : NetworkBehaviourBase
 {
     public override void OnEnter()
     {
+        SongLibrary.ClearSetlist(); // the lobby's setlist starts anew each round
         if (!UnityEngine.Object.FindObjectOfType<OnlineMenu>())
         {
             // Back from a song: the main menu opens the lobby again.

@@ -7,7 +7,7 @@ internal class ResultsScreen : NetworkBehaviourBase
     public override void OnEnter()
     {
         this.statsBoxes = UnityEngine.Object.FindObjectsOfType<PlayerStatsBox>();
-        UnityEngine.Object.FindObjectOfType<EndOfSong>()?.ShowAllResults();
+        UnityEngine.Object.FindObjectOfType<GameManager>()?.Results.ShowAllResults();
     }
 
     protected override void RegisterHandlers()
