@@ -31,7 +31,6 @@ namespace CHNet.Server
 		GameStateType state = GameStateType.OnlineMenu;
 
 		public int Port => manager.LocalPort;
-		public int PlayerCount => slots.Count;
 
 		public LobbyServer(string password)
 		{

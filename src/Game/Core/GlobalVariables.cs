@@ -141,7 +141,6 @@ public class GlobalVariables : MonoBehaviour
     /// <summary>Local play: each slot back with its own controller, as the lobby's slot swap left them.</summary>
     public void SetLocalMode(bool local)
     {
-        IsOnlineSession = IsNetworkGame = !local;
         if (!local) return;
         Players.Sort((a, b) => a.RewiredPlayer.id.CompareTo(b.RewiredPlayer.id));
         for (int i = 0; i < Players.Count; i++)

@@ -39,8 +39,6 @@ public class CHNetManager : MonoBehaviour
 
     public void ApplyGameState(GameStateMessage state)
     {
-        GlobalVariables.Instance.IsOnlineSession = true;
-        GlobalVariables.Instance.IsNetworkGame = true;
         GlobalVariables.Instance.GameMode = state.GameMode;
     }
 

@@ -160,13 +160,10 @@ public class DataReader
 
 public class ConnectRequest
 {
-    public string Version;
-    public string Password;
 }
 
 public class ConnectResponse
 {
-    public bool Accepted;
 }
 
 /// <summary>Where and how to join a lobby.</summary>

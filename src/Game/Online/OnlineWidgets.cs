@@ -33,7 +33,6 @@ public static class CHNetChatBox
 /// <summary>A player's name plate in the online lobby.</summary>
 public class PlayerProfileMenu : MonoBehaviour
 {
-    public static int LocalPlayer = -1;
     public int PlayerIndex;
     public TextMeshProUGUI nameText;
 
@@ -131,7 +130,6 @@ public class SetlistMenu : MonoBehaviour
 {
     public TextMeshProUGUI ListText;
     public readonly List<string> Entries = new List<string>();
-    public bool Started { get; private set; }
 
     public void AddSong(SongEntry song, ushort songSpeed, string requester)
     {
@@ -142,7 +140,6 @@ public class SetlistMenu : MonoBehaviour
 
     public void StartSetlist(bool local)
     {
-        Started = true;
         GlobalVariables.Instance.IsPlayingSetlist = true;
         GlobalVariables.Instance.SetlistIndex = 0;
         GlobalVariables.Instance.CurrentSong = SongLibrary.Setlist[0];
@@ -153,7 +150,6 @@ public class SetlistMenu : MonoBehaviour
 
     public void ResetReadyState()
     {
-        Started = false;
     }
 }
 
