@@ -24,7 +24,7 @@ public class MainMenuTests
 		Host.Run(1.2f, quit: false);
 		Assert.Contains("Canvas/Song Select/Song 2: \"Beta\"", Host.Screen());
 		Host.Run(1f);
-		Assert.Equal("Gameplay", SceneManager.GetActiveScene().name);
+		Assert.Contains("HUD/Score/x1: sprite", Host.Screen());
 		Assert.Equal("Beta", GlobalVariables.Instance.CurrentSong.Name);
 		Assert.False(GlobalVariables.Instance.IsPracticeMode);
 	}
@@ -73,7 +73,6 @@ public class MainMenuTests
 		Host.Start("Main Menu", Press(0.5f, "Return"));
 		Host.Run(1f);
 		Assert.Contains("Canvas/Confirm/Header: \"No songs were found!\"", Host.Screen());
-		Assert.Equal("Main Menu", SceneManager.GetActiveScene().name);
 
 		Host.Start("Main Menu", Press(0.5f, "UpArrow") + Press(0.7f, "Return") + Press(0.9f, "DownArrow") + Press(1.1f, "Return"));
 		Host.Run(1.5f);

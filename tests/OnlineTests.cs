@@ -277,7 +277,6 @@ public class OnlineTests
 			Assert.Contains("Chat: Disconnected: Bob", log);
 			GameManager game = GameManager.Instance;
 			Assert.False(game.Players[1].gameObject.activeSelf);
-			Assert.Contains(1, game.GetComponent<ScoreManager_Versus>().RemovedPlayers);
 			Assert.Equal("ResultsScreen", OnlineLobbyMenu.Instance.GetCurrentBehaviour().GetType().Name);
 			Assert.Matches("Canvas/Results/Stats: \"Alice: score [1-9][0-9]*, notes 3/3, best streak 1, stars [0-9]\nTeam: score [1-9][0-9]*, stars [0-9]\nWinner: Alice\"", screen);
 		}

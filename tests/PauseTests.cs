@@ -81,7 +81,6 @@ public class PauseTests
 		Host.Run(1.25f, quit: false);
 		Assert.Contains("Canvas/Pause Menu/Confirm/Header: \"Are you sure you want to quit?\"", Screen());
 		Host.Run(0.3f);
-		Assert.Equal("Main Menu", SceneManager.GetActiveScene().name);
 		Assert.Contains("Canvas/Main Menu/Option 1: \"Quickplay\"", Screen());
 		Assert.Equal(1f, Time.timeScale);
 	}

@@ -36,7 +36,6 @@ namespace UnityEngine
 			Time.Reset(); Input.Reset(); Random.InitState(0); Resources.prefabs.Clear();
 			Physics2D.contacts.Clear();
 			pendingScene = null; QuitRequested = false; building = false;
-			SceneManager.activeScene = new Scene();
 		}
 
 		/// <summary>Objects made between BeginBuild and EndBuild are awoken together at the end, once their fields are set.</summary>
@@ -51,7 +50,6 @@ namespace UnityEngine
 		public static void LoadScene(string name)
 		{
 			foreach (var g in roots.Where(g => !g.keep).ToList()) DestroyNow(g);
-			SceneManager.activeScene = new Scene { name = name };
 			BeginBuild();
 			SceneBuilder?.Invoke(name);
 			EndBuild();

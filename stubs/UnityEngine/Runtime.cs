@@ -88,15 +88,8 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-	public struct Scene
-	{
-		public string name { get; internal set; }
-	}
-
 	public static class SceneManager
 	{
-		internal static Scene activeScene;
-		public static Scene GetActiveScene() => activeScene;
 		/// <summary>Loads at the end of the frame, as Unity does.</summary>
 		public static void LoadScene(string name) => Engine.pendingScene = name;
 	}

@@ -290,10 +290,7 @@ public class NoteTrack
 /// <summary>The team score of versus mode.</summary>
 public class ScoreManager_Versus : MonoBehaviour
 {
-    public readonly HashSet<int> RemovedPlayers = new HashSet<int>();
-
     public void RemovePlayer(int playerIndex)
     {
-        RemovedPlayers.Add(playerIndex);
     }
 }

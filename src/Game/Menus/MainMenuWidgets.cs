@@ -50,7 +50,6 @@ public class MenuMusic : MonoBehaviour
 /// <summary>The news panel: records read from news.json in the data folder.</summary>
 public class News : MonoBehaviour
 {
-    public static bool HasUnread = true;
     public TextMeshProUGUI TitleText;
     public TextMeshProUGUI BodyText;
     public bool loadingNews { get; private set; }
@@ -60,7 +59,6 @@ public class News : MonoBehaviour
 
     public static void MarkAsRead()
     {
-        HasUnread = false;
     }
 
     public IEnumerator UpdateNews()
