@@ -190,6 +190,7 @@ public class GameManager : MonoBehaviour
     public void FailSong()
     {
         StopSong(false);
+        VersusScoring.BuildPlayerStats(Chart, Players);
         Results.Show(this, true);
     }
 

@@ -255,14 +255,9 @@ public class EndOfSong : MonoBehaviour
             if (versus && VersusScoring.Players[p].versusWinner)
                 winners.Add(name);
             const string line = "{0}: score {1}, notes {2}/{3}, best streak {4}, stars {5}";
-            if (allResults && player.Input.IsRemote)
-            {
-                PlayerStats stats = VersusScoring.Players[p];
-                lines.Add(string.Format(line, name, stats.TotalScore, stats.notesHit, stats.totalNotes, stats.combo, VersusScoring.ComputeStarLevel(stats.score, player.CalculateBaseScore())));
-            }
-            else
-                lines.Add(string.Format(line, name, player.TotalScore, player.NotesHit, player.Notes.FindAll(note => !note.IsSlave).Count, player.MaxCombo,
-                    VersusScoring.ComputeStarLevel(player.Score, player.CalculateBaseScore())));
+            if (player.Input.IsRemote && !allResults) continue; // a remote player's stats come with the lobby's results
+            PlayerStats stats = VersusScoring.Players[p];
+            lines.Add(string.Format(line, name, stats.TotalScore, stats.notesHit, stats.totalNotes, stats.combo, VersusScoring.ComputeStarLevel(stats.score, player.CalculateBaseScore())));
         }
         if (versus)
         {

@@ -475,7 +475,8 @@ public class Note : ChartObject
 
 	public bool HasBonus => HasExtraPoints;
 
-	public bool IsBonus => HasExtraPoints;
+	/// <summary>A disjoint chord's other note, hit with its chord: with IsUnscored, the results leave it out of the notes.</summary>
+	public bool IsBonus => (Flags & NoteFlags.DISJOINT) != 0;
 
 	public bool isInvisible => WasHit;
 
