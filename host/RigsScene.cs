@@ -125,6 +125,7 @@ public static partial class Scenes
 		var spBar = Make(overlay + "/Star Power Bar", typeof(SPBar)).GetComponent<SPBar>();
 		spBar.FillRenderer = Renderer(overlay + "/Star Power Bar/Fill", "star power fill");
 		spBar.Fill = spBar.FillRenderer.transform;
+		spBar.SetValue(0f, false);
 		Set(player, "spBar", spBar);
 		Set(player, "FCIndicator", Make(overlay + "/Full Combo"));
 		Renderer(overlay + "/Full Combo/Icon", "full combo").gameObject.AddComponent<DesaturateSprite>();

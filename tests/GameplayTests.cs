@@ -215,7 +215,7 @@ public class GameplayTests
 	}
 
 	[Fact]
-	public void HudShowsScoreStreakMultiplierStarsSoloCountdownSongProgressAndFrameRate()
+	public void HudShowsAnEmptyStarPowerBarAtTheStartThenScoreStreakMultiplierStarsSoloCountdownSongProgressAndFrameRate()
 	{
 		// Four notes from 1.0 s (a solo on the last two), then a gap to 14.0 s.
 		Start(Song.Substring(0, Song.IndexOf("[ExpertSingle]")).Replace("4800", "5760") + @"[ExpertSingle]
@@ -229,6 +229,8 @@ public class GameplayTests
   5376 = N 0 0
 }", "0.95 button 0 0 down\n1.01 button 0 5 down\n1.05 button 0 5 up\n1.2 button 0 0 up\n1.45 button 0 1 down\n1.51 button 0 5 down\n1.55 button 0 5 up\n1.7 button 0 1 up\n" +
 			"1.95 button 0 2 down\n2.01 button 0 5 down\n2.05 button 0 5 up\n2.2 button 0 2 up\n2.45 button 0 3 down\n2.51 button 0 5 down\n2.55 button 0 5 up\n2.7 button 0 3 up", songMs: 16000);
+		Host.Run(0.01f, false);
+		Assert.Contains("Player 1/Overlay/Star Power Bar/Fill: sprite star power fill at (0.00, 0.00) scale (0.00, 1.00) RGBA(0.000, 0.600, 1.000, 1.000)", Screen());
 		Host.Run(5f);
 		string screen = Screen();
 		Assert.Matches("HUD/Score/x100: sprite 4 .*\nHUD/Score/x10: sprite 0 .*\nHUD/Score/x1: sprite 0 ", screen);

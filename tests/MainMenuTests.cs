@@ -30,7 +30,7 @@ public class MainMenuTests
 	}
 
 	[Fact]
-	public void ASecondStartWithTheSongsKeptPlaysTheMenuMusicAtOnce()
+	public void ASecondStartWithTheSongsKeptPlaysTheMenuMusicAtOnceUntilTheSettingsScreenOpensCalibration()
 	{
 		var kept = new GameData().Song("a", "Alpha", seconds: 30).Profile(1);
 		Host.Start("Main Menu", Press(0.5f, "Return"));
@@ -41,9 +41,12 @@ public class MainMenuTests
 		Assert.Contains("Canvas/Main Menu/Menu Music/Now Playing: \"\"", Host.Screen());
 
 		Host.DataDir = kept.Dir;
-		Host.Start("Main Menu");
-		Host.Run(0.5f);
+		Host.Start("Main Menu", Press(1f, "UpArrow") + Press(1.2f, "UpArrow") + Press(1.4f, "Return") + Press(1.6f, "UpArrow") + Press(1.8f, "Return"));
+		Host.Run(0.5f, quit: false);
 		Assert.Contains("Canvas/Main Menu/Menu Music/Now Playing: \"Alpha - Tester\"", Host.Screen());
+		Host.Run(1.7f);
+		Assert.Contains("Canvas/Start: \"Press any button to start the audio calibration", Host.Screen());
+		Assert.DoesNotContain("Audio: ", Host.Screen());
 	}
 
 	[Fact]

@@ -52,13 +52,12 @@ namespace UnityEngine
 	{
 		readonly MonoBehaviour owner;
 		readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-		internal IEnumerator Root;
 		object waiting;
 		float resumeAt;
 		int lastFrame = -1;
 		internal bool done;
 
-		internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; Root = routine; stack.Push(routine); }
+		internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; stack.Push(routine); }
 
 		// Runs the routine until it yields something to wait for; endOfFrame tells whether this is the end-of-frame pass.
 		internal void Step(bool endOfFrame)

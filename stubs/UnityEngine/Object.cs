@@ -86,7 +86,6 @@ namespace UnityEngine
 		public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 		public Component GetComponent(Type t) => components.FirstOrDefault(t.IsInstanceOfType);
 		public T[] GetComponents<T>() => components.OfType<T>().ToArray();
-		public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 		// As Unity: the object itself counts even when inactive; below it, objects that are inactive themselves, or under one, do not.
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
 			Engine.Subtree(this).Where(g => includeInactive || ActiveBelowThis(g)).SelectMany(g => g.components.OfType<T>()).ToArray();

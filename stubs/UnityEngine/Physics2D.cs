@@ -23,7 +23,6 @@ namespace UnityEngine
 	public class Collision2D
 	{
 		public Collider2D collider { get; internal set; }
-		public Collider2D otherCollider { get; internal set; }
 	}
 
 	public static class Physics2D
@@ -42,9 +41,9 @@ namespace UnityEngine
 					if (!touching) { contacts.Remove((circle, box)); continue; }
 					if (!contacts.Add((circle, box))) continue;
 					foreach (var c in circle.GetComponents<MonoBehaviour>().ToList())
-						Engine.Call(c, "OnCollisionEnter2D", new Collision2D { collider = box, otherCollider = circle });
+						Engine.Call(c, "OnCollisionEnter2D", new Collision2D { collider = box });
 					foreach (var c in box.GetComponents<MonoBehaviour>().ToList())
-						Engine.Call(c, "OnCollisionEnter2D", new Collision2D { collider = circle, otherCollider = box });
+						Engine.Call(c, "OnCollisionEnter2D", new Collision2D { collider = circle });
 				}
 		}
 

@@ -111,8 +111,7 @@ namespace UnityEngine
 		public readonly MainModule main = new MainModule();
 		public readonly EmissionModule emission = new EmissionModule();
 		public bool isPlaying { get; private set; }
-		public int PlayCount { get; private set; }
-		public void Play() { isPlaying = true; PlayCount++; }
+		public void Play() => isPlaying = true;
 		public void Stop() => isPlaying = false;
 	}
 }

@@ -984,7 +984,6 @@ public abstract class BaseGuitarPlayer : BasePlayer
         }
     }
 
-    // The hooks that the six-fret player overrides.
     protected virtual void InitializePlayer()
     {
     }

@@ -127,7 +127,6 @@ public class GlobalVariables : MonoBehaviour
     public void ResetSession(bool keepSong)
     {
         SongFailed = false;
-        retrySong = false;
         ScoreDisabledReason = ScoreDisableReason.None;
         if (!keepSong)
             CurrentSong = null;

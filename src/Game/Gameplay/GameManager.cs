@@ -142,7 +142,11 @@ public class GameManager : MonoBehaviour
         if (Globals.IsPracticeMode && CurrentTick >= PracticeEndTick) // practice: past B (or the song's end) the section again from A
         {
             if (IsPaused) RestartPending = true; // Resume restarts it
-            else { ResetPracticeState(); SeekToPracticeStart(); }
+            else
+            {
+                ResetPracticeState();
+                SeekToPracticeStart();
+            }
         }
         if (IsPaused) return;
         SongTime = (float)BassAudioManager.Instance.GetPlaybackPosition();
@@ -160,7 +164,7 @@ public class GameManager : MonoBehaviour
     /// when it beats it, unless the score may not be saved (modifiers, pauses, a bot) or this is practice.</summary>
     void KeepHighScore()
     {
-        if (Globals.ScoreDisabledReason != ScoreDisableReason.None || Globals.IsPracticeMode) return;
+        if (Globals.ScoreDisabledReason != ScoreDisableReason.None || Globals.IsPracticeMode || !Array.Exists(Players, player => player != null && player.Input.IsActive && !player.Input.IsRemote)) return;
         int score = 0;
         foreach (BasePlayer player in Players)
             if (player != null && player.Input.IsActive) score += player.TotalScore;

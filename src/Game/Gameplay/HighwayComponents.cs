@@ -12,8 +12,7 @@ public interface ITrackRenderer
 
 public enum FadeChannel
 {
-    Notes,
-    Highway
+    Notes
 }
 
 public enum SidebarMode

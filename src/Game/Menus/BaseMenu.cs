@@ -181,9 +181,11 @@ public enum ActionIndex
 {
     Confirm = 0,
     Cancel = 1,
+    ButtonY = 2,
     Left = 3,
     Right = 4,
     Up = 5,
+    ButtonX = 6,
     Down = 14
 }
 

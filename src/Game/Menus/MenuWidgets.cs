@@ -206,7 +206,9 @@ public class InGameSettingsMenu : BaseMenu
 
     public override void HandleSelection()
     {
-        if (SelectedOption == "Calibration") FadeBehaviour.Instance.LoadScene("Calibration", 0f);
+        if (SelectedOption != "Calibration") return;
+        BassAudioManager.Instance.ResetSong();
+        FadeBehaviour.Instance.LoadScene("Calibration", 0f);
     }
 
     public override void OnResume()

@@ -19,9 +19,9 @@ public class SongSelect : BaseMenu
     {
         base.Update();
         if (CHNetManager.Instance.IsOnline) return;
-        if (MenuInput.Pressed(KeyCode.Y, (ActionIndex)2))
+        if (MenuInput.Pressed(KeyCode.Y, ActionIndex.ButtonY))
             SongLibrary.Setlist.Add(SongLibrary.Songs[selectedIndex]);
-        else if (MenuInput.Pressed(KeyCode.X, (ActionIndex)6) && SongLibrary.Setlist.Count > 0)
+        else if (MenuInput.Pressed(KeyCode.X, ActionIndex.ButtonX) && SongLibrary.Setlist.Count > 0)
         {
             GlobalVariables.Instance.IsSetlistActive = true;
             GlobalVariables.Instance.SetlistIndex = 0;

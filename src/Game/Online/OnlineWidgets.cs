@@ -140,7 +140,6 @@ public class SetlistMenu : MonoBehaviour
 
     public void StartSetlist(bool local)
     {
-        GlobalVariables.Instance.IsPlayingSetlist = true;
         GlobalVariables.Instance.SetlistIndex = 0;
         GlobalVariables.Instance.CurrentSong = SongLibrary.Setlist[0];
         BassAudioManager.Instance.CurrentSong = SongLibrary.Setlist[0];

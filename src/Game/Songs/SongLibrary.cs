@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>The songs found under the data folder's songs/, and the setlist.</summary>
@@ -18,17 +19,8 @@ public static class SongLibrary
     /// <summary>Finds every folder under songs/ that holds a notes.chart.</summary>
     public static void RefreshSongList()
     {
-        Songs.Clear();
-        songPaths.Clear();
-        if (!Directory.Exists(SongsFolder)) return;
-        foreach (string chart in Directory.GetFiles(SongsFolder, "notes.chart", SearchOption.AllDirectories))
-        {
-            string folder = Path.GetDirectoryName(chart);
-            songPaths.Add(folder);
-            Songs.Add(SongEntry.Load(folder));
-        }
+        Load(Directory.Exists(SongsFolder) ? Directory.GetFiles(SongsFolder, "notes.chart", SearchOption.AllDirectories) : new string[0]);
         Songs.Sort((a, b) => string.Compare(a.Name_StrippedTags, b.Name_StrippedTags, System.StringComparison.OrdinalIgnoreCase));
-        ScoreCollection.Read(Songs);
         File.WriteAllLines(SongListPath, Songs.ConvertAll(song => song.folderPath));
     }
 
@@ -38,12 +30,17 @@ public static class SongLibrary
     /// <summary>At start: the songs of the kept list (those still there), so they are known before any scan.</summary>
     public static void ReadSongList()
     {
+        Load(File.Exists(SongListPath) ? File.ReadAllLines(SongListPath).Select(folder => Path.Combine(folder, "notes.chart")).Where(File.Exists) : new string[0]);
+    }
+
+    /// <summary>Loads the songs of these notes.chart files, with their high scores.</summary>
+    static void Load(IEnumerable<string> charts)
+    {
         Songs.Clear();
         songPaths.Clear();
-        if (!File.Exists(SongListPath)) return;
-        foreach (string folder in File.ReadAllLines(SongListPath))
+        foreach (string chart in charts)
         {
-            if (!File.Exists(Path.Combine(folder, "notes.chart"))) continue;
+            string folder = Path.GetDirectoryName(chart);
             songPaths.Add(folder);
             Songs.Add(SongEntry.Load(folder));
         }

@@ -856,7 +856,6 @@ public abstract class BasePlayer : MonoBehaviour
 		NotesAddedCount++;
 	}
 
-	// The hooks that the drums player overrides.
 	protected virtual bool MatchesLaneMask(Note note, ushort pressedMask)
 	{
 		return false;

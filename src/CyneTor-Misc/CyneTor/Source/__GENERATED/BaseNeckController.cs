@@ -63,11 +63,14 @@ public abstract class BaseNeckController : MonoBehaviour, IFretListener {
     public abstract void HandleOpenHitToggle(bool enabled);
 
     public NoteColorPalette ColorPalette {
-        get => CurrentState;
-        set => CurrentState = value;
+        get {
+            return CurrentState;
+        }
+        set {
+            CurrentState = value;
+        }
     }
 
-    // The hooks that the three neck kinds override, each its own.
     public virtual void OnNoteStateChanged(Note note, bool animateSprites, bool highlighted) {
     }
 
@@ -166,12 +169,8 @@ public abstract class BaseNeckController : MonoBehaviour, IFretListener {
 
     public void HideFretboard() {
         HideSpriteAnimators();
-        SetFretsActive(false);
-    }
-
-    void SetFretsActive(bool active) {
         foreach (BaseFretAnimator fret in this.FretAnimators) {
-            fret.gameObject.SetActive(active);
+            fret.gameObject.SetActive(false);
         }
     }
 }
