@@ -9,15 +9,15 @@ using System.IO;
 using UnityEngine;
 
 public enum ConfigOption { DevicePeriod, DefaultDevice, FloatDsp, AsyncFileBuffer, UpdateThreads, StreamVolume, SampleVolume, PlaybackBufferLength, UpdatePeriod, DeviceBufferLength }
-public enum PlaybackState { Stopped, Playing, Stalled, Paused }
+public enum PlaybackState { Stopped, Playing, Paused }
 public enum FxFlags { PitchShift = 0x10011 }
 public enum FxPriority { All = -1 }
 [Flags] public enum PlayFlags { Bytes = 0 }
-[Flags] public enum InitFlags { Default = 0, Latency = 0x100 }
+[Flags] public enum InitFlags { Latency = 0x100 }
 public enum ChannelAttribute { Volume = 2, MixerThreads = 0x13000, Tempo = 0x10000, TempoPreventClick = 0x10005 }
 [Flags] public enum StreamFlags { Default = 0, Float = 0x100, Decode = 0x200000, FxFreeSource = 0x10000 }
 public enum SyncType { Slide = 5 }
-public enum Errors { OK = 0, FileOpen = 2, Handle = 5, FileFormat = 41, Init = 8 }
+public enum Errors { OK = 0, FileOpen = 2, Handle = 5, FileFormat = 41 }
 
 public delegate void SyncProcedure(int handle, int channel, int data, IntPtr user);
 
@@ -55,7 +55,7 @@ public static class BassNative
 		public double Length;
 		public double Position;
 		public float PlayClock;
-		public bool Playing, Paused, IsMixer, IsSample, FromSample;
+		public bool Playing, Paused, IsMixer, FromSample;
 		public int Source, Parent;
 		public string Path;
 		public readonly List<int> Sources = new List<int>();
@@ -209,12 +209,7 @@ public static class BassNative
 		}
 	}
 
-	public static int SampleLoad(string file)
-	{
-		int handle = CreateStream(file, StreamFlags.Default);
-		if (handle != 0) channels[handle].IsSample = true;
-		return handle;
-	}
+	public static int SampleLoad(string file) => CreateStream(file, StreamFlags.Default);
 
 	public static int SampleGetChannel(int sample, bool onlyNew)
 	{

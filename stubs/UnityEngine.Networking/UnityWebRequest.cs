@@ -11,7 +11,6 @@ namespace UnityEngine.Networking
 
 		public string url;
 		public Result result { get; private set; }
-		public string error { get; private set; }
 		public readonly DownloadHandler downloadHandler = new DownloadHandler();
 
 		public static UnityWebRequest Get(string url) => new UnityWebRequest { url = url };
@@ -25,10 +24,7 @@ namespace UnityEngine.Networking
 				result = Result.Success;
 			}
 			else
-			{
-				error = "Cannot connect to destination host";
 				result = Result.ConnectionError;
-			}
 			yield break;
 		}
 	}

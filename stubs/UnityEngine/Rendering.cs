@@ -47,7 +47,7 @@ namespace UnityEngine
 		public void SetVector(int id, Vector4 value) => Values[id] = value;
 	}
 
-	public enum SpriteMaskInteraction { None, VisibleInsideMask, VisibleOutsideMask }
+	public enum SpriteMaskInteraction { None, VisibleInsideMask }
 
 	public class Renderer : Component
 	{
@@ -78,7 +78,7 @@ namespace UnityEngine
 	{
 	}
 
-	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+	public enum CameraClearFlags { SolidColor = 2, Nothing = 4 }
 
 	public class Camera : Behaviour
 	{
