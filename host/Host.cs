@@ -68,6 +68,8 @@ public static class Host
 		Application.persistentDataPath = DataDir;
 		Application.dataPath = Path.Combine(AppContext.BaseDirectory, "data");
 		script.Clear();
+		foreach (var channel in BassNative.channels.Values)
+			channel.Playing = false; // nothing of the last run plays on
 		BassNative.PlayedSamples.Clear();
 		heard = "";
 		foreach (var line in inputScript.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#")))
