@@ -120,6 +120,19 @@ public class OnlineTests
 		return new[] { SongEntry.Load(data.PathOf("songs/song0")).checksum, SongEntry.Load(data.PathOf("songs/song1")).checksum };
 	}
 
+	/// <summary>A raw peer, once the server has taken it.</summary>
+	static RawPeer Connect(int port, string name, SongHash[] songs, LobbyServer server)
+	{
+		var peer = new RawPeer(port, name, songs, "secret");
+		for (int i = 0; i < 200 && peer.Server == null; i++)
+		{
+			server.PollEvents();
+			peer.Poll();
+			System.Threading.Thread.Sleep(10);
+		}
+		return peer;
+	}
+
 	/// <summary>Starts the game with the input script; each frame the server and the peers are polled and then act.</summary>
 	static (string log, string screen) Run(string script, float seconds, LobbyServer server, Func<RawPeer[]> peers, Action act = null)
 	{
@@ -288,7 +301,7 @@ public class OnlineTests
 	}
 
 	[Fact]
-	public void FailuresShowTheirMessageAndTheOtherPlayerLeavingMakesTheGameHost()
+	public void FailuresShowTheirMessageASpectatorsResultsShowThePlayersPingsAndTheOtherPlayerLeavingMakesTheGameHost()
 	{
 		var server = new LobbyServer("secret");
 		Assert.True(server.Start(0));
@@ -311,20 +324,40 @@ public class OnlineTests
 			Assert.Contains("Canvas/Main Menu/Option 4: \"Online\"", screen);
 
 			// A spectator needs someone to watch; the local player gets the slot back.
-			MakeData("Sam", port, "secret", 1);
+			SongHash[] songs = MakeData("Sam", port, "secret", 1);
 			(log, screen) = Run(ToOnline, 2f, server, () => new RawPeer[0]);
 			Assert.Contains("Chat: There are no players to spectate.", log);
 			Assert.Equal("Sam", GlobalVariables.Instance.Players[0].Profile.playerName.CurrentValue);
 			Assert.Null(GlobalVariables.Instance.SpectatorPlayer);
 
-			// Bob is the host; when he leaves, the game stays in the lobby and becomes the host.
-			bob = new RawPeer(port, "Bob", new SongHash[0], "secret");
-			for (int i = 0; i < 200 && bob.Server == null; i++)
+			// With Ann (host) and Ben in the lobby, it watches their song; their results come before its song ends, and show with their pings.
+			var players = new[] { Connect(port, "Ann", songs, server), Connect(port, "Ben", songs, server) };
+			bool asked = false, ready = false, requested = false, finished = false;
+			(log, screen) = Run(ToOnline, 5f, server, () => players, () =>
 			{
-				server.PollEvents();
-				bob.Poll();
-				System.Threading.Thread.Sleep(10);
-			}
+				// As a player's game, each asks for the start once the spectator's Gameplay scene is there.
+				foreach (RawPeer player in players)
+					if (!player.Has(GameStateType.Gameplay) || UnityEngine.Object.FindObjectOfType<GameManager>() != null)
+						player.Follow();
+				if (!asked && (asked = CHNetChatBox.Lines.Any(line => line.Contains("Connected to the server."))))
+					players[0].Send(new StatusMessage { State = GameStateType.PlayerSelection });
+				if (!ready && (ready = players[0].Has(GameStateType.PlayerSelection)))
+					players[0].Send(new PlayerStatus { ReadyState = 1 });
+				if (!requested && (requested = players[0].Has(GameStateType.SongSelection)))
+					players[0].Send(new SongSettings { SongHash = songs[0] });
+				if (!finished && (finished = players.All(p => p.Read<PlayerState>(ServerOpcode.PlayerState).Any(s => s.PlayerIndex == 5))))
+					foreach (RawPeer player in players)
+						player.Send(new PlayerSlot { statsTemp = new PlayerStats { score = 100, notesHit = 2, totalNotes = 3 } });
+			});
+			foreach (RawPeer player in players)
+				player.Stop();
+			Assert.DoesNotContain("Exception:", log);
+			Assert.Contains("Canvas/Results/Stats: \"Ann: score 100, notes 2/3", screen);
+			Assert.Matches("Canvas/Results/Player 1/Ping: \"[0-9]+ ms\"", screen);
+			Assert.Matches("Canvas/Results/Player 2/Ping: \"[0-9]+ ms\"", screen);
+
+			// Bob is the host; when he leaves, the game stays in the lobby and becomes the host.
+			bob = Connect(port, "Bob", new SongHash[0], server);
 			MakeData("Alice", port, "secret");
 			(log, screen) = Run(ToOnline, 2f, server, () => new[] { bob }, () =>
 			{

@@ -6,7 +6,7 @@ internal class ResultsScreen : NetworkBehaviourBase
 {
     public override void OnEnter()
     {
-        this.statsBoxes = UnityEngine.Object.FindObjectsOfType<PlayerStatsBox>();
+        this.statsBoxes = UnityEngine.Object.FindObjectsOfType<PlayerStatsBox>(true);
         UnityEngine.Object.FindObjectOfType<GameManager>()?.Results.ShowAllResults();
     }
 
