@@ -24,7 +24,9 @@ namespace UnityEngine.Networking
 				result = Result.Success;
 			}
 			else
+			{
 				result = Result.ConnectionError;
+			}
 			yield break;
 		}
 	}

@@ -164,7 +164,8 @@ public class GameManager : MonoBehaviour
     /// when it beats it, unless the score may not be saved (modifiers, pauses, a bot) or this is practice.</summary>
     void KeepHighScore()
     {
-        if (Globals.ScoreDisabledReason != ScoreDisableReason.None || Globals.IsPracticeMode || !Array.Exists(Players, player => player != null && player.Input.IsActive && !player.Input.IsRemote)) return;
+        if (Globals.ScoreDisabledReason != ScoreDisableReason.None || Globals.IsPracticeMode) return;
+        if (!Array.Exists(Players, player => player != null && player.Input.IsActive && !player.Input.IsRemote)) return; // a spectator keeps no score
         int score = 0;
         foreach (BasePlayer player in Players)
             if (player != null && player.Input.IsActive) score += player.TotalScore;
