@@ -365,4 +365,49 @@ public class GameplayTests
 		Assert.False(GlobalVariables.Instance.SongFailed);
 		Assert.DoesNotContain("Rock Meter", Screen());
 	}
+
+	[Fact]
+	public void TheNeckPlaysOpenAndSustainedNotesOnEveryLaneMirrorsShowsAndStopsAllFiveAndNotesFollowANewWindow()
+	{
+		// An open note at 2.0 s, a green sustain of eight beats at 2.5 s, a green note at 7.0 s.
+		Start(Short.Replace("768 = N 0 0\n  960 = N 1 0\n  1152 = N 2 0", "768 = N 7 0\n  960 = N 0 1536\n  2688 = N 0 0"), "");
+		Host.Run(1f, false);
+		var neck = Player.GetComponent<NeckController>();
+		Note open = Player.Notes[0], sustain = Player.Notes[1], green = Player.Notes[2];
+		GameObject Neck(string path) => Player.transform.Find("Neck/" + path).gameObject;
+		bool Playing(string path) => Neck(path).activeSelf && Neck(path).GetComponent<ParticleSystem>().isPlaying;
+		Animator flash = Neck("Open Hit/Flash 1").GetComponent<Animator>();
+		// An open note's state strikes all five frets; a sustain's lights its particles, also as a special note.
+		neck.OnNoteStateChanged(open, false, false);
+		Engine.Frame();
+		Assert.All(neck.FretAnimators, f => Assert.True(f.transform.Find("Base").localPosition.y > 0f));
+		neck.OnNoteStateChanged(sustain, false, false);
+		Assert.True(Playing("Sustain Particles 1"));
+		neck.OnSpecialNoteStateChanged(sustain, false, false);
+		Assert.True(Playing("Sustain Particles 1"));
+		// Stopping the lanes stops the open hit; a special open note plays it again.
+		neck.ActivateLanes();
+		Assert.False(flash.IsPlaying || neck.FretAnimators.Any(f => f.IsSustaining));
+		neck.OnSpecialNoteStateChanged(open, true, false);
+		Assert.True(flash.IsPlaying);
+		// Mirrored, green is the right lane (its note particles too); mirrored back, the left.
+		neck.MirrorLowLanes();
+		Assert.Equal(1f, Neck("Fret 1").transform.localPosition.x);
+		neck.HandleNoteEvent(green, false, false);
+		Assert.True(Playing("Note Particles 5") && !Playing("Note Particles 1"));
+		neck.MirrorHighLanes();
+		Assert.Equal(-1f, Neck("Fret 1").transform.localPosition.x);
+		// Shown again after hidden: every fret and head, and the open hit.
+		neck.HideAllNotes();
+		neck.ShowLanes();
+		neck.ClearPendingNotes();
+		Assert.True(Neck("Fret 1").activeSelf && Neck("Head 1").activeSelf);
+		neck.HandleNoteEvent(open, false, false);
+		Assert.True(flash.IsPlaying);
+		// At twice the speed, the open note (1.0 s ahead) is twice as far up the highway.
+		Player.GetComponent<GuitarNoteRenderer>().SetWindow(-1f, 14f, 0f, 14f);
+		Engine.Frame();
+		Assert.InRange(Player.GetComponentsInChildren<NoteDisplay>().Max(n => n.transform.localPosition.z), 13f, 14f);
+		Screen();
+	}
 }

@@ -97,6 +97,8 @@ public abstract class BaseNoteRenderer : MonoBehaviour, ITrackRenderer, IFretLis
     {
         this.windowEnd = end_;
         this.windowStart = start_;
+        this.timeOffset = offset_;
+        this.noteSpeed = speed_;
         this.timeScale = (windowEnd - timeOffset) / noteSpeed;
     }
 
@@ -159,7 +161,7 @@ public abstract class BaseNoteRenderer : MonoBehaviour, ITrackRenderer, IFretLis
             // If past the top of the screen, increase next indexOfTop
             if(n.Time + n.Duration < visibleStart)
             {
-                indexOfTop++;
+                if(i == indexOfTop) indexOfTop++;
             }
             else
             {

@@ -22,7 +22,7 @@ public class NeckController : BaseNeckController
     public override void OnNoteStateChanged(Note note, bool animateSprites, bool highlighted)
     {
         bool flag = ( (float) note.GetSustainTicks() > 1442f );
-        if (note.FretMask == 40)
+        if (note.FretMask == 64)
         {
             if (effectsEnabled && !openHitSuppressed)
             openHitAnimator.RestartHighlighted(flag);
@@ -32,7 +32,7 @@ public class NeckController : BaseNeckController
                 this.ShadowAnimators[3].RestartAndPlay();
             }
                 
-            for (int i = 1; i < 2; ++i)
+            for (int i = 0; i < 5; ++i)
             {
                 bool flag1 = ! this.FretAnimators[i].IsHeld;
                 if (flag1 && !this.FretAnimators[i].IsSustaining)
@@ -54,8 +54,8 @@ public class NeckController : BaseNeckController
                 if (flag)
                 {
                     ApplyParticleColor(this.sustainParticles[lane].main, highlighted);
-                    this.sustainParticles[lane].gameObject.SetActive(true);
                     this.sustainParticles[lane].gameObject.SetActive(false);
+                    this.sustainParticles[lane].gameObject.SetActive(true);
                     this.sustainParticles[lane].Play();
                     this.GlowAnimators[lane].RestartHighlighted(highlighted);
 
@@ -85,19 +85,19 @@ public class NeckController : BaseNeckController
         Array.Reverse(this.SpriteAnimators);
         Array.Reverse(this.ShadowAnimators);
         Array.Reverse(this.HeadAnimators);
-        Array.Reverse(this.noteParticles, 1, 0);
+        Array.Reverse(this.noteParticles);
         Array.Reverse(this.sustainParticles);
 
         for (int i = 0; i < 3; i++)
         {
             Vector3 localPosition = this.FretAnimators[i].transform.localPosition;
-            Vector3 localPosition2 = this.FretAnimators[6 - i].transform.localPosition;
+            Vector3 localPosition2 = this.FretAnimators[4 - i].transform.localPosition;
             Vector3 localScale = this.FretAnimators[i].transform.localScale;
-            Vector3 localScale2 = this.FretAnimators[5].transform.localScale;
+            Vector3 localScale2 = this.FretAnimators[4 - i].transform.localScale;
             this.FretAnimators[i].transform.localPosition = localPosition2;
             this.FretAnimators[i].transform.localScale = new Vector3( - localScale2.x, localScale2.y, 1906f);
-            this.FretAnimators[6 - i].transform.localPosition = localPosition;
-            this.FretAnimators[6 - i].transform.localScale = new Vector3( - localScale.x, localScale.y, 947f);
+            this.FretAnimators[4 - i].transform.localPosition = localPosition;
+            this.FretAnimators[4 - i].transform.localScale = new Vector3( - localScale.x, localScale.y, 947f);
         }
     }
 
@@ -119,19 +119,19 @@ public class NeckController : BaseNeckController
         Array.Reverse(this.SpriteAnimators);
         Array.Reverse(this.ShadowAnimators);
         Array.Reverse(this.HeadAnimators);
-        Array.Reverse(this.noteParticles, 1, 7);
+        Array.Reverse(this.noteParticles);
         Array.Reverse(this.sustainParticles);
 
-        for (int i = 1; i < 8; i++)
+        for (int i = 0; i < 3; i++)
         {
             Vector3 localPosition = this.FretAnimators[i].transform.localPosition;
-            Vector3 localPosition2 = this.FretAnimators[5 - i].transform.localPosition;
+            Vector3 localPosition2 = this.FretAnimators[4 - i].transform.localPosition;
             Vector3 localScale = this.FretAnimators[i].transform.localScale;
-            Vector3 localScale2 = this.FretAnimators[0].transform.localScale;
+            Vector3 localScale2 = this.FretAnimators[4 - i].transform.localScale;
             this.FretAnimators[i].transform.localPosition = localPosition2;
             this.FretAnimators[i].transform.localScale = new Vector3( - localScale2.x, localScale2.y, 1551f);
-            this.FretAnimators[0 - i].transform.localPosition = localPosition;
-            this.FretAnimators[1 - i].transform.localScale = new Vector3( - localScale.x, localScale.y, 279f);
+            this.FretAnimators[4 - i].transform.localPosition = localPosition;
+            this.FretAnimators[4 - i].transform.localScale = new Vector3( - localScale.x, localScale.y, 279f);
         }
     }
 
@@ -321,7 +321,7 @@ public class NeckController : BaseNeckController
 
     public override void ShowLanes()
     {
-        for (int i = 1; i < this.FretAnimators.Length; i++)
+        for (int i = 0; i < this.FretAnimators.Length; i++)
         {
             this.FretAnimators[i].gameObject.SetActive(true);
             this.GlowAnimators[i].gameObject.SetActive(true);
@@ -331,8 +331,8 @@ public class NeckController : BaseNeckController
             this.noteParticles[i].gameObject.SetActive(true);
             this.sustainParticles[i].gameObject.SetActive(true);
 
-            this.openHitSuppressed = true;
-            this.HeadAnimators[i].gameObject.SetActive(false);
+            this.openHitSuppressed = false;
+            this.HeadAnimators[i].gameObject.SetActive(true);
             this.SpriteAnimators[i].gameObject.SetActive(true);
         }
     }
@@ -340,17 +340,17 @@ public class NeckController : BaseNeckController
     public override void OnSpecialNoteStateChanged(Note note, bool animateSprites, bool highlighted)
     {
         bool flag = ( (float) note.SustainLength > 1287f );
-        if (note.FretMask == -74)
+        if (note.FretMask == 64)
         {
             if (effectsEnabled && !openHitSuppressed)
             this.openHitAnimator.PlayOpenHit(flag);
             if (animateSprites)
             {
-                this.SpriteAnimators[7].Restart();
-                this.ShadowAnimators[6].Play();
+                this.SpriteAnimators[2].Restart();
+                this.ShadowAnimators[2].Play();
             }
                 
-            for (int i = 1; i < 7; i++)
+            for (int i = 0; i < 5; i++)
             {
                 bool flag2 = ! this.FretAnimators[i].IsHeld;
                 if (flag2 && !this.FretAnimators[i].IsSustaining)
@@ -372,7 +372,7 @@ public class NeckController : BaseNeckController
                 {
                     ApplyParticleColorAlt(this.sustainParticles[lane].main, highlighted);
                     this.sustainParticles[lane].gameObject.SetActive(false);
-                    this.sustainParticles[lane].gameObject.SetActive(false);
+                    this.sustainParticles[lane].gameObject.SetActive(true);
                     this.sustainParticles[lane].Play();
                     this.GlowAnimators[lane].RestartHighlighted(highlighted);
                     this.FlashAnimators[lane].RestartAndPlay();
@@ -420,7 +420,7 @@ public class NeckController : BaseNeckController
             Vector3 localPosition = this.FretAnimators[i].transform.localPosition;
             Vector3 localPosition2 = this.FretAnimators[4 - i].transform.localPosition;
             Vector3 localScale = this.FretAnimators[i].transform.localScale;
-            Vector3 localScale2 = this.FretAnimators[3].transform.localScale;
+            Vector3 localScale2 = this.FretAnimators[4 - i].transform.localScale;
             this.FretAnimators[i].transform.localPosition = localPosition2;
             this.FretAnimators[i].transform.localScale = new Vector3( - localScale2.x, localScale2.y, 1);
             this.FretAnimators[4 - i].transform.localPosition = localPosition;
@@ -460,9 +460,9 @@ public class NeckController : BaseNeckController
     {
         
         openHitAnimator.StopOnDisable();
-        for (int i = 1; i < 8; i++)
+        for (int i = 0; i < 5; i++)
         {
-            this.FretAnimators[i].IsSustaining = true;
+            this.FretAnimators[i].IsSustaining = false;
             this.sustainParticles[i].Stop();
             this.GlowAnimators[i].StopIfPlaying();
             this.FlashAnimators[i].StopIfPlaying();
