@@ -386,4 +386,40 @@ public class SixFretDrumsTests
 		Assert.Equal(7, Player.NotesHit);
 		Screen();
 	}
+
+	[Fact]
+	public void LeftyPadsLightForChordsALongNoteStaysOnTheHighwayAStruckPadSettlesWhereItStandsAndTheSixFretHeadsRotate()
+	{
+		// A red note of two beats at 2.0 s and a yellow at 2.25 s; red and yellow struck together at 1.0 s. The pads' neck stands 1 up,
+		// the first pad's face 0.1 right.
+		Start(Pads("  768 = N 1 384\n  864 = N 2 0\n"), "instrument = 10\ncontroller_type = 2\nlefty_flip = 1\n", "1.00 button 0 1 down\n1.00 button 0 2 down", "drums");
+		GameManager.Instance.DrumsPrefab.transform.Find("Neck").localPosition = new Vector3(0f, 1f, 0f);
+		GameManager.Instance.DrumsPrefab.transform.Find("Neck/Pad 1/Base").localPosition = new Vector3(0.1f, 0f, 0f);
+		// Lefty, both struck pads light, and a note event of both lights their flipped lanes (yellow, blue).
+		Host.Run(1.02f, false);
+		Assert.All(new[] { "Pad 1/Light: ", "Pad 2/Light: " }, light => Assert.Contains(light, Screen()));
+		var neck = Player.GetComponent<DrumsNeckController>();
+		neck.HandleNoteEvent(new Note(0f, 0f, 3, default, default, 0, 0), false, false);
+		Assert.True(Player.transform.Find("Neck/Note Particles 3").GetComponent<ParticleSystem>().isPlaying);
+		// A struck pad wobbles a little and settles where it stands.
+		var pad = (Fret_Animator)neck.FretAnimators[0];
+		pad.Hit(false, false);
+		for (int i = 0; i < 60; i++)
+		{
+			Engine.Frame();
+			Assert.InRange(pad.BaseRenderer.transform.position.y, 0.95f, 1.1f);
+		}
+		Assert.Equal(0.1f, pad.BaseRenderer.transform.localPosition.x);
+		Assert.Equal(1f, pad.BaseRenderer.transform.position.y, 3);
+		// At 2.62 s the long red note is still on the highway, though the yellow after it has gone by.
+		Host.Run(0.6f, false);
+		Assert.Contains("Player 1/Drum Note(Clone): ", Screen());
+
+		// Six-fret heads rotated down swap as the outer lanes do.
+		Start(SixFret, "instrument = 5\ncontroller_type = 1\n", "", "guitar");
+		Host.Run(0.1f, false);
+		var heads = Player.GetComponent<GHLNeckController>().HeadAnimators.ToArray();
+		Player.GetComponent<GHLNeckController>().RotateAnimatorsDown();
+		Assert.Equal(new[] { heads[2], heads[1], heads[0], heads[3], heads[4] }, Player.GetComponent<GHLNeckController>().HeadAnimators);
+	}
 }

@@ -187,9 +187,10 @@ public class Fret_Animator : BaseFretAnimator
 	private void Start()
 	{
 		FretTransform = BaseRenderer.transform;
-		hiddenY = FretTransform.position.y + 0.0375f;
-		restY = FretTransform.position.y;
-		openY = FretTransform.position.y - 0.0175f;
+		FretPosition = FretTransform.localPosition;
+		hiddenY = FretTransform.localPosition.y + 0.0375f;
+		restY = FretTransform.localPosition.y;
+		openY = FretTransform.localPosition.y - 0.0175f;
 		ApplyInitialColors();
 		SetLowSortingOrder();
 	}

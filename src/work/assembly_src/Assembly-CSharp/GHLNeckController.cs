@@ -188,10 +188,10 @@ public class GHLNeckController : BaseNeckController
 	{
 		Array.Reverse(this.FretAnimators);
 		Array.Reverse(this.SpriteAnimators);
-		Animator animator = this.HeadAnimators[1];
-		Animator animator2 = this.HeadAnimators[3];
+		Animator animator = this.HeadAnimators[0];
+		Animator animator2 = this.HeadAnimators[2];
 		this.HeadAnimators[0] = animator2;
-		this.HeadAnimators[5] = animator;
+		this.HeadAnimators[2] = animator;
 		this.isRemapped = true;
 	}
 

@@ -180,7 +180,7 @@ public class DrumsNeckController : BaseNeckController
             case (64):
                 return (1);
             default:
-                return (0);
+                return (value & (value - 1)) != 0 ? (ushort)(MapModernFrets((ushort)(value & (value - 1))) | MapModernFrets((ushort)(value & -value))) : (ushort)(0);
         }
     }
 

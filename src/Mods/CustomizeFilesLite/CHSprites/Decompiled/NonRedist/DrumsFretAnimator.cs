@@ -59,7 +59,7 @@ public class DrumsFretAnimator : Fret_Animator
 	public override void OnFretStruck(bool active, bool sustained)
 	{
 		base.RefreshFret(IsPaused, sustained);
-		StartLateWobble(905f);
+		StartLateWobble(0.015f);
 	}
 
 	public override void RefreshFret(bool active, bool sustained)
@@ -71,7 +71,7 @@ public class DrumsFretAnimator : Fret_Animator
 	private void StartLateWobble(float value)
 	{
 		wobbleSign = Mathf.Sign(value);
-		wobbleTime = 800f;
+		wobbleTime = 0f;
 		wobbleAmplitude = wobbleSign * value;
 	}
 
