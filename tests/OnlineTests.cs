@@ -110,7 +110,7 @@ public class OnlineTests
 	static SongHash[] MakeData(string name, int port, string password = "", int spectate = 0, int songSpeed = 100)
 	{
 		var data = new GameData().File("profiles/player1.ini", "[Profile]\nplayer_name = " + name + "\n")
-			.File("settings.ini", $"[Settings]\nserver_address = 127.0.0.1\nserver_port = {port}\nserver_password = {password}\nspectate = {spectate}\nsong_speed = {songSpeed}\n");
+			.File("settings.ini", $"[Settings]\nserver_address = 127.0.0.1\nserver_port = {port}\nserver_password = {password}\nspectate = {spectate}\nsong_speed = {songSpeed}\nhide_remote_solo_counter = 1\n");
 		string[] names = { "Test Song", "Second Song", "Another Song" };
 		for (int i = 0; i < names.Length; i++)
 		{
@@ -175,7 +175,7 @@ public class OnlineTests
 		SongHash[] songs = MakeData("Alice", server.Port, songSpeed: 110);
 		RawPeer bob = null;
 		bool chatted = false, played = false, finished = false;
-		string selection = null, results = null;
+		string selection = null, results = null, solo = null;
 		GameManager game = null;
 		try
 		{
@@ -189,7 +189,12 @@ public class OnlineTests
 					bob.Send(new PlayerTextMessage { Text = "hi Alice" });
 				// Bob plays once the first song starts, and sends his results once Alice's are in.
 				if (!played && (played = bob.Read<PlayerState>(ServerOpcode.PlayerState).Any(p => p.PlayerIndex == 5)))
+				{
 					bob.Send(new PlayerState { Score = 456, Combo = 3 });
+					bob.Send(new GameplayUpdatePacket { UpdateType = 50 });
+				}
+				if (solo == null && GameManager.Instance?.Players?.Length == 2 && GameManager.Instance.Players[1].SoloStats.Percent == 50)
+					solo = Host.Screen();
 				if (!finished && (finished = bob.Read<PlayerSlot>(ServerOpcode.PlayerSlot).Count == 1))
 					bob.Send(new PlayerSlot { statsTemp = new PlayerStats { score = 4560, notesHit = 2, totalNotes = 3, combo = 2 } });
 				// What the host sees in the first round's player selection and results.
@@ -244,6 +249,9 @@ public class OnlineTests
 
 			// Bob's state moves his player; the game sends Alice's, and her results at the song's end, with her slot.
 			Assert.Equal((456, 3), (game.Players[1].Score, game.Players[1].CurrentCombo));
+			// Bob's solo (50 %) is not shown: Alice hides a remote solo counter.
+			Assert.Contains("Player 2/Overlay/Solo/Text: \"\"", solo);
+			Assert.DoesNotContain("Player 2/Overlay/Solo/Box", solo);
 			Assert.Contains(bob.Read<PlayerState>(ServerOpcode.PlayerState), s => s.PlayerIndex == 0 && s.Score > 0);
 			PlayerSlot sent = bob.Read<PlayerSlot>(ServerOpcode.PlayerSlot).Single();
 			Assert.Equal((0, game.Players[0].Score, 3), (sent.playerIndex, sent.statsTemp.score, sent.statsTemp.notesHit));

@@ -153,16 +153,16 @@ public class SoloCounter : MonoBehaviour
 
     public void ResetSolo()
     {
+        if (CHNetManager.Instance.IsOnline && Player.Input.IsRemote && (bool)GameOptions.HideRemoteSoloCounter)
+        {
+            return;
+        }
         Solo_HUD.enabled = true;
         soloInactive = false;
         lastpercentage = -1;
         count = 0;
         Percent = 0;
         soloEndTime = 0;
-        if (CHNetManager.Instance.IsOnline && Player.Input.IsRemote && (bool)GameOptions.HideRemoteSoloCounter)
-        {
-            return;
-        }
         if (HideRoutine != null)
         {
             StopCoroutine(HideRoutine);
