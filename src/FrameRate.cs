@@ -4,7 +4,7 @@ using UnityEngine;
 public class FrameRate : MonoBehaviour
 {
 	private float accumulatedFps;
-	private int frameCount = 60;
+	private int frameCount = 0;
 	private float timeLeft;
 	public float updateInterval = 0.5f;
 	private TextMeshProUGUI fpsText;

@@ -23,8 +23,8 @@ public class SpriteFont : MonoBehaviour
 	void Start()
 	{
 		str = new StringBuilder(0, 20);
-		SetNumericValue(0);
 		Translucency = GlobalVariables.Instance.Translucency;
+		SetNumericValue(0);
 	}
 
 	public void SetNumericValue(int value)
