@@ -200,6 +200,11 @@ public class GameplayTests
 		string screen = Screen();
 		Assert.Contains("HUD/Streak/x1: sprite 4", screen);
 		Assert.Contains("Sounds played: sp_awarded, sp_awarded, star_deployed, ", screen);
+
+		// A green and blue chord strummed with red, yellow and blue held is not hit.
+		Start(Short.Replace("768 = N 0 0", "768 = N 0 0\n  768 = N 3 0"), "1.95 button 0 1 down\n1.95 button 0 2 down\n1.95 button 0 3 down\n2.01 button 0 5 down\n2.05 button 0 5 up");
+		Host.Run(2.3f);
+		Assert.True(Player.Notes[0].IsChord && !Player.Notes[0].WasHit);
 	}
 
 	[Fact]

@@ -67,7 +67,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
         activeNoteTimes?.Clear();
         ReleasedNotes?.Clear();
         StrumWindowTimer = 0f;
-        ghostResetDuration = 0f;
+        ghostResetTimer = 0f;
         ghostInputCount = 0;
         FretsBetween = 0;
         PendingFlagsTimer = 0f;
@@ -411,6 +411,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
             if ((parsingNote.FretMask & note.FretMask) != 0)
             {
                 RetireNote(parsingNote, hitIndex);
+                hitIndex--;
             }
         }
 

@@ -111,7 +111,7 @@ public sealed class GuitarPlayer : BaseGuitarPlayer
             {
                 return false;
             }
-            if (pressedMask > targetMask && (pressedMask ^ targetMask) < targetMask)
+            if (pressedMask > targetMask && (pressedMask & targetMask) == targetMask && (pressedMask ^ targetMask) < targetMask)
             {
                 return true;
             }
