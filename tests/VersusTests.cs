@@ -37,6 +37,11 @@ public class VersusTests
 		Assert.Contains("Player 2/Highway: sprite highway at (3.00, 0.00)", screen);
 		Assert.Equal("P1: score 0, notes 0/14, best streak 0, stars 0\nP2: score 1425, notes 14/14, best streak 14, stars 3\nTeam: score 1425, stars 2\nWinner: P2",
 			Text("Canvas/Results/Stats"));
+
+		// Two joined profiles whose controller has no rig for their instrument: no player plays, and the needle waits.
+		Start("instrument = 5\n", "instrument = 5\n");
+		Host.Run(2f);
+		Assert.DoesNotContain(Log, line => line.StartsWith("Exception:"));
 	}
 
 	[Fact]
@@ -53,6 +58,7 @@ public class VersusTests
 		Assert.Equal(2 * (one.score + one.soloScore), VersusScoring.TeamScore);
 		Assert.Equal(VersusScoring.ComputeStarLevel(2 * one.score, 2 * one.chartBaseScore), VersusScoring.TeamStars);
 		Assert.Equal(3, one.stars);
+		Assert.Equal(new[] { "Intro", "Verse" }, VersusScoring.SectionNames);
 
 		// A remote player's stats are not built here, only marked; their results message replaces them, keeping the chart's
 		// base score, and they count for the team and the win.

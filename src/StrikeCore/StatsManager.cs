@@ -126,7 +126,7 @@ public static class VersusScoring
          _sectionDataCopy = new List<SectionMarker>(_dif.sectionData.Count - 1);
 
 
-         foreach (SectionMarker section in _dif.sectionData)
+         foreach (SectionMarker section in _dif.sectionData.GetRange(0, _dif.sectionData.Count - 1))
             _sectionDataCopy.Add(section);
       }
 

@@ -32,7 +32,7 @@ public class VersusHUD : MonoBehaviour
 
     private void Awake()
     {
-        if (GlobalVariables.Instance.CurrentGameMode != StrikeCore.GameMode.VERSUS || GlobalVariables.Instance.IsPracticeMode || GlobalVariables.Instance.PlayerCount != 2)
+        if (GlobalVariables.Instance.CurrentGameMode != StrikeCore.GameMode.Versus || GlobalVariables.Instance.IsPracticeMode || GlobalVariables.Instance.PlayerCount != 2)
             this.gameObject.SetActive(false);
     }
 
@@ -60,6 +60,9 @@ public class VersusHUD : MonoBehaviour
     /// </summary>
     void FixedUpdate()
     {
+        if (players == null)
+            return;
+
         float a = Mathf.Clamp((float)(Mathf.Abs(players[0].TotalScore - players[1].TotalScore)) / (float)maxDistance, 0, 1);
 
         needleRotation.z = rotationScale * a;
