@@ -28,6 +28,7 @@ public class ChartTests
 		Assert.Same(notes[14], notes[13].NextNote);
 		Assert.True(notes[14].IsSlave && notes[13].HasLinkedNotes);
 		Assert.Equal(3, notes[13].ChordMask);
+		Assert.True(notes[6].IsOpenNote && !notes[13].IsOpenNote);
 	}
 
 	[Fact]
@@ -113,6 +114,8 @@ public class ChartTests
 		var notes = ChartFixture.Load("five.chart", Instrument.Lead, ControllerType.FiveFret, data: chart).Notes;
 		var solo = ChartProcessor.BuildSoloSections(chart, notes, ChartData.Instrument2.Guitar, ChartData.DifficultyLevel.Expert).Single();
 		Assert.Equal((1536u, 1801u, 2), (solo.StartTick, solo.EndTick, solo.Stage));
+		solo.Stage = 3; // a stage that its notes don't match: the solo is trimmed to them, 0.25 s long
+		Assert.Equal(0.25f, ChartProcessor.BuildSoloSections(chart, notes, ChartData.Instrument2.Guitar, ChartData.DifficultyLevel.Expert).Single().Offset, 3);
 
 		string folder = Directory.CreateTempSubdirectory().FullName;
 		File.Copy(ChartFixture.PathOf("five.chart"), Path.Combine(folder, "notes.chart"));

@@ -313,6 +313,17 @@ public class SixFretDrumsTests
 	}
 
 	[Fact]
+	public void TheBotHitsAnAccentedKickAtItsVelocityAndABlueTomFlamAddsGreen()
+	{
+		// An accented kick at 2.0 s, a blue tom flam at 2.5 s.
+		Start(Pads("  768 = N 0 0\n  768 = N 33 0\n  960 = N 3 0\n  960 = N 109 0\n"), "instrument = 10\ncontroller_type = 2\nbot = 1\n", "", "drums");
+		Host.Run(3f, false);
+		Screen();
+		Assert.Equal("128 4 8", string.Join(" ", Player.Notes.Select(n => n.FretMask)));
+		Assert.True(Player.Notes[0].IsDynamicHit && Player.Notes[2].WasHit);
+	}
+
+	[Fact]
 	public void AFillActivatesStarPowerOnlyWithHalfABarAndWhenItStartsLateEnough()
 	{
 		// Fills at 1.0, 2.5 and 3.5 s, ended by green toms at 1.5, 3.0 and 4.0 s; star power phrases end at 2.0 and 2.25 s,

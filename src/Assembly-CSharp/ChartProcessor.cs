@@ -818,7 +818,7 @@ public static class ChartProcessor
 		{
 			Note note = notes[i];
 			Note nextNote = notes.Count > i + 1 ? notes[i + 1] : null;
-			if (note.Tick >= state.spEnd)
+			while (note.Tick >= state.spEnd && state.currentStarpowerIndex < state.spPhrases.Count)
 			{
 				state.currentStarpowerIndex++;
 				AdvanceStarPower(ref state);
@@ -949,7 +949,7 @@ public static class ChartProcessor
 						FretTiming trimmed = new FretTiming
 						{
 							BaseLength = firstNote.Time,
-							Offset = (int)(note.Time + note.Length - firstNote.Time),
+							Offset = note.Time + note.Length - firstNote.Time,
 							Stage = noteCount,
 							StartTick = firstNote.Tick,
 							Repeat = (int)(note.Tick + note.TickLength - firstNote.Tick)

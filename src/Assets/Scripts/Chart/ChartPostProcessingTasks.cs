@@ -220,7 +220,7 @@ public static class ChartNoteProcessor
                     flamNote.noteMask = 4;
                     break;
                 case 4:
-                    notes[i].noteMask = 2;
+                    notes[i].noteMask = 4;
                     flamNote.noteMask = 8;
                     break;
                 case 8:

@@ -229,7 +229,7 @@ public class DrumsPlayer : BasePlayer
                     case Tom3Flag:
                         _plrStatus.Tom3 = velocity;
                         break;
-                    case KickMask:
+                    case KickFlag:
                         _plrStatus.Kick = velocity;
                         break;
                     case Cymbal2Flag:
@@ -450,7 +450,7 @@ public class DrumsPlayer : BasePlayer
         base.OnNoteHit(eachNote);
         ScoreNote(eachNote, 50);
         PlayHitNote(eachNote);
-        int num = BassAudioManager.GetLaneIndexModern(AudioHandle, eachNote.IsCymbal, eachNote.IsTom, eachNote.Lanes == KickFlag, eachNote.IsOpenNote);
+        int num = BassAudioManager.GetLaneIndexModern(AudioHandle, eachNote.IsCymbal, eachNote.IsTom, eachNote.Lanes == KickFlag, eachNote.IsExtendedSustain);
         if (!InStarPowerWindow)
         {
             BassAudioManager.Instance.SetStemVolume(num, true, -1f);
@@ -581,7 +581,7 @@ public class DrumsPlayer : BasePlayer
             ResetDrumroll();
         }
         base.ProcessMissedNote(eachNote);
-        int num = BassAudioManager.GetLaneIndexModern(AudioHandle, eachNote.IsCymbal, eachNote.IsTom, eachNote.Lanes == KickFlag, eachNote.IsOpenNote);
+        int num = BassAudioManager.GetLaneIndexModern(AudioHandle, eachNote.IsCymbal, eachNote.IsTom, eachNote.Lanes == KickFlag, eachNote.IsExtendedSustain);
         if (!InStarPowerWindow)
         {
             BassAudioManager.Instance.SetStemVolume(num, false, -1f);

@@ -228,7 +228,7 @@ public class Note : ChartObject
 
 	public bool IsTap => Articulation == Articulations.ArticulationType.Tap;
 
-	public bool IsOpenNote => (Flags & NoteFlags.EXTENDED_SUSTAIN) != 0;
+	public bool IsOpenNote => (FretMask & (ushort)FretFlags.Open) != 0;
 
 	public bool IsHopoOrTap => IsPlayable || IsTap;
 
