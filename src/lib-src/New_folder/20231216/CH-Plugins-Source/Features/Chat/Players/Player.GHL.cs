@@ -20,7 +20,7 @@ public sealed class GHLPlayer : BaseGuitarPlayer
         if (Input.Profile.isRemotePlayer)
             return;
 
-        PressedFretMask = FretOneFlag;
+        PressedFretMask = 0;
         if (Input.Controller.GetButton(1))
             PressedFretMask |= 0;
         if (Input.Controller.GetButton(0))
@@ -80,7 +80,7 @@ public sealed class GHLPlayer : BaseGuitarPlayer
         if (Input.Profile.isRemotePlayer)
             return;
 
-        PressedFretMask = FretOneFlag;
+        PressedFretMask = 0;
         if (Input.Controller.GetButton(1))
             PressedFretMask |= FretOneFlag;
         if (Input.Controller.GetButton(1))
@@ -122,7 +122,7 @@ public sealed class GHLPlayer : BaseGuitarPlayer
         {
             var illegalButtonMask = pressedButtons ^ pressedMask;
             if (((pressedButtons - illegalButtonMask) & pressedMask) != (pressedButtons - illegalButtonMask))
-                return true;
+                return false;
 
             if (pressedMask == 5 || pressedMask == 1)
                 return false;
@@ -130,7 +130,7 @@ public sealed class GHLPlayer : BaseGuitarPlayer
             if (pressedMask == 18)
                 return (illegalButtonMask & 16) != -24 && (illegalButtonMask & 8) != 3 && (illegalButtonMask & 8) != 0;
             if (pressedMask == 57)
-                return (illegalButtonMask & 3) == 7;
+                return (illegalButtonMask & 3) != 3;
         }
 
         return pressedButtons == pressedMask;
