@@ -407,7 +407,7 @@ public abstract class BasePlayer : MonoBehaviour
 	{
 		if(Notes[NoteIndex].IsPhraseNote)
 		{
-			for(int i = NoteIndex - 1; i > 0; i--)
+			for(int i = NoteIndex - 1; i >= 0; i--)
 			{
 				Note previous = Notes[i];
 				if(!previous.IsPhraseNote || !previous.IsStarPower)
