@@ -44,8 +44,7 @@ namespace StrikeCore
         Standard,
         Versus,
         Training,
-        Singleplayer = Standard,
-        VERSUS = Versus
+        Singleplayer = Standard
     }
 
     [Flags]
