@@ -346,7 +346,28 @@ public class GameplayTests
 		BassAudioManager.Instance.ResumeStems();
 		Frames(1f);
 		Assert.Equal(paused + 1, BassAudioManager.Instance.GetPlaybackPosition(), 2);
+		// A fade-out taken back by a fade-in plays on; a fade-out to its end stops.
+		BassAudioManager.Instance.StopPlayback();
+		Frames(0.5f);
+		BassAudioManager.Instance.FadeInStems();
+		Frames(2.5f);
+		Assert.True(BassAudioManager.Instance.IsPlaying);
+		BassAudioManager.Instance.StopPlayback();
+		Frames(1.5f);
+		Assert.False(BassAudioManager.Instance.IsPlaying);
 		Screen();
+
+		// At 99 % the song plays (through a tempo stream); two players on lead guitar bend it by one whammy effect.
+		Start(Song, "", settings: "song_speed = 99\n");
+		Host.Run(1f);
+		Assert.Contains("Audio: song.wav at 0.97", Screen());
+		File.WriteAllText(Path.Combine(Host.DataDir, "profiles", "player2.ini"), "[Profile]\nplayer_name = Bo\n");
+		File.WriteAllText(Path.Combine(Host.DataDir, "settings.ini"), "[Settings]\nsong_speed = 100\n");
+		Host.SongFolder = "t";
+		Host.Start("Gameplay", Play + Play.Replace(" 0 ", " 1 "));
+		Host.SongFolder = null;
+		Host.Run(5f);
+		Assert.Contains("Audio: guitar.wav at 5.239 s, volume 1.00, pitch 0.94", Screen());
 	}
 
 	[Fact]

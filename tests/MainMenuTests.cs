@@ -12,13 +12,21 @@ public class MainMenuTests
 	[Fact]
 	public void QuickplayScansThenSongSelectPlaysTheChosenSongWhileTheMenuMusicRuns()
 	{
-		new GameData().Song("a", "Alpha", seconds: 30).Song("b", "Beta").Profile(1);
+		var data = new GameData().Song("a", "Alpha", seconds: 30).Song("b", "Beta").Profile(1);
+		data.Wav("songs/a/preview.wav", 30);
 		Host.Start("Main Menu", Press(0.5f, "Return") + Press(1f, "Escape"));
 		Host.Run(3f, quit: false);
 		Assert.Contains("Canvas/Song Scan/Status: \"2 songs found\"", Host.Screen());
 		Assert.Contains("Canvas/Main Menu/Menu Music/Now Playing: \"Alpha - Tester\"", Host.Screen());
 		Assert.True(BassAudioManager.Instance.IsPlaying);
 		Assert.True(Object.FindObjectOfType<UnityEngine.UI.Slider>().value > 0f);
+		// The window loses the focus and gets it back: Alpha's preview pauses and plays on.
+		double at = BassAudioManager.Instance.GetPlaybackPosition();
+		Engine.Call(BassAudioManager.Instance, "OnApplicationFocus", false);
+		Engine.Call(BassAudioManager.Instance, "OnApplicationFocus", true);
+		Host.Run(1f, quit: false);
+		Assert.Contains("Audio: preview.wav", Host.Screen());
+		Assert.Equal(at + 1, BassAudioManager.Instance.GetPlaybackPosition(), 2);
 
 		Host.Start("Main Menu", Press(0.5f, "Return") + Press(1f, "DownArrow") + Press(1.5f, "Return"));
 		Host.Run(1.2f, quit: false);

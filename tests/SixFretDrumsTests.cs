@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -364,6 +365,17 @@ public class SixFretDrumsTests
 		Host.Run(1.5f, false);
 		Assert.Equal((2, 1), (Player.NotesHit, Player.Overstrums));
 		Assert.Contains("Sounds played: Snare 1 1, Snare 2 1, Hihat 2 1, Kick 2 1, Tom2 2 1\n", Screen());
+
+		// A game whose Tom2 folder has no samples: the kit loads, and Tom2 sounds nothing.
+		Start(Tempo + "[Events]\n{\n  960 = E \"coda\"\n}\n" + Pads("  768 = N 1 0\n  960 = S 64 384\n  1536 = N 1 0\n"), "instrument = 10\ncontroller_type = 2\n",
+			Hits("1.00 1 0.6", "1.20 1 1", "1.40 37", "1.60 4", "2.00 1", "2.25 2", "3.00 3", "4.00 1"), "drums");
+		string kit = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "kit-" + System.Guid.NewGuid().ToString("N"))).FullName;
+		foreach (string file in Directory.GetFiles(Application.dataPath, "*", SearchOption.AllDirectories).Where(file => !file.Contains("Tom2 ")))
+			File.Copy(file, Directory.CreateDirectory(Path.GetDirectoryName(kit + file.Substring(Application.dataPath.Length))).FullName + "/" + Path.GetFileName(file));
+		Application.dataPath = kit;
+		BassAudioManager.Instance.ReloadStems();
+		Host.Run(3.05f);
+		Assert.Contains("Sounds played: Snare 1 1, Snare 2 1, Hihat 2 1, Kick 2 1\n", Screen());
 	}
 
 	[Fact]

@@ -125,6 +125,7 @@ public static class SfxManager
 
     private static Func<short, SoundEffect> CreateVelocityLookup(List<SoundEffectGroup> sfxHolder)
     {
+        if (sfxHolder.Count == 0) return (velocity) => default;
         int steps = 127 / sfxHolder.Count;
         return (velocity) =>
         {

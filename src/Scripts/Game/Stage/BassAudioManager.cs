@@ -38,6 +38,7 @@ public class BassAudioManager : MonoBehaviour
     private Dictionary<int, IntPtr> syncHandles = new Dictionary<int, IntPtr>();
     private List<int> pluginHandles = new List<int>();
     private PitchShiftParams pitchShiftParams = new PitchShiftParams();
+    private static readonly SyncProcedure volumeSlideProcedure = OnVolumeSlide;
 
     public static string[] StemNames = new string[]
     {
@@ -177,7 +178,8 @@ public class BassAudioManager : MonoBehaviour
 
             if (audioHandle != 0)
             {
-                pitchFxHandles[range.Start] = BassNative.ChannelSetFX(audioHandle, FxFlags.PitchShift, 1);
+                if (pitchFxHandles[range.Start] == 0)
+                    pitchFxHandles[range.Start] = BassNative.ChannelSetFX(audioHandle, FxFlags.PitchShift, 1);
 
                 int fxHandle = pitchFxHandles[range.Start];
 
@@ -538,9 +540,9 @@ public class BassAudioManager : MonoBehaviour
         return tempoStream;
     }
 
-    private void CreateMixer(int tempo = -1)
+    private void CreateMixer(int tempo = int.MinValue)
     {
-        mixerHandle = tempo != -1
+        mixerHandle = tempo != int.MinValue
             ? CreateTempoStream(BassMixNative.CreateMixerStream(48000, 2, StreamFlags.Decode | StreamFlags.Float), tempo)
             : BassMixNative.CreateMixerStream(48000, 2, StreamFlags.Float);
 
@@ -700,7 +702,7 @@ public class BassAudioManager : MonoBehaviour
                 EndCallback = endCallback
             });
 
-            if (BassNative.ChannelSetSync(mixerHandle, SyncType.Slide, 0L, new SyncProcedure(OnVolumeSlide),
+            if (BassNative.ChannelSetSync(mixerHandle, SyncType.Slide, 0L, volumeSlideProcedure,
                     GCHandle.ToIntPtr(contextHandle)) != 0)
             {
                 syncHandles.Add(mixerHandle, GCHandle.ToIntPtr(contextHandle));
@@ -722,7 +724,7 @@ public class BassAudioManager : MonoBehaviour
         GCHandle contextHandle = GCHandle.FromIntPtr(user);
         SyncContext context = (SyncContext)contextHandle.Target;
 
-        BassNative.ChannelGetAttribute(handle, ChannelAttribute.Volume, out float volume);
+        BassNative.ChannelGetAttribute(channel, ChannelAttribute.Volume, out float volume);
 
         if ((data & 2) == 2 && volume == 0f)
         {
@@ -845,10 +847,10 @@ public class BassAudioManager : MonoBehaviour
             if (stemStreams[i] == null) continue;
 
             BassNative.ChannelStop(stemStreams[i].Handle);
-            if (syncHandles.TryGetValue(stemStreams[i].Handle, out var address))
+            if (syncHandles.TryGetValue(mixerHandle, out var address))
             {
                 GCHandle.FromIntPtr(address).Free();
-                syncHandles.Remove(stemStreams[i].Handle);
+                syncHandles.Remove(mixerHandle);
             }
 
             stemStreams[i].Dispose();
@@ -895,13 +897,14 @@ public class BassAudioManager : MonoBehaviour
             {
                 stemStreams[0].Dispose();
                 stemStreams[0] = null;
+                FreeStream(mixerHandle);
                 return;
             }
 
             BassMixNative.MixerAddChannel(GetMixerSource(), stemStreams[0].Handle, StreamFlags.Default);
             longestStreamHandle = stemStreams[0].Handle;
             startTime = 0f;
-            LongestLength = GetStreamLength(stemStreams[0].Handle);
+            TotalLength = LongestLength = GetStreamLength(stemStreams[0].Handle);
         }
 
         IsLoaded = true;
@@ -929,7 +932,7 @@ public class BassAudioManager : MonoBehaviour
         var primaryRange = GetStemRange(skipInstrument);
         var secondaryRange = GetStemRange(skipSecondInstrument);
 
-        CreateMixer(useTempoStream ? GameOptions.SongSpeed.CurrentValue - 100 : -1);
+        CreateMixer(useTempoStream ? GameOptions.SongSpeed.CurrentValue - 100 : int.MinValue);
 
         for (var i = 0; i < stemStreams.Length; i++)
         {
