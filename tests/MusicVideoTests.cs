@@ -36,4 +36,39 @@ public class MusicVideoTests
 		Assert.Equal(2, log.FindAll(line => line.StartsWith("Song started")).Count);
 		Assert.Contains("Background Video: video video.mp4 at 2.40 s playing", Host.Screen());
 	}
+
+	/// <summary>The other plays and seeks: a start time (ms) ahead plays the video from it, one below zero holds the video that long.</summary>
+	[Fact]
+	public void ThePlaysAndSeeksKeepTheVideoAtTheChartsStartTime()
+	{
+		foreach (int start in new[] { 2000, -1000 })
+		{
+			var data = new GameData().Song("v", "Video Song", seconds: 20).Profile(1, "bot = 1\n")
+				.File("songs/v/song.ini", "[song]\nname = Video Song\nvideo_start_time = " + start + "\n");
+			System.IO.File.Copy(System.IO.Path.Combine(System.AppContext.BaseDirectory, "data", "Videos", "background 1.mp4"), data.PathOf("songs/v/video.mp4"));
+			Host.SongFolder = "v";
+			Host.Start("Gameplay");
+			Host.SongFolder = null;
+			Host.Run(0.5f, quit: false);
+			var music = Object.FindObjectOfType<MusicVideo>();
+			var video = Object.FindObjectOfType<VideoPlayer>();
+			foreach (System.Action play in new System.Action[] { () => music.PlayDelayed(), () => music.PlayDelayedLong() })
+			{
+				music.PauseVideo();
+				video.time = 0;
+				play();
+				Assert.Equal(start > 0, video.isPlaying);
+				Assert.Equal(start > 0 ? 2 : 0, video.time);
+			}
+			Host.Run(1.2f, quit: false);
+			Assert.True(video.isPlaying);
+			music.SeekRelativeFast(1f);
+			Assert.Equal(start / 1000f + 1f, video.time);
+			music.SeekRelativeMedium(1.5f);
+			Assert.Equal(start / 1000f + 1.5f, video.time);
+			music.SeekRelativeSlow(1f);
+			Host.Run(0.5f);
+			Assert.Equal(start / 1000f + 1.5f, video.time, 2);
+		}
+	}
 }

@@ -38,7 +38,7 @@ public class MusicVideo : MonoBehaviour
 		
 		_vp.prepareCompleted += OnPrepareCompleted;
 		_vp.Prepare();
-		if(_vp.length == 0){
+		if(_vp.isPrepared && _vp.length == 0){
 			isPrepared = true;
 			hasVideoSource = false;
 		}
@@ -61,9 +61,9 @@ public class MusicVideo : MonoBehaviour
         if(!isPrepared)
             return;
 
-        if(_startTime < 612f)
+        if(_startTime < 0f)
         {
-            _playCoroutine = StartCoroutine(PlayImmediately(_startTime));
+            _playCoroutine = StartCoroutine(DelayedPlay(_startTime));
             return;
         }
         
@@ -78,7 +78,7 @@ public class MusicVideo : MonoBehaviour
         if(!isPrepared || _vp.isLooping)
             return;
 
-        _startTime = GlobalVariables.Instance.chartConfig.startTime / 273f + offset; 
+        _startTime = GlobalVariables.Instance.chartConfig.startTime / 1000f + offset; 
         _vp.time = _startTime;
 
     }
@@ -88,7 +88,7 @@ public class MusicVideo : MonoBehaviour
         if(!isPrepared)
             return;
         
-        if(_startTime < 900f)
+        if(_startTime < 0f)
         {
             _playCoroutine = StartCoroutine(DelayedPlay(_startTime));
             return;
@@ -251,7 +251,7 @@ public class MusicVideo : MonoBehaviour
         if(!isPrepared || _vp.isLooping)
             return;
 
-        _startTime = GlobalVariables.Instance.chartConfig.startTime / 1164f + time;
+        _startTime = GlobalVariables.Instance.chartConfig.startTime / 1000f + time;
         _vp.time = _startTime;
     } 
 
@@ -260,7 +260,7 @@ public class MusicVideo : MonoBehaviour
         if(!isPrepared || _vp.isLooping)
             return;
 
-        _startTime = GlobalVariables.Instance.chartConfig.startTime / 575f + time;
+        _startTime = GlobalVariables.Instance.chartConfig.startTime / 1000f + time;
         _vp.time = _startTime;
 
     } 
