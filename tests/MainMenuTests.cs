@@ -90,4 +90,19 @@ public class MainMenuTests
 		Assert.Contains("Canvas/Main Menu/News/Title: \"Two  d2\"", Host.Screen());
 		Assert.Contains("OpenURL u2", logged);
 	}
+
+	/// <summary>The build tag shows each tag of a list of one, and with none the menu goes on: the tag loop waits between rounds.</summary>
+	[Fact]
+	public void TheBuildTagLoopShowsAListOfOneAndWaitsOnAnEmptyOne()
+	{
+		foreach (var tags in new[] { new[] { "Only tag" }, new string[0] })
+		{
+			new GameData();
+			Host.Start("Main Menu");
+			GlobalVariables.Instance.forcedEOLStrings = tags;
+			GlobalVariables.Instance.buildTagStrings = new string[0];
+			Assert.True(System.Threading.Tasks.Task.Run(() => Host.Run(16f)).Wait(60000), "the frames stopped");
+			Assert.Contains("Canvas/Main Menu/Build Tag: \"" + string.Concat(tags) + "\"", Host.Screen());
+		}
+	}
 }

@@ -412,7 +412,7 @@ public class MainMenu : BaseMenu
                 yield return new WaitForSeconds(10f);
             }
 
-            if (tagCount < buildTags.Length - 1)
+            if (tagCount < buildTags.Length)
             {
                 string tag = buildTags[tagCount];
                 if (tag.Contains("{0}")) tag = string.Format(tag, Environment.UserName);
@@ -443,6 +443,7 @@ public class MainMenu : BaseMenu
             }
 
             tagCount = 0;
+            if (buildTags.Length == 0) yield return new WaitForSeconds(15);
         }
     }
 
