@@ -5,7 +5,7 @@ using System.IO;
 
 namespace UnityEngine.Networking
 {
-	public class UnityWebRequest
+	public class UnityWebRequest : IDisposable
 	{
 		public enum Result { InProgress, Success, ConnectionError }
 
@@ -29,6 +29,8 @@ namespace UnityEngine.Networking
 			}
 			yield break;
 		}
+
+		public void Dispose() { }
 	}
 
 	public class DownloadHandler

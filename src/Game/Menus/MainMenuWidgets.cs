@@ -12,6 +12,7 @@ public class MenuMusic : MonoBehaviour
 
     public void StartMusic()
     {
+        enabled = true;
         if (BassAudioManager.Instance.IsPlaying) NowPlaying.text = Title(BassAudioManager.Instance.CurrentSong);
         else if (SongLibrary.SongCount > 0) ChangeSong(true);
     }
@@ -24,6 +25,7 @@ public class MenuMusic : MonoBehaviour
         if (!play)
         {
             BassAudioManager.Instance.StopPlayback();
+            enabled = false;
             return;
         }
         songIndex = (songIndex + 1) % SongLibrary.SongCount;
@@ -74,6 +76,7 @@ public class News : MonoBehaviour
         {
             items = new NewsItem[0];
         }
+        request.Dispose();
         loadingNews = false;
     }
 
