@@ -37,7 +37,7 @@ public class Ball : MonoBehaviour {
     if (coll.collider.CompareTag("Player")) {
       var y = (trans.localPosition.y - coll.collider.transform.localPosition.y) / 4;
       speed.x *= -1.3f;
-      if (y < 0.01f)
+      if (Mathf.Abs(y) < 0.01f)
         y += Random.Range(-0.2f, 0.2f);
 
       speed.y = SpeedMultiplier * y;

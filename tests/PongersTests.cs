@@ -9,7 +9,7 @@ public class PongersTests
 	{
 		Host.DataDir = Directory.CreateTempSubdirectory().FullName;
 		Host.Start("Pongers", "0.5 key UpArrow down");
-		Host.Run(30f);
+		Host.Run(60f);
 		var game = Object.FindObjectOfType<PongersGame>();
 		Assert.True(game.LeftScore > 0 && game.RightScore > 0);
 		string screen = Host.Screen();
