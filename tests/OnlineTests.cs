@@ -379,4 +379,45 @@ public class OnlineTests
 			server.Stop();
 		}
 	}
+
+	[Fact]
+	public void ResultsPutAwayStillTakeAPingAndTheOtherPlayerLeavingAndUTakesTheHostBackToTheLobby()
+	{
+		var server = new LobbyServer("");
+		Assert.True(server.Start(0));
+		SongHash[] songs = MakeData("Alice", server.Port);
+		RawPeer bob = null;
+		bool finished = false, pinged = false, left = false;
+		int pings = 0;
+		try
+		{
+			// Alice puts the results away (Escape); Bob's ping status comes, then he leaves; U takes her back to the lobby.
+			var (log, screen) = Run(ToOnline + HostsAndPlays + Press(7f, "Escape") + Press(8.5f, "U"), 10f, server, () => new[] { bob }, () =>
+			{
+				if (bob == null && Host.Screen().Contains("Canvas/OnlineMenu/Latency: \"Latency"))
+					bob = new RawPeer(server.Port, "Bob", songs);
+				if (bob?.Server == null || left) return;
+				bob.Follow();
+				if (!finished && (finished = bob.Read<PlayerSlot>(ServerOpcode.PlayerSlot).Count == 1))
+					bob.Send(new PlayerSlot { statsTemp = new PlayerStats { score = 100 } });
+				if (UnityEngine.Object.FindObjectOfType<EndOfSong>() != null || OnlineLobbyMenu.Instance.GetCurrentBehaviour()?.GetType().Name != "ResultsScreen") return;
+				if (!pinged && (pinged = true))
+				{
+					pings = bob.Read<PlayerStatus>(ServerOpcode.PING).Count;
+					bob.Send(new PlayerStatus());
+				}
+				else if (bob.Read<PlayerStatus>(ServerOpcode.PING).Count > pings && (left = true))
+					bob.Stop();
+			});
+			Assert.DoesNotContain("Exception:", log);
+			Assert.True(left);
+			Assert.Contains("Chat: Disconnected: Bob", log);
+			Assert.Equal("OnlineMenuScreen", OnlineLobbyMenu.Instance.GetCurrentBehaviour().GetType().Name);
+		}
+		finally
+		{
+			bob?.Stop();
+			server.Stop();
+		}
+	}
 }

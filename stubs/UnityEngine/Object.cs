@@ -37,7 +37,7 @@ namespace UnityEngine
 		}
 		public static void Destroy(Object obj) => Engine.Destroy(obj);
 		public static void DontDestroyOnLoad(Object obj) => Engine.GameObjectOf(obj).transform.root.gameObject.keep = true;
-		public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
+		public static T FindObjectOfType<T>(bool includeInactive = false) where T : Object => FindObjectsOfType<T>(includeInactive).FirstOrDefault();
 		public static T[] FindObjectsOfType<T>(bool includeInactive = false) where T : Object =>
 			Engine.LiveComponents().Where(c => includeInactive || c.gameObject.activeInHierarchy).OfType<T>().ToArray();
 		public override string ToString() => name;

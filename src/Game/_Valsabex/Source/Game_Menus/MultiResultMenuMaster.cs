@@ -30,21 +30,21 @@ internal class ResultsScreen : NetworkBehaviourBase
     {
         if (action == GameStateType.BUTTON_Y)
         {
-            UnityEngine.Object.FindObjectOfType<EndOfSong>().Hide();
+            UnityEngine.Object.FindObjectOfType<EndOfSong>(true).Hide();
             GlobalVariables.Instance.skipToSongSelect = false;
             GlobalVariables.Instance.retrySong = true;
             return true;
         }
         if (action == GameStateType.BUTTON_B)
         {
-            UnityEngine.Object.FindObjectOfType<EndOfSong>().Hide();
+            UnityEngine.Object.FindObjectOfType<EndOfSong>(true).Hide();
             SongLibrary.ClearSetlist();
             this.statsBoxes = null;
             return true;
         }
         if (action == GameStateType.BUTTON_U)
         {
-            UnityEngine.Object.FindObjectOfType<EndOfSong>().ReturnToMenu();
+            UnityEngine.Object.FindObjectOfType<EndOfSong>(true).ReturnToMenu();
             this.statsBoxes = null;
             return true;
         }
@@ -53,7 +53,7 @@ internal class ResultsScreen : NetworkBehaviourBase
 
     public override void OnPlayerQuit(int playerIndex)
     {
-        foreach (PlayerStatsBox playerStatsBox in this.statsBoxes)
+        foreach (PlayerStatsBox playerStatsBox in this.statsBoxes ?? Array.Empty<PlayerStatsBox>())
         {
             if (playerStatsBox.PlayerIndex == playerIndex)
             {
@@ -65,7 +65,7 @@ internal class ResultsScreen : NetworkBehaviourBase
     private void OnPlayerStatusReceived()
     {
         GetPacket().ReadInto<PlayerStatus>(this.playerStatus);
-        foreach (PlayerStatsBox playerStatsBox in this.statsBoxes)
+        foreach (PlayerStatsBox playerStatsBox in this.statsBoxes ?? Array.Empty<PlayerStatsBox>())
         {
             if (playerStatsBox.PlayerIndex == this.playerStatus.Slot)
             {
