@@ -112,8 +112,8 @@ public class Ball : MonoBehaviour {
     renderer.enabled = false;
     HiddenObject.SetActive(true);
     var colorIndex = Random.Range(0, 5);
-    GlowRenderer.color = NoteColors2.GlowColors[colorIndex];
-    OutlineRenderer.color = NoteColors2.OutlineColors[colorIndex];
+    GlowRenderer.color = NoteColors.GlowColors[colorIndex];
+    OutlineRenderer.color = NoteColors.OutlineColors[colorIndex];
   }
 
   void Update () {

@@ -211,22 +211,22 @@ public class DrumsNeckController : BaseNeckController
     // Start is called before the first frame update
     void Start()
     {
-        openHitAnimator.animEngineColor = NoteColors2.SoloColorDull;
-        openHitAnimator.defaultColor = NoteColors2.DrumOpenInactive;
+        openHitAnimator.animEngineColor = NoteColors.SoloColorDull;
+        openHitAnimator.defaultColor = NoteColors.DrumOpenInactive;
 
         foreach (Animator item in HeadAnimators)
         {
-            item.normalColor = NoteColors2.GreenInactive;
-            item.highlightColor = NoteColors2.SoloColorDull;
+            item.normalColor = NoteColors.GreenInactive;
+            item.highlightColor = NoteColors.SoloColorDull;
         }
 
         foreach (Animator item in ReleaseAnimators)
         {
-            item.normalColor = NoteColors2.RedInactive;
+            item.normalColor = NoteColors.RedInactive;
         }
 
-        noteColorWhite = new ParticleSystem.MinMaxGradient(NoteColors2.DrumsColorLighter);
-        noteColorPurple = new ParticleSystem.MinMaxGradient(NoteColors2.DrumsColor);
+        noteColorWhite = new ParticleSystem.MinMaxGradient(NoteColors.DrumsColorLighter);
+        noteColorPurple = new ParticleSystem.MinMaxGradient(NoteColors.DrumsColor);
 
         foreach (var item in noteParticles)
         {

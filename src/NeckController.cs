@@ -188,24 +188,24 @@ public class NeckController : BaseNeckController
     private static bool effectsEnabled = true;
     private void Start()
     {
-        openHitAnimator.PrimaryColor = NoteColors2.HighlightColor;
-        openHitAnimator.SecondaryColor = NoteColors2.OpenHitColor;
+        openHitAnimator.PrimaryColor = NoteColors.HighlightColor;
+        openHitAnimator.SecondaryColor = NoteColors.OpenHitColor;
         foreach (Animator animator in this.HeadAnimators)
         {
-            animator.normalColor = NoteColors2.HeadColor;
-            animator.highlightColor = NoteColors2.HighlightColor;
+            animator.normalColor = NoteColors.HeadColor;
+            animator.highlightColor = NoteColors.HighlightColor;
         }
         foreach (Animator animator2 in this.GlowAnimators)
         {
-            animator2.normalColor = NoteColors2.GlowColor;
-            animator2.highlightColor = NoteColors2.GlowHighlightColor;
+            animator2.normalColor = NoteColors.GlowColor;
+            animator2.highlightColor = NoteColors.GlowHighlightColor;
         }
         foreach (Animator animator3 in this.ShadowAnimators)
         {
-            animator3.normalColor = NoteColors2.ShadowColor;
+            animator3.normalColor = NoteColors.ShadowColor;
         }
-        this.highlightParticleGradient = new ParticleSystem.MinMaxGradient(NoteColors2.ParticleHighlightColor);
-        this.normalParticleGradient = new ParticleSystem.MinMaxGradient(NoteColors2.ParticleColor);
+        this.highlightParticleGradient = new ParticleSystem.MinMaxGradient(NoteColors.ParticleHighlightColor);
+        this.normalParticleGradient = new ParticleSystem.MinMaxGradient(NoteColors.ParticleColor);
         foreach (ParticleSystem particleSystem in this.noteParticles)
         {
             ParticleSystem.MainModule main = particleSystem.main;

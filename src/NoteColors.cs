@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public static class NoteColors2
+public static class NoteColors
 {
 	public static readonly Color[] FretColors = new Color[6]
 	{
