@@ -12,14 +12,14 @@ public abstract class BaseNeckController : MonoBehaviour, IFretListener {
 
     public GameObject[] ToggleObjects;
 
-    private NoteColorPalette currentState;
+    private NoteColorPalette colorPalette;
 
-    public NoteColorPalette CurrentState {
+    public NoteColorPalette ColorPalette {
         get {
-            return this.currentState;
+            return this.colorPalette;
         }
         set {
-            this.currentState = value;
+            this.colorPalette = value;
         }
     }
 
@@ -61,15 +61,6 @@ public abstract class BaseNeckController : MonoBehaviour, IFretListener {
     }
 
     public abstract void HandleOpenHitToggle(bool enabled);
-
-    public NoteColorPalette ColorPalette {
-        get {
-            return CurrentState;
-        }
-        set {
-            CurrentState = value;
-        }
-    }
 
     public virtual void OnNoteStateChanged(Note note, bool animateSprites, bool highlighted) {
     }

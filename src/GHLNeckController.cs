@@ -133,9 +133,9 @@ public class GHLNeckController : BaseNeckController
 				num3 |= 4;
 			}
 		}
-		(this.FretAnimators[0] as GHLFret_Animator).ApplyState(this.CurrentState, 0, num);
-		(this.FretAnimators[1] as GHLFret_Animator).ApplyState(this.CurrentState, 1, num2);
-		(this.FretAnimators[2] as GHLFret_Animator).ApplyState(this.CurrentState, 2, num3);
+		(this.FretAnimators[0] as GHLFret_Animator).ApplyState(this.ColorPalette, 0, num);
+		(this.FretAnimators[1] as GHLFret_Animator).ApplyState(this.ColorPalette, 1, num2);
+		(this.FretAnimators[2] as GHLFret_Animator).ApplyState(this.ColorPalette, 2, num3);
 		this.MaxAngle = pressedFrets;
 	}
 
