@@ -2,7 +2,7 @@ using System.Collections;
 using UnityEngine;
 
 public abstract class BaseNeckController : MonoBehaviour, IFretListener {
-    protected ushort MaxAngle = 128;
+    protected ushort LastPressedFrets = 128;
 
     public BaseFretAnimator[] FretAnimators;
 
@@ -116,17 +116,13 @@ public abstract class BaseNeckController : MonoBehaviour, IFretListener {
     public virtual void ActivateLanes() {
     }
 
-    public virtual void SetLaneMaskCopy(ushort fretMask) {
+    public virtual void SetLaneMask(ushort fretMask) {
     }
 
     public virtual void ApplyLowerFrets(ushort fretMask) {
     }
 
     protected virtual IEnumerator BlinkLanesRoutine() {
-        yield break;
-    }
-
-    protected virtual IEnumerator BlinkLanesRoutineCopy() {
         yield break;
     }
 

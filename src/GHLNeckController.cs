@@ -87,7 +87,7 @@ public class GHLNeckController : BaseNeckController
 
 	public override void ApplyUpperFrets(ushort pressedFrets)
 	{
-		if (pressedFrets == this.MaxAngle)
+		if (pressedFrets == this.LastPressedFrets)
 		{
 			return;
 		}
@@ -136,7 +136,7 @@ public class GHLNeckController : BaseNeckController
 		(this.FretAnimators[0] as GHLFret_Animator).ApplyState(this.ColorPalette, 0, num);
 		(this.FretAnimators[1] as GHLFret_Animator).ApplyState(this.ColorPalette, 1, num2);
 		(this.FretAnimators[2] as GHLFret_Animator).ApplyState(this.ColorPalette, 2, num3);
-		this.MaxAngle = pressedFrets;
+		this.LastPressedFrets = pressedFrets;
 	}
 
 	public override void OnSustainChanged(ushort frets)

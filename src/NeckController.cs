@@ -428,16 +428,6 @@ public class NeckController : BaseNeckController
         }
     }
 
-    protected override IEnumerator BlinkLanesRoutineCopy()
-    {
-        for (int i = 0; i < this.FretAnimators.Length; i++)
-        {
-            this.FretAnimators[i].Hit(false, false);
-            yield return new WaitForSeconds(0.1f);
-        }
-        yield break;
-    }
-
     public override void ResetLeftLanes()
     {
         openHitAnimator.ResetAnimation();
@@ -450,7 +440,7 @@ public class NeckController : BaseNeckController
         }
     }
 
-    public override void SetLaneMaskCopy(ushort fretMask)
+    public override void SetLaneMask(ushort fretMask)
     {
         if (fretMask == this.lastFretMask) return;
         this.lastFretMask = fretMask;
