@@ -25,7 +25,7 @@ public abstract class BaseNeckController : MonoBehaviour, IFretListener {
 
     public abstract void EnableRemapOnReset();
 
-    public abstract void HandleNoteEvent(Note note, bool isHit, bool isSustain);
+    public abstract void HandleNoteEvent(Note note, bool animateSprites, bool highlighted);
 
     public abstract void ApplyUpperFrets(ushort pressedFretMask);
 
@@ -35,8 +35,8 @@ public abstract class BaseNeckController : MonoBehaviour, IFretListener {
 
     public virtual void Initialize() {
         base.StartCoroutine(this.CreateNeckRoutine());
-        BasePlayer component = base.gameObject.GetComponent<BasePlayer>();
-        if (!(bool)component.Input.Profile.isBot && (bool)GameOptions.ShowSpriteAnimations) {
+        BasePlayer player = base.gameObject.GetComponent<BasePlayer>();
+        if (!player.Input.Profile.isBot && GameOptions.ShowSpriteAnimations) {
             return;
         }
         this.HideSpriteAnimators();
@@ -45,8 +45,7 @@ public abstract class BaseNeckController : MonoBehaviour, IFretListener {
     protected abstract IEnumerator CreateNeckRoutine();
 
     public virtual void HideSpriteAnimators() {
-        Animator[] array = this.SpriteAnimators;
-        foreach (Animator animator in array) {
+        foreach (Animator animator in this.SpriteAnimators) {
             animator.GetComponent<SpriteRenderer>().enabled = false;
         }
     }
@@ -54,8 +53,7 @@ public abstract class BaseNeckController : MonoBehaviour, IFretListener {
     public abstract void HideAllNotes();
 
     public virtual void HideToggleObjects() {
-        GameObject[] array = this.ToggleObjects;
-        foreach (GameObject gameObject in array) {
+        foreach (GameObject gameObject in this.ToggleObjects) {
             gameObject.SetActive(false);
         }
     }

@@ -240,7 +240,7 @@ public class DrumsNeckController : BaseNeckController
         return ReleaseRoutine(0);
     }
 
-    public override void HandleOpenHitToggle(bool isSatH)
+    public override void HandleOpenHitToggle(bool highlighted)
     {
     }
 
@@ -303,9 +303,9 @@ public class DrumsNeckController : BaseNeckController
         flipNotes = true;
     }
 
-    public override void HandleNoteEvent(Note fretPackage, bool isSatHacked, bool isGreen)
+    public override void HandleNoteEvent(Note fretPackage, bool animateSprites, bool highlighted)
     {
-        if (isSatHacked == true)
+        if (animateSprites == true)
         {
             foreach (Note item in fretPackage.chord)
             {
@@ -370,21 +370,21 @@ public class DrumsNeckController : BaseNeckController
                     {
                         if (fretPackage.hasAccent && fretPackage.ghostIsSingle)
                         {
-                            AccentHitAnimators[i].RestartHighlighted(isGreen);
+                            AccentHitAnimators[i].RestartHighlighted(highlighted);
                             accentParticles[i].Play();
                         }
                         else if (fretPackage.hasAccent && fretPackage.ghostIsDouble)
                         {
-                            AccentAnimators[i].RestartHighlighted(isGreen);
+                            AccentAnimators[i].RestartHighlighted(highlighted);
                         }
                         else
                         {
-                            HeadAnimators[i].RestartHighlighted(isGreen);
+                            HeadAnimators[i].RestartHighlighted(highlighted);
                         }
 
                         var main = noteParticles[i].main;
 
-                        if (isGreen)
+                        if (highlighted)
                         {
                             main.startColor = noteColorWhite;
                         }
