@@ -62,8 +62,7 @@ public class GHLNeckController : BaseNeckController
 		Array.Reverse(this.FretAnimators);
 		Array.Reverse(this.SpriteAnimators);
 		Animator animator = this.HeadAnimators[0];
-		Animator animator2 = this.HeadAnimators[2];
-		this.HeadAnimators[0] = animator2;
+		this.HeadAnimators[0] = this.HeadAnimators[2];
 		this.HeadAnimators[2] = animator;
 		this.isRemapped = true;
 	}
@@ -91,51 +90,51 @@ public class GHLNeckController : BaseNeckController
 		{
 			return;
 		}
-		ushort num = 0;
-		ushort num2 = 0;
-		ushort num3 = 0;
+		ushort fret1State = 0;
+		ushort fret2State = 0;
+		ushort fret3State = 0;
 		if ((pressedFrets & 1) != 0)
 		{
-			num |= 1;
+			fret1State |= 1;
 		}
 		if ((pressedFrets & 2) != 0)
 		{
-			num2 |= 1;
+			fret2State |= 1;
 		}
 		if ((pressedFrets & 4) != 0)
 		{
-			num3 |= 1;
+			fret3State |= 1;
 		}
 		if ((pressedFrets & 8) != 0)
 		{
-			num |= 2;
+			fret1State |= 2;
 		}
 		if ((pressedFrets & 16) != 0)
 		{
-			num2 |= 2;
+			fret2State |= 2;
 		}
 		if ((pressedFrets & 32) != 0)
 		{
-			num3 |= 2;
+			fret3State |= 2;
 		}
 		if (this.isRemapped)
 		{
-			if (num != 0)
+			if (fret1State != 0)
 			{
-				num |= 4;
+				fret1State |= 4;
 			}
-			if (num2 != 0)
+			if (fret2State != 0)
 			{
-				num2 |= 4;
+				fret2State |= 4;
 			}
-			if (num3 != 0)
+			if (fret3State != 0)
 			{
-				num3 |= 4;
+				fret3State |= 4;
 			}
 		}
-		(this.FretAnimators[0] as GHLFret_Animator).ApplyState(this.ColorPalette, 0, num);
-		(this.FretAnimators[1] as GHLFret_Animator).ApplyState(this.ColorPalette, 1, num2);
-		(this.FretAnimators[2] as GHLFret_Animator).ApplyState(this.ColorPalette, 2, num3);
+		(this.FretAnimators[0] as GHLFret_Animator).ApplyState(this.ColorPalette, 0, fret1State);
+		(this.FretAnimators[1] as GHLFret_Animator).ApplyState(this.ColorPalette, 1, fret2State);
+		(this.FretAnimators[2] as GHLFret_Animator).ApplyState(this.ColorPalette, 2, fret3State);
 		this.LastPressedFrets = pressedFrets;
 	}
 
@@ -189,8 +188,7 @@ public class GHLNeckController : BaseNeckController
 		Array.Reverse(this.FretAnimators);
 		Array.Reverse(this.SpriteAnimators);
 		Animator animator = this.HeadAnimators[0];
-		Animator animator2 = this.HeadAnimators[2];
-		this.HeadAnimators[0] = animator2;
+		this.HeadAnimators[0] = this.HeadAnimators[2];
 		this.HeadAnimators[2] = animator;
 		this.isRemapped = true;
 	}
@@ -308,8 +306,7 @@ public class GHLNeckController : BaseNeckController
 		Array.Reverse(this.FretAnimators);
 		Array.Reverse(this.SpriteAnimators);
 		Animator animator = this.HeadAnimators[1];
-		Animator animator2 = this.HeadAnimators[6];
-		this.HeadAnimators[0] = animator2;
+		this.HeadAnimators[0] = this.HeadAnimators[6];
 		this.HeadAnimators[3] = animator;
 		this.isRemapped = true;
 	}
@@ -319,8 +316,7 @@ public class GHLNeckController : BaseNeckController
 		Array.Reverse(this.FretAnimators);
 		Array.Reverse(this.SpriteAnimators);
 		Animator animator = this.HeadAnimators[0];
-		Animator animator2 = this.HeadAnimators[4];
-		this.HeadAnimators[1] = animator2;
+		this.HeadAnimators[1] = this.HeadAnimators[4];
 		this.HeadAnimators[5] = animator;
 		this.isRemapped = false;
 	}
