@@ -209,7 +209,7 @@ public abstract class BaseNoteRenderer : MonoBehaviour, ITrackRenderer, IFretLis
                 Color col = GetNoteColor(channel);
                 col.a = 0.75f;
                 sprite.color = col;
-                float targetY = ColorConverter.GetTimeInGreenNotes(n.Time, gameManager.TimeInGreenNotes, timeOffset, noteSpeed);
+                float targetY = ColorConverter.CalcNoteYPosition(n.Time, gameManager.TimeInGreenNotes, timeOffset, noteSpeed);
                 stuff[iterator].transform.localPosition = GetNotePosition(fixedChannel, targetY);
                 iterator++;
             }
@@ -230,8 +230,8 @@ public abstract class BaseNoteRenderer : MonoBehaviour, ITrackRenderer, IFretLis
 
     protected void UpdateVisibleBounds()
     {
-        visibleStart = ColorConverter.InverseTimeInGreenNotes(windowStart, gameManager.TimeInGreenNotes, timeOffset, noteSpeed);
-        visibleEnd = ColorConverter.InverseTimeInGreenNotes(windowEnd, gameManager.TimeInGreenNotes, timeOffset, noteSpeed);
+        visibleStart = ColorConverter.CalcTimeAtYPosition(windowStart, gameManager.TimeInGreenNotes, timeOffset, noteSpeed);
+        visibleEnd = ColorConverter.CalcTimeAtYPosition(windowEnd, gameManager.TimeInGreenNotes, timeOffset, noteSpeed);
     }
 
     public static void HideUnusedNotes(GameObject[] stuff, int iterator)

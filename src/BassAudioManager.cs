@@ -862,7 +862,7 @@ public class BassAudioManager : MonoBehaviour
     {
         ResetStreams();
 
-        string previewFile = ColorConverter.FindFileWithExtension(Path.Combine(song.folderPath, "preview"), AudioExtensions, -1);
+        string previewFile = ColorConverter.FindFile(Path.Combine(song.folderPath, "preview"), AudioExtensions, -1);
         syncRegistered = false;
         float startTime;
 
@@ -956,7 +956,7 @@ public class BassAudioManager : MonoBehaviour
             }
             else
             {
-                string stemFile = ColorConverter.FindFileWithExtension(Path.Combine(song.folderPath, StemNames[i]), AudioExtensions, -1);
+                string stemFile = ColorConverter.FindFile(Path.Combine(song.folderPath, StemNames[i]), AudioExtensions, -1);
 
                 if (stemFile == null) continue;
 

@@ -94,7 +94,7 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 				}
 				if (!note.WasHit)
 				{
-					float zPosition = ColorConverter.GetTimeInGreenNotes(note.Time, gameManager.TimeInGreenNotes, timeOffset, noteSpeed);
+					float zPosition = ColorConverter.CalcNoteYPosition(note.Time, gameManager.TimeInGreenNotes, timeOffset, noteSpeed);
 					if (!note.IsSlave)
 					{
 						PositionOpenFlagNotes(note, zPosition);

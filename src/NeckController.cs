@@ -43,10 +43,10 @@ public class NeckController : BaseNeckController
             return;
         }
 
-        ColorConverter.NoteCursor cursor = ColorConverter.FromMask(note.FretMask).CreateCursor();
+        ColorConverter.NoteCursor cursor = ColorConverter.FromMask(note.FretMask).GetCursor();
         while (cursor.MoveNext())
         {
-            int lane = cursor.GetIndex();
+            int lane = cursor.Index;
             this.FretAnimators[lane].Hit(flag, true);
             if (effectsEnabled)
             {
@@ -176,7 +176,7 @@ public class NeckController : BaseNeckController
             return;
         }
         ColorConverter.NoteCursor cursor = ColorConverter.FromMask(mask).GetCursor();
-        while (cursor.Next())
+        while (cursor.MoveNext())
         {
             int lane = cursor.Index;
             this.FretAnimators[lane].IsSustaining = false;
@@ -243,7 +243,7 @@ public class NeckController : BaseNeckController
             return;
         }
         ColorConverter.NoteCursor cursor = ColorConverter.FromMask(note.FretMask).GetCursor();
-        while (cursor.Next())
+        while (cursor.MoveNext())
         {
             int lane = cursor.Index;
             this.FretAnimators[lane].Hit(flag, false);
@@ -361,9 +361,9 @@ public class NeckController : BaseNeckController
             return;
         }
         ColorConverter.NoteCursor cursor = ColorConverter.FromMask(note.FretMask).GetCursor();
-        while (cursor.Advance())
+        while (cursor.MoveNext())
         {
-            int lane = cursor.GetIndex();
+            int lane = cursor.Index;
             this.FretAnimators[lane].Hit(flag, true);
             if (effectsEnabled)
             {

@@ -40,16 +40,13 @@ public static class ColorConverter
     public static NoteCursor FromMask(ushort mask) => new NoteCursor(mask);
 
     /// <summary>Where a note at noteTime sits on the highway at songTime: its distance past the strikeline.</summary>
-    public static float GetTimeInGreenNotes(float noteTime, double songTime, float timeOffset, float noteSpeed)
+    public static float CalcNoteYPosition(float noteTime, double songTime, float timeOffset, float noteSpeed)
     {
         return (float)((noteTime - songTime) * noteSpeed) + timeOffset;
     }
 
-    public static float CalcNoteYPosition(float noteTime, double songTime, float timeOffset, float noteSpeed) =>
-        GetTimeInGreenNotes(noteTime, songTime, timeOffset, noteSpeed);
-
     /// <summary>The song time shown at a highway position.</summary>
-    public static float InverseTimeInGreenNotes(float position, double songTime, float timeOffset, float noteSpeed)
+    public static float CalcTimeAtYPosition(float position, double songTime, float timeOffset, float noteSpeed)
     {
         return (float)((position - timeOffset) / noteSpeed + songTime);
     }
@@ -63,9 +60,6 @@ public static class ColorConverter
     {
         return extensions.Select(extension => pathWithoutExtension + extension).FirstOrDefault(File.Exists);
     }
-
-    public static string FindFileWithExtension(string pathWithoutExtension, string[] extensions, int maxDepth) =>
-        FindFile(pathWithoutExtension, extensions, maxDepth);
 
     public static string[] GetFiles(string folder, string[] extensions, SearchOption option)
     {
@@ -104,7 +98,6 @@ public static class ColorConverter
         }
 
         public NoteCursor GetCursor() => this;
-        public NoteCursor CreateCursor() => this;
 
         public bool MoveNext()
         {
@@ -113,9 +106,6 @@ public static class ColorConverter
             return false;
         }
 
-        public bool Next() => MoveNext();
-        public bool Advance() => MoveNext();
         public int Index => index;
-        public int GetIndex() => index;
     }
 }
