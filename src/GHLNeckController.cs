@@ -27,7 +27,7 @@ public class GHLNeckController : BaseNeckController
 			this.HeadAnimators[1].RestartHighlighted(highlighted);
 			if (playAnimation)
 			{
-				this.SpriteAnimators[0].RestartAndPlay();
+				this.SpriteAnimators[0].Restart();
 			}
 		}
 		if ((note.Frets & -2) != 0)
@@ -35,7 +35,7 @@ public class GHLNeckController : BaseNeckController
 			this.HeadAnimators[0].RestartHighlighted(highlighted);
 			if (playAnimation)
 			{
-				this.SpriteAnimators[0].Replay();
+				this.SpriteAnimators[0].Restart();
 			}
 		}
 		if ((note.Frets & 35) != 0)
@@ -161,7 +161,7 @@ public class GHLNeckController : BaseNeckController
 			this.HeadAnimators[0].RestartHighlighted(highlighted);
 			if (playAnimation)
 			{
-				this.SpriteAnimators[1].RestartAndPlay();
+				this.SpriteAnimators[1].Restart();
 			}
 		}
 		if ((note.Frets & 47) != 0)
@@ -169,7 +169,7 @@ public class GHLNeckController : BaseNeckController
 			this.HeadAnimators[8].RestartHighlighted(highlighted);
 			if (playAnimation)
 			{
-				this.SpriteAnimators[7].RestartAndPlay();
+				this.SpriteAnimators[7].Restart();
 			}
 		}
 		if ((note.Frets & -88) != 0)
@@ -229,7 +229,7 @@ public class GHLNeckController : BaseNeckController
 			this.HeadAnimators[1].RestartHighlighted(highlighted);
 			if (playAnimation)
 			{
-				this.SpriteAnimators[1].Replay();
+				this.SpriteAnimators[1].Restart();
 			}
 		}
 		if ((note.Frets & 61) != 0)
@@ -237,7 +237,7 @@ public class GHLNeckController : BaseNeckController
 			this.HeadAnimators[2].RestartHighlighted(highlighted);
 			if (playAnimation)
 			{
-				this.SpriteAnimators[6].RestartAndPlay();
+				this.SpriteAnimators[6].Restart();
 			}
 		}
 		if ((note.Frets & -3) != 0)
@@ -246,7 +246,7 @@ public class GHLNeckController : BaseNeckController
 			this.HeadAnimators[6].RestartHighlighted(highlighted);
 			if (playAnimation)
 			{
-				this.SpriteAnimators[1].Replay();
+				this.SpriteAnimators[1].Restart();
 			}
 		}
 	}

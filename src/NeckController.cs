@@ -29,7 +29,7 @@ public class NeckController : BaseNeckController
             if (animateSprites)
             {
                 this.SpriteAnimators[1].Restart();
-                this.ShadowAnimators[3].RestartAndPlay();
+                this.ShadowAnimators[3].Restart();
             }
                 
             for (int i = 0; i < 5; ++i)
@@ -59,7 +59,7 @@ public class NeckController : BaseNeckController
                     this.sustainParticles[lane].Play();
                     this.GlowAnimators[lane].RestartHighlighted(highlighted);
 
-                    this.FlashAnimators[lane].Replay();
+                    this.FlashAnimators[lane].Restart();
                 }
                 else
                 {
@@ -70,7 +70,7 @@ public class NeckController : BaseNeckController
             if (animateSprites)
             {
                 this.SpriteAnimators[lane].Play();
-                this.ShadowAnimators[lane].RestartAndPlay();
+                this.ShadowAnimators[lane].Restart();
                 ApplyParticleColor(this.sustainParticles[lane].main, highlighted);
 
                 ApplyParticleColorAlt(this.noteParticles[lane].main, highlighted);
@@ -148,13 +148,13 @@ public class NeckController : BaseNeckController
 
     public override void ClearPendingNotes()
     {
-        openHitAnimator.StopOnDisable();
+        openHitAnimator.Stop();
         for (int i = 0; i < 5; i++)
         {
             this.FretAnimators[i].IsSustaining = false;
             this.sustainParticles[i].Stop();
-            this.GlowAnimators[i].StopOnDisable();
-            this.FlashAnimators[i].StopOnDisable();
+            this.GlowAnimators[i].Stop();
+            this.FlashAnimators[i].Stop();
         }
     }
 
@@ -172,7 +172,7 @@ public class NeckController : BaseNeckController
     {
         if (mask == 64)
         {
-            openHitAnimator.StopOnDisable();
+            openHitAnimator.Stop();
             return;
         }
         ColorConverter.NoteCursor cursor = ColorConverter.FromMask(mask).GetCursor();
@@ -181,8 +181,8 @@ public class NeckController : BaseNeckController
             int lane = cursor.Index;
             this.FretAnimators[lane].IsSustaining = false;
             this.sustainParticles[lane].Stop();
-            this.GlowAnimators[lane].StopOnDisable();
-            this.FlashAnimators[lane].StopOnDisable();
+            this.GlowAnimators[lane].Stop();
+            this.FlashAnimators[lane].Stop();
         }
     }
     private static bool effectsEnabled = true;
@@ -343,7 +343,7 @@ public class NeckController : BaseNeckController
         if (note.FretMask == 64)
         {
             if (effectsEnabled && !openHitSuppressed)
-            this.openHitAnimator.PlayOpenHit(flag);
+            this.openHitAnimator.RestartHighlighted(flag);
             if (animateSprites)
             {
                 this.SpriteAnimators[2].Restart();
@@ -375,7 +375,7 @@ public class NeckController : BaseNeckController
                     this.sustainParticles[lane].gameObject.SetActive(true);
                     this.sustainParticles[lane].Play();
                     this.GlowAnimators[lane].RestartHighlighted(highlighted);
-                    this.FlashAnimators[lane].RestartAndPlay();
+                    this.FlashAnimators[lane].Restart();
                 }
                 else
                 {
@@ -386,7 +386,7 @@ public class NeckController : BaseNeckController
             if (animateSprites)
             {
                 this.SpriteAnimators[lane].Restart();
-                this.ShadowAnimators[lane].Replay();
+                this.ShadowAnimators[lane].Restart();
 
                 ApplyParticleColorAlt(this.sustainParticles[lane].main, highlighted);
 
@@ -435,8 +435,8 @@ public class NeckController : BaseNeckController
         {
             this.FretAnimators[i].IsSustaining = false;
             this.sustainParticles[i].Stop();
-            this.GlowAnimators[i].StopOnDisable();
-            this.FlashAnimators[i].StopOnPause();
+            this.GlowAnimators[i].Stop();
+            this.FlashAnimators[i].Stop();
         }
     }
 
@@ -449,7 +449,7 @@ public class NeckController : BaseNeckController
     public override void ActivateLanes()
     {
         
-        openHitAnimator.StopOnDisable();
+        openHitAnimator.Stop();
         for (int i = 0; i < 5; i++)
         {
             this.FretAnimators[i].IsSustaining = false;

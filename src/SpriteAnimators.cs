@@ -25,10 +25,6 @@ public class Animator : MonoBehaviour
         Play();
     }
 
-    public void RestartAndPlay() => Restart();
-
-    public void Replay() => Restart();
-
     public void RestartHighlighted(bool highlighted)
     {
         SetHighlight(highlighted);
@@ -40,16 +36,12 @@ public class Animator : MonoBehaviour
         Renderer.color = highlighted ? highlightColor : normalColor;
     }
 
-    public void StopOnDisable() => Stop();
-
-    public void StopOnPause() => Stop();
-
     public void StopIfPlaying()
     {
         if (IsPlaying) Stop();
     }
 
-    void Stop()
+    public void Stop()
     {
         IsPlaying = false;
         Frame = 0;
@@ -86,9 +78,7 @@ public class OpenHitAnimator : MonoBehaviour
         Flash.RestartHighlighted(highlighted);
     }
 
-    public void PlayOpenHit(bool highlighted) => RestartHighlighted(highlighted);
-
-    public void StopOnDisable() => Flash.StopOnDisable();
+    public void Stop() => Flash.Stop();
 
     public void ResetAnimation() => Flash.StopIfPlaying();
 }
