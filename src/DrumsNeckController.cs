@@ -211,8 +211,8 @@ public class DrumsNeckController : BaseNeckController
     // Start is called before the first frame update
     void Start()
     {
-        openHitAnimator.animEngineColor = NoteColors.SoloColorDull;
-        openHitAnimator.defaultColor = NoteColors.DrumOpenInactive;
+        openHitAnimator.PrimaryColor = NoteColors.SoloColorDull;
+        openHitAnimator.SecondaryColor = NoteColors.DrumOpenInactive;
 
         foreach (Animator item in HeadAnimators)
         {

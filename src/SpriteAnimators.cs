@@ -68,13 +68,11 @@ public class OpenHitAnimator : MonoBehaviour
     public Animator Flash;
     public Color PrimaryColor;
     public Color SecondaryColor;
-    public Color animEngineColor;
-    public Color defaultColor;
 
     public void RestartHighlighted(bool highlighted)
     {
-        Flash.normalColor = defaultColor == default ? SecondaryColor : defaultColor;
-        Flash.highlightColor = animEngineColor == default ? PrimaryColor : animEngineColor;
+        Flash.normalColor = SecondaryColor;
+        Flash.highlightColor = PrimaryColor;
         Flash.RestartHighlighted(highlighted);
     }
 
