@@ -525,7 +525,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
 
         if (!ControllerLights.IsPaused)
         {
-            noteRenderer.SustainNotes = ActiveNotes;
+            noteRenderer.notes = ActiveNotes;
         }
     }
 

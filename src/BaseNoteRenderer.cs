@@ -47,13 +47,8 @@ public abstract class BaseNoteRenderer : MonoBehaviour, ITrackRenderer, IFretLis
 
     public List<Note> notes;
 
-    public List<Note> SustainNotes
-    {
-        get => notes;
-        set => notes = value;
-    }
     protected TrackFadeManager trackFader;
-    NoteColorPalette mc;
+    NoteColorPalette colorPalette;
 
     public FadeChannel Notes => FadeChannel.Notes;
 
@@ -61,16 +56,10 @@ public abstract class BaseNoteRenderer : MonoBehaviour, ITrackRenderer, IFretLis
     protected abstract Color GetNoteColor(ushort noteValue);
     protected abstract void Update();
 
-    public NoteColorPalette SharedMask
-    {
-        get => mc;
-        set => mc = value;
-    }
-
     public NoteColorPalette ColorPalette
     {
-        get => SharedMask;
-        set => SharedMask = value;
+        get => colorPalette;
+        set => colorPalette = value;
     }
 
     /// <summary>The colour of one fret's or pad's note, as the renderer of the instrument gives it.</summary>
@@ -123,7 +112,7 @@ public abstract class BaseNoteRenderer : MonoBehaviour, ITrackRenderer, IFretLis
             noteObjects[i].transform.parent = transform;
             noteObjects[i].transform.localScale = srSize;
             noteRenderers[i] = noteObjects[i].GetComponent<NoteDisplay>();
-            noteRenderers[i].SharedMask = SharedMask;
+            noteRenderers[i].ColorPalette = ColorPalette;
             if(BaseMenu.upsideDown && UnityEngine.Random.Range(0, 2) == 1)
             {
                 noteObjects[i].transform.localScale = new Vector2 (NoteRenderSize, -NoteRenderSizeMulti);

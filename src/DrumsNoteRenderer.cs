@@ -43,9 +43,9 @@ public class DrumsNoteRenderer : BaseNoteRenderer
         int lane = GetLane(pad);
         if (lane < 0)
         {
-            return SharedMask.DrumNoteKick;
+            return ColorPalette.DrumNoteKick;
         }
-        return pad >= 16 ? SharedMask.DrumNoteCymColors[lane] : SharedMask.DrumNoteTomColors[lane];
+        return pad >= 16 ? ColorPalette.DrumNoteCymColors[lane] : ColorPalette.DrumNoteTomColors[lane];
     }
 
     protected override Vector3 GetNotePosition(int lane, float targetY)

@@ -33,17 +33,17 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 		switch (flag)
 		{
 		case 8:
-			return SharedMask.SixFretGuitarNoteWhiteLeft;
+			return ColorPalette.SixFretGuitarNoteWhiteLeft;
 		case 16:
-			return SharedMask.SixFretGuitarNoteWhiteMiddle;
+			return ColorPalette.SixFretGuitarNoteWhiteMiddle;
 		case 32:
-			return SharedMask.SixFretGuitarNoteWhiteRight;
+			return ColorPalette.SixFretGuitarNoteWhiteRight;
 		case 1:
-			return SharedMask.SixFretGuitarNoteBlackLeft;
+			return ColorPalette.SixFretGuitarNoteBlackLeft;
 		case 2:
-			return SharedMask.SixFretGuitarNoteBlackMiddle;
+			return ColorPalette.SixFretGuitarNoteBlackMiddle;
 		case 4:
-			return SharedMask.SixFretGuitarNoteBlackRight;
+			return ColorPalette.SixFretGuitarNoteBlackRight;
 		default:
 			return Color.white;
 		}
@@ -143,11 +143,11 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 						{
 							if (basePlayer.IsStarPowerEnabled)
 							{
-								spriteRenderer.color = SharedMask.SixFretGuitarSustainSpActive;
+								spriteRenderer.color = ColorPalette.SixFretGuitarSustainSpActive;
 							}
 							else
 							{
-								spriteRenderer.color = SharedMask.SixFretSustainColors[i];
+								spriteRenderer.color = ColorPalette.SixFretSustainColors[i];
 							}
 							if (noteStrumming.isCrazySustain)
 							{
@@ -195,11 +195,11 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 					gameObject2.transform.localPosition = new Vector3(num9, 0f, timeOffset);
 					if (basePlayer.IsStarPowerEnabled || (currentStarPowerStrumming.isHOPO && ((BaseGuitarPlayer)basePlayer).StringChangeTimer > 0f))
 					{
-						spriteRenderer2.color = SharedMask.SixFretGuitarSustainSpActive;
+						spriteRenderer2.color = ColorPalette.SixFretGuitarSustainSpActive;
 					}
 					else
 					{
-						spriteRenderer2.color = SharedMask.SixFretSustainColors[j];
+						spriteRenderer2.color = ColorPalette.SixFretSustainColors[j];
 					}
 					spriteRenderer2.sortingOrder = -27001;
 					spriteRenderer3.sortingOrder = -27000;

@@ -132,17 +132,17 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 		switch (fret)
 		{
 		case 1:
-			return SharedMask.GuitarNoteGreen;
+			return ColorPalette.GuitarNoteGreen;
 		case 2:
-			return SharedMask.GuitarNoteRed;
+			return ColorPalette.GuitarNoteRed;
 		case 4:
-			return SharedMask.GuitarNoteYellow;
+			return ColorPalette.GuitarNoteYellow;
 		case 8:
-			return SharedMask.GuitarNoteBlue;
+			return ColorPalette.GuitarNoteBlue;
 		case 16:
-			return SharedMask.GuitarNoteOrange;
+			return ColorPalette.GuitarNoteOrange;
 		case 64:
-			return SharedMask.GuitarNoteOpen;
+			return ColorPalette.GuitarNoteOpen;
 		default:
 			return Color.white;
 		}
@@ -200,19 +200,19 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 				spriteRenderer.sprite = Sustains[4];
 				if (basePlayer.IsStarPowerEnabled)
 				{
-					spriteRenderer2.color = SharedMask.GuitarSustainSpActive;
-					spriteRenderer.color = SharedMask.GuitarSustainSpActive;
+					spriteRenderer2.color = ColorPalette.GuitarSustainSpActive;
+					spriteRenderer.color = ColorPalette.GuitarSustainSpActive;
 				}
 				else if (note.IsHopo() && (basePlayer as BaseGuitarPlayer).StringChangeTimer > 0f)
 				{
-					Color color = ((!basePlayer.IsStarPowerEnabled) ? SharedMask.GuitarSustainSpPhrase : SharedMask.GuitarSustainSpPhraseActive);
+					Color color = ((!basePlayer.IsStarPowerEnabled) ? ColorPalette.GuitarSustainSpPhrase : ColorPalette.GuitarSustainSpPhraseActive);
 					spriteRenderer2.color = color;
 					spriteRenderer.color = color;
 				}
 				else
 				{
-					spriteRenderer2.color = SharedMask.GuitarSustainOpen;
-					spriteRenderer.color = SharedMask.GuitarSustainOpen;
+					spriteRenderer2.color = ColorPalette.GuitarSustainOpen;
+					spriteRenderer.color = ColorPalette.GuitarSustainOpen;
 				}
 				activeOpenSustainCount++;
 			}
@@ -228,15 +228,15 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 				spriteRenderer.sprite = Sustains[3];
 				if (basePlayer.IsStarPowerEnabled)
 				{
-					spriteRenderer.color = SharedMask.GuitarSustainSpActive;
+					spriteRenderer.color = ColorPalette.GuitarSustainSpActive;
 				}
 				else if (note.IsHopo() && (basePlayer as BaseGuitarPlayer).StringChangeTimer > 0f)
 				{
-					spriteRenderer.color = ((!basePlayer.IsStarPowerEnabled) ? SharedMask.GuitarSustainSpPhrase : SharedMask.GuitarSustainSpPhraseActive);
+					spriteRenderer.color = ((!basePlayer.IsStarPowerEnabled) ? ColorPalette.GuitarSustainSpPhrase : ColorPalette.GuitarSustainSpPhraseActive);
 				}
 				else
 				{
-					spriteRenderer.color = SharedMask.GuitarSustainColors[lane];
+					spriteRenderer.color = ColorPalette.GuitarSustainColors[lane];
 				}
 				spriteRenderer2.color = spriteRenderer.color;
 				activeSustainCount++;
@@ -315,11 +315,11 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 				}
 				else if (basePlayer.IsStarPowerEnabled)
 				{
-					spriteRenderer.color = SharedMask.GuitarSustainSpActive;
+					spriteRenderer.color = ColorPalette.GuitarSustainSpActive;
 				}
 				else
 				{
-					spriteRenderer.color = SharedMask.GuitarSustainOpen;
+					spriteRenderer.color = ColorPalette.GuitarSustainOpen;
 				}
 				spriteRenderer.sprite = Sustains[4];
 				spriteRenderer.GetPropertyBlock(PropertyBlock);
@@ -348,11 +348,11 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 			{
 				if (basePlayer.IsStarPowerEnabled)
 				{
-					spriteRenderer2.color = SharedMask.GuitarSustainSpActive;
+					spriteRenderer2.color = ColorPalette.GuitarSustainSpActive;
 				}
 				else
 				{
-					spriteRenderer2.color = SharedMask.GuitarSustainColors[lane];
+					spriteRenderer2.color = ColorPalette.GuitarSustainColors[lane];
 				}
 				spriteRenderer2.sprite = ((!note.IsExtendedSustain) ? Sustains[0] : Sustains[1]);
 			}

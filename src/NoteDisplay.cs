@@ -10,7 +10,7 @@ public class NoteDisplay : MonoBehaviour
     public Sprite AltTapSprite;
     public Sprite OpenSprite;
     [HideInInspector]
-    public NoteColorPalette SharedMask;
+    public NoteColorPalette ColorPalette;
     [HideInInspector]
     public Vector3 initialLocalScale;
     [HideInInspector]
@@ -30,13 +30,13 @@ public class NoteDisplay : MonoBehaviour
         else
             Head.sprite = note.IsHopo() ? HopoSprite : StrumSprite;
         if (starPowerActive)
-            Head.color = SharedMask.GuitarNoteSpActive;
+            Head.color = ColorPalette.GuitarNoteSpActive;
         else if (note.IsStarPower)
-            Head.color = SharedMask.GuitarNoteSpPhrase;
+            Head.color = ColorPalette.GuitarNoteSpPhrase;
         else if (SixFret)
             Head.color = (track ?? (track = transform.parent.GetComponent<BaseNoteRenderer>())).NoteColor(SixFretFlag(lane, note.FretMask, leftyFlip));
         else
-            Head.color = SharedMask.GuitarNoteColors[open ? 5 : lane % 5];
+            Head.color = ColorPalette.GuitarNoteColors[open ? 5 : lane % 5];
     }
 
     /// <summary>The black or white fret of a six-fret note in a lane. The lefty flip swapped the rows of the chart's notes
