@@ -81,7 +81,7 @@ public static partial class Scenes
 	static T Fret<T>(string path, int lane, string sprite, string pressed) where T : Fret_Animator
 	{
 		var fret = Make(path, typeof(T)).GetComponent<T>();
-		fret.Priority = lane;
+		fret.Lane = lane;
 		fret.transform.localPosition = new Vector3(lane * 0.5f - 1f, 0f, 0f);
 		fret.BaseRenderer = Renderer(path + "/Base", sprite);
 		fret.FirstRenderer = Renderer(path + "/Back", null);

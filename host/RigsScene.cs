@@ -18,7 +18,7 @@ public static partial class Scenes
 		neck.FretAnimators = Enumerable.Range(0, 3).Select(i =>
 		{
 			var fret = Make(root + "/Neck/Fret " + (i + 1), typeof(GHLFret_Animator)).GetComponent<GHLFret_Animator>();
-			fret.Priority = i;
+			fret.Lane = i;
 			fret.transform.localPosition = new Vector3(i * 0.75f - 0.75f, 0f, 0f);
 			fret.NormalSprite = new Sprite("six fret");
 			fret.PressedSprite = new Sprite("six fret pressed");

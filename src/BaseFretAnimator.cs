@@ -3,9 +3,9 @@ using UnityEngine;
 /// <summary>A fret (striker) at the bottom of the highway: pressed, held, hit and sustaining states.</summary>
 public abstract class BaseFretAnimator : MonoBehaviour, IFretListener
 {
-	public int Priority;
+	public int Lane;
 
-	public NoteColorPalette Model;
+	public NoteColorPalette ColorPalette { get; set; }
 
 	protected bool IsPaused;
 
@@ -14,12 +14,6 @@ public abstract class BaseFretAnimator : MonoBehaviour, IFretListener
 	public bool IsHeld { get; private set; }
 
 	public bool IsSustaining;
-
-	public NoteColorPalette ColorPalette
-	{
-		get => Model;
-		set => Model = value;
-	}
 
 	public abstract void RefreshFret(bool frozen, bool shown);
 

@@ -118,35 +118,35 @@ public class DrumsFretAnimator : Fret_Animator
 
 	protected override void ApplyColors()
 	{
-		FirstRenderer.color = Model.RenderColorA[Priority];
-		BaseRenderer.color = Model.RenderColorA[Priority];
-		SecondRenderer.color = Model.RenderColorA[Priority];
-		ThirdRenderer.color = Model.RenderColorB[Priority];
-		SixthRenderer.color = Model.RenderColorB[Priority];
-		FifthRenderer.color = Model.RenderColorC[Priority];
-		FourthRenderer.color = Model.FretHighlightColor[Priority];
+		FirstRenderer.color = ColorPalette.DrumStrikerBaseColors[Lane];
+		BaseRenderer.color = ColorPalette.DrumStrikerBaseColors[Lane];
+		SecondRenderer.color = ColorPalette.DrumStrikerBaseColors[Lane];
+		ThirdRenderer.color = ColorPalette.DrumStrikerCoverColors[Lane];
+		SixthRenderer.color = ColorPalette.DrumStrikerCoverColors[Lane];
+		FifthRenderer.color = ColorPalette.DrumStrikerHeadLightColors[Lane];
+		FourthRenderer.color = ColorPalette.DrumStrikerHeadCoverColors[Lane];
 	}
 
 	protected override void ApplyInitialColors()
 	{
-		FirstRenderer.color = Model.RenderColorA[Priority];
-		BaseRenderer.color = Model.RenderColorA[Priority];
-		SecondRenderer.color = Model.RenderColorA[Priority];
-		ThirdRenderer.color = Model.RenderColorB[Priority];
-		SixthRenderer.color = Model.RenderColorB[Priority];
-		FifthRenderer.color = Model.RenderColorC[Priority];
-		FourthRenderer.color = Model.FretHighlightColor[Priority];
+		FirstRenderer.color = ColorPalette.DrumStrikerBaseColors[Lane];
+		BaseRenderer.color = ColorPalette.DrumStrikerBaseColors[Lane];
+		SecondRenderer.color = ColorPalette.DrumStrikerBaseColors[Lane];
+		ThirdRenderer.color = ColorPalette.DrumStrikerCoverColors[Lane];
+		SixthRenderer.color = ColorPalette.DrumStrikerCoverColors[Lane];
+		FifthRenderer.color = ColorPalette.DrumStrikerHeadLightColors[Lane];
+		FourthRenderer.color = ColorPalette.DrumStrikerHeadCoverColors[Lane];
 	}
 
 	protected override void ApplyNormalColors()
 	{
-		FirstRenderer.color = Model.RenderColorA[Priority];
-		BaseRenderer.color = Model.RenderColorA[Priority];
-		SecondRenderer.color = Model.RenderColorA[Priority];
-		ThirdRenderer.color = Model.RenderColorB[Priority];
-		SixthRenderer.color = Model.RenderColorB[Priority];
-		FifthRenderer.color = Model.RenderColorC[Priority];
-		FourthRenderer.color = Model.FretHighlightColor[Priority];
+		FirstRenderer.color = ColorPalette.DrumStrikerBaseColors[Lane];
+		BaseRenderer.color = ColorPalette.DrumStrikerBaseColors[Lane];
+		SecondRenderer.color = ColorPalette.DrumStrikerBaseColors[Lane];
+		ThirdRenderer.color = ColorPalette.DrumStrikerCoverColors[Lane];
+		SixthRenderer.color = ColorPalette.DrumStrikerCoverColors[Lane];
+		FifthRenderer.color = ColorPalette.DrumStrikerHeadLightColors[Lane];
+		FourthRenderer.color = ColorPalette.DrumStrikerHeadCoverColors[Lane];
 	}
 
 	protected override void HideFretVisuals()
@@ -154,14 +154,14 @@ public class DrumsFretAnimator : Fret_Animator
 		if (IsShown)
 		{
 			FifthRenderer.enabled = true;
-			FifthRenderer.color = Model.RenderColorASustain;
-			FourthRenderer.color = Model.RenderColorASustain;
+			FifthRenderer.color = ColorPalette.GeneralSpActive;
+			FourthRenderer.color = ColorPalette.GeneralSpActive;
 		}
 		else
 		{
 			FourthRenderer.enabled = false;
-			FifthRenderer.color = Model.RenderColorC[Priority];
-			FourthRenderer.color = Model.FretHighlightColor[Priority];
+			FifthRenderer.color = ColorPalette.DrumStrikerHeadLightColors[Lane];
+			FourthRenderer.color = ColorPalette.DrumStrikerHeadCoverColors[Lane];
 		}
 	}
 
@@ -170,14 +170,14 @@ public class DrumsFretAnimator : Fret_Animator
 		if (IsShown)
 		{
 			FifthRenderer.enabled = true;
-			FifthRenderer.color = Model.RenderColorASustain;
-			FourthRenderer.color = Model.RenderColorASustain;
+			FifthRenderer.color = ColorPalette.GeneralSpActive;
+			FourthRenderer.color = ColorPalette.GeneralSpActive;
 		}
 		else
 		{
 			FourthRenderer.enabled = true;
-			FifthRenderer.color = Model.RenderColorC[Priority];
-			FourthRenderer.color = Model.FretHighlightColor[Priority];
+			FifthRenderer.color = ColorPalette.DrumStrikerHeadLightColors[Lane];
+			FourthRenderer.color = ColorPalette.DrumStrikerHeadCoverColors[Lane];
 		}
 	}
 }

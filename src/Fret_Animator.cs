@@ -44,13 +44,13 @@ public class Fret_Animator : BaseFretAnimator
 
 	protected virtual void ApplyInitialColors()
 	{
-		FirstRenderer.color = Model.FretColors[Priority];
-		BaseRenderer.color = Model.FretColors[Priority];
-		SecondRenderer.color = Model.FretColors[Priority];
-		ThirdRenderer.color = Model.RingColors[Priority];
-		SixthRenderer.color = Model.RingColors[Priority];
-		FifthRenderer.color = Model.LightColors[Priority];
-		FourthRenderer.color = Model.GlowColors[Priority];
+		FirstRenderer.color = ColorPalette.GuitarStrikerBaseColors[Lane];
+		BaseRenderer.color = ColorPalette.GuitarStrikerBaseColors[Lane];
+		SecondRenderer.color = ColorPalette.GuitarStrikerBaseColors[Lane];
+		ThirdRenderer.color = ColorPalette.GuitarStrikerCoverColors[Lane];
+		SixthRenderer.color = ColorPalette.GuitarStrikerCoverColors[Lane];
+		FifthRenderer.color = ColorPalette.GuitarStrikerHeadLightColors[Lane];
+		FourthRenderer.color = ColorPalette.GuitarStrikerHeadCoverColors[Lane];
 	}
 
 	public override void RefreshFret(bool frozen, bool shown)
@@ -146,14 +146,14 @@ public class Fret_Animator : BaseFretAnimator
 		if (IsShown)
 		{
 			FifthRenderer.enabled = true;
-			FifthRenderer.color = Model.PressedColor;
-			FourthRenderer.color = Model.PressedColor;
+			FifthRenderer.color = ColorPalette.StrikerHitFlame;
+			FourthRenderer.color = ColorPalette.StrikerHitFlame;
 		}
 		else
 		{
 			FourthRenderer.enabled = true;
-			FifthRenderer.color = Model.LightColors[Priority];
-			FourthRenderer.color = Model.GlowColors[Priority];
+			FifthRenderer.color = ColorPalette.GuitarStrikerHeadLightColors[Lane];
+			FourthRenderer.color = ColorPalette.GuitarStrikerHeadCoverColors[Lane];
 		}
 	}
 
@@ -197,13 +197,13 @@ public class Fret_Animator : BaseFretAnimator
 
 	protected virtual void ApplyColors()
 	{
-		FirstRenderer.color = Model.FretColors[Priority];
-		BaseRenderer.color = Model.FretColors[Priority];
-		SecondRenderer.color = Model.FretColors[Priority];
-		ThirdRenderer.color = Model.RingColors[Priority];
-		SixthRenderer.color = Model.RingColors[Priority];
-		FifthRenderer.color = Model.LightColors[Priority];
-		FourthRenderer.color = Model.GlowColors[Priority];
+		FirstRenderer.color = ColorPalette.GuitarStrikerBaseColors[Lane];
+		BaseRenderer.color = ColorPalette.GuitarStrikerBaseColors[Lane];
+		SecondRenderer.color = ColorPalette.GuitarStrikerBaseColors[Lane];
+		ThirdRenderer.color = ColorPalette.GuitarStrikerCoverColors[Lane];
+		SixthRenderer.color = ColorPalette.GuitarStrikerCoverColors[Lane];
+		FifthRenderer.color = ColorPalette.GuitarStrikerHeadLightColors[Lane];
+		FourthRenderer.color = ColorPalette.GuitarStrikerHeadCoverColors[Lane];
 	}
 
 	private void SetLowSortingOrder()

@@ -444,16 +444,4 @@ public class NoteColorPalette
     ComboSpActiveGlow = ColorConverter.ToColor(settings.comboSpActiveGlow.CurrentValue, 1f);
     UpdateColorArrays();
   }
-
-  // The colour sets of the strikers, by the names the fret animators use.
-  public Color[] FretColors => GuitarStrikerBaseColors;
-  public Color[] RingColors => GuitarStrikerCoverColors;
-  public Color[] LightColors => GuitarStrikerHeadLightColors;
-  public Color[] GlowColors => GuitarStrikerHeadCoverColors;
-  public Color PressedColor => StrikerHitFlame;
-  public Color[] RenderColorA => DrumStrikerBaseColors;
-  public Color[] RenderColorB => DrumStrikerCoverColors;
-  public Color[] RenderColorC => DrumStrikerHeadLightColors;
-  public Color[] FretHighlightColor => DrumStrikerHeadCoverColors;
-  public Color RenderColorASustain => GeneralSpActive;
 }
