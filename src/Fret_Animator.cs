@@ -64,21 +64,16 @@ public class Fret_Animator : BaseFretAnimator
 
 	private void UpdateMask()
 	{
-		SpriteMaskInteraction maskInteraction;
 		if (FretTransform.localPosition.y < restY)
 		{
 			SecondRenderer.enabled = false;
-			SpriteRenderer spriteRenderer = FifthRenderer;
-			FourthRenderer.maskInteraction = maskInteraction = BaseRenderer.maskInteraction = SpriteMaskInteraction.VisibleInsideMask;
-			spriteRenderer.maskInteraction = maskInteraction;
+			FifthRenderer.maskInteraction = FourthRenderer.maskInteraction = BaseRenderer.maskInteraction = SpriteMaskInteraction.VisibleInsideMask;
 			FretMask.enabled = true;
 		}
 		else
 		{
 			SecondRenderer.enabled = true;
-			SpriteRenderer spriteRenderer = FifthRenderer;
-			FourthRenderer.maskInteraction = maskInteraction = BaseRenderer.maskInteraction = SpriteMaskInteraction.None;
-			spriteRenderer.maskInteraction = maskInteraction;
+			FifthRenderer.maskInteraction = FourthRenderer.maskInteraction = BaseRenderer.maskInteraction = SpriteMaskInteraction.None;
 			FretMask.enabled = false;
 		}
 	}
@@ -117,12 +112,12 @@ public class Fret_Animator : BaseFretAnimator
 		{
 			if (!IsPaused)
 			{
-				float num = 1f;
+				float speedFactor = 1f;
 				if (FretPosition.y < restY)
 				{
-					num = 2f;
+					speedFactor = 2f;
 				}
-				FretPosition.y -= Time.deltaTime * speed * num;
+				FretPosition.y -= Time.deltaTime * speed * speedFactor;
 			}
 		}
 		else
