@@ -21,11 +21,11 @@ public class NeckController : BaseNeckController
     
     public override void OnNoteStateChanged(Note note, bool animateSprites, bool highlighted)
     {
-        bool flag = ( (float) note.GetSustainTicks() > 1442f );
-        if (note.FretMask == 64)
+        bool isSustain = ( note.GetSustainTicks() > 1442f );
+        if (note.FretMask == (ushort)Note.FretFlags.Open)
         {
             if (effectsEnabled && !openHitSuppressed)
-            openHitAnimator.RestartHighlighted(flag);
+            openHitAnimator.RestartHighlighted(isSustain);
             if (animateSprites)
             {
                 this.SpriteAnimators[1].Restart();
@@ -34,8 +34,7 @@ public class NeckController : BaseNeckController
                 
             for (int i = 0; i < 5; ++i)
             {
-                bool flag1 = ! this.FretAnimators[i].IsHeld;
-                if (flag1 && !this.FretAnimators[i].IsSustaining)
+                if (!this.FretAnimators[i].IsHeld && !this.FretAnimators[i].IsSustaining)
                 {
                     this.FretAnimators[i].Hit(true, false);
                 }
@@ -47,11 +46,11 @@ public class NeckController : BaseNeckController
         while (cursor.MoveNext())
         {
             int lane = cursor.Index;
-            this.FretAnimators[lane].Hit(flag, true);
+            this.FretAnimators[lane].Hit(isSustain, true);
             if (effectsEnabled)
             {
                 this.HeadAnimators[lane].RestartHighlighted(highlighted);
-                if (flag)
+                if (isSustain)
                 {
                     ApplyParticleColor(this.sustainParticles[lane].main, highlighted);
                     this.sustainParticles[lane].gameObject.SetActive(false);
@@ -73,7 +72,7 @@ public class NeckController : BaseNeckController
                 this.ShadowAnimators[lane].Restart();
                 ApplyParticleColor(this.sustainParticles[lane].main, highlighted);
 
-                ApplyParticleColorAlt(this.noteParticles[lane].main, highlighted);
+                ApplyParticleColor(this.noteParticles[lane].main, highlighted);
             }
         }
     }
@@ -91,11 +90,11 @@ public class NeckController : BaseNeckController
         for (int i = 0; i < 3; i++)
         {
             Vector3 localPosition = this.FretAnimators[i].transform.localPosition;
-            Vector3 localPosition2 = this.FretAnimators[4 - i].transform.localPosition;
+            Vector3 otherPosition = this.FretAnimators[4 - i].transform.localPosition;
             Vector3 localScale = this.FretAnimators[i].transform.localScale;
-            Vector3 localScale2 = this.FretAnimators[4 - i].transform.localScale;
-            this.FretAnimators[i].transform.localPosition = localPosition2;
-            this.FretAnimators[i].transform.localScale = new Vector3( - localScale2.x, localScale2.y, 1906f);
+            Vector3 otherScale = this.FretAnimators[4 - i].transform.localScale;
+            this.FretAnimators[i].transform.localPosition = otherPosition;
+            this.FretAnimators[i].transform.localScale = new Vector3( - otherScale.x, otherScale.y, 1906f);
             this.FretAnimators[4 - i].transform.localPosition = localPosition;
             this.FretAnimators[4 - i].transform.localScale = new Vector3( - localScale.x, localScale.y, 947f);
         }
@@ -125,25 +124,14 @@ public class NeckController : BaseNeckController
         for (int i = 0; i < 3; i++)
         {
             Vector3 localPosition = this.FretAnimators[i].transform.localPosition;
-            Vector3 localPosition2 = this.FretAnimators[4 - i].transform.localPosition;
+            Vector3 otherPosition = this.FretAnimators[4 - i].transform.localPosition;
             Vector3 localScale = this.FretAnimators[i].transform.localScale;
-            Vector3 localScale2 = this.FretAnimators[4 - i].transform.localScale;
-            this.FretAnimators[i].transform.localPosition = localPosition2;
-            this.FretAnimators[i].transform.localScale = new Vector3( - localScale2.x, localScale2.y, 1551f);
+            Vector3 otherScale = this.FretAnimators[4 - i].transform.localScale;
+            this.FretAnimators[i].transform.localPosition = otherPosition;
+            this.FretAnimators[i].transform.localScale = new Vector3( - otherScale.x, otherScale.y, 1551f);
             this.FretAnimators[4 - i].transform.localPosition = localPosition;
             this.FretAnimators[4 - i].transform.localScale = new Vector3( - localScale.x, localScale.y, 279f);
         }
-    }
-
-    private void ApplyParticleColorAlt(ParticleSystem.MainModule main, bool highlighted)
-    {
-        if (highlighted)
-        {
-            main.startColor = highlightParticleGradient;
-            return;
-        }
-
-        main.startColor = normalParticleGradient;
     }
 
     public override void ClearPendingNotes()
@@ -170,7 +158,7 @@ public class NeckController : BaseNeckController
 
     public override void OnSustainChanged(ushort mask)
     {
-        if (mask == 64)
+        if (mask == (ushort)Note.FretFlags.Open)
         {
             openHitAnimator.Stop();
             return;
@@ -195,14 +183,14 @@ public class NeckController : BaseNeckController
             animator.normalColor = NoteColors.HeadColor;
             animator.highlightColor = NoteColors.HighlightColor;
         }
-        foreach (Animator animator2 in this.GlowAnimators)
+        foreach (Animator animator in this.GlowAnimators)
         {
-            animator2.normalColor = NoteColors.GlowColor;
-            animator2.highlightColor = NoteColors.GlowHighlightColor;
+            animator.normalColor = NoteColors.GlowColor;
+            animator.highlightColor = NoteColors.GlowHighlightColor;
         }
-        foreach (Animator animator3 in this.ShadowAnimators)
+        foreach (Animator animator in this.ShadowAnimators)
         {
-            animator3.normalColor = NoteColors.ShadowColor;
+            animator.normalColor = NoteColors.ShadowColor;
         }
         this.highlightParticleGradient = new ParticleSystem.MinMaxGradient(NoteColors.ParticleHighlightColor);
         this.normalParticleGradient = new ParticleSystem.MinMaxGradient(NoteColors.ParticleColor);
@@ -211,21 +199,21 @@ public class NeckController : BaseNeckController
             ParticleSystem.MainModule main = particleSystem.main;
             main.startColor = this.normalParticleGradient;
         }
-        foreach (ParticleSystem particleSystem2 in this.sustainParticles)
+        foreach (ParticleSystem particleSystem in this.sustainParticles)
         {
-            ParticleSystem.MainModule main2 = particleSystem2.main;
-            main2.startColor = this.normalParticleGradient;
+            ParticleSystem.MainModule main = particleSystem.main;
+            main.startColor = this.normalParticleGradient;
         }
         effectsEnabled = ( GameOptions.ShowHitEffects );
     }
 
     public override void HandleNoteEvent(Note note, bool animateSprites, bool highlighted)
     {
-        bool flag = ( (float) note.SustainLength > 0f );
-        if (note.FretMask == 64)
+        bool isSustain = ( note.SustainLength > 0f );
+        if (note.FretMask == (ushort)Note.FretFlags.Open)
         {
             if (effectsEnabled && !openHitSuppressed)
-            openHitAnimator.RestartHighlighted(flag);
+            openHitAnimator.RestartHighlighted(isSustain);
             if (animateSprites)
             {
                 this.SpriteAnimators[2].Restart();
@@ -234,8 +222,7 @@ public class NeckController : BaseNeckController
                 
             for (int i = 0; i < 5; i++)
             {
-                bool flag1 = ! this.FretAnimators[i].IsHeld;
-                if (flag1 && !this.FretAnimators[i].IsSustaining)
+                if (!this.FretAnimators[i].IsHeld && !this.FretAnimators[i].IsSustaining)
                 {
                     this.FretAnimators[i].Hit(false, true);
                 }
@@ -246,11 +233,11 @@ public class NeckController : BaseNeckController
         while (cursor.MoveNext())
         {
             int lane = cursor.Index;
-            this.FretAnimators[lane].Hit(flag, false);
+            this.FretAnimators[lane].Hit(isSustain, false);
             if (effectsEnabled)
             {
                 this.HeadAnimators[lane].RestartHighlighted(highlighted);
-                if (flag)
+                if (isSustain)
                 {
                     ApplyParticleColor(this.sustainParticles[lane].main, highlighted);
                     this.sustainParticles[lane].gameObject.SetActive(false);
@@ -339,11 +326,11 @@ public class NeckController : BaseNeckController
 
     public override void OnSpecialNoteStateChanged(Note note, bool animateSprites, bool highlighted)
     {
-        bool flag = ( (float) note.SustainLength > 1287f );
-        if (note.FretMask == 64)
+        bool isSustain = ( note.SustainLength > 1287f );
+        if (note.FretMask == (ushort)Note.FretFlags.Open)
         {
             if (effectsEnabled && !openHitSuppressed)
-            this.openHitAnimator.RestartHighlighted(flag);
+            this.openHitAnimator.RestartHighlighted(isSustain);
             if (animateSprites)
             {
                 this.SpriteAnimators[2].Restart();
@@ -352,8 +339,7 @@ public class NeckController : BaseNeckController
                 
             for (int i = 0; i < 5; i++)
             {
-                bool flag2 = ! this.FretAnimators[i].IsHeld;
-                if (flag2 && !this.FretAnimators[i].IsSustaining)
+                if (!this.FretAnimators[i].IsHeld && !this.FretAnimators[i].IsSustaining)
                 {
                     this.FretAnimators[i].Hit(true, true);
                 }
@@ -364,13 +350,13 @@ public class NeckController : BaseNeckController
         while (cursor.MoveNext())
         {
             int lane = cursor.Index;
-            this.FretAnimators[lane].Hit(flag, true);
+            this.FretAnimators[lane].Hit(isSustain, true);
             if (effectsEnabled)
             {
                 this.HeadAnimators[lane].RestartHighlighted(highlighted);
-                if (flag)
+                if (isSustain)
                 {
-                    ApplyParticleColorAlt(this.sustainParticles[lane].main, highlighted);
+                    ApplyParticleColor(this.sustainParticles[lane].main, highlighted);
                     this.sustainParticles[lane].gameObject.SetActive(false);
                     this.sustainParticles[lane].gameObject.SetActive(true);
                     this.sustainParticles[lane].Play();
@@ -388,9 +374,9 @@ public class NeckController : BaseNeckController
                 this.SpriteAnimators[lane].Restart();
                 this.ShadowAnimators[lane].Restart();
 
-                ApplyParticleColorAlt(this.sustainParticles[lane].main, highlighted);
+                ApplyParticleColor(this.sustainParticles[lane].main, highlighted);
 
-                ApplyParticleColorAlt(this.noteParticles[lane].main, highlighted);
+                ApplyParticleColor(this.noteParticles[lane].main, highlighted);
             }
         }
     }
@@ -418,11 +404,11 @@ public class NeckController : BaseNeckController
         for (int i = 0; i < 2; i++)
         {
             Vector3 localPosition = this.FretAnimators[i].transform.localPosition;
-            Vector3 localPosition2 = this.FretAnimators[4 - i].transform.localPosition;
+            Vector3 otherPosition = this.FretAnimators[4 - i].transform.localPosition;
             Vector3 localScale = this.FretAnimators[i].transform.localScale;
-            Vector3 localScale2 = this.FretAnimators[4 - i].transform.localScale;
-            this.FretAnimators[i].transform.localPosition = localPosition2;
-            this.FretAnimators[i].transform.localScale = new Vector3( - localScale2.x, localScale2.y, 1);
+            Vector3 otherScale = this.FretAnimators[4 - i].transform.localScale;
+            this.FretAnimators[i].transform.localPosition = otherPosition;
+            this.FretAnimators[i].transform.localScale = new Vector3( - otherScale.x, otherScale.y, 1);
             this.FretAnimators[4 - i].transform.localPosition = localPosition;
             this.FretAnimators[4 - i].transform.localScale = new Vector3( - localScale.x, localScale.y, 1);
         }
