@@ -65,7 +65,7 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 		{
 			ControllerLights.ChangeNotifier.FretLightLevels[i] = Mathf.Min(1f, Mathf.MoveTowards(ControllerLights.ChangeNotifier.FretLightLevels[i], 1f, Time.deltaTime * 20f));
 		}
-		scrollOffset += Time.deltaTime * (float)((StrikeCore.NumericGameSetting<int>)basePlayer.Input.Profile.noteSpeed).CurrentValue * ((!gameManager.IsPaused) ? 1f : 0f);
+		scrollOffset += Time.deltaTime * basePlayer.Input.Profile.noteSpeed.CurrentValue * ((!gameManager.IsPaused) ? 1f : 0f);
 		UpdateVisibleBounds();
 		noteIndex = noteCursor;
 		activeNoteCount = 0;
@@ -97,11 +97,11 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 					float zPosition = ColorConverter.CalcNoteYPosition(note.Time, gameManager.TimeInGreenNotes, timeOffset, noteSpeed);
 					if (!note.IsSlave)
 					{
-						PositionOpenFlagNotes(note, zPosition);
+						PositionNoteHeads(note, zPosition);
 					}
 					if (note.SortKey > 0f)
 					{
-						PositionOpenSustainNotes(note, zPosition);
+						PositionSustains(note, zPosition);
 					}
 				}
 			}
@@ -109,8 +109,7 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 		}
 		if (notes != null)
 		{
-			Note[] array = notes.ToArray();
-			foreach (Note sustainNote in array)
+			foreach (Note sustainNote in notes)
 			{
 				DrawSustain(sustainNote, new Vector3(0f, 0f, timeOffset + 0.09f));
 			}
@@ -180,104 +179,104 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 
 	protected void DrawSustain(Note note, Vector3 position)
 	{
-		float num = ((!gameManager.IsPaused) ? note.SortKey : (note.EndTime - (float)gameManager.TimeInGreenNotes)) * noteSpeed;
+		float sustainLength = ((!gameManager.IsPaused) ? note.SortKey : (note.EndTime - (float)gameManager.TimeInGreenNotes)) * noteSpeed;
 		ColorConverter.NoteCursor enumerator = ColorConverter.FromMask(note.FretMask).GetCursor();
 		while (enumerator.MoveNext())
 		{
 			byte lane = (byte)enumerator.Index;
-			bool flag = (note.FretMask & 0x40) != 0;
-			SpriteRenderer spriteRenderer;
-			SpriteRenderer spriteRenderer2;
-			if (flag)
+			bool isOpen = (note.FretMask & (ushort)Note.FretFlags.Open) != 0;
+			SpriteRenderer bodyRenderer;
+			SpriteRenderer capRenderer;
+			if (isOpen)
 			{
-				GameObject gameObject = OpenSustainObjects[activeOpenSustainCount];
-				gameObject.SetActive(!modChartActive);
-				spriteRenderer = OpenSustainBodyRenderers[activeOpenSustainCount];
-				spriteRenderer2 = OpenSustainCapRenderers[activeOpenSustainCount];
-				spriteRenderer2.enabled = true;
+				GameObject openSustainObject = OpenSustainObjects[activeOpenSustainCount];
+				openSustainObject.SetActive(!modChartActive);
+				bodyRenderer = OpenSustainBodyRenderers[activeOpenSustainCount];
+				capRenderer = OpenSustainCapRenderers[activeOpenSustainCount];
+				capRenderer.enabled = true;
 				position.x = 0f;
-				gameObject.transform.localPosition = position;
-				spriteRenderer.sprite = Sustains[4];
+				openSustainObject.transform.localPosition = position;
+				bodyRenderer.sprite = Sustains[4];
 				if (basePlayer.IsStarPowerEnabled)
 				{
-					spriteRenderer2.color = ColorPalette.GuitarSustainSpActive;
-					spriteRenderer.color = ColorPalette.GuitarSustainSpActive;
+					capRenderer.color = ColorPalette.GuitarSustainSpActive;
+					bodyRenderer.color = ColorPalette.GuitarSustainSpActive;
 				}
 				else if (note.IsHopo() && (basePlayer as BaseGuitarPlayer).StringChangeTimer > 0f)
 				{
 					Color color = ((!basePlayer.IsStarPowerEnabled) ? ColorPalette.GuitarSustainSpPhrase : ColorPalette.GuitarSustainSpPhraseActive);
-					spriteRenderer2.color = color;
-					spriteRenderer.color = color;
+					capRenderer.color = color;
+					bodyRenderer.color = color;
 				}
 				else
 				{
-					spriteRenderer2.color = ColorPalette.GuitarSustainOpen;
-					spriteRenderer.color = ColorPalette.GuitarSustainOpen;
+					capRenderer.color = ColorPalette.GuitarSustainOpen;
+					bodyRenderer.color = ColorPalette.GuitarSustainOpen;
 				}
 				activeOpenSustainCount++;
 			}
 			else
 			{
-				GameObject gameObject2 = SustainObjects[activeSustainCount];
-				gameObject2.SetActive(!modChartActive);
-				spriteRenderer = SustainBodyRenderers[activeSustainCount];
-				spriteRenderer2 = SustainCapRenderers[activeSustainCount];
-				spriteRenderer2.enabled = true;
-				position.x = firstNoteXPos + laneSpacing * (float)lane;
-				gameObject2.transform.localPosition = position;
-				spriteRenderer.sprite = Sustains[3];
+				GameObject sustainObject = SustainObjects[activeSustainCount];
+				sustainObject.SetActive(!modChartActive);
+				bodyRenderer = SustainBodyRenderers[activeSustainCount];
+				capRenderer = SustainCapRenderers[activeSustainCount];
+				capRenderer.enabled = true;
+				position.x = firstNoteXPos + laneSpacing * lane;
+				sustainObject.transform.localPosition = position;
+				bodyRenderer.sprite = Sustains[3];
 				if (basePlayer.IsStarPowerEnabled)
 				{
-					spriteRenderer.color = ColorPalette.GuitarSustainSpActive;
+					bodyRenderer.color = ColorPalette.GuitarSustainSpActive;
 				}
 				else if (note.IsHopo() && (basePlayer as BaseGuitarPlayer).StringChangeTimer > 0f)
 				{
-					spriteRenderer.color = ((!basePlayer.IsStarPowerEnabled) ? ColorPalette.GuitarSustainSpPhrase : ColorPalette.GuitarSustainSpPhraseActive);
+					bodyRenderer.color = ((!basePlayer.IsStarPowerEnabled) ? ColorPalette.GuitarSustainSpPhrase : ColorPalette.GuitarSustainSpPhraseActive);
 				}
 				else
 				{
-					spriteRenderer.color = ColorPalette.GuitarSustainColors[lane];
+					bodyRenderer.color = ColorPalette.GuitarSustainColors[lane];
 				}
-				spriteRenderer2.color = spriteRenderer.color;
+				capRenderer.color = bodyRenderer.color;
 				activeSustainCount++;
 			}
-			int channel = ChannelMapper.GetStarPowerSideForNumber((!flag) ? lane : 5, basePlayer.Input.starPowerType);
-			float num2 = (basePlayer as BaseGuitarPlayer).StrumAxis;
+			int channel = ChannelMapper.GetStarPowerSideForNumber((!isOpen) ? lane : 5, basePlayer.Input.starPowerType);
+			float strumAxis = (basePlayer as BaseGuitarPlayer).StrumAxis;
 			if (IsGamepadMode)
 			{
-				num2 = Mathf.Abs(num2);
+				strumAxis = Mathf.Abs(strumAxis);
 			}
-			ControllerLights.ChangeNotifier.ChangeMaterialByID(channel, num2);
-			SpriteRenderer spriteRenderer4;
-			Vector4 vector4;
-			if (flag)
+			ControllerLights.ChangeNotifier.ChangeMaterialByID(channel, strumAxis);
+			SpriteRenderer sustainRenderer;
+			Vector4 uvRect;
+			if (isOpen)
 			{
-				spriteRenderer4 = OpenSustainCapRenderers[activeOpenSustainCount - 1];
-				vector4 = openTailUvRect;
+				sustainRenderer = OpenSustainCapRenderers[activeOpenSustainCount - 1];
+				uvRect = openTailUvRect;
 			}
 			else
 			{
-				spriteRenderer4 = SustainCapRenderers[activeSustainCount - 1];
-				vector4 = TailUvRect;
+				sustainRenderer = SustainCapRenderers[activeSustainCount - 1];
+				uvRect = TailUvRect;
 			}
-			Vector4 vector = new Vector4(channel, num, scrollOffset, (ControllerLights.ChangeNotifier.redSideRow + ControllerLights.ChangeNotifier.redFlippedSideRow) / 1024f);
-			spriteRenderer4.GetPropertyBlock(PropertyBlock);
-			PropertyBlock.SetVector(SustainPropertiesId, vector);
-			PropertyBlock.SetVector(UvPropertiesId, vector4);
-			spriteRenderer4.SetPropertyBlock(PropertyBlock);
-			if (flag)
+			Vector4 sustainProperties = new Vector4(channel, sustainLength, scrollOffset, (ControllerLights.ChangeNotifier.redSideRow + ControllerLights.ChangeNotifier.redFlippedSideRow) / 1024f);
+			sustainRenderer.GetPropertyBlock(PropertyBlock);
+			PropertyBlock.SetVector(SustainPropertiesId, sustainProperties);
+			PropertyBlock.SetVector(UvPropertiesId, uvRect);
+			sustainRenderer.SetPropertyBlock(PropertyBlock);
+			if (isOpen)
 			{
-				spriteRenderer4 = OpenSustainBodyRenderers[activeOpenSustainCount - 1];
-				spriteRenderer4.GetPropertyBlock(PropertyBlock);
-				PropertyBlock.SetVector(SustainPropertiesId, vector);
+				sustainRenderer = OpenSustainBodyRenderers[activeOpenSustainCount - 1];
+				sustainRenderer.GetPropertyBlock(PropertyBlock);
+				PropertyBlock.SetVector(SustainPropertiesId, sustainProperties);
 				PropertyBlock.SetVector(UvPropertiesId, openBodyUvRect);
-				spriteRenderer4.SetPropertyBlock(PropertyBlock);
+				sustainRenderer.SetPropertyBlock(PropertyBlock);
 				continue;
 			}
-			spriteRenderer4 = SustainBodyRenderers[activeSustainCount - 1];
-			spriteRenderer4.GetPropertyBlock(PropertyBlock);
-			PropertyBlock.SetFloat(TailLengthId, num);
-			spriteRenderer4.SetPropertyBlock(PropertyBlock);
+			sustainRenderer = SustainBodyRenderers[activeSustainCount - 1];
+			sustainRenderer.GetPropertyBlock(PropertyBlock);
+			PropertyBlock.SetFloat(TailLengthId, sustainLength);
+			sustainRenderer.SetPropertyBlock(PropertyBlock);
 		}
 	}
 
@@ -290,42 +289,42 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 		return true;
 	}
 
-	protected void PositionOpenSustainNotes(Note note, float zPosition)
+	protected void PositionSustains(Note note, float zPosition)
 	{
-		float num = note.SortKey * noteSpeed;
+		float sustainLength = note.SortKey * noteSpeed;
 		ColorConverter.NoteCursor enumerator = ColorConverter.FromMask(note.FretMask).GetCursor();
 		while (enumerator.MoveNext())
 		{
 			byte lane = (byte)enumerator.Index;
-			float num2 = num + Mathf.Min(0f, zPosition - -0.7f);
-			if (note.FretMask == 64)
+			float tailLength = sustainLength + Mathf.Min(0f, zPosition - -0.7f);
+			if (note.FretMask == (ushort)Note.FretFlags.Open)
 			{
 				if (IsOpenSustainPoolFull())
 				{
 					break;
 				}
-				GameObject gameObject = OpenSustainObjects[activeOpenSustainCount];
-				SpriteRenderer spriteRenderer = OpenSustainBodyRenderers[activeOpenSustainCount];
+				GameObject openSustainObject = OpenSustainObjects[activeOpenSustainCount];
+				SpriteRenderer openBodyRenderer = OpenSustainBodyRenderers[activeOpenSustainCount];
 				OpenSustainCapRenderers[activeOpenSustainCount].enabled = false;
-				gameObject.SetActive(!modChartActive);
-				gameObject.transform.localPosition = new Vector3(0f, 0f, Mathf.Max(zPosition, -0.7f));
+				openSustainObject.SetActive(!modChartActive);
+				openSustainObject.transform.localPosition = new Vector3(0f, 0f, Mathf.Max(zPosition, -0.7f));
 				if (note.IsReleased)
 				{
-					spriteRenderer.color = Color.gray;
+					openBodyRenderer.color = Color.gray;
 				}
 				else if (basePlayer.IsStarPowerEnabled)
 				{
-					spriteRenderer.color = ColorPalette.GuitarSustainSpActive;
+					openBodyRenderer.color = ColorPalette.GuitarSustainSpActive;
 				}
 				else
 				{
-					spriteRenderer.color = ColorPalette.GuitarSustainOpen;
+					openBodyRenderer.color = ColorPalette.GuitarSustainOpen;
 				}
-				spriteRenderer.sprite = Sustains[4];
-				spriteRenderer.GetPropertyBlock(PropertyBlock);
-				PropertyBlock.SetVector(SustainPropertiesId, new Vector4(1f, num2, scrollOffset, (ControllerLights.ChangeNotifier.redSideRow + ControllerLights.ChangeNotifier.redFlippedSideRow) / 1024f));
+				openBodyRenderer.sprite = Sustains[4];
+				openBodyRenderer.GetPropertyBlock(PropertyBlock);
+				PropertyBlock.SetVector(SustainPropertiesId, new Vector4(1f, tailLength, scrollOffset, (ControllerLights.ChangeNotifier.redSideRow + ControllerLights.ChangeNotifier.redFlippedSideRow) / 1024f));
 				PropertyBlock.SetVector(UvPropertiesId, openBodyUvRect);
-				spriteRenderer.SetPropertyBlock(PropertyBlock);
+				openBodyRenderer.SetPropertyBlock(PropertyBlock);
 				activeOpenSustainCount++;
 				continue;
 			}
@@ -333,32 +332,32 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 			{
 				break;
 			}
-			GameObject gameObject2 = SustainObjects[activeSustainCount];
-			SpriteRenderer spriteRenderer2 = SustainBodyRenderers[activeSustainCount];
-			spriteRenderer2.enabled = true;
+			GameObject sustainObject = SustainObjects[activeSustainCount];
+			SpriteRenderer bodyRenderer = SustainBodyRenderers[activeSustainCount];
+			bodyRenderer.enabled = true;
 			SustainCapRenderers[activeSustainCount].enabled = false;
-			gameObject2.SetActive(!modChartActive);
-			gameObject2.transform.localPosition = new Vector3(firstNoteXPos + laneSpacing * (float)lane, 0f, Mathf.Max(zPosition, -0.7f));
+			sustainObject.SetActive(!modChartActive);
+			sustainObject.transform.localPosition = new Vector3(firstNoteXPos + laneSpacing * lane, 0f, Mathf.Max(zPosition, -0.7f));
 			if (note.IsReleased)
 			{
-				spriteRenderer2.color = Color.white;
-				spriteRenderer2.sprite = Sustains[2];
+				bodyRenderer.color = Color.white;
+				bodyRenderer.sprite = Sustains[2];
 			}
 			else
 			{
 				if (basePlayer.IsStarPowerEnabled)
 				{
-					spriteRenderer2.color = ColorPalette.GuitarSustainSpActive;
+					bodyRenderer.color = ColorPalette.GuitarSustainSpActive;
 				}
 				else
 				{
-					spriteRenderer2.color = ColorPalette.GuitarSustainColors[lane];
+					bodyRenderer.color = ColorPalette.GuitarSustainColors[lane];
 				}
-				spriteRenderer2.sprite = ((!note.IsExtendedSustain) ? Sustains[0] : Sustains[1]);
+				bodyRenderer.sprite = ((!note.IsExtendedSustain) ? Sustains[0] : Sustains[1]);
 			}
-			spriteRenderer2.GetPropertyBlock(PropertyBlock);
-			PropertyBlock.SetFloat(TailLengthId, num2);
-			spriteRenderer2.SetPropertyBlock(PropertyBlock);
+			bodyRenderer.GetPropertyBlock(PropertyBlock);
+			PropertyBlock.SetFloat(TailLengthId, tailLength);
+			bodyRenderer.SetPropertyBlock(PropertyBlock);
 			activeSustainCount++;
 		}
 	}
@@ -374,44 +373,44 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 
 	private void CreateSustainPool()
 	{
-		float getFloatPercent = GameOptions.noteSize.GetFloatPercent;
-		Vector2 vector = new Vector2(0.13f * getFloatPercent, 100.2f);
-		Vector2 vector2 = new Vector2(0.3f * getFloatPercent, 101.2f);
-		Vector2 vector3 = new Vector2(0.9f * getFloatPercent, 100.2f);
-		Vector2 vector4 = new Vector2(0.85f * getFloatPercent, 100.2f);
+		float noteScale = GameOptions.noteSize.GetFloatPercent;
+		Vector2 bodySize = new Vector2(0.13f * noteScale, 100.2f);
+		Vector2 capSize = new Vector2(0.3f * noteScale, 101.2f);
+		Vector2 openBodySize = new Vector2(0.9f * noteScale, 100.2f);
+		Vector2 openCapSize = new Vector2(0.85f * noteScale, 100.2f);
 		SustainObjects = new GameObject[MaxSustainCount];
-		GameObject original = UnityEngine.Resources.Load("Prefabs/Gameplay/Notes/Sustain") as GameObject;
+		GameObject sustainPrefab = UnityEngine.Resources.Load("Prefabs/Gameplay/Notes/Sustain") as GameObject;
 		SustainBodyRenderers = new SpriteRenderer[MaxSustainCount];
 		SustainCapRenderers = new SpriteRenderer[MaxSustainCount];
 		for (int i = 0; i < SustainObjects.Length; i++)
 		{
-			SustainObjects[i] = UnityEngine.Object.Instantiate(original, Vector3.zero, original.transform.rotation);
+			SustainObjects[i] = UnityEngine.Object.Instantiate(sustainPrefab, Vector3.zero, sustainPrefab.transform.rotation);
 			SustainObjects[i].SetActive(value: false);
 			SustainObjects[i].transform.parent = base.transform;
-			SpriteRenderer[] componentsInChildren = SustainObjects[i].GetComponentsInChildren<SpriteRenderer>();
-			SustainBodyRenderers[i] = componentsInChildren[0];
+			SpriteRenderer[] renderers = SustainObjects[i].GetComponentsInChildren<SpriteRenderer>();
+			SustainBodyRenderers[i] = renderers[0];
 			SustainBodyRenderers[i].sortingOrder = -1000;
-			SustainBodyRenderers[i].size = vector;
-			SustainCapRenderers[i] = componentsInChildren[1];
+			SustainBodyRenderers[i].size = bodySize;
+			SustainCapRenderers[i] = renderers[1];
 			SustainCapRenderers[i].sortingOrder = -999;
-			SustainCapRenderers[i].size = vector2;
+			SustainCapRenderers[i].size = capSize;
 		}
 		OpenSustainObjects = new GameObject[MaxOpenSustainCount];
-		GameObject original2 = UnityEngine.Resources.Load("Prefabs/Gameplay/Notes/Open_Sustain") as GameObject;
+		GameObject openSustainPrefab = UnityEngine.Resources.Load("Prefabs/Gameplay/Notes/Open_Sustain") as GameObject;
 		OpenSustainBodyRenderers = new SpriteRenderer[MaxOpenSustainCount];
 		OpenSustainCapRenderers = new SpriteRenderer[MaxOpenSustainCount];
 		for (int j = 0; j < OpenSustainObjects.Length; j++)
 		{
-			OpenSustainObjects[j] = UnityEngine.Object.Instantiate(original2, Vector3.zero, original2.transform.rotation);
+			OpenSustainObjects[j] = UnityEngine.Object.Instantiate(openSustainPrefab, Vector3.zero, openSustainPrefab.transform.rotation);
 			OpenSustainObjects[j].SetActive(value: false);
 			OpenSustainObjects[j].transform.parent = base.transform;
-			SpriteRenderer[] componentsInChildren2 = OpenSustainObjects[j].GetComponentsInChildren<SpriteRenderer>();
-			OpenSustainBodyRenderers[j] = componentsInChildren2[0];
+			SpriteRenderer[] renderers = OpenSustainObjects[j].GetComponentsInChildren<SpriteRenderer>();
+			OpenSustainBodyRenderers[j] = renderers[0];
 			OpenSustainBodyRenderers[j].sortingOrder = -1000;
-			OpenSustainBodyRenderers[j].size = vector3;
-			OpenSustainCapRenderers[j] = componentsInChildren2[1];
+			OpenSustainBodyRenderers[j].size = openBodySize;
+			OpenSustainCapRenderers[j] = renderers[1];
 			OpenSustainCapRenderers[j].sortingOrder = -999;
-			OpenSustainCapRenderers[j].size = vector4;
+			OpenSustainCapRenderers[j].size = openCapSize;
 		}
 	}
 
@@ -421,12 +420,12 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 		SustainBorderRatio = Sustains[0].border[3] / 2f / Sustains[0].rect.height;
 		SustainPixelRatio = 1f / (Sustains[0].rect.height / Sustains[0].pixelsPerUnit);
 		PropertyBlock = new MaterialPropertyBlock();
-		Vector2[] uv = Sustains[5].uv;
-		openTailUvRect = new Vector4(uv[0].x, uv[0].y, uv[3].x, uv[3].y);
-		Vector2[] uv2 = Sustains[4].uv;
-		openBodyUvRect = new Vector4(uv2[0].x, uv2[0].y, uv2[3].x, uv2[3].y);
-		Vector2[] uv3 = Sustains[3].uv;
-		TailUvRect = new Vector4(uv3[0].x, uv3[0].y, uv3[3].x, uv3[3].y);
+		Vector2[] openTailUv = Sustains[5].uv;
+		openTailUvRect = new Vector4(openTailUv[0].x, openTailUv[0].y, openTailUv[3].x, openTailUv[3].y);
+		Vector2[] openBodyUv = Sustains[4].uv;
+		openBodyUvRect = new Vector4(openBodyUv[0].x, openBodyUv[0].y, openBodyUv[3].x, openBodyUv[3].y);
+		Vector2[] tailUv = Sustains[3].uv;
+		TailUvRect = new Vector4(tailUv[0].x, tailUv[0].y, tailUv[3].x, tailUv[3].y);
 		base.Start();
 	}
 
@@ -441,9 +440,9 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 		}
 	}
 
-	protected void PositionOpenFlagNotes(Note note, float zPosition)
+	protected void PositionNoteHeads(Note note, float zPosition)
 	{
-		Vector3 a = default(Vector3);
+		Vector3 position = default(Vector3);
 		ColorConverter.NoteCursor enumerator = ColorConverter.FromMask(note.FretMask).GetCursor();
 		while (enumerator.MoveNext())
 		{
@@ -452,21 +451,21 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 			{
 				break;
 			}
-			bool flag = note.FretMask == 64;
+			bool isOpen = note.FretMask == (ushort)Note.FretFlags.Open;
 			noteObjects[activeNoteCount].SetActive(!modChartActive);
 			if (BaseMenu.upsideDown && UnityEngine.Random.Range(0, 33) == 23)
 			{
-				a.x = firstNoteXPos + laneSpacing * UnityEngine.Random.Range(0, 5);
-				a.y = 0f;
-				a.z = UnityEngine.Random.Range(windowStart, windowEnd);
+				position.x = firstNoteXPos + laneSpacing * UnityEngine.Random.Range(0, 5);
+				position.y = 0f;
+				position.z = UnityEngine.Random.Range(windowStart, windowEnd);
 			}
 			else
 			{
-				a.x = (flag ? 0f : (firstNoteXPos + laneSpacing * (float)lane));
-				a.y = 0f;
-				a.z = zPosition;
+				position.x = (isOpen ? 0f : (firstNoteXPos + laneSpacing * lane));
+				position.y = 0f;
+				position.z = zPosition;
 			}
-			noteRenderers[activeNoteCount].SetPositions(a, lane, note, basePlayer.IsStarPowerEnabled, false);
+			noteRenderers[activeNoteCount].SetPositions(position, lane, note, basePlayer.IsStarPowerEnabled, false);
 			activeNoteCount++;
 		}
 	}
