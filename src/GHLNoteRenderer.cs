@@ -98,10 +98,10 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 			if (!noteStrumming.isInvisible)
 			{
 				ushort noteFlag = noteStrumming.noteFlag;
-				ushort num7 = (ushort)ChartProcessor.ToLaneMask(noteFlag);
+				ushort laneMask = (ushort)ChartProcessor.ToLaneMask(noteFlag);
 				for (int i = 0; i < 4; i++)
 				{
-					if ((num7 & (1 << i)) == 0)
+					if ((laneMask & (1 << i)) == 0)
 					{
 						continue;
 					}
@@ -122,16 +122,16 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 					}
 					if (noteStrumming.sustain > 0f)
 					{
-						GameObject gameObject = SustainObjects[num3];
+						GameObject sustainObject = SustainObjects[num3];
 						SpriteRenderer spriteRenderer = SustainBodyRenderers[num3];
 						SustainCapRenderers[num3].enabled = false;
-						gameObject.SetActive(!modChartActive);
-						float num8 = 0f;
+						sustainObject.SetActive(!modChartActive);
+						float xPosition = 0f;
 						if (noteFlag != 64)
 						{
-							num8 = firstNoteXPos + laneSpacing * (float)i;
+							xPosition = firstNoteXPos + laneSpacing * (float)i;
 						}
-						gameObject.transform.localPosition = new Vector3(num8, 0f, num5);
+						sustainObject.transform.localPosition = new Vector3(xPosition, 0f, num5);
 						spriteRenderer.sortingOrder = -100;
 						SustainCapRenderers[num3].sortingOrder = 0;
 						if (noteStrumming.isCompleted)
@@ -172,27 +172,27 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 			foreach (Note currentStarPowerStrumming in notes)
 			{
 				float num6 = ((!gameManager.IsPaused) ? currentStarPowerStrumming.sustain : (currentStarPowerStrumming.endTimestampMS - (float)gameManager.TimeInGreenNotes)) * noteSpeed;
-				byte b = (byte)(currentStarPowerStrumming.noteFlag >> 3);
-				byte b2 = (byte)(currentStarPowerStrumming.noteFlag & 7);
-				byte b3 = (byte)(b | b2);
+				byte whiteLanes = (byte)(currentStarPowerStrumming.noteFlag >> 3);
+				byte blackLanes = (byte)(currentStarPowerStrumming.noteFlag & 7);
+				byte lanes = (byte)(whiteLanes | blackLanes);
 				for (int j = 0; j < 4; j++)
 				{
-					if ((b3 & (1 << j)) == 0)
+					if ((lanes & (1 << j)) == 0)
 					{
 						continue;
 					}
-					GameObject gameObject2 = SustainObjects[num3];
+					GameObject sustainObject = SustainObjects[num3];
 					SpriteRenderer spriteRenderer2 = SustainBodyRenderers[num3];
 					spriteRenderer2.sprite = Sustains[3];
 					SpriteRenderer spriteRenderer3 = SustainCapRenderers[num3];
 					spriteRenderer3.enabled = true;
-					gameObject2.SetActive(value: true);
-					float num9 = firstNoteXPos + laneSpacing * (float)j;
+					sustainObject.SetActive(value: true);
+					float xPosition = firstNoteXPos + laneSpacing * (float)j;
 					if (j == 3)
 					{
-						num9 = 0f;
+						xPosition = 0f;
 					}
-					gameObject2.transform.localPosition = new Vector3(num9, 0f, timeOffset);
+					sustainObject.transform.localPosition = new Vector3(xPosition, 0f, timeOffset);
 					if (basePlayer.IsStarPowerEnabled || (currentStarPowerStrumming.isHOPO && ((BaseGuitarPlayer)basePlayer).StringChangeTimer > 0f))
 					{
 						spriteRenderer2.color = ColorPalette.SixFretGuitarSustainSpActive;
@@ -204,15 +204,15 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 					spriteRenderer2.sortingOrder = -27001;
 					spriteRenderer3.sortingOrder = -27000;
 					spriteRenderer3.color = spriteRenderer2.color;
-					int num10 = ChannelMapper.GetStarPowerSideForNumber(((b3 & 8) != 0) ? 1 : j, basePlayer.Input.starPowerType);
-					float b4 = (basePlayer as BaseGuitarPlayer).StrumAxis;
+					int channel = ChannelMapper.GetStarPowerSideForNumber(((lanes & 8) != 0) ? 1 : j, basePlayer.Input.starPowerType);
+					float strumAxis = (basePlayer as BaseGuitarPlayer).StrumAxis;
 					if (IsGamepadMode)
 					{
-						b4 = Mathf.Abs(b4);
+						strumAxis = Mathf.Abs(strumAxis);
 					}
-					ControllerLights.ChangeNotifier.ChangeMaterialByID(num10, b4);
+					ControllerLights.ChangeNotifier.ChangeMaterialByID(channel, strumAxis);
 					spriteRenderer3.GetPropertyBlock(PropertyBlock);
-					PropertyBlock.SetVector(SustainPropertiesId, new Vector4(num10, num6, scrollOffset, (ControllerLights.ChangeNotifier.redSideRow + ControllerLights.ChangeNotifier.redFlippedSideRow) / 1024f));
+					PropertyBlock.SetVector(SustainPropertiesId, new Vector4(channel, num6, scrollOffset, (ControllerLights.ChangeNotifier.redSideRow + ControllerLights.ChangeNotifier.redFlippedSideRow) / 1024f));
 					PropertyBlock.SetVector(UvPropertiesId, TailUvRect);
 					spriteRenderer3.SetPropertyBlock(PropertyBlock);
 					spriteRenderer2.GetPropertyBlock(PropertyBlock);
