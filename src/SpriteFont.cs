@@ -39,11 +39,11 @@ public class SpriteFont : MonoBehaviour
 
 		lastValue = value;
 
-		int num = value;
+		int remaining = value;
 		// numerical string display for char sprites
 		for (int i = 0; i < digitRenderers.Length; i++)
 		{
-			if (num == 0 && i != 0)
+			if (remaining == 0 && i != 0)
 			{
 				if (sprIndex[i] != -1)
 				{
@@ -63,13 +63,13 @@ public class SpriteFont : MonoBehaviour
 				continue;
 			}
 
-			int num4 = Translucency ? UnityEngine.Random.Range(0, 10) : num % 10;
-			num /= 10;
+			int digit = Translucency ? UnityEngine.Random.Range(0, 10) : remaining % 10;
+			remaining /= 10;
 
-			if (sprIndex[i] != num4)
+			if (sprIndex[i] != digit)
 			{
-				digitRenderers[i].sprite = digitSprites[num4];
-				sprIndex[i] = num4;
+				digitRenderers[i].sprite = digitSprites[digit];
+				sprIndex[i] = digit;
 			}
 		}
 	}

@@ -64,12 +64,12 @@ public class StarProgress : MonoBehaviour
 	{
 		if (stepThresholds != null && currentStep != maxStep && value != lastValue)
 		{
-			int num = stepThresholds[currentStep];
+			int nextThreshold = stepThresholds[currentStep];
 			lastValue = value;
-			while (currentStep < maxStep && value >= num)
+			while (currentStep < maxStep && value >= nextThreshold)
 			{
-				stepStart = num;
-				num = stepThresholds[++currentStep];
+				stepStart = nextThreshold;
+				nextThreshold = stepThresholds[++currentStep];
 				secondaryRenderer.sprite = (primaryRenderer.sprite = frameSprites[currentStep]);
 				starParticles.Play();
 				if (currentStep == maxStep)
@@ -78,7 +78,7 @@ public class StarProgress : MonoBehaviour
 					markerTransform.localPosition = new Vector3(markerStartX + markerTravel, markerY, 0f);
 					return;
 				}
-				stepSize = num - stepStart;
+				stepSize = nextThreshold - stepStart;
 			}
 			previousFill = currentFill;
 			if (stepSize > 0)
@@ -87,7 +87,7 @@ public class StarProgress : MonoBehaviour
 			}
 			else
 			{
-				currentFill = (float)value / (float)num;
+				currentFill = (float)value / (float)nextThreshold;
 			}
 			if (currentFill != previousFill)
 			{
