@@ -30,23 +30,23 @@ public class DesaturateSprite : MonoBehaviour
 
     public void SetSaturationOne(float newStarBeat)
     {
-        ((Renderer)spriteRenderer).GetPropertyBlock(propertyBlock);
+        spriteRenderer.GetPropertyBlock(propertyBlock);
         propertyBlock.SetFloat(PropertyID, newStarBeat);
-        ((Renderer)spriteRenderer).SetPropertyBlock(propertyBlock);
+        spriteRenderer.SetPropertyBlock(propertyBlock);
     }
 
     public void SetSaturationTwo(float newStarPower)
     {
-        ((Renderer)spriteRenderer).GetPropertyBlock(propertyBlock);
+        spriteRenderer.GetPropertyBlock(propertyBlock);
         propertyBlock.SetFloat(PropertyID, newStarPower);
-        ((Renderer)spriteRenderer).SetPropertyBlock(propertyBlock);
+        spriteRenderer.SetPropertyBlock(propertyBlock);
     }
     
     public void SetSaturationThree(float newStarBeat)
     {
-        ((Renderer)spriteRenderer).GetPropertyBlock(propertyBlock);
+        spriteRenderer.GetPropertyBlock(propertyBlock);
         propertyBlock.SetFloat(PropertyID, newStarBeat);
-        ((Renderer)spriteRenderer).SetPropertyBlock(propertyBlock);
+        spriteRenderer.SetPropertyBlock(propertyBlock);
     }
 
     public void InitTom1()
@@ -58,16 +58,16 @@ public class DesaturateSprite : MonoBehaviour
 
     public void SetSaturationFour(float newStarBeat)
     {
-        ((Renderer)spriteRenderer).GetPropertyBlock(propertyBlock);
+        spriteRenderer.GetPropertyBlock(propertyBlock);
         propertyBlock.SetFloat(PropertyID, newStarBeat);
-        ((Renderer)spriteRenderer).SetPropertyBlock(propertyBlock);
+        spriteRenderer.SetPropertyBlock(propertyBlock);
     }
 
     public void SetSaturationFive(float newStarBeat)
     {
-        ((Renderer)spriteRenderer).GetPropertyBlock(propertyBlock);
+        spriteRenderer.GetPropertyBlock(propertyBlock);
         propertyBlock.SetFloat(PropertyID, newStarBeat);
-        ((Renderer)spriteRenderer).SetPropertyBlock(propertyBlock);
+        spriteRenderer.SetPropertyBlock(propertyBlock);
     }
 
     public void InitNoModifiers()
@@ -86,9 +86,9 @@ public class DesaturateSprite : MonoBehaviour
 
     public void SetSaturationSix(float newStarBeat)
     {
-        ((Renderer)spriteRenderer).GetPropertyBlock(propertyBlock);
+        spriteRenderer.GetPropertyBlock(propertyBlock);
         propertyBlock.SetFloat(PropertyID, newStarBeat);
-        ((Renderer)spriteRenderer).SetPropertyBlock(propertyBlock);
+        spriteRenderer.SetPropertyBlock(propertyBlock);
     }
 
     public void Awake()
@@ -114,8 +114,8 @@ public class DesaturateSprite : MonoBehaviour
 
     public void SetSaturationSeven(float newStarBeat)
     {
-        ((Renderer)spriteRenderer).GetPropertyBlock(propertyBlock);
+        spriteRenderer.GetPropertyBlock(propertyBlock);
         propertyBlock.SetFloat(PropertyID, newStarBeat);
-        ((Renderer)spriteRenderer).SetPropertyBlock(propertyBlock);
+        spriteRenderer.SetPropertyBlock(propertyBlock);
     }
 }

@@ -30,26 +30,25 @@ public class SongProgress : MonoBehaviour
 
 	private void OnEnable()
 	{
-		GameObject gameObject = GameObject.Find("Game Manager");
-		gameManager = gameObject.GetComponent<GameManager>();
+		gameManager = GameObject.Find("Game Manager").GetComponent<GameManager>();
 	}
 
 	private void FixedUpdate()
 	{
 		if (!(gameManager.musicPlayTime < 0.0))
 		{
-			float num;
+			float progress;
 			if (!GlobalVariables.instance.hasStimVideo)
 			{
-				num = (float)(gameManager.musicPlayTime / gameManager.songTotalTime);
+				progress = (float)(gameManager.musicPlayTime / gameManager.songTotalTime);
 			}
 			else
 			{
-				num = (float)((gameManager.musicPlayTime - gameManager.stimVideoPlayedTime) / (gameManager.songTotalTime - gameManager.stimVideoPlayedTime));
+				progress = (float)((gameManager.musicPlayTime - gameManager.stimVideoPlayedTime) / (gameManager.songTotalTime - gameManager.stimVideoPlayedTime));
 			}
-			num = Mathf.Clamp(num, 0f, 1f);
-			markerPosition.x = markerStartX + (markerEndX - markerStartX) * num;
-			fillScale.x = fillMaxWidth * num;
+			progress = Mathf.Clamp(progress, 0f, 1f);
+			markerPosition.x = markerStartX + (markerEndX - markerStartX) * progress;
+			fillScale.x = fillMaxWidth * progress;
 			fillTransform.localScale = fillScale;
 			markerTransform.localPosition = markerPosition;
 		}

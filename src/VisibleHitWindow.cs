@@ -29,8 +29,8 @@ public class VisibleHitWindow : MonoBehaviour
 
 	private void Update()
 	{
-		cachedTransform.localScale = new Vector3(cachedTransform.localScale.x, player.HitWindowWidth * (float)noteSpeed);
-		float num = - (gameManager.SongTime + gameManager.CalibrationOffset);
-		cachedTransform.localPosition = new Vector3(0f, 0f, num * (float)noteSpeed + VerticalOffset);
+		cachedTransform.localScale = new Vector3(cachedTransform.localScale.x, player.HitWindowWidth * noteSpeed);
+		float scroll = - (gameManager.SongTime + gameManager.CalibrationOffset);
+		cachedTransform.localPosition = new Vector3(0f, 0f, scroll * noteSpeed + VerticalOffset);
 	}
 }
