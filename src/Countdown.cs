@@ -29,7 +29,7 @@ public class Countdown : MonoBehaviour {
             timerText.enabled = false;
             fill.enabled = false;
 
-            countInBeats = (bool)GameOptions.CountdownInBeats;
+            countInBeats = GameOptions.CountdownInBeats;
             progressTracker = gameManager.ProgressTracker;
 
             _ = StartCoroutine(CountdownRoutine());

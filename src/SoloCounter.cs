@@ -153,7 +153,7 @@ public class SoloCounter : MonoBehaviour
 
     public void ResetSolo()
     {
-        if (CHNetManager.Instance.IsOnline && Player.Input.IsRemote && (bool)GameOptions.HideRemoteSoloCounter)
+        if (CHNetManager.Instance.IsOnline && Player.Input.IsRemote && GameOptions.HideRemoteSoloCounter)
         {
             return;
         }
@@ -234,9 +234,9 @@ public class SoloCounter : MonoBehaviour
         }
         if ((int)Player.Input.GameplayParameters.highwayLength > Player.Input.GameplayParameters.highwayLength.DefaultValue)
         {
-            RectTransform of = transform.parent.Find("Solo Move").GetComponent<RectTransform>();
-            transform.localPosition = of.localPosition;
-            transform.localScale = of.localScale;
+            RectTransform soloMove = transform.parent.Find("Solo Move").GetComponent<RectTransform>();
+            transform.localPosition = soloMove.localPosition;
+            transform.localScale = soloMove.localScale;
         }
     }
 
