@@ -502,7 +502,7 @@ public abstract class BasePlayer : MonoBehaviour
 		{
 			if(!silent)
 				SfxManager.PlayEffect(SoundEffect2.LoseMultiplier);
-			CameraShaker.StartShakeFrom(CameraShaker.ShakeOffset, 0.25f);
+			CameraShaker.Shake(CameraShaker.ShakeOffset, 0.25f);
 		}
 		if(InStarPowerPhrase)
 		{

@@ -795,8 +795,8 @@ public class DrumsPlayer : BasePlayer
         {
             BaseHitWindow = 0.04f;
             TimeOffset = 0.025f;
-            trackSidebarLeft.SetStrumMode(StrumMode.PrecisionMode);
-            trackSidebarRight.SetStrumMode(StrumMode.PrecisionMode);
+            trackSidebarLeft.SetMode(SidebarMode.PrecisionMode);
+            trackSidebarRight.SetMode(SidebarMode.PrecisionMode);
         }
         else
         {

@@ -22,12 +22,6 @@ public enum SidebarMode
     DrunkMode
 }
 
-public enum StrumMode
-{
-    Normal,
-    PrecisionMode
-}
-
 /// <summary>Colours the sides of the highway by the play mode.</summary>
 public class TrackSidebarColoring : MonoBehaviour
 {
@@ -38,11 +32,6 @@ public class TrackSidebarColoring : MonoBehaviour
     public void SetMode(SidebarMode mode)
     {
         Sidebar.color = mode == SidebarMode.PrecisionMode ? PrecisionColor : mode == SidebarMode.DrunkMode ? DrunkColor : NormalColor;
-    }
-
-    public void SetStrumMode(StrumMode mode)
-    {
-        SetMode(mode == StrumMode.PrecisionMode ? SidebarMode.PrecisionMode : SidebarMode.Normal);
     }
 }
 
@@ -73,13 +62,11 @@ public class CameraShake : MonoBehaviour
         restPosition = transform.localPosition;
     }
 
-    public void StartShakeFrom(Vector3 from, float seconds)
+    public void Shake(Vector3 amount, float seconds)
     {
-        offset = from;
+        offset = amount;
         duration = remaining = seconds;
     }
-
-    public void Shake(Vector3 amount, float seconds) => StartShakeFrom(amount, seconds);
 
     void Update()
     {
