@@ -22,7 +22,7 @@ public class NoteDisplay : MonoBehaviour
     public void SetPositions(Vector3 position, int lane, Note note, bool starPowerActive, bool leftyFlip)
     {
         transform.localPosition = position;
-        bool open = note.FretMask == 64;
+        bool open = note.FretMask == (ushort)Note.FretFlags.Open;
         if (open)
             Head.sprite = OpenSprite;
         else if (note.IsTap)
