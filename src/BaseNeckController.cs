@@ -58,7 +58,7 @@ public abstract class BaseNeckController : MonoBehaviour, IFretListener {
         }
     }
 
-    public abstract void HandleOpenHitToggle(bool enabled);
+    public abstract void HandleOpenHitToggle(bool highlighted);
 
     public virtual void OnNoteStateChanged(Note note, bool animateSprites, bool highlighted) {
     }

@@ -297,7 +297,7 @@ public class GHLNeckController : BaseNeckController
 		yield break;
 	}
 
-	public override void HandleOpenHitToggle(bool enabled)
+	public override void HandleOpenHitToggle(bool highlighted)
 	{
 	}
 
