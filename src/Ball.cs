@@ -42,20 +42,20 @@ public class Ball : MonoBehaviour {
 
       speed.y = SpeedMultiplier * y;
       if (playSfx)
-        BassAudioManager.Instance.PlaySound((SoundEffect2) Random.Range(5, 9));
+        BassAudioManager.Instance.PlaySound((SoundEffectType) Random.Range(5, 9));
     }
 
     if (coll.collider.CompareTag("Untagged")) {
       speed.y *= -1f;
       if (playSfx)
-        BassAudioManager.Instance.PlaySound((SoundEffect2) Random.Range(5, 9));
+        BassAudioManager.Instance.PlaySound((SoundEffectType) Random.Range(5, 9));
     }
 
     if (coll.collider.CompareTag("Respawn")) {
       GameController.ScoreEnemy(trans.localPosition.x > 0);
       ResetBall();
       if (playSfx)
-        BassAudioManager.Instance.PlaySound(SoundEffect2.SongFail);
+        BassAudioManager.Instance.PlaySound(SoundEffectType.SongFail);
     } else {
       if (speed.x < 0)
         speed.x = Mathf.Clamp(speed.x, -MaxX, 0);

@@ -397,7 +397,7 @@ public abstract class BasePlayer : MonoBehaviour
 			if( StarPowerAmount < 0f && !GlobalVariables.Instance.SongFailed )
 			{
 				GlobalVariables.Instance.SongFailed = true;
-				SfxManager.PlayEffect(SoundEffect2.SongFail);
+				SfxManager.PlayEffect(SoundEffectType.SongFail);
 				gameManager.FailSong();
 			}
 		}
@@ -448,8 +448,8 @@ public abstract class BasePlayer : MonoBehaviour
 		bool wasUnavailable = StarPower < 0.5f && !StarPowerActive;
 		float previousAmount = StarPower;
 		StarPower += amount;
-		if( phraseAward ){StarPowersHitCount++;SfxManager.PlayEffect(SoundEffect2.StarPowerAwarded);}
-		else if( wasUnavailable && StarPower >= 0.5f ) SfxManager.PlayEffect(SoundEffect2.StarPowerAvailable);
+		if( phraseAward ){StarPowersHitCount++;SfxManager.PlayEffect(SoundEffectType.StarPowerAwarded);}
+		else if( wasUnavailable && StarPower >= 0.5f ) SfxManager.PlayEffect(SoundEffectType.StarPowerAvailable);
 		if( StarPower >= 1f ) StarPower = 1f;
 		starPowerAccrued += (StarPower - previousAmount);
 		spBar.SetValue(StarPower, StarPowerActive);
@@ -462,7 +462,7 @@ public abstract class BasePlayer : MonoBehaviour
 		Multiplier *= 2;
 		activations++;
 		if(!base.isActiveAndEnabled) return;
-		SfxManager.PlayEffect(SoundEffect2.StarPowerDeployed);
+		SfxManager.PlayEffect(SoundEffectType.StarPowerDeployed);
 		if(!Input.Profile.HasModChartModifier)
         {
 			spNeckRenderer.Show();
@@ -477,7 +477,7 @@ public abstract class BasePlayer : MonoBehaviour
 		StarPower = 0;
 		Multiplier /= 2;
 		if(!base.isActiveAndEnabled) return;
-		SfxManager.PlayEffect(SoundEffect2.StarPowerRelease);
+		SfxManager.PlayEffect(SoundEffectType.StarPowerRelease);
 		spNeckRenderer.Hide();
 	}
 	public virtual void ProcessMissedNote( Note note )
@@ -501,7 +501,7 @@ public abstract class BasePlayer : MonoBehaviour
 		if (CurrentCombo >= 10)
 		{
 			if(!silent)
-				SfxManager.PlayEffect(SoundEffect2.LoseMultiplier);
+				SfxManager.PlayEffect(SoundEffectType.LoseMultiplier);
 			CameraShaker.StartShakeFrom(CameraShaker.ShakeOffset, 0.25f);
 		}
 		if(InStarPowerPhrase)

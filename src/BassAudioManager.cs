@@ -768,27 +768,27 @@ public class BassAudioManager : MonoBehaviour
         GC.Collect();
     }
 
-    public void PlaySound(SoundEffect2 effect)
+    public void PlaySound(SoundEffectType effect)
     {
         PlaySound(effect, (short)0, GameOptions.MenuSfxVolume.GetFloatPercent);
     }
 
-    public void PlayMenuSound(SoundEffect2 effect)
+    public void PlayMenuSound(SoundEffectType effect)
     {
         PlaySound(effect, (short)0, GameOptions.MenuSfxVolume.GetFloatPercent);
     }
 
-    public void PlaySoundEffect(SoundEffect2 effect, short variant = 0)
+    public void PlaySoundEffect(SoundEffectType effect, short variant = 0)
     {
         PlaySound(effect, variant, GameOptions.SfxVolume.GetFloatPercent);
     }
 
-    public void PlayFeedbackSound(SoundEffect2 effect, short variant = 0)
+    public void PlayFeedbackSound(SoundEffectType effect, short variant = 0)
     {
         PlaySound(effect, variant, GameOptions.SfxVolume.GetFloatPercent);
     }
 
-    private void PlaySound(SoundEffect2 effect, short variant = 0, float volume = 100f)
+    private void PlaySound(SoundEffectType effect, short variant = 0, float volume = 100f)
     {
         SoundEffect sound = SfxManager.GetEffect(effect, variant);
         int sample = sound.Handle;

@@ -69,7 +69,7 @@ public static class AudioSync
         while (nextClick < clicks.Count && clicks[nextClick].Time <= time)
         {
             nextClick++;
-            BassAudioManager.Instance.PlaySoundEffect(SoundEffect2.UIScrollUp);
+            BassAudioManager.Instance.PlaySoundEffect(SoundEffectType.UIScrollUp);
         }
         return time;
     }

@@ -464,35 +464,35 @@ public class DrumsPlayer : BasePlayer
 
         if ((depress_mask_deferred & Tom3Flag) != 0)
         {
-            BassAudioManager.Instance.PlayFeedbackSound(SoundEffect2.FreestyleTom3, (short)(_plrStatus.Tom3 < 0 ? 127 : _plrStatus.Tom3));
+            BassAudioManager.Instance.PlayFeedbackSound(SoundEffectType.FreestyleTom3, (short)(_plrStatus.Tom3 < 0 ? 127 : _plrStatus.Tom3));
         }
         if ((depress_mask_deferred & Tom1Flag) != 0)
         {
-            BassAudioManager.Instance.PlayFeedbackSound(SoundEffect2.FreestyleTom1, (short)(_plrStatus.Tom1 < 0 ? 127 : _plrStatus.Tom1));
+            BassAudioManager.Instance.PlayFeedbackSound(SoundEffectType.FreestyleTom1, (short)(_plrStatus.Tom1 < 0 ? 127 : _plrStatus.Tom1));
         }
         if ((depress_mask_deferred & Tom2Flag) != 0)
         {
-            BassAudioManager.Instance.PlayFeedbackSound(SoundEffect2.FreestyleTom2, (short)(_plrStatus.Tom2 < 0 ? 127 : _plrStatus.Tom2));
+            BassAudioManager.Instance.PlayFeedbackSound(SoundEffectType.FreestyleTom2, (short)(_plrStatus.Tom2 < 0 ? 127 : _plrStatus.Tom2));
         }
         if ((depress_mask_deferred & SnareFlag) != 0)
         {
-            BassAudioManager.Instance.PlayFeedbackSound(SoundEffect2.FreestyleSnare, (short)(_plrStatus.Snare < 0 ? 127 : _plrStatus.Snare));
+            BassAudioManager.Instance.PlayFeedbackSound(SoundEffectType.FreestyleSnare, (short)(_plrStatus.Snare < 0 ? 127 : _plrStatus.Snare));
         }
         if ((depress_mask_deferred & Cymbal3Flag) != 0)
         {
-            BassAudioManager.Instance.PlayFeedbackSound(SoundEffect2.FreestyleCymbal3, (short)(_plrStatus.Cymbal3 < 0 ? 127 : _plrStatus.Cymbal3));
+            BassAudioManager.Instance.PlayFeedbackSound(SoundEffectType.FreestyleCymbal3, (short)(_plrStatus.Cymbal3 < 0 ? 127 : _plrStatus.Cymbal3));
         }
         if ((depress_mask_deferred & Cymbal1Flag) != 0)
         {
-            BassAudioManager.Instance.PlayFeedbackSound(SoundEffect2.FreestyleCymbal1, (short)(_plrStatus.Cymbal1 < 0 ? 127 : _plrStatus.Cymbal1));
+            BassAudioManager.Instance.PlayFeedbackSound(SoundEffectType.FreestyleCymbal1, (short)(_plrStatus.Cymbal1 < 0 ? 127 : _plrStatus.Cymbal1));
         }
         if ((depress_mask_deferred & Cymbal2Flag) != 0)
         {
-            BassAudioManager.Instance.PlayFeedbackSound(SoundEffect2.FreestyleCymbal2, (short)(_plrStatus.Cymbal2 < 0 ? 127 : _plrStatus.Cymbal2));
+            BassAudioManager.Instance.PlayFeedbackSound(SoundEffectType.FreestyleCymbal2, (short)(_plrStatus.Cymbal2 < 0 ? 127 : _plrStatus.Cymbal2));
         }
         if ((depress_mask_deferred & KickFlag) != 0)
         {
-            BassAudioManager.Instance.PlayFeedbackSound(SoundEffect2.FreestyleKick, (short)(_plrStatus.Kick < 0 ? 127 : _plrStatus.Kick));
+            BassAudioManager.Instance.PlayFeedbackSound(SoundEffectType.FreestyleKick, (short)(_plrStatus.Kick < 0 ? 127 : _plrStatus.Kick));
         }
     }
 

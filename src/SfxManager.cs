@@ -9,7 +9,7 @@ public static class SfxManager
 
     private static SoundEffect[] soundEffects;
 
-    private static Dictionary<SoundEffect2, Func<short, SoundEffect>> drumLookups;
+    private static Dictionary<SoundEffectType, Func<short, SoundEffect>> drumLookups;
 
     private static bool initialized = false;
 
@@ -31,7 +31,7 @@ public static class SfxManager
 
     //public
 
-    public static SoundEffect GetEffect(SoundEffect2 effect, short velocity = 0)
+    public static SoundEffect GetEffect(SoundEffectType effect, short velocity = 0)
     {
         if((int)effect < 17)
         {
@@ -43,13 +43,13 @@ public static class SfxManager
 
     public static void PlayRandomDrum()
     {
-        SoundEffect2 randomEffect = (SoundEffect2)UnityEngine.Random.Range(5, 10);
+        SoundEffectType randomEffect = (SoundEffectType)UnityEngine.Random.Range(5, 10);
         BassAudioManager.Instance.PlaySound(randomEffect);
     }
 
-    public static void PlayEffect(SoundEffect2 effect)
+    public static void PlayEffect(SoundEffectType effect)
     {
-        if (effect == SoundEffect2.None)
+        if (effect == SoundEffectType.None)
         {
             return;
         }
@@ -67,7 +67,7 @@ public static class SfxManager
             Debug.LogError("Tried to initialize the already initialized sound effects!");
             return;
         }
-        soundEffects = new SoundEffect[Enum.GetNames(typeof(SoundEffect2)).Length - 1];
+        soundEffects = new SoundEffect[Enum.GetNames(typeof(SoundEffectType)).Length - 1];
         soundEffects[0] = new SoundEffect("notes_ripple_up_01", 1f, 1);
         soundEffects[1] = new SoundEffect("sp_awarded", 0.5f, 4);
         soundEffects[2] = new SoundEffect("star_available", 0.5f, 4);
@@ -110,15 +110,15 @@ public static class SfxManager
         crashGroups = new List<SoundEffectGroup>();
         LoadDrumGroups("Crash", crashGroups);
 
-        drumLookups = new Dictionary<SoundEffect2, Func<short, SoundEffect>>();
-        drumLookups[SoundEffect2.FreestyleSnare] = CreateVelocityLookup(snareGroups);
-        drumLookups[SoundEffect2.FreestyleKick] = CreateVelocityLookup(kickGroups);
-        drumLookups[SoundEffect2.FreestyleTom1] = CreateVelocityLookup(tom1Groups);
-        drumLookups[SoundEffect2.FreestyleTom2] = CreateVelocityLookup(tom2Groups);
-        drumLookups[SoundEffect2.FreestyleTom3] = CreateVelocityLookup(tom3Groups);
-        drumLookups[SoundEffect2.FreestyleCymbal1] = CreateVelocityLookup(hihatGroups);
-        drumLookups[SoundEffect2.FreestyleCymbal2] = CreateVelocityLookup(rideGroups);
-        drumLookups[SoundEffect2.FreestyleCymbal3] = CreateVelocityLookup(crashGroups);
+        drumLookups = new Dictionary<SoundEffectType, Func<short, SoundEffect>>();
+        drumLookups[SoundEffectType.FreestyleSnare] = CreateVelocityLookup(snareGroups);
+        drumLookups[SoundEffectType.FreestyleKick] = CreateVelocityLookup(kickGroups);
+        drumLookups[SoundEffectType.FreestyleTom1] = CreateVelocityLookup(tom1Groups);
+        drumLookups[SoundEffectType.FreestyleTom2] = CreateVelocityLookup(tom2Groups);
+        drumLookups[SoundEffectType.FreestyleTom3] = CreateVelocityLookup(tom3Groups);
+        drumLookups[SoundEffectType.FreestyleCymbal1] = CreateVelocityLookup(hihatGroups);
+        drumLookups[SoundEffectType.FreestyleCymbal2] = CreateVelocityLookup(rideGroups);
+        drumLookups[SoundEffectType.FreestyleCymbal3] = CreateVelocityLookup(crashGroups);
 
         initialized = true;
     }

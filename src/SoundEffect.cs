@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 
-public enum SoundEffect2
+public enum SoundEffectType
 {
     NoteRipple,
     StarPowerAwarded,

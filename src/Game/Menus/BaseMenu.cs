@@ -59,7 +59,7 @@ public class BaseMenu : MonoBehaviour
     public virtual void MoveUp()
     {
         SelectOption((selectedIndex + menuStrings.Length - 1) % menuStrings.Length, false);
-        BassAudioManager.Instance.PlayMenuSound(SoundEffect2.UIScrollUp);
+        BassAudioManager.Instance.PlayMenuSound(SoundEffectType.UIScrollUp);
     }
 
     public virtual void MoveDown()
@@ -90,7 +90,7 @@ public class BaseMenu : MonoBehaviour
 
     public virtual void HandleMenuOption()
     {
-        BassAudioManager.Instance.PlayMenuSound(SoundEffect2.UIConfirm);
+        BassAudioManager.Instance.PlayMenuSound(SoundEffectType.UIConfirm);
     }
 
     public virtual void OnResume()
@@ -100,7 +100,7 @@ public class BaseMenu : MonoBehaviour
 
     public virtual void ExitNewsMode()
     {
-        BassAudioManager.Instance.PlayMenuSound(SoundEffect2.UICancel);
+        BassAudioManager.Instance.PlayMenuSound(SoundEffectType.UICancel);
     }
 
     public virtual void ResumeSelectedSong()
@@ -167,7 +167,7 @@ public class BaseMenu : MonoBehaviour
     protected virtual void SetPauseSeekState(bool playSound = true)
     {
         if (playSound)
-            BassAudioManager.Instance.PlayMenuSound(SoundEffect2.UIScrollDown);
+            BassAudioManager.Instance.PlayMenuSound(SoundEffectType.UIScrollDown);
     }
 
     protected virtual void SetSeekStateOnHide(bool playSound = true)

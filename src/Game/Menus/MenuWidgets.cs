@@ -214,7 +214,7 @@ public class InGameSettingsMenu : BaseMenu
     public override void OnResume()
     {
         StrikeCore.Settings.Save(GlobalVariables.SettingsPath);
-        BassAudioManager.Instance.PlayMenuSound(SoundEffect2.UICancel);
+        BassAudioManager.Instance.PlayMenuSound(SoundEffectType.UICancel);
         gameObject.SetActive(false);
         ReturnTo.SetActive(true);
     }
@@ -257,7 +257,7 @@ public class SongSettingsMenu : BaseMenu
 
     public override void OnResume()
     {
-        BassAudioManager.Instance.PlayMenuSound(SoundEffect2.UICancel);
+        BassAudioManager.Instance.PlayMenuSound(SoundEffectType.UICancel);
         gameObject.SetActive(false);
         PauseMenu.gameObject.SetActive(true);
     }
@@ -291,7 +291,7 @@ public class PracticeSectionMenu : BaseMenu
 
     public override void OnResume()
     {
-        BassAudioManager.Instance.PlayMenuSound(SoundEffect2.UICancel);
+        BassAudioManager.Instance.PlayMenuSound(SoundEffectType.UICancel);
         gameObject.SetActive(false);
         PauseMenu.gameObject.SetActive(false);
         PauseMenu.gameObject.SetActive(true);

@@ -43,14 +43,14 @@ public class SongSelect : BaseMenu
         GlobalVariables.Instance.CurrentSong = song;
         GlobalVariables.Instance.SavedSongSpeed = GameOptions.SongSpeed.CurrentValue;
         BassAudioManager.Instance.CurrentSong = song;
-        BassAudioManager.Instance.PlayMenuSound(SoundEffect2.UIConfirm);
+        BassAudioManager.Instance.PlayMenuSound(SoundEffectType.UIConfirm);
         FadeBehaviour.Instance.LoadScene("Gameplay", 0f);
     }
 
     public override void OnResume()
     {
         if (CHNetManager.Instance.IsOnline) return;
-        BassAudioManager.Instance.PlayMenuSound(SoundEffect2.UICancel);
+        BassAudioManager.Instance.PlayMenuSound(SoundEffectType.UICancel);
         gameObject.SetActive(false);
         MainMenuObject.SetActive(true);
     }
