@@ -33,7 +33,7 @@ public static class SfxManager
 
     public static SoundEffect GetEffect(SoundEffectType effect, short velocity = 0)
     {
-        if((int)effect < 17)
+        if(effect < SoundEffectType.FreestyleSnare)
         {
             return soundEffects[(int)effect];
         }
