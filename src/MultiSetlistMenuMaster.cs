@@ -94,8 +94,8 @@ public class SongSelectionScreen : NetworkBehaviourBase
 
     protected override void RegisterHandlers()
     {
-        NetworkEvents.RegisterHandler(ServerOpcode.SONG_REQUEST, new ActionCallback(this.OnSongRequestReceived));
-        NetworkEvents.RegisterHandler(ServerOpcode.SETLIST_STATE, new ActionCallback(this.OnSetlistStateReceived));
+        NetworkEvents.Register(ServerOpcode.SONG_REQUEST, new ActionCallback(this.OnSongRequestReceived));
+        NetworkEvents.Register(ServerOpcode.SETLIST_STATE, new ActionCallback(this.OnSetlistStateReceived));
     }
 
     public SongSelectionScreen()

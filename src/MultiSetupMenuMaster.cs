@@ -52,7 +52,7 @@ internal class PlayerSelectionScreen : NetworkBehaviourBase
 
     protected override void RegisterHandlers()
     {
-        NetworkEvents.RegisterHandler(ServerOpcode.PING, new ActionCallback(this.OnPlayerStatusReceived));
+        NetworkEvents.Register(ServerOpcode.PING, new ActionCallback(this.OnPlayerStatusReceived));
     }
 
     public override void OnPlayerReady(ClientCommandPacket packet)

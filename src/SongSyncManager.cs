@@ -174,10 +174,10 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 
 	protected override void RegisterHandlers()
 	{
-		NetworkEvents.Subscribe(ServerOpcode.PlayerState, new ActionCallback(this.OnPlayerStateReceived));
-		NetworkEvents.Subscribe(ServerOpcode.PlayerSlot, new ActionCallback(this.OnPlayerSlotReceived));
-		NetworkEvents.Subscribe(ServerOpcode.GameplayUpdate, new ActionCallback(this.OnGameplayUpdateReceived));
-		NetworkEvents.Subscribe(ServerOpcode.Spawn, new ActionCallback(this.OnSpawnReceived));
+		NetworkEvents.Register(ServerOpcode.PlayerState, new ActionCallback(this.OnPlayerStateReceived));
+		NetworkEvents.Register(ServerOpcode.PlayerSlot, new ActionCallback(this.OnPlayerSlotReceived));
+		NetworkEvents.Register(ServerOpcode.GameplayUpdate, new ActionCallback(this.OnGameplayUpdateReceived));
+		NetworkEvents.Register(ServerOpcode.Spawn, new ActionCallback(this.OnSpawnReceived));
 	}
 
 	private void OnPlayerStateReceived()

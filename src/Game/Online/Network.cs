@@ -87,10 +87,6 @@ public static class NetworkEvents
         handlers[(Owner, opcode)] = callback;
     }
 
-    public static void Subscribe(ServerOpcode opcode, ActionCallback callback) => Register(opcode, callback);
-
-    public static void RegisterHandler(ServerOpcode opcode, ActionCallback callback) => Register(opcode, callback);
-
     public static bool TryGet(ServerOpcode opcode, out ActionCallback callback) =>
         handlers.TryGetValue((OnlineLobbyMenu.Instance?.GetCurrentBehaviour(), opcode), out callback) || handlers.TryGetValue((null, opcode), out callback);
 
