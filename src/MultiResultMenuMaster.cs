@@ -64,7 +64,7 @@ internal class ResultsScreen : NetworkBehaviourBase
 
     private void OnPlayerStatusReceived()
     {
-        GetPacket().ReadInto<PlayerStatus>(this.playerStatus);
+        GetPeer().Read<PlayerStatus>(this.playerStatus);
         foreach (PlayerStatsBox playerStatsBox in this.statsBoxes ?? Array.Empty<PlayerStatsBox>())
         {
             if (playerStatsBox.PlayerIndex == this.playerStatus.Slot)

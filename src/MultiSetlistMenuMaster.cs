@@ -5,7 +5,7 @@ public class SongSelectionScreen : NetworkBehaviourBase
 {
     private void OnSetlistStateReceived()
     {
-        GetPacket().ReadInto<SetlistState>(this.setlistState);
+        GetPeer().Read<SetlistState>(this.setlistState);
         SetlistMenu setlistMenu = UnityEngine.Object.FindObjectOfType<SetlistMenu>();
         if (this.setlistState.IsReady)
         {
@@ -69,7 +69,7 @@ public class SongSelectionScreen : NetworkBehaviourBase
 
     private void OnSongRequestReceived()
     {
-        GetPacket().ReadInto<SongRequest>(this.songRequest);
+        GetPeer().Read<SongRequest>(this.songRequest);
         SongEntry songEntry = SongLibrary.Songs.Find(new Predicate<SongEntry>(this.MatchesRequestedSong));
         string text = "";
         if (this.songRequest.PlayerIndex < GlobalVariables.Instance.players.Count)

@@ -35,7 +35,7 @@ internal class PlayerSelectionScreen : NetworkBehaviourBase
 
     private void OnPlayerStatusReceived()
     {
-        GetPacket().ReadInto<PlayerStatus>(this.playerStatus);
+        GetPeer().Read<PlayerStatus>(this.playerStatus);
         foreach (PlayerSelectionMenu playerSelectionMenu in this.selectionMenus)
         {
             if (playerSelectionMenu.PlayerIndex == this.playerStatus.Slot)

@@ -30,7 +30,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
 
     private void OnGameModeReceived()
     {
-        base.GetReader().Deserialize<GameModeMessage>(gameModeMessage);
+        base.GetReader().Read<GameModeMessage>(gameModeMessage);
         GlobalVariables.Instance.GameMode = gameModeMessage.GameMode;
         GameObject.Find("OnlineMenu").GetComponent<OnlineMenu>().UpdateGameModeDisplay();
     }
@@ -49,7 +49,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
 
     private void OnGameStateReceived()
     {
-        base.GetReader().Deserialize<GameStateMessage>(gameStateMessage);
+        base.GetReader().Read<GameStateMessage>(gameStateMessage);
         if (!IsSpectator && !IsValidPlayerIndex(gameStateMessage.PlayerIndex))
         {
             UnityEngine.Debug.LogError("Game state contains an invalid player index");
@@ -138,7 +138,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
 
     private void OnPeerDisconnected()
     {
-        base.GetReader().Deserialize<PeerDisconnectMessage>(peerDisconnectMessage);
+        base.GetReader().Read<PeerDisconnectMessage>(peerDisconnectMessage);
         if (!IsValidPlayerIndex(peerDisconnectMessage.PlayerIndex))
         {
             return;
@@ -154,7 +154,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
 
     private void OnConnectedCountReceived()
     {
-        base.GetReader().Deserialize<ConnectedCountMessage>(connectedCountMessage);
+        base.GetReader().Read<ConnectedCountMessage>(connectedCountMessage);
         ConnectedCount = connectedCountMessage.ConnectedCount;
     }
 
@@ -168,7 +168,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
 
     private void OnChatMessageReceived()
     {
-        base.GetReader().Deserialize<PlayerTextMessage>(textMessage);
+        base.GetReader().Read<PlayerTextMessage>(textMessage);
         CHNetChatBox.AddPlayerMessage(textMessage.PlayerIndex, textMessage.Text);
     }
 
@@ -189,7 +189,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
 
     private void OnGameSettingsReceived()
     {
-        base.GetReader().Deserialize<GameSettingsMessage>(gameSettingsMessage);
+        base.GetReader().Read<GameSettingsMessage>(gameSettingsMessage);
         GlobalVariables.Instance.Settings.Apply(gameSettingsMessage);
     }
 
@@ -211,7 +211,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
     private void OnPlayerListReceived()
     {
         GameObject gameObject = GameObject.Find("Main Canvas");
-        base.GetReader().Deserialize<PlayerListMessage>(playerListMessage);
+        base.GetReader().Read<PlayerListMessage>(playerListMessage);
         if ((bool)gameObject)
         {
             Transform transform = gameObject.transform.Find("OnlineMenu");
@@ -277,7 +277,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
 
     private void OnClientCommandReceived()
     {
-        base.GetReader().Deserialize<ClientCommandPacket>(clientCommandPacket);
+        base.GetReader().Read<ClientCommandPacket>(clientCommandPacket);
         base.GetCurrentBehaviour().OnPlayerReady(clientCommandPacket);
     }
 
@@ -376,7 +376,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
 
     private void OnHostChanged()
     {
-        base.GetReader().Deserialize<HostChangeMessage>(hostChangeMessage);
+        base.GetReader().Read<HostChangeMessage>(hostChangeMessage);
         HostIndex = hostChangeMessage.HostIndex;
         if (IsHost)
         {
@@ -387,7 +387,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
 
     public void HandleProfileUpdate()
     {
-        base.GetReader().Deserialize<ProfileMessage>(profileMessage);
+        base.GetReader().Read<ProfileMessage>(profileMessage);
         if (profileMessage.PlayerIndex == LocalPeerIndex)
         {
             UnityEngine.Debug.Log("Received profile update for own peer");

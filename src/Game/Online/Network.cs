@@ -111,10 +111,6 @@ public class NetworkPeer
         message.Deserialize(data);
         return message;
     }
-
-    public T Deserialize<T>(T message) where T : INetSerializable => Read(message);
-
-    public T ReadInto<T>(T message) where T : INetSerializable => Read(message);
 }
 
 /// <summary>A message from the server waiting to be handled on the game's thread.</summary>
@@ -219,8 +215,6 @@ public abstract class NetworkBehaviour
     protected abstract NetworkPeer Peer { get; }
 
     public NetworkPeer GetPeer() => Peer;
-
-    public NetworkPeer GetPacket() => Peer;
 
     public void RegisterAll()
     {
