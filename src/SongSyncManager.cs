@@ -105,7 +105,7 @@ public abstract class NetworkBehaviourBase : NetworkBehaviour
 	{
 		get
 		{
-			return OnlineLobbyMenu.Instance.GetActivePeer();
+			return OnlineLobbyMenu.Instance.GetReader();
 		}
 	}
 }

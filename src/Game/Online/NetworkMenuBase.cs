@@ -93,7 +93,6 @@ public abstract class NetworkMenuBase
     public NetworkBehaviour GetBehaviour(GameStateType state) => Behaviours[state];
     public NetworkBehaviour GetCurrentBehaviour() => current;
     public NetworkPeer GetReader() => reader;
-    public NetworkPeer GetActivePeer() => reader;
     public NetDataWriter GetWriter() => writer;
 
     public void SendNetMessage(NetMessage message, DeliveryMode mode, int channel)
