@@ -42,14 +42,14 @@ public class SongSelectionScreen : NetworkBehaviourBase
     public void SetReadyLocal(bool ready)
     {
         this.setlistState.IsReady = ready;
-        OnlineLobbyMenu.Instance.SendToServer(this.setlistState, DeliveryMode.Unreliable, 1);
+        OnlineLobbyMenu.Instance.SendNetMessage(this.setlistState, DeliveryMode.Unreliable, 1);
     }
 
     public void AddSong(SongEntry song)
     {
         this.songSettings.SongHash = SongLibrary.GetSongHash(song);
         this.songSettings.SongSpeed = (ushort)GameOptions.SongSpeed.CurrentValue;
-        OnlineLobbyMenu.Instance.SendToServer(this.songSettings, DeliveryMode.ReliableOrdered, 0);
+        OnlineLobbyMenu.Instance.SendNetMessage(this.songSettings, DeliveryMode.ReliableOrdered, 0);
     }
 
     public override void OnPlayerReady(ClientCommandPacket packet)
@@ -59,7 +59,7 @@ public class SongSelectionScreen : NetworkBehaviourBase
     public void SetReadyRemote(bool ready)
     {
         this.setlistState.IsReady = ready;
-        OnlineLobbyMenu.Instance.SendToServer(this.setlistState, DeliveryMode.ReliableOrdered, 0);
+        OnlineLobbyMenu.Instance.SendNetMessage(this.setlistState, DeliveryMode.ReliableOrdered, 0);
     }
 
     private bool MatchesRequestedSong(SongEntry entry)

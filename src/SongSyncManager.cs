@@ -10,7 +10,7 @@ public class SongSyncManager
 
 	public void SendSongInfo()
 	{
-		OnlineLobbyMenu.Instance.SendPacket(new SongInfoPacket { Song = CurrentSong, SongCount = SongLibrary.SongCount }, DeliveryMode.Reliable, 0);
+		OnlineLobbyMenu.Instance.SendNetMessage(new SongInfoPacket { Song = CurrentSong, SongCount = SongLibrary.SongCount }, DeliveryMode.Reliable, 0);
 	}
 
 	public void SendNextChunk()
@@ -21,7 +21,7 @@ public class SongSyncManager
 			this.chunkPacket.Count = (byte)num;
 			this.chunkPacket.Hashes = SongLibrary.GetSongHashes(this.sentCount, num);
 			this.sentCount += num;
-			OnlineLobbyMenu.Instance.SendPacket(this.chunkPacket, DeliveryMode.Reliable, 1);
+			OnlineLobbyMenu.Instance.SendNetMessage(this.chunkPacket, DeliveryMode.Reliable, 1);
 		}
 		if (this.sentCount == SongLibrary.SongCount)
 		{
@@ -169,7 +169,7 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 
 	public void SendSpawnRequest()
 	{
-		OnlineLobbyMenu.Instance.SendPacket(this.spawnPacket, DeliveryMode.Reliable, 0);
+		OnlineLobbyMenu.Instance.SendNetMessage(this.spawnPacket, DeliveryMode.Reliable, 0);
 	}
 
 	protected override void RegisterHandlers()
@@ -222,7 +222,7 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 		this.updatePacket.Value = value;
 		this.updatePacket.SecondValue = secondValue;
 		this.updatePacket.FloatValue = floatValue;
-		OnlineLobbyMenu.Instance.SendPacket(this.updatePacket, DeliveryMode.ReliableUnordered, 0);
+		OnlineLobbyMenu.Instance.SendNetMessage(this.updatePacket, DeliveryMode.ReliableUnordered, 0);
 	}
 
 	public override void TogglePause()
@@ -285,7 +285,7 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 						return;
 					}
 					this.playerSlot.Player = VersusScoring.Players[OnlineLobbyMenu.Instance.LocalPeerIndex];
-					OnlineLobbyMenu.Instance.SendPacket(this.playerSlot, DeliveryMode.Reliable, 0);
+					OnlineLobbyMenu.Instance.SendNetMessage(this.playerSlot, DeliveryMode.Reliable, 0);
 					return;
 				}
 			}
@@ -295,7 +295,7 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 				if (this.gameManager.SongTime >= this.nextUpdateTime || this.playerState.HasChanged())
 				{
 					this.nextUpdateTime = this.gameManager.SongTime + UpdateInterval;
-					OnlineLobbyMenu.Instance.SendPacket(this.playerState, DeliveryMode.Unreliable, 0);
+					OnlineLobbyMenu.Instance.SendNetMessage(this.playerState, DeliveryMode.Unreliable, 0);
 				}
 			}
 		}
@@ -379,6 +379,6 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 		this.updatePacket.Value = value;
 		this.updatePacket.SecondValue = secondValue;
 		this.updatePacket.FloatValue = floatValue;
-		OnlineLobbyMenu.Instance.SendPacket(this.updatePacket, DeliveryMode.Reliable, 0);
+		OnlineLobbyMenu.Instance.SendNetMessage(this.updatePacket, DeliveryMode.Reliable, 0);
 	}
 }

@@ -103,10 +103,6 @@ public abstract class NetworkMenuBase
         server?.Send(sendWriter, (byte)channel, (DeliveryMethod)mode);
     }
 
-    public void SendPacket(NetMessage message, DeliveryMode mode, int channel) => SendNetMessage(message, mode, channel);
-
-    public void SendToServer(NetMessage message, DeliveryMode mode, int channel) => SendNetMessage(message, mode, channel);
-
     /// <summary>Leaves the song for the lobby's online menu.</summary>
     public void ReturnToLobby()
     {
