@@ -9,7 +9,7 @@ public class SpectatorCount : MonoBehaviour
 
 	void Start()
 	{
-		if (!CHNetManager.Instance.isConnected || OnlineLobbyMenu.Instance.ConnectedCount == 0)
+		if (!CHNetManager.Instance.IsOnline || OnlineLobbyMenu.Instance.ConnectedCount == 0)
 		{
 			gameObject.SetActive(false);
 			return;

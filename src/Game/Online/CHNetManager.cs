@@ -20,8 +20,7 @@ public class CHNetManager : MonoBehaviour
     public OnlineLobbyMenu Lobby { get; private set; }
 
     public string Version => CHNet.Core.Protocol.Version;
-    public bool isConnected => Lobby != null && Lobby.IsConnected;
-    public bool IsOnline => isConnected;
+    public bool IsOnline => Lobby != null && Lobby.IsConnected;
     public bool IsHost => IsOnline && Lobby.IsHost;
 
     void Awake()
