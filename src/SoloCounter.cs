@@ -230,7 +230,7 @@ public class SoloCounter : MonoBehaviour
         if (CHNetManager.Instance.IsOnline && !Player.Input.IsRemote)
         {
             sendUpdates = true;
-            Effects = (GameplayPlayerSync)OnlineLobbyMenu.Instance.GetBehaviour(GameStateType.Solo);
+            Effects = (GameplayPlayerSync)OnlineLobbyMenu.Instance.GetBehaviour(GameStateType.Gameplay);
         }
         if ((int)Player.Input.GameplayParameters.highwayLength > Player.Input.GameplayParameters.highwayLength.DefaultValue)
         {

@@ -50,7 +50,6 @@ public enum GameStateType : byte
     BUTTON_U,
     BUTTON_X,
     BUTTON_Y,
-    Solo = Gameplay
 }
 
 public enum DeliveryMode
