@@ -237,7 +237,7 @@ public class MainMenu : BaseMenu
     {
         base.Start();
         UpdateSupportedInfo();
-        FadeBehaviour.instance.FadeOut();
+        FadeBehaviour.Instance.FadeOut();
         DateTime time = DateTime.Now;
         UnityEngine.Random.InitState(time.Month + time.Day + (60 - time.Minute) + (60 - time.Second) + (1000 - time.Millisecond) + UnityEngine.Random.Range(-99999, 99999));
         

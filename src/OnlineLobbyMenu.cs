@@ -133,7 +133,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
         GlobalVariables.Instance.SetLocalMode(true);
         CHNetChatBox.AddMessage("netwelcome", "8EDC4F", true);
         SongLibrary.RefreshSongList();
-        FadeBehaviour.Instance.FadeToScene("Main Menu", 1f);
+        FadeBehaviour.Instance.LoadScene("Main Menu", 1f);
     }
 
     private void OnPeerDisconnected()

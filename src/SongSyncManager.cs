@@ -344,7 +344,7 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 		{
 			this.gameManager = null;
 			this.localPlayer = null;
-			FadeBehaviour.Instance.FadeToScene("Gameplay", 0f);
+			FadeBehaviour.Instance.LoadScene("Gameplay", 0f);
 			return true;
 		}
 		if (state == GameStateType.NextSong)
@@ -352,7 +352,7 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 			this.gameManager = null;
 			this.localPlayer = null;
 			GlobalVariables.Instance.CurrentSong = SongLibrary.Setlist[++GlobalVariables.Instance.SetlistIndex];
-			FadeBehaviour.Instance.FadeToScene("Gameplay", 0f);
+			FadeBehaviour.Instance.LoadScene("Gameplay", 0f);
 			return true;
 		}
 		if (state == GameStateType.MainMenu)
@@ -365,7 +365,7 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 			GlobalVariables.Instance.SetlistIndex = 0;
 			SongLibrary.ClearSetlist();
 			BassAudioManager.Instance.ResetSong();
-			FadeBehaviour.Instance.FadeToScene("Main Menu", 0f);
+			FadeBehaviour.Instance.LoadScene("Main Menu", 0f);
 			return true;
 		}
 		this.suppressUpdates = false;

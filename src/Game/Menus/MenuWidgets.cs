@@ -302,7 +302,6 @@ public class PracticeSectionMenu : BaseMenu
 public class FadeBehaviour : MonoBehaviour
 {
     public static FadeBehaviour Instance;
-    public static FadeBehaviour instance => Instance;
     public bool IsFading { get; private set; }
 
     void Awake()
@@ -314,8 +313,6 @@ public class FadeBehaviour : MonoBehaviour
     {
         StartCoroutine(FadeAndLoad(scene, delay));
     }
-
-    public void FadeToScene(string scene, float delay) => LoadScene(scene, delay);
 
     public void FadeOut()
     {
