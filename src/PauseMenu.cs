@@ -122,7 +122,7 @@ public class PauseMenu : BaseMenu
 	{
 		UpdateSectionName();
 
-		if (confirmMenu.IsOpen || framesSinceEnable++ < 2)
+		if (confirmMenu.isOpen || framesSinceEnable++ < 2)
 			return;
 
 		base.Update();

@@ -21,7 +21,6 @@ public class ConfirmationMenu : MonoBehaviour
 
     /// <summary>Open, or closed in this frame: the key that answered the popup is not the menu's beneath.</summary>
     public bool isOpen => open || closedFrame == Time.frameCount;
-    public bool IsOpen => isOpen;
 
     public void Show(string header, string yes, string no, Action onYes, Action onNo, Action onClose)
     {
