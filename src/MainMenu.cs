@@ -50,7 +50,7 @@ public class MainMenu : BaseMenu
             return;
         }
 
-        switch (hoverObject)
+        switch (SelectedOption)
         {
             case "Quickplay":
                 if (!PerformEOLCheck()) return;

@@ -24,7 +24,6 @@ public class BaseMenu : MonoBehaviour
     int enabledFrame = -1;
 
     public string SelectedOption => selectedIndex < menuStrings.Length ? menuStrings[selectedIndex] : null;
-    protected string hoverObject => SelectedOption;
     public int VisibleOptionCount => menuStrings.Length;
 
     protected virtual void Start()
