@@ -284,7 +284,7 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 						OnlineLobbyMenu.Instance.SendStartRequest();
 						return;
 					}
-					this.playerSlot.Player = VersusScoring.Players[OnlineLobbyMenu.Instance.LocalPeerIndex];
+					this.playerSlot.stats = VersusScoring.Players[OnlineLobbyMenu.Instance.LocalPeerIndex];
 					OnlineLobbyMenu.Instance.SendNetMessage(this.playerSlot, DeliveryMode.Reliable, 0);
 					return;
 				}

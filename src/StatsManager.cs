@@ -109,7 +109,7 @@ public static class VersusScoring
       InitializeStatsArray();
 
       PlayerStats _instructorStats = playerStatsList[(int)_slot.playerIndex];
-      playerStatsList[(int)_slot.playerIndex]                = _slot.statsTemp;
+      playerStatsList[(int)_slot.playerIndex]                = _slot.stats;
       playerStatsList[(int)_slot.playerIndex].chartBaseScore = _instructorStats.chartBaseScore;
       playerStatsList[(int)_slot.playerIndex].isRemotePlayer = true;
    }

@@ -196,7 +196,7 @@ public class OnlineTests
 				if (solo == null && GameManager.Instance?.Players?.Length == 2 && GameManager.Instance.Players[1].SoloStats.Percent == 50)
 					solo = Host.Screen();
 				if (!finished && (finished = bob.Read<PlayerSlot>(ServerOpcode.PlayerSlot).Count == 1))
-					bob.Send(new PlayerSlot { statsTemp = new PlayerStats { score = 4560, notesHit = 2, totalNotes = 3, combo = 2 } });
+					bob.Send(new PlayerSlot { stats = new PlayerStats { score = 4560, notesHit = 2, totalNotes = 3, combo = 2 } });
 				// What the host sees in the first round's player selection and results.
 				string current = OnlineLobbyMenu.Instance.GetCurrentBehaviour()?.GetType().Name;
 				if (results == null && current == "PlayerSelectionScreen")
@@ -254,13 +254,13 @@ public class OnlineTests
 			Assert.DoesNotContain("Player 2/Overlay/Solo/Box", solo);
 			Assert.Contains(bob.Read<PlayerState>(ServerOpcode.PlayerState), s => s.PlayerIndex == 0 && s.Score > 0);
 			PlayerSlot sent = bob.Read<PlayerSlot>(ServerOpcode.PlayerSlot).Single();
-			Assert.Equal((0, game.Players[0].Score, 3), (sent.playerIndex, sent.statsTemp.score, sent.statsTemp.notesHit));
+			Assert.Equal((0, game.Players[0].Score, 3), (sent.playerIndex, sent.stats.score, sent.stats.notesHit));
 
 			// With both results in, the lobby shows them: Bob's as he sent them, the team and the winner, and each player's ping.
 			Assert.True(bob.Has(GameStateType.Results));
 			Assert.Equal(4560, VersusScoring.Players[1].score);
-			Assert.Contains($"Canvas/Results/Stats: \"Alice: score {sent.statsTemp.score}, notes 3/3, best streak 1, stars", results);
-			Assert.Contains("Bob: score 4560, notes 2/3, best streak 2, stars 7\nTeam: score " + (sent.statsTemp.score + 4560) + ", stars 7\nWinner: Bob\"", results);
+			Assert.Contains($"Canvas/Results/Stats: \"Alice: score {sent.stats.score}, notes 3/3, best streak 1, stars", results);
+			Assert.Contains("Bob: score 4560, notes 2/3, best streak 2, stars 7\nTeam: score " + (sent.stats.score + 4560) + ", stars 7\nWinner: Bob\"", results);
 			Assert.Matches("Canvas/Results/Player 2/Ping: \"[0-9]+ ms\"", results);
 
 			// The host's Restart, Skip Song and End Setlist reach both games: Second Song again (no results sent), Test Song, the lobby.
@@ -355,7 +355,7 @@ public class OnlineTests
 					players[0].Send(new SongSettings { SongHash = songs[0] });
 				if (!finished && (finished = players.All(p => p.Read<PlayerState>(ServerOpcode.PlayerState).Any(s => s.PlayerIndex == 5))))
 					foreach (RawPeer player in players)
-						player.Send(new PlayerSlot { statsTemp = new PlayerStats { score = 100, notesHit = 2, totalNotes = 3 } });
+						player.Send(new PlayerSlot { stats = new PlayerStats { score = 100, notesHit = 2, totalNotes = 3 } });
 			});
 			foreach (RawPeer player in players)
 				player.Stop();
@@ -407,7 +407,7 @@ public class OnlineTests
 				if (bob?.Server == null || left) return;
 				bob.Follow();
 				if (!finished && (finished = bob.Read<PlayerSlot>(ServerOpcode.PlayerSlot).Count == 1))
-					bob.Send(new PlayerSlot { statsTemp = new PlayerStats { score = 100 } });
+					bob.Send(new PlayerSlot { stats = new PlayerStats { score = 100 } });
 				if (UnityEngine.Object.FindObjectOfType<EndOfSong>() != null || OnlineLobbyMenu.Instance.GetCurrentBehaviour()?.GetType().Name != "ResultsScreen") return;
 				if (!pinged && (pinged = true))
 				{

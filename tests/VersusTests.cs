@@ -66,15 +66,15 @@ public class VersusTests
 		GlobalVariables.Instance.Players[1].Profile.isRemotePlayer = true;
 		VersusScoring.BuildPlayerStats(game.Chart, game.Players);
 		Assert.True(VersusScoring.Players[1].isRemotePlayer && !VersusScoring.Players[0].isRemotePlayer);
-		VersusScoring.ReplacePlayerSlot(new PlayerSlot { playerIndex = 1, statsTemp = new PlayerStats { score = 99 } });
+		VersusScoring.ReplacePlayerSlot(new PlayerSlot { playerIndex = 1, stats = new PlayerStats { score = 99 } });
 		Assert.Equal((99, one.chartBaseScore, true), (VersusScoring.Players[1].score, VersusScoring.Players[1].chartBaseScore, VersusScoring.Players[1].isRemotePlayer));
 		VersusScoring.ComputeTeamTotals();
 		Assert.Equal(one.score + one.soloScore + 99, VersusScoring.TeamScore);
 		Assert.True(VersusScoring.Players[0].versusWinner && !VersusScoring.Players[1].versusWinner);
 
 		// With no player left nobody wins, and that is logged.
-		VersusScoring.ReplacePlayerSlot(new PlayerSlot { playerIndex = 0, statsTemp = new PlayerStats { score = 98 } });
-		VersusScoring.ReplacePlayerSlot(new PlayerSlot { playerIndex = 1, statsTemp = new PlayerStats { score = 98 } });
+		VersusScoring.ReplacePlayerSlot(new PlayerSlot { playerIndex = 0, stats = new PlayerStats { score = 98 } });
+		VersusScoring.ReplacePlayerSlot(new PlayerSlot { playerIndex = 1, stats = new PlayerStats { score = 98 } });
 		GlobalVariables.Instance.Players.ForEach(player => player.Profile = null);
 		VersusScoring.ComputeTeamTotals();
 		Assert.Equal(0, VersusScoring.TeamScore);

@@ -392,31 +392,25 @@ public class PlayerState : NetMessage
 public class PlayerSlot : NetMessage
 {
     public byte playerIndex;
-    public PlayerStats statsTemp = new PlayerStats();
+    public PlayerStats stats = new PlayerStats();
     public override ServerOpcode Opcode => ServerOpcode.PlayerSlot;
-
-    public PlayerStats Player
-    {
-        get => statsTemp;
-        set => statsTemp = value;
-    }
 
     public override void Serialize(NetDataWriter writer)
     {
         writer.Put(playerIndex);
-        writer.Put(statsTemp.score);
-        writer.Put(statsTemp.soloScore);
-        writer.Put(statsTemp.combo);
-        writer.Put(statsTemp.notesHit);
-        writer.Put(statsTemp.totalNotes);
-        writer.Put(statsTemp.starPowersHit);
-        writer.Put(statsTemp.overstrums);
+        writer.Put(stats.score);
+        writer.Put(stats.soloScore);
+        writer.Put(stats.combo);
+        writer.Put(stats.notesHit);
+        writer.Put(stats.totalNotes);
+        writer.Put(stats.starPowersHit);
+        writer.Put(stats.overstrums);
     }
 
     public override void Deserialize(NetDataReader reader)
     {
         playerIndex = reader.GetByte();
-        statsTemp = new PlayerStats
+        stats = new PlayerStats
         {
             score = reader.GetInt(),
             soloScore = reader.GetInt(),
