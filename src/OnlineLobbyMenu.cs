@@ -451,7 +451,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
                 text = "connectionfailed";
                 break;
             case DisconnectReason.ConnectionRejected:
-                switch ((RejectReason)((DataReader)disconnectInfo.AdditionalData).GetByte())
+                switch ((RejectReason)disconnectInfo.AdditionalData.GetByte())
                 {
                     case RejectReason.GenericServerIsFull:
                     case RejectReason.PlayerLimitReached:

@@ -134,21 +134,6 @@ public class PendingMessage
     }
 }
 
-/// <summary>The reader of a rejection's reason.</summary>
-public class DataReader
-{
-    readonly NetDataReader reader;
-
-    DataReader(NetDataReader reader)
-    {
-        this.reader = reader;
-    }
-
-    public static explicit operator DataReader(NetPacketReader reader) => new DataReader(reader);
-
-    public byte GetByte() => reader.GetByte();
-}
-
 public class ConnectRequest
 {
 }
