@@ -17,10 +17,10 @@ public class SongSyncManager
 	{
 		if (this.sentCount < SongLibrary.SongCount)
 		{
-			int num = (SongLibrary.SongCount - this.sentCount > 50) ? 50 : (SongLibrary.SongCount - this.sentCount);
-			this.chunkPacket.Count = (byte)num;
-			this.chunkPacket.Hashes = SongLibrary.GetSongHashes(this.sentCount, num);
-			this.sentCount += num;
+			int chunkSize = (SongLibrary.SongCount - this.sentCount > 50) ? 50 : (SongLibrary.SongCount - this.sentCount);
+			this.chunkPacket.Count = (byte)chunkSize;
+			this.chunkPacket.Hashes = SongLibrary.GetSongHashes(this.sentCount, chunkSize);
+			this.sentCount += chunkSize;
 			OnlineLobbyMenu.Instance.SendNetMessage(this.chunkPacket, DeliveryMode.Reliable, 1);
 		}
 		if (this.sentCount == SongLibrary.SongCount)
@@ -47,17 +47,17 @@ public class SongSyncManager
 	public void CheckSongAvailability()
 	{
 		this.peer.Read<SongBatchReader>(this.batchReader);
-		int num = 0;
+		int count = 0;
 		this.batchReader.Rewind();
 		for (int i = this.scanIndex; i < SongLibrary.SongCount; i++)
 		{
 			SongLibrary.Songs[i].isAvailableOnline = this.batchReader.ReadBool();
-			if (++num == this.batchReader.Count)
+			if (++count == this.batchReader.Count)
 			{
 				break;
 			}
 		}
-		this.scanIndex += num;
+		this.scanIndex += count;
 		SongSyncManager.LastScannedIndex = this.scanIndex;
 		SongSyncManager.OnlineSongCount = 0;
 		foreach (SongEntry songEntry in SongLibrary.Songs)
@@ -254,10 +254,10 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 			}
 			if (!this.gameManager)
 			{
-				GameObject gameObject = GameObject.Find("Game Manager");
-				if (gameObject)
+				GameObject gameManagerObject = GameObject.Find("Game Manager");
+				if (gameManagerObject)
 				{
-					this.gameManager = gameObject.GetComponent<GameManager>();
+					this.gameManager = gameManagerObject.GetComponent<GameManager>();
 				}
 			}
 			if (!this.localPlayer && !OnlineLobbyMenu.Instance.IsSpectator && this.gameManager != null && this.gameManager.Players != null && this.gameManager.Players.Length != 0)
