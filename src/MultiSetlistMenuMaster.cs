@@ -74,7 +74,7 @@ public class SongSelectionScreen : NetworkBehaviourBase
         string text = "";
         if (this.songRequest.PlayerIndex < GlobalVariables.Instance.players.Count)
         {
-            text = GlobalVariables.Instance.players[(int)this.songRequest.PlayerIndex].PlayerData.playerName.CurrentValueDisplay;
+            text = GlobalVariables.Instance.players[this.songRequest.PlayerIndex].PlayerData.playerName.CurrentValueDisplay;
         }
         else
         {

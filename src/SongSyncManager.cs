@@ -131,11 +131,11 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 	private void OnGameplayUpdateReceived()
 	{
 		this.GetPeer().Read<GameplayUpdatePacket>(this.updatePacket);
-		if (!this.IsValidPlayerIndex((int)this.updatePacket.PlayerIndex))
+		if (!this.IsValidPlayerIndex(this.updatePacket.PlayerIndex))
 		{
 			return;
 		}
-		this.gameManager.Players[(int)this.updatePacket.PlayerIndex].SoloStats.ApplyStatus(this.updatePacket);
+		this.gameManager.Players[this.updatePacket.PlayerIndex].SoloStats.ApplyStatus(this.updatePacket);
 	}
 
 	private bool IsValidPlayerIndex(int playerIndex)
@@ -206,11 +206,11 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 				Debug.Log("Received gameplay update for local player!");
 				return;
 			}
-			if (!this.IsValidPlayerIndex((int)this.playerState.PlayerIndex))
+			if (!this.IsValidPlayerIndex(this.playerState.PlayerIndex))
 			{
 				return;
 			}
-			this.gameManager.Players[(int)this.playerState.PlayerIndex].ApplyPlayerState(this.playerState);
+			this.gameManager.Players[this.playerState.PlayerIndex].ApplyPlayerState(this.playerState);
 			return;
 		}
 	}
@@ -304,11 +304,11 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 	private void OnSpawnReceived()
 	{
 		this.GetPeer().Read<SpawnPacket>(this.spawnPacket);
-		if (!this.IsValidPlayerIndex((int)this.spawnPacket.PlayerIndex))
+		if (!this.IsValidPlayerIndex(this.spawnPacket.PlayerIndex))
 		{
 			return;
 		}
-		this.gameManager.Players[(int)this.spawnPacket.PlayerIndex].DisableFcIndicator();
+		this.gameManager.Players[this.spawnPacket.PlayerIndex].DisableFcIndicator();
 	}
 
 	public override void ResetState()
