@@ -73,32 +73,31 @@ public class OnlineLobbyMenu : NetworkMenuBase
             GlobalVariables.Instance.Players[LocalPeerIndex] = GlobalVariables.Instance.Players[previousIndex];
             GlobalVariables.Instance.Players[previousIndex] = swappedPlayer;
             GlobalVariables.Instance.Players[LocalPeerIndex].PlayerIndex = LocalPeerIndex;
-            PlayerProfileMenu playerProfileMenu = null;
-            PlayerProfileMenu playerProfileMenu2 = null;
-            PlayerProfileMenu[] array = UnityEngine.Object.FindObjectsOfType<PlayerProfileMenu>();
-            foreach (PlayerProfileMenu playerProfileMenu3 in array)
+            PlayerProfileMenu previousMenu = null;
+            PlayerProfileMenu localMenu = null;
+            foreach (PlayerProfileMenu playerProfileMenu in UnityEngine.Object.FindObjectsOfType<PlayerProfileMenu>())
             {
-                if (playerProfileMenu3.PlayerIndex == previousIndex)
+                if (playerProfileMenu.PlayerIndex == previousIndex)
                 {
-                    playerProfileMenu = playerProfileMenu3;
+                    previousMenu = playerProfileMenu;
                 }
                 else
                 {
-                    if (playerProfileMenu3.PlayerIndex == LocalPeerIndex)
+                    if (playerProfileMenu.PlayerIndex == LocalPeerIndex)
                     {
-                        playerProfileMenu2 = playerProfileMenu3;
+                        localMenu = playerProfileMenu;
                     }
 
-                    playerProfileMenu3.nameText.text = "";
-                    playerProfileMenu3.nameText.color = Color.white;
+                    playerProfileMenu.nameText.text = "";
+                    playerProfileMenu.nameText.color = Color.white;
                 }
             }
 
-            Vector2 anchoredPosition = playerProfileMenu.GetComponent<RectTransform>().anchoredPosition;
-            playerProfileMenu.GetComponent<RectTransform>().anchoredPosition = playerProfileMenu2.GetComponent<RectTransform>().anchoredPosition;
-            playerProfileMenu2.GetComponent<RectTransform>().anchoredPosition = anchoredPosition;
-            playerProfileMenu.PlayerIndex = LocalPeerIndex;
-            playerProfileMenu2.PlayerIndex = previousIndex;
+            Vector2 anchoredPosition = previousMenu.GetComponent<RectTransform>().anchoredPosition;
+            previousMenu.GetComponent<RectTransform>().anchoredPosition = localMenu.GetComponent<RectTransform>().anchoredPosition;
+            localMenu.GetComponent<RectTransform>().anchoredPosition = anchoredPosition;
+            previousMenu.PlayerIndex = LocalPeerIndex;
+            localMenu.PlayerIndex = previousIndex;
         }
         else
         {
@@ -174,8 +173,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
 
     protected void ShowPeerJoined(PlayerControl player)
     {
-        PlayerProfileMenu[] array = UnityEngine.Object.FindObjectsOfType<PlayerProfileMenu>();
-        foreach (PlayerProfileMenu playerProfileMenu in array)
+        foreach (PlayerProfileMenu playerProfileMenu in UnityEngine.Object.FindObjectsOfType<PlayerProfileMenu>())
         {
             if (playerProfileMenu.PlayerIndex == player.PlayerIndex)
             {
@@ -210,12 +208,12 @@ public class OnlineLobbyMenu : NetworkMenuBase
 
     private void OnPlayerListReceived()
     {
-        GameObject gameObject = GameObject.Find("Main Canvas");
+        GameObject canvas = GameObject.Find("Main Canvas");
         base.GetReader().Read<PlayerListMessage>(playerListMessage);
-        if ((bool)gameObject)
+        if ((bool)canvas)
         {
-            Transform transform = gameObject.transform.Find("OnlineMenu");
-            if (!transform)
+            Transform onlineMenu = canvas.transform.Find("OnlineMenu");
+            if (!onlineMenu)
             {
                 return;
             }
@@ -229,7 +227,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
                 }
             }
 
-            transform.GetComponent<OnlineMenu>().latencyText.text = text;
+            onlineMenu.GetComponent<OnlineMenu>().latencyText.text = text;
         }
     }
 
@@ -407,18 +405,17 @@ public class OnlineLobbyMenu : NetworkMenuBase
             return;
         }
 
-        bool flag = !player.IsActive;
+        bool isNewPlayer = !player.IsActive;
         player.Profile = GlobalVariables.Instance.ProfileManager.CreateProfile(false, true);
         profileMessage.ReadProfile(player.Profile, GameOptions.ApplyRemoteSettings);
         player.PlayerIndex = profileMessage.PlayerIndex;
         if (player.Profile == null)
         {
             UnityEngine.Debug.LogError("Profile update contains no profile!");
-            int num = profileMessage.Data.Length;
-            UnityEngine.Debug.LogError(num + " profile size");
+            UnityEngine.Debug.LogError(profileMessage.Data.Length + " profile size");
         }
 
-        if (flag)
+        if (isNewPlayer)
         {
             GlobalVariables.Instance.ActivePlayerCount++;
             ShowPeerJoined(player);
@@ -426,17 +423,17 @@ public class OnlineLobbyMenu : NetworkMenuBase
             return;
         }
 
-        PlayerProfileMenu[] array = UnityEngine.Object.FindObjectsOfType<PlayerProfileMenu>();
-        if (array == null)
+        PlayerProfileMenu[] menus = UnityEngine.Object.FindObjectsOfType<PlayerProfileMenu>();
+        if (menus == null)
         {
             return;
         }
 
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < menus.Length; i++)
         {
-            if (array[i].PlayerIndex == player.PlayerIndex)
+            if (menus[i].PlayerIndex == player.PlayerIndex)
             {
-                array[i].nameText.text = player.Profile.playerName;
+                menus[i].nameText.text = player.Profile.playerName;
                 break;
             }
         }
