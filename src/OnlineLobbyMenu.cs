@@ -109,7 +109,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
     {
         for (int i = 0; i < 4; i++)
         {
-            if (GlobalVariables.Instance.Players[i].IsActive && (bool)GlobalVariables.Instance.Players[i].Profile.isRemotePlayer)
+            if (GlobalVariables.Instance.Players[i].IsActive && GlobalVariables.Instance.Players[i].Profile.isRemotePlayer)
             {
                 GlobalVariables.Instance.ActivePlayerCount--;
                 GlobalVariables.Instance.Players[i].Profile = null;
@@ -210,7 +210,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
     {
         GameObject canvas = GameObject.Find("Main Canvas");
         base.GetReader().Read<PlayerListMessage>(playerListMessage);
-        if ((bool)canvas)
+        if (canvas)
         {
             Transform onlineMenu = canvas.transform.Find("OnlineMenu");
             if (!onlineMenu)
