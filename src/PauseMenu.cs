@@ -285,8 +285,8 @@ public class PauseMenu : BaseMenu
 
 	private void SetSeekIconsActive(bool active)
 	{
-		foreach (GameObject gameObject in seekNavIconObjs)
-			gameObject.SetActive(active);
+		foreach (GameObject icon in seekNavIconObjs)
+			icon.SetActive(active);
 	}
 
 	private void RestartSong()
@@ -373,18 +373,18 @@ public class PauseMenu : BaseMenu
 		{
 			case "Set A Position":
 				{
-					float num = Game.Chart.TickToTime(Game.PracticeStartTick) - SeekStep;
+					float time = Game.Chart.TickToTime(Game.PracticeStartTick) - SeekStep;
 
-					if (num < 0f)
-						num = 0f;
+					if (time < 0f)
+						time = 0f;
 
-					uint num2 = Game.Chart.TimeToTick(num, true);
+					uint tick = Game.Chart.TimeToTick(time, true);
 
-					if (num2 >= Game.PracticeEndTick)
-						num2 = Game.PracticeStartTick;
+					if (tick >= Game.PracticeEndTick)
+						tick = Game.PracticeStartTick;
 
-					Game.PracticeStartTick = Game.APositionTick = num2;
-					SeekToTick(num2);
+					Game.PracticeStartTick = Game.APositionTick = tick;
+					SeekToTick(tick);
 					UpdatePositionText();
 					practiceUI.ResetHitCounts();
 					restartSectionOnResume = true;
@@ -393,22 +393,22 @@ public class PauseMenu : BaseMenu
 				}
 			case "Set B Position":
 				{
-					float num3 = Game.Chart.TickToTime(Game.PracticeEndTick) - SeekStep;
-					float num4 = (float)GlobalVariables.Instance.LoadedSong.Length;
+					float time = Game.Chart.TickToTime(Game.PracticeEndTick) - SeekStep;
+					float songLength = (float)GlobalVariables.Instance.LoadedSong.Length;
 
-					if (num3 > num4)
-						num3 = num4;
+					if (time > songLength)
+						time = songLength;
 
-					uint num5 = Game.Chart.TimeToTick(num3, true);
+					uint tick = Game.Chart.TimeToTick(time, true);
 
-					if (num5 <= Game.PracticeStartTick)
-						num5 = Game.PracticeEndTick;
+					if (tick <= Game.PracticeStartTick)
+						tick = Game.PracticeEndTick;
 
-					if (num5 < Game.PracticeStartTick)
-						num5 = Game.PracticeStartTick;
+					if (tick < Game.PracticeStartTick)
+						tick = Game.PracticeStartTick;
 
-					Game.PracticeEndTick = Game.BPositionTick = num5;
-					SeekToTick(num5);
+					Game.PracticeEndTick = Game.BPositionTick = tick;
+					SeekToTick(tick);
 					UpdatePositionText();
 					practiceUI.ResetHitCounts();
 					restartSectionOnResume = true;
@@ -573,8 +573,8 @@ public class PauseMenu : BaseMenu
 					break;
 				}
 
-				uint num = Game.Chart.TimeToTick((float)Game.SongTime, true);
-				Game.PracticeStartTick = (Game.APositionTick = num);
+				uint tick = Game.Chart.TimeToTick((float)Game.SongTime, true);
+				Game.PracticeStartTick = (Game.APositionTick = tick);
 				UpdatePositionText();
 				practiceUI.ResetHitCounts();
 				restartSectionOnResume = true;
@@ -582,11 +582,11 @@ public class PauseMenu : BaseMenu
 			}
 			case "Set B Position":
 			{
-				uint num3 = Game.Chart.TimeToTick((float)Game.SongTime, true);
+				uint tick = Game.Chart.TimeToTick((float)Game.SongTime, true);
 
-				if (num3 > Game.PracticeStartTick && !bPositionSeeked)
+				if (tick > Game.PracticeStartTick && !bPositionSeeked)
 				{
-					Game.PracticeEndTick = (Game.BPositionTick = num3);
+					Game.PracticeEndTick = (Game.BPositionTick = tick);
 					UpdatePositionText();
 					practiceUI.ResetHitCounts();
 					restartSectionOnResume = true;
