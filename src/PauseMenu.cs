@@ -573,7 +573,7 @@ public class PauseMenu : BaseMenu
 					break;
 				}
 
-				uint tick = Game.Chart.TimeToTick((float)Game.SongTime, true);
+				uint tick = Game.Chart.TimeToTick(Game.SongTime, true);
 				Game.PracticeStartTick = (Game.APositionTick = tick);
 				UpdatePositionText();
 				practiceUI.ResetHitCounts();
@@ -582,7 +582,7 @@ public class PauseMenu : BaseMenu
 			}
 			case "Set B Position":
 			{
-				uint tick = Game.Chart.TimeToTick((float)Game.SongTime, true);
+				uint tick = Game.Chart.TimeToTick(Game.SongTime, true);
 
 				if (tick > Game.PracticeStartTick && !bPositionSeeked)
 				{
