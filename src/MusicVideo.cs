@@ -122,7 +122,7 @@ public class MusicVideo : MonoBehaviour
         string backgroundVideo = null;
         if(GlobalVariables.Instance == null) return null;
 
-        if ((bool)GameOptions._SongBackground && !GlobalVariables.Instance.bgFolder.isEnc && !GlobalVariables.Instance.isPackagedSong)
+        if (GameOptions._SongBackground && !GlobalVariables.Instance.bgFolder.isEnc && !GlobalVariables.Instance.isPackagedSong)
         {
             try
             {
