@@ -770,12 +770,12 @@ public class BassAudioManager : MonoBehaviour
 
     public void PlaySound(SoundEffectType effect)
     {
-        PlaySound(effect, (short)0, GameOptions.MenuSfxVolume.GetFloatPercent);
+        PlaySound(effect, 0, GameOptions.MenuSfxVolume.GetFloatPercent);
     }
 
     public void PlayMenuSound(SoundEffectType effect)
     {
-        PlaySound(effect, (short)0, GameOptions.MenuSfxVolume.GetFloatPercent);
+        PlaySound(effect, 0, GameOptions.MenuSfxVolume.GetFloatPercent);
     }
 
     public void PlaySoundEffect(SoundEffectType effect, short variant = 0)
