@@ -457,7 +457,7 @@ public class BassAudioManager : MonoBehaviour
         }
     }
 
-    public void SetMixerVolume(float tempo)
+    public void SetMixerTempo(float tempo)
     {
         BassNative.ChannelSetAttribute(mixerHandle, ChannelAttribute.Tempo, tempo);
         UpdateTempoState(tempo);
