@@ -675,14 +675,14 @@ public class BassAudioManager : MonoBehaviour
     {
         if (!IsPlaying) return;
 
-        PlayStems(new ChannelEndHandler(OnStopped));
+        FadeOutStems(new ChannelEndHandler(OnStopped));
     }
 
     public void StopPlayback()
     {
         if (!IsPlaying) return;
 
-        PlayStems(new ChannelEndHandler(OnStopped));
+        FadeOutStems(new ChannelEndHandler(OnStopped));
     }
 
     private void OnStopped(int handle, int channel)
@@ -690,7 +690,7 @@ public class BassAudioManager : MonoBehaviour
         IsPlaying = false;
     }
 
-    public void PlayStems(ChannelEndHandler endCallback = null)
+    public void FadeOutStems(ChannelEndHandler endCallback = null)
     {
         if (!IsLoaded || !IsPlaying || isStopping) return;
 
