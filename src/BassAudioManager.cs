@@ -81,13 +81,13 @@ public class BassAudioManager : MonoBehaviour
         DontDestroyOnLoad(this);
     }
 
-    public void StopAllInstruments()
+    public void RestorePitchFx()
     {
         for (int i = 0; i < pitchedInstruments.Length; i++)
         {
             if (pitchedInstruments[i] != -1)
             {
-                StopInstrument((ChartData.Instrument2)pitchedInstruments[i]);
+                AddPitchFx((ChartData.Instrument2)pitchedInstruments[i]);
             }
         }
     }
@@ -161,7 +161,7 @@ public class BassAudioManager : MonoBehaviour
         }
     }
 
-    public void StopInstrument(ChartData.Instrument2 instrument)
+    public void AddPitchFx(ChartData.Instrument2 instrument)
     {
         UpdateTempoState(0f);
         var range = GetStemRange(instrument);
@@ -475,7 +475,7 @@ public class BassAudioManager : MonoBehaviour
         if (GlobalVariables.GameState.IsPracticeMode && tempo == 0f && pitchSuspended)
         {
             pitchSuspended = false;
-            StopAllInstruments();
+            RestorePitchFx();
         }
 
         int fftSize = pitchFftSize;
