@@ -420,9 +420,9 @@ public class BassAudioManager : MonoBehaviour
         return result;
     }
 
-    public static int GetLaneIndexModern(int playerCount, bool isThird, bool isFourth, bool isFirst, bool isSecond)
+    public static int GetLaneIndexModern(int stemCount, bool isThird, bool isFourth, bool isFirst, bool isSecond)
     {
-        switch (playerCount)
+        switch (stemCount)
         {
             case 1:
                 return 6;
