@@ -7,7 +7,7 @@ public abstract class ChartObject
 	{
 		Note note => note.Time,
 		NoteEvent noteEvent => noteEvent.Time,
-		PlayerNetworkData fill => fill.PosX,
+		PlayerNetworkData fill => fill.StartTime,
 		_ => throw new NotSupportedException()
 	};
 
@@ -15,7 +15,7 @@ public abstract class ChartObject
 	{
 		Note note => note.SortKey,
 		NoteEvent noteEvent => noteEvent.Duration,
-		PlayerNetworkData fill => fill.PosY,
+		PlayerNetworkData fill => fill.TimeLength,
 		_ => throw new NotSupportedException()
 	};
 

@@ -207,7 +207,7 @@ public static class ChartNoteProcessor
             {
                 notes[i].flags &= ~Note.NoteFlags.DRUM_ACTIVATION;
                 flamNote.flags |= Note.NoteFlags.DRUM_ACTIVATION;
-                playerData[activationIndex].profile = flamNote;
+                playerData[activationIndex].ActivationNote = flamNote;
                 activationIndex++;
             }
 

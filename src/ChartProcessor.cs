@@ -229,11 +229,11 @@ public static class ChartProcessor
 				uint startTick = track.Chart.TimeToTick(fillStart, true);
 				PlayerNetworkData fill = new PlayerNetworkData
 				{
-					PosX = fillStart,
-					PosY = track.Chart.TimeBetween(startTick, activationNote.Tick + padding),
-					profile = activationNote,
-					Sequence = startTick,
-					SlotIndex = (int)(activationNote.Tick + padding - startTick),
+					StartTime = fillStart,
+					TimeLength = track.Chart.TimeBetween(startTick, activationNote.Tick + padding),
+					ActivationNote = activationNote,
+					StartTick = startTick,
+					TickLength = (int)(activationNote.Tick + padding - startTick),
 					IsActive = true
 				};
 				fills.Add(fill);
@@ -262,11 +262,11 @@ public static class ChartProcessor
 					activationNote.Flags |= Note.NoteFlags.DRUM_ACTIVATION;
 					PlayerNetworkData item = new PlayerNetworkData
 					{
-						PosX = marker.Time,
-						PosY = track.Chart.TimeBetween(marker.Tick, activationNote.Tick + padding),
-						profile = activationNote,
-						Sequence = marker.Tick,
-						SlotIndex = (int)(activationNote.Tick - marker.Tick + padding),
+						StartTime = marker.Time,
+						TimeLength = track.Chart.TimeBetween(marker.Tick, activationNote.Tick + padding),
+						ActivationNote = activationNote,
+						StartTick = marker.Tick,
+						TickLength = (int)(activationNote.Tick - marker.Tick + padding),
 						IsActive = true
 					};
 					list.Add(item);

@@ -261,13 +261,13 @@ public class DrumsPlayer : BasePlayer
     {
         foreach (PlayerNetworkData bar in Bars)
         {
-            if (bar.PosX > time + TIMING_AUTOMISS)
+            if (bar.StartTime > time + TIMING_AUTOMISS)
                 return;
 
-            if (bar.PosX < time + bar.PosY * 1f || bar.PosX < time + TIMING_INNER)
+            if (bar.StartTime < time + bar.TimeLength * 1f || bar.StartTime < time + TIMING_INNER)
             {
                 bar.IsActive = false;
-                bar.profile.Flags &= ~Note.NoteFlags.DRUM_ACTIVATION;
+                bar.ActivationNote.Flags &= ~Note.NoteFlags.DRUM_ACTIVATION;
             }
         }
     }

@@ -8,27 +8,27 @@ public class PlayerNetworkData : ChartObject
         return this.isActive;
     }
 
-    public float PosY
+    public float TimeLength
     {
         get
         {
-            return this.posY;
+            return this.timeLength;
         }
         set
         {
-            this.posY = value;
+            this.timeLength = value;
         }
     }
 
-    public float PosX
+    public float StartTime
     {
         get
         {
-            return this.posX;
+            return this.startTime;
         }
         set
         {
-            this.posX = value;
+            this.startTime = value;
         }
     }
 
@@ -36,7 +36,7 @@ public class PlayerNetworkData : ChartObject
     {
         get
         {
-            return this.profile.Id;
+            return this.ActivationNote.Id;
         }
     }
 
@@ -52,27 +52,27 @@ public class PlayerNetworkData : ChartObject
         }
     }
 
-    public uint Sequence
+    public uint StartTick
     {
         get
         {
-            return this.sequence;
+            return this.startTick;
         }
         set
         {
-            this.sequence = value;
+            this.startTick = value;
         }
     }
 
-    public int SlotIndex
+    public int TickLength
     {
         get
         {
-            return this.slotIndex;
+            return this.tickLength;
         }
         set
         {
-            this.slotIndex = value;
+            this.tickLength = value;
         }
     }
 
@@ -80,15 +80,15 @@ public class PlayerNetworkData : ChartObject
     {
     }
 
-    private float posX;
+    private float startTime;
 
-    private float posY;
+    private float timeLength;
 
-    public Note profile;
+    public Note ActivationNote;
 
-    private uint sequence;
+    private uint startTick;
 
-    private int slotIndex;
+    private int tickLength;
 
     private bool isActive;
 }

@@ -48,7 +48,7 @@ public class ChartTests
 		Assert.True(notes[2].IsCymbal && notes[3].IsTom);
 		Assert.True(notes[3].IsAccent && notes[4].IsGhost);
 		Assert.True(notes[7].IsDrumActivation);
-		Assert.Equal(1152u, track.DrumFills.Single().profile.Tick);
+		Assert.Equal(1152u, track.DrumFills.Single().ActivationNote.Tick);
 		Assert.Equal(new[] { 1344u, 1440u, 1536u }, notes.Where(n => (n.Flags & Flags.DRUMS_LANE) != 0).Select(n => n.Tick));
 		Assert.True((notes[10].Flags & Flags.DRUMS_LANE_END) != 0);
 		Assert.Equal(1344u, track.DrumLanes.Single().Tick);
