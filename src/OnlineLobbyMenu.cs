@@ -64,7 +64,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
         CHNetManager.Instance.ApplyGameState(gameStateMessage);
         if (gameStateMessage.TickRate > 0)
         {
-            NetClient.UpdateInterval = 1000 / gameStateMessage.TickRate;
+            NetClient.UpdateTime = 1000 / gameStateMessage.TickRate;
         }
         Session.SendSongInfo();
         if (previousIndex != LocalPeerIndex && !IsSpectator)

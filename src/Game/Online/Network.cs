@@ -166,32 +166,6 @@ public class ConnectionSettings
     public bool IsSpectating() => spectate;
 }
 
-/// <summary>The client side of the connection to the lobby server.</summary>
-public class NetClient
-{
-    readonly NetManager manager;
-    public int UpdateInterval
-    {
-        get => manager.UpdateTime;
-        set => manager.UpdateTime = value;
-    }
-
-    public NetClient(INetEventListener listener)
-    {
-        manager = new NetManager(listener) { UnconnectedMessagesEnabled = false, DisconnectTimeout = 5000, ChannelsCount = 2 };
-    }
-
-    public bool Start() => manager.Start();
-
-    public void Connect(IPEndPoint endPoint, NetDataWriter data) => manager.Connect(endPoint, data);
-
-    public void Connect(string address, int port, NetDataWriter data) => manager.Connect(address, port, data);
-
-    public void PollEvents() => manager.PollEvents();
-
-    public void Stop() => manager.Stop();
-}
-
 /// <summary>A screen of the online session (menu, song selection, gameplay, results) as the lobby drives it.
 /// The lobby calls every hook on the current screen; a screen overrides those it uses, the others do nothing.</summary>
 public abstract class NetworkBehaviour

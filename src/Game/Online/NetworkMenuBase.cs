@@ -19,7 +19,7 @@ public abstract class NetworkMenuBase
     protected readonly PlayerListMessage playerListMessage = new PlayerListMessage();
     protected readonly ClientCommandPacket clientCommandPacket = new ClientCommandPacket();
     protected readonly HostChangeMessage hostChangeMessage = new HostChangeMessage();
-    protected readonly NetClient NetClient;
+    protected readonly NetManager NetClient;
     readonly EventBasedNetListener listener = new EventBasedNetListener();
     readonly NetworkPeer reader = new NetworkPeer();
     readonly NetDataWriter writer = new NetDataWriter();
@@ -30,7 +30,7 @@ public abstract class NetworkMenuBase
 
     protected NetworkMenuBase()
     {
-        NetClient = new NetClient(listener);
+        NetClient = new NetManager(listener) { UnconnectedMessagesEnabled = false, DisconnectTimeout = 5000, ChannelsCount = 2 };
         listener.PeerConnectedEvent += peer =>
         {
             server = peer;
