@@ -218,7 +218,7 @@ public class MainMenu : BaseMenu
             GlobalVariables.data.currentSong = BassAudioManager.Instance.CurrentSong;
             GlobalVariables.data.mode = StrikeCore.GameMode.Standard;
             songSelect.SetActive(true);
-            songSelect.GetComponent<SongSelect>().SelectSong((SongEntry)GlobalVariables.data.currentSong);
+            songSelect.GetComponent<SongSelect>().SelectSong(GlobalVariables.data.currentSong);
             songSelect.GetComponent<SongSelect>().HandleSelection();
             MenuMusicPlayer.ChangeSong(false);
             gameObject.SetActive(false);
