@@ -87,7 +87,7 @@ public class BassAudioManager : MonoBehaviour
         {
             if (pitchedInstruments[i] != -1)
             {
-                StopInstrument((ChartData.Instrument2)pitchedInstruments[i]);
+                StopInstrument((ChartData.Instrument)pitchedInstruments[i]);
             }
         }
     }
@@ -130,7 +130,7 @@ public class BassAudioManager : MonoBehaviour
         }
     }
 
-    public void SetInstrumentPitch(ChartData.Instrument2 instrument, float whammy)
+    public void SetInstrumentPitch(ChartData.Instrument instrument, float whammy)
     {
         if (pitchShiftParams.PitchShift == 1f && whammy == 0f) return;
 
@@ -161,7 +161,7 @@ public class BassAudioManager : MonoBehaviour
         }
     }
 
-    public void StopInstrument(ChartData.Instrument2 instrument)
+    public void StopInstrument(ChartData.Instrument instrument)
     {
         UpdateTempoState(0f);
         var range = GetStemRange(instrument);
@@ -342,7 +342,7 @@ public class BassAudioManager : MonoBehaviour
         }
     }
 
-    public void SetInstrumentLevel(ChartData.Instrument2 instrument, bool fullVolume, float missVolume = -1f)
+    public void SetInstrumentLevel(ChartData.Instrument instrument, bool fullVolume, float missVolume = -1f)
     {
         if (!HasMultipleStems || !GameOptions.MuteOnMiss) return;
 
@@ -362,7 +362,7 @@ public class BassAudioManager : MonoBehaviour
         }
     }
 
-    public int CountActiveStems(ChartData.Instrument2 instrument)
+    public int CountActiveStems(ChartData.Instrument instrument)
     {
         var range = GetStemRange(instrument);
 
@@ -380,40 +380,40 @@ public class BassAudioManager : MonoBehaviour
         return count;
     }
 
-    private static StreamRange GetStemRange(ChartData.Instrument2 instrument)
+    private static StreamRange GetStemRange(ChartData.Instrument instrument)
     {
         StreamRange result = StreamRange.Default;
         switch (instrument)
         {
-            case ChartData.Instrument2.Bass:
-            case ChartData.Instrument2.GHLBass:
+            case ChartData.Instrument.Bass:
+            case ChartData.Instrument.GHLBass:
                 result.Start = result.End = 1;
                 break;
-            case ChartData.Instrument2.Rhythm:
-            case ChartData.Instrument2.GHLRhythm:
+            case ChartData.Instrument.Rhythm:
+            case ChartData.Instrument.GHLRhythm:
                 result.Start = result.End = 2;
                 break;
-            case ChartData.Instrument2.Vocals:
+            case ChartData.Instrument.Vocals:
                 result.Start = 3;
                 result.End = 5;
                 break;
-            case ChartData.Instrument2.Drums:
-            case ChartData.Instrument2.ProDrums:
+            case ChartData.Instrument.Drums:
+            case ChartData.Instrument.ProDrums:
                 result.Start = 6;
                 result.End = 10;
                 break;
-            case ChartData.Instrument2.Keys:
+            case ChartData.Instrument.Keys:
                 result.Start = result.End = 11;
                 break;
-            case ChartData.Instrument2.Crowd:
+            case ChartData.Instrument.Crowd:
                 result.Start = result.End = 13;
                 break;
-            case ChartData.Instrument2.None:
+            case ChartData.Instrument.None:
                 result.Start = result.End = 99;
                 break;
-            case ChartData.Instrument2.Guitar:
-            case ChartData.Instrument2.GuitarCoop:
-            case ChartData.Instrument2.GHLGuitarCoop:
+            case ChartData.Instrument.Guitar:
+            case ChartData.Instrument.GuitarCoop:
+            case ChartData.Instrument.GHLGuitarCoop:
                 break;
         }
 
@@ -868,7 +868,7 @@ public class BassAudioManager : MonoBehaviour
 
         if (previewFile == null)
         {
-            LoadSong(song, !GameOptions.SongSpeed.IsPresetValue, ChartData.Instrument2.Crowd, ChartData.Instrument2.None);
+            LoadSong(song, !GameOptions.SongSpeed.IsPresetValue, ChartData.Instrument.Crowd, ChartData.Instrument.None);
 
             startTime = song.previewStart;
             if (startTime == -1f)
@@ -913,8 +913,8 @@ public class BassAudioManager : MonoBehaviour
         FadeInStems();
     }
 
-    public void LoadSong(SongEntry song, bool useTempo, ChartData.Instrument2 skipInstrument = ChartData.Instrument2.None,
-        ChartData.Instrument2 skipSecondInstrument = ChartData.Instrument2.None)
+    public void LoadSong(SongEntry song, bool useTempo, ChartData.Instrument skipInstrument = ChartData.Instrument.None,
+        ChartData.Instrument skipSecondInstrument = ChartData.Instrument.None)
     {
         ResetStreams();
         isEncrypted = song.isEnc;

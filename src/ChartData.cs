@@ -5,7 +5,7 @@ using System.IO;
 /// <summary>A song's chart: resolution, tempo map, events and one track per instrument and difficulty.</summary>
 public class ChartData
 {
-    public enum Instrument2
+    public enum Instrument
     {
         Guitar,
         GuitarCoop,
@@ -39,7 +39,7 @@ public class ChartData
     public readonly List<TrackEvent> VocalEvents = new List<TrackEvent>();
     public SongEvent CodaEvent;
     readonly List<TempoChange> tempos = new List<TempoChange>();
-    readonly Dictionary<(Instrument2, DifficultyLevel), SongTrack> tracks = new Dictionary<(Instrument2, DifficultyLevel), SongTrack>();
+    readonly Dictionary<(Instrument, DifficultyLevel), SongTrack> tracks = new Dictionary<(Instrument, DifficultyLevel), SongTrack>();
 
     struct TempoChange
     {
@@ -48,14 +48,14 @@ public class ChartData
         public double SecondsPerTick;
     }
 
-    public SongTrack GetTrack(Instrument2 instrument, DifficultyLevel difficulty)
+    public SongTrack GetTrack(Instrument instrument, DifficultyLevel difficulty)
     {
         if (!tracks.TryGetValue((instrument, difficulty), out SongTrack track))
             tracks[(instrument, difficulty)] = track = new SongTrack(this, instrument, difficulty);
         return track;
     }
 
-    public SongTrack GetOverdrive(Instrument2 instrument, DifficultyLevel difficulty) => GetTrack(instrument, difficulty);
+    public SongTrack GetOverdrive(Instrument instrument, DifficultyLevel difficulty) => GetTrack(instrument, difficulty);
 
     public float TickToTime(uint tick)
     {

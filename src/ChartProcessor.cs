@@ -54,34 +54,34 @@ public static class ChartProcessor
 			return ChartData.DifficultyLevel.Expert;
 		}
 	}
-	public static ChartData.Instrument2 ToInstrumentType(StrikeCore.Instrument instrument)
+	public static ChartData.Instrument ToInstrumentType(StrikeCore.Instrument instrument)
 	{
 		switch (instrument)
 		{
 		case StrikeCore.Instrument.Lead:
-			return ChartData.Instrument2.Guitar;
+			return ChartData.Instrument.Guitar;
 		case StrikeCore.Instrument.Bass:
-			return ChartData.Instrument2.Bass;
+			return ChartData.Instrument.Bass;
 		case StrikeCore.Instrument.Rhythm:
-			return ChartData.Instrument2.Rhythm;
+			return ChartData.Instrument.Rhythm;
 		case StrikeCore.Instrument.GHLBass:
-			return ChartData.Instrument2.GHLBass;
+			return ChartData.Instrument.GHLBass;
 		case StrikeCore.Instrument.GHLGuitar:
-			return ChartData.Instrument2.GHLGuitar;
+			return ChartData.Instrument.GHLGuitar;
 		case StrikeCore.Instrument.GHLRhythm:
-			return ChartData.Instrument2.GHLRhythm;
+			return ChartData.Instrument.GHLRhythm;
 		case StrikeCore.Instrument.GHLCoop:
-			return ChartData.Instrument2.GHLGuitarCoop;
+			return ChartData.Instrument.GHLGuitarCoop;
 		case StrikeCore.Instrument.Drums:
-			return ChartData.Instrument2.Drums;
+			return ChartData.Instrument.Drums;
 		case StrikeCore.Instrument.ProDrums:
-			return ChartData.Instrument2.ProDrums;
+			return ChartData.Instrument.ProDrums;
 		case StrikeCore.Instrument.GuitarCoop:
-			return ChartData.Instrument2.GuitarCoop;
+			return ChartData.Instrument.GuitarCoop;
 		case StrikeCore.Instrument.Keyboard:
-			return ChartData.Instrument2.Keys;
+			return ChartData.Instrument.Keys;
 		default:
-			return ChartData.Instrument2.None;
+			return ChartData.Instrument.None;
 		}
 	}
 	private static void ParseSoloEvents(SongTrack track)
@@ -278,7 +278,7 @@ public static class ChartProcessor
 	public static void MarkSoloBoundaries(List<Note> notes, SongTrack track)
 	{
 		int i = 0;
-		bool isDrums = track.Instrument == ChartData.Instrument2.Drums || track.Instrument == ChartData.Instrument2.ProDrums;
+		bool isDrums = track.Instrument == ChartData.Instrument.Drums || track.Instrument == ChartData.Instrument.ProDrums;
 		for (int j = 0; j < track.SoloSections.Count; j++)
 		{
 			FretTiming solo = track.SoloSections[j];
@@ -696,10 +696,10 @@ public static class ChartProcessor
 		StrikeCore.Instrument instrument = player.Input.Profile.instrument;
 		StrikeCore.ControllerType controllerType = player.Input.Profile.controllerType.GetControllerType;
 		NetPlayerProfile profile = player.Input.Profile;
-		ChartData.Instrument2 trackInstrument = profile.ChartInstrument;
-		if (profile.ChartInstrument == ChartData.Instrument2.ProDrums)
+		ChartData.Instrument trackInstrument = profile.ChartInstrument;
+		if (profile.ChartInstrument == ChartData.Instrument.ProDrums)
 		{
-			trackInstrument = ChartData.Instrument2.Drums;
+			trackInstrument = ChartData.Instrument.Drums;
 		}
 		LoadedTrack loaded = default(LoadedTrack);
 		SongTrack track = chart.GetTrack(trackInstrument, profile.Difficulty);
@@ -900,10 +900,10 @@ public static class ChartProcessor
 			return Note.DrumPads.None;
 		}
 	}
-	public static List<FretTiming> BuildSoloSections(ChartData chart, List<Note> notes, ChartData.Instrument2 instrument, ChartData.DifficultyLevel difficulty)
+	public static List<FretTiming> BuildSoloSections(ChartData chart, List<Note> notes, ChartData.Instrument instrument, ChartData.DifficultyLevel difficulty)
 	{
 		List<FretTiming> soloSections = chart.GetTrack(instrument, difficulty).SoloSections;
-		bool isDrums = instrument == ChartData.Instrument2.Drums || instrument == ChartData.Instrument2.ProDrums;
+		bool isDrums = instrument == ChartData.Instrument.Drums || instrument == ChartData.Instrument.ProDrums;
 		List<FretTiming> list = new List<FretTiming>();
 		if (notes.Count == 0)
 		{

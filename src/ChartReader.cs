@@ -16,18 +16,18 @@ public static class ChartReader
         public string Text;
     }
 
-    static readonly Dictionary<string, ChartData.Instrument2> instruments = new Dictionary<string, ChartData.Instrument2>
+    static readonly Dictionary<string, ChartData.Instrument> instruments = new Dictionary<string, ChartData.Instrument>
     {
-        { "Single", ChartData.Instrument2.Guitar },
-        { "DoubleGuitar", ChartData.Instrument2.GuitarCoop },
-        { "DoubleBass", ChartData.Instrument2.Bass },
-        { "DoubleRhythm", ChartData.Instrument2.Rhythm },
-        { "Keyboard", ChartData.Instrument2.Keys },
-        { "Drums", ChartData.Instrument2.Drums },
-        { "GHLGuitar", ChartData.Instrument2.GHLGuitar },
-        { "GHLBass", ChartData.Instrument2.GHLBass },
-        { "GHLRhythm", ChartData.Instrument2.GHLRhythm },
-        { "GHLCoop", ChartData.Instrument2.GHLGuitarCoop }
+        { "Single", ChartData.Instrument.Guitar },
+        { "DoubleGuitar", ChartData.Instrument.GuitarCoop },
+        { "DoubleBass", ChartData.Instrument.Bass },
+        { "DoubleRhythm", ChartData.Instrument.Rhythm },
+        { "Keyboard", ChartData.Instrument.Keys },
+        { "Drums", ChartData.Instrument.Drums },
+        { "GHLGuitar", ChartData.Instrument.GHLGuitar },
+        { "GHLBass", ChartData.Instrument.GHLBass },
+        { "GHLRhythm", ChartData.Instrument.GHLRhythm },
+        { "GHLCoop", ChartData.Instrument.GHLGuitarCoop }
     };
 
     static readonly Regex linePattern = new Regex(@"^\s*(\d+)\s*=\s*(\w+)\s*(.*)$");
@@ -111,7 +111,7 @@ public static class ChartReader
     {
         string[] difficulties = { "Easy", "Medium", "Hard", "Expert" };
         int difficulty = Array.FindIndex(difficulties, d => name.StartsWith(d));
-        if (difficulty < 0 || !instruments.TryGetValue(name.Substring(difficulties[difficulty].Length), out ChartData.Instrument2 instrument))
+        if (difficulty < 0 || !instruments.TryGetValue(name.Substring(difficulties[difficulty].Length), out ChartData.Instrument instrument))
             return;
         SongTrack track = chart.GetTrack(instrument, (ChartData.DifficultyLevel)difficulty);
         uint previousTick = 0;
@@ -133,11 +133,11 @@ public static class ChartReader
             }
             List<Entry> notes = tick.Where(e => e.Kind == "N").ToList();
             if (notes.Count == 0) continue;
-            if (instrument == ChartData.Instrument2.Drums)
+            if (instrument == ChartData.Instrument.Drums)
                 AddDrumNotes(chart, track, tick.Key, notes);
             else
             {
-                int mask = AddFretNotes(chart, track, tick.Key, notes, instrument >= ChartData.Instrument2.GHLGuitar, previousTick, previousMask);
+                int mask = AddFretNotes(chart, track, tick.Key, notes, instrument >= ChartData.Instrument.GHLGuitar, previousTick, previousMask);
                 if (mask != 0)
                 {
                     previousTick = tick.Key;

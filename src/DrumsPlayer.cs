@@ -363,11 +363,11 @@ public class DrumsPlayer : BasePlayer
 
         if (InStarPowerWindow)
         {
-            BassAudioManager.Instance.SetInstrumentLevel(ChartData.Instrument2.Drums, false, 0.15f);
+            BassAudioManager.Instance.SetInstrumentLevel(ChartData.Instrument.Drums, false, 0.15f);
         }
         else if (WasInStarPowerWindow)
         {
-            BassAudioManager.Instance.SetInstrumentLevel(ChartData.Instrument2.Drums, true, -1f);
+            BassAudioManager.Instance.SetInstrumentLevel(ChartData.Instrument.Drums, true, -1f);
         }
 
         if (CountdownTimer.isRunning || manual_skinsize_yuck || (NotesAddedCount == 0 && !HasPendingNote))

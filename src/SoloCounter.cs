@@ -36,7 +36,7 @@ public class SoloCounter : MonoBehaviour
     {
         if (!Player.Input.IsRemote)
         {
-            Phrases = ChartProcessor.BuildSoloSections(chart, Player.Notes, Player.Input.GameplayParameters.Instrument == ChartData.Instrument2.ProDrums ? ChartData.Instrument2.Drums : Player.Input.GameplayParameters.Instrument, Player.Input.GameplayParameters.Difficulty);
+            Phrases = ChartProcessor.BuildSoloSections(chart, Player.Notes, Player.Input.GameplayParameters.Instrument == ChartData.Instrument.ProDrums ? ChartData.Instrument.Drums : Player.Input.GameplayParameters.Instrument, Player.Input.GameplayParameters.Difficulty);
         }
     }
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 public class SongTrack
 {
     public readonly ChartData Chart;
-    public readonly ChartData.Instrument2 Instrument;
+    public readonly ChartData.Instrument Instrument;
     public readonly ChartData.DifficultyLevel Difficulty;
     public readonly List<Articulations> Notes = new List<Articulations>();
     public readonly List<SongEvent> Events = new List<SongEvent>();
@@ -14,7 +14,7 @@ public class SongTrack
     public readonly List<DrumLaneEvent> DrumLaneEvents = new List<DrumLaneEvent>();
     public readonly List<PhraseMarker> MixEvents = new List<PhraseMarker>();
 
-    public SongTrack(ChartData chart, ChartData.Instrument2 instrument, ChartData.DifficultyLevel difficulty)
+    public SongTrack(ChartData chart, ChartData.Instrument instrument, ChartData.DifficultyLevel difficulty)
     {
         Chart = chart;
         Instrument = instrument;

@@ -148,8 +148,8 @@ public static class VersusScoring
 
          // Get Total Star Powers
          var _chartTeam = _player.Input.CurTeam.DesiredDifficultyPart;
-         if (_player.Input.CurTeam.DesiredDifficultyPart == ChartData.Instrument2.ProDrums)
-            _chartTeam = ChartData.Instrument2.Drums;
+         if (_player.Input.CurTeam.DesiredDifficultyPart == ChartData.Instrument.ProDrums)
+            _chartTeam = ChartData.Instrument.Drums;
 
          SongTrack _starPowerData =_dif.GetOverdrive(_chartTeam, _player.Input.CurTeam.DesiredDifficulty);
 

@@ -54,9 +54,9 @@ public class NetPlayerProfile
         set => instrumentSetting.CurrentValue = (int)value;
     }
 
-    public ChartData.Instrument2 ChartInstrument => ChartProcessor.ToInstrumentType(instrument);
-    public ChartData.Instrument2 Instrument => ChartInstrument;
-    public ChartData.Instrument2 DesiredDifficultyPart => ChartInstrument;
+    public ChartData.Instrument ChartInstrument => ChartProcessor.ToInstrumentType(instrument);
+    public ChartData.Instrument Instrument => ChartInstrument;
+    public ChartData.Instrument DesiredDifficultyPart => ChartInstrument;
     public ChartData.DifficultyLevel Difficulty => (ChartData.DifficultyLevel)difficulty.CurrentValue;
     public ChartData.DifficultyLevel DesiredDifficulty => Difficulty;
     public string colorProfileName => colorProfile.CurrentValue;
