@@ -35,7 +35,6 @@ public class ChartData
     public float Offset;
     public readonly BeatMap BeatMap = new BeatMap();
     public readonly List<SectionMarker> Sections = new List<SectionMarker>();
-    public List<SectionMarker> sectionData => Sections;
     public readonly List<TrackEvent> VocalEvents = new List<TrackEvent>();
     public SongEvent CodaEvent;
     readonly List<TempoChange> tempos = new List<TempoChange>();
@@ -54,8 +53,6 @@ public class ChartData
             tracks[(instrument, difficulty)] = track = new SongTrack(this, instrument, difficulty);
         return track;
     }
-
-    public SongTrack GetOverdrive(Instrument instrument, DifficultyLevel difficulty) => GetTrack(instrument, difficulty);
 
     public float TickToTime(uint tick)
     {
@@ -107,7 +104,6 @@ public class SectionMarker
     public uint Tick;
     public float Time;
     public string Name;
-    public string mark => Name;
 }
 
 public class TrackEvent

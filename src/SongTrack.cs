@@ -20,8 +20,6 @@ public class SongTrack
         Instrument = instrument;
         Difficulty = difficulty;
     }
-
-    public List<StarPowerPhrase> phrasesList => StarPowerPhrases;
 }
 
 /// <summary>One note of a chart track as the chart gives it: a fret or pad and its markers.</summary>

@@ -116,23 +116,23 @@ public static class VersusScoring
 
    public static void BuildPlayerStats(ChartData _dif, BasePlayer[] _players)
    {
-      var _sectionDataCopy = _dif.sectionData;
+      var _sectionDataCopy = _dif.Sections;
       
       InitializeStatsArray();
       
       // Copy SectionData
-      if (_dif.sectionData[_dif.sectionData.Count-1].mark.Equals("_endofsong", StringComparison.OrdinalIgnoreCase))
+      if (_dif.Sections[_dif.Sections.Count-1].Name.Equals("_endofsong", StringComparison.OrdinalIgnoreCase))
       {
-         _sectionDataCopy = new List<SectionMarker>(_dif.sectionData.Count - 1);
+         _sectionDataCopy = new List<SectionMarker>(_dif.Sections.Count - 1);
 
 
-         foreach (SectionMarker section in _dif.sectionData.GetRange(0, _dif.sectionData.Count - 1))
+         foreach (SectionMarker section in _dif.Sections.GetRange(0, _dif.Sections.Count - 1))
             _sectionDataCopy.Add(section);
       }
 
       SectionNames = new String[_sectionDataCopy.Count];
       for (int i = 0; i < SectionNames.Length; i++)
-         SectionNames[i] = _sectionDataCopy[i].mark;
+         SectionNames[i] = _sectionDataCopy[i].Name;
 
       for (int p = 0; p < _players.Length; p++)
       {
@@ -142,7 +142,7 @@ public static class VersusScoring
          if (!_player.Input.LocalUser) continue;
 
          if (!_player.Input.CurTeam.isRemotePlayer)
-            Players[p] = _player.BuildPlayerStats(_dif.sectionData);
+            Players[p] = _player.BuildPlayerStats(_dif.Sections);
          else
             Players[p].isRemotePlayer = true;
 
@@ -151,11 +151,11 @@ public static class VersusScoring
          if (_player.Input.CurTeam.DesiredDifficultyPart == ChartData.Instrument.ProDrums)
             _chartTeam = ChartData.Instrument.Drums;
 
-         SongTrack _starPowerData =_dif.GetOverdrive(_chartTeam, _player.Input.CurTeam.DesiredDifficulty);
+         SongTrack _starPowerData =_dif.GetTrack(_chartTeam, _player.Input.CurTeam.DesiredDifficulty);
 
 
          Players[p].chartBaseScore     = _player.CalculateBaseScore();
-         Players[p].totalStarPowers    = _starPowerData.phrasesList.Count;
+         Players[p].totalStarPowers    = _starPowerData.StarPowerPhrases.Count;
       }
    }
 
