@@ -311,7 +311,7 @@ public class BassAudioManager : MonoBehaviour
                 ? GameOptions.StemVolumes[i].GetFloatPercent
                 : volume / 100f;
 
-            if (GlobalVariables.GameState.CurrentSong.isEnc && attribute < 0.325f)
+            if (GlobalVariables.Instance.CurrentSong.isEnc && attribute < 0.325f)
                 attribute = 0.325f;
 
             BassNative.ChannelSetAttribute(stemStreams[i].Handle, ChannelAttribute.Volume, attribute);
@@ -333,7 +333,7 @@ public class BassAudioManager : MonoBehaviour
         if (stemVolume < missVolume) stemVolume = missVolume;
 
         float volume = fullVolume ? stemVolume : missVolume;
-        if (GlobalVariables.GameState.CurrentSong.isEnc && volume < 0.325f)
+        if (GlobalVariables.Instance.CurrentSong.isEnc && volume < 0.325f)
             volume = 0.325f;
 
         if (audioHandle != 0)
@@ -465,14 +465,14 @@ public class BassAudioManager : MonoBehaviour
 
     private void UpdateTempoState(float tempo)
     {
-        if (GlobalVariables.GameState.IsPracticeMode && tempo != 0f)
+        if (GlobalVariables.Instance.IsPracticeMode && tempo != 0f)
         {
             RemovePitchFx(false);
             pitchSuspended = true;
             return;
         }
 
-        if (GlobalVariables.GameState.IsPracticeMode && tempo == 0f && pitchSuspended)
+        if (GlobalVariables.Instance.IsPracticeMode && tempo == 0f && pitchSuspended)
         {
             pitchSuspended = false;
             StopAllInstruments();

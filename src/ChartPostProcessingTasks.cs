@@ -356,7 +356,7 @@ public static class ChartNoteProcessor
         RollState flags;
 
         var seed = 0;
-        var checksum = GlobalVariables.instance.currentSong.checksumString;
+        var checksum = GlobalVariables.Instance.CurrentSong.checksumString;
         for (var i = 0; i < checksum.Length; i++)
         {
             seed += checksum[i];

@@ -43,7 +43,7 @@ public class DrumsNeckController : BaseNeckController
 
     void Awake()
     {
-        if (GlobalVariables.instance == null)
+        if (GlobalVariables.Instance == null)
         {
             return;
         }

@@ -54,7 +54,7 @@ public class MainMenu : BaseMenu
         {
             case "Quickplay":
                 if (!PerformEOLCheck()) return;
-                if (!GlobalVariables.data.checkedNewSongs)
+                if (!GlobalVariables.Instance.checkedNewSongs)
                 {
                     StartCoroutine(checkForNewSongs(true));
                     onlineMenuOpened = true;
@@ -64,16 +64,16 @@ public class MainMenu : BaseMenu
                 {
                     if (DoFoolsCheck()) return;
                     songSelect.SetActive(true);
-                    GlobalVariables.data.isStandard = true;
-                    GlobalVariables.data.isVersus = false;
-                    GlobalVariables.data.mode = StrikeCore.GameMode.Standard;
+                    GlobalVariables.Instance.ReturnFromPractice = true;
+                    GlobalVariables.Instance.IsPracticeMode = false;
+                    GlobalVariables.Instance.CurrentGameMode = StrikeCore.GameMode.Standard;
                     MenuMusicPlayer.ChangeSong(false);
                     SetObjectState(false, false);
                 }
                 break;
             case "Versus":
                 if (!PerformEOLCheck()) return;
-                if (!GlobalVariables.data.checkedNewSongs)
+                if (!GlobalVariables.Instance.checkedNewSongs)
                 {
                     StartCoroutine(checkForNewSongs(true));
                     return;
@@ -82,16 +82,16 @@ public class MainMenu : BaseMenu
                 {
                     if (DoFoolsCheck()) return;
                     songSelect.SetActive(true);
-                    GlobalVariables.data.isStandard = true;
-                    GlobalVariables.data.isVersus = false;
-                    GlobalVariables.data.mode = StrikeCore.GameMode.Versus;
+                    GlobalVariables.Instance.ReturnFromPractice = true;
+                    GlobalVariables.Instance.IsPracticeMode = false;
+                    GlobalVariables.Instance.CurrentGameMode = StrikeCore.GameMode.Versus;
                     MenuMusicPlayer.ChangeSong(false);
                     SetObjectState(false, false);
                 }
                 break;
             case "Practice":
                 if (!PerformEOLCheck()) return;
-                if (!GlobalVariables.data.checkedNewSongs)
+                if (!GlobalVariables.Instance.checkedNewSongs)
                 {
                     StartCoroutine(checkForNewSongs(true));
                     return;
@@ -100,8 +100,8 @@ public class MainMenu : BaseMenu
                 {
                     if (DoFoolsCheck()) return;
                     songSelect.SetActive(true);
-                    GlobalVariables.data.isStandard = false;
-                    GlobalVariables.data.isVersus = true;
+                    GlobalVariables.Instance.ReturnFromPractice = false;
+                    GlobalVariables.Instance.IsPracticeMode = true;
                     MenuMusicPlayer.ChangeSong(false);
                     SetObjectState(false, false);
                 }
@@ -133,7 +133,7 @@ public class MainMenu : BaseMenu
                     int playersplaying = 0;
                     for (int i = 0; i < 4; i++)
                     {
-                        if (GlobalVariables.data.joinedPlayers[i].isJoined) playersplaying++;
+                        if (GlobalVariables.Instance.Players[i].isJoined) playersplaying++;
                     }
 
                     if (playersplaying > 1)
@@ -142,7 +142,7 @@ public class MainMenu : BaseMenu
                         return;
                     }
 
-                    if (!GlobalVariables.data.checkedNewSongs)
+                    if (!GlobalVariables.Instance.checkedNewSongs)
                     {
                         StartCoroutine(checkForNewSongs(true));
                         return;
@@ -213,12 +213,12 @@ public class MainMenu : BaseMenu
     {
         if (BassAudioManager.Instance.CurrentSong != null)
         {
-            GlobalVariables.data.isStandard = true;
-            GlobalVariables.data.isVersus = false;
-            GlobalVariables.data.currentSong = BassAudioManager.Instance.CurrentSong;
-            GlobalVariables.data.mode = StrikeCore.GameMode.Standard;
+            GlobalVariables.Instance.ReturnFromPractice = true;
+            GlobalVariables.Instance.IsPracticeMode = false;
+            GlobalVariables.Instance.CurrentSong = BassAudioManager.Instance.CurrentSong;
+            GlobalVariables.Instance.CurrentGameMode = StrikeCore.GameMode.Standard;
             songSelect.SetActive(true);
-            songSelect.GetComponent<SongSelect>().SelectSong((SongEntry)GlobalVariables.data.currentSong);
+            songSelect.GetComponent<SongSelect>().SelectSong((SongEntry)GlobalVariables.Instance.CurrentSong);
             songSelect.GetComponent<SongSelect>().HandleSelection();
             MenuMusicPlayer.ChangeSong(false);
             gameObject.SetActive(false);
@@ -228,7 +228,7 @@ public class MainMenu : BaseMenu
     IEnumerator checkForNewSongs(bool showPopup = true)
     {
         remoteIconAndSourceUpdater.CheckForUpdates(showPopup);
-        yield return new WaitUntil(() => GlobalVariables.data.checkedNewSongs);
+        yield return new WaitUntil(() => GlobalVariables.Instance.checkedNewSongs);
         onlineMenuOpened = false;
         if (showPopup) HandleSelection();
     }
@@ -246,17 +246,17 @@ public class MainMenu : BaseMenu
             analyticsDialog.SetActive(true);
         }
 
-        if (GlobalVariables.data.canShowOnlineMenu)
+        if (GlobalVariables.Instance.canShowOnlineMenu)
         {
             gameObject.SetActive(false);
             onlineMenu.SetActive(true);
-            GlobalVariables.data.canShowOnlineMenu = false;
+            GlobalVariables.Instance.canShowOnlineMenu = false;
         }
-        else if (GlobalVariables.data.canPlayNewSongs)
+        else if (GlobalVariables.Instance.OpenSongSelect)
         {
             songSelect.SetActive(true);
             gameObject.SetActive(false);
-            GlobalVariables.data.canPlayNewSongs = false;
+            GlobalVariables.Instance.OpenSongSelect = false;
         }
         else if (CHNetManager.Instance.loadedIconsLastMatch)
         {
@@ -268,9 +268,9 @@ public class MainMenu : BaseMenu
         {
             confirmMenu.SetData("bassinitfail", "Quit", null, QuitFromStart, QuitFromStart);
         }
-        else if(GlobalVariables.data.showErrorMessage)
+        else if(GlobalVariables.Instance.showErrorMessage)
         {
-            if (GlobalVariables.data.rescanSongsError)
+            if (GlobalVariables.Instance.rescanSongsError)
             {
                 confirmMenu.SetData("This song requires a rescan!", "Scan Songs", "Don't Scan Songs",RescanSongs, null);
             }
@@ -279,11 +279,11 @@ public class MainMenu : BaseMenu
                 confirmMenu.SetData("Couldn't load that song", "Continue", null);
             }
 
-            GlobalVariables.data.rescanSongsError = false;
-            GlobalVariables.data.showErrorMessage = false;
+            GlobalVariables.Instance.rescanSongsError = false;
+            GlobalVariables.Instance.showErrorMessage = false;
         }
 
-        if (!GlobalVariables.data.checkedNewSongs)
+        if (!GlobalVariables.Instance.checkedNewSongs)
         {
             StartCoroutine(checkForNewSongs(false));
         }
@@ -302,11 +302,11 @@ public class MainMenu : BaseMenu
         
         if (Input.GetKeyUp(KeyCode.Space) && !ColorProfileEditor.IsOpen() && !SongPathsManager.IsOpen() && !controlMapper.isOpen && controlMapper.enabled)
         {
-            for (int i = 0; i < GlobalVariables.data.joinedPlayers.Count; i++)
+            for (int i = 0; i < GlobalVariables.Instance.Players.Count; i++)
             {
-                if (GlobalVariables.data.joinedPlayers[i].isJoined)
+                if (GlobalVariables.Instance.Players[i].isJoined)
                 {
-                    GlobalVariables.data.joinedPlayers[i].settings.HideAllNotes();
+                    GlobalVariables.Instance.Players[i].settings.HideAllNotes();
                 }
             }
             controlMapper.Open();
@@ -315,9 +315,9 @@ public class MainMenu : BaseMenu
 
         if (isEOL && PlayerPrefs.GetInt("isEOL", 0) == 0)
         {
-            for (int i = 0; i < GlobalVariables.data.joinedPlayers.Count; i++)
+            for (int i = 0; i < GlobalVariables.Instance.Players.Count; i++)
             {
-                if (GlobalVariables.data.joinedPlayers[i].skinData != null && !notSupportedMenu.isOpen)
+                if (GlobalVariables.Instance.Players[i].skinData != null && !notSupportedMenu.isOpen)
                 {
                     notSupportedMenu.SetData(notSupportedMenuHeader, "Visit Website", "OK", () =>
                     {
@@ -332,11 +332,11 @@ public class MainMenu : BaseMenu
             }
         }
 
-        if (needsStrikePatcher && GlobalVariables.data.canPatchBCM)
+        if (needsStrikePatcher && GlobalVariables.Instance.canPatchBCM)
         {
-            for (int i = 0; i < GlobalVariables.data.joinedPlayers.Count; i++)
+            for (int i = 0; i < GlobalVariables.Instance.Players.Count; i++)
             {
-                if (GlobalVariables.data.joinedPlayers[i].skinData != null && !notSupportedMenu.isOpen)
+                if (GlobalVariables.Instance.Players[i].skinData != null && !notSupportedMenu.isOpen)
                 {
                     notSupportedMenu.SetData(notSupportedMenuHeader, "Go to Discord", "Quit", () =>
                     {
@@ -364,7 +364,7 @@ public class MainMenu : BaseMenu
 
     void UpdateSupportedInfo()
     {
-        int buildId = StrikeCore.StringUtils.ExtractCommitId(GlobalVariables.data.currentBuild);
+        int buildId = StrikeCore.StringUtils.ExtractCommitId(GlobalVariables.Instance.currentBuild);
         int currentBuild = StrikeCore.StringUtils.ExtractCommitId(BuildInfo.patchedVersion);
         needsStrikePatcher = currentBuild > buildId;
         isEOL = !RemoteSettings.GetBool("isSupported", true);
@@ -375,9 +375,9 @@ public class MainMenu : BaseMenu
 
     protected override void OnEnable()
     {
-        buildVersion.text = GlobalVariables.data.currentBuild ?? "";
+        buildVersion.text = GlobalVariables.Instance.currentBuild ?? "";
         base.OnEnable();
-        if (!GlobalVariables.data.canPlayNewSongs)
+        if (!GlobalVariables.Instance.OpenSongSelect)
             MenuMusicPlayer.EnableVolume();
         StartCoroutine(buildTagLoop());
         if (!news.loadingNews)
@@ -398,7 +398,7 @@ public class MainMenu : BaseMenu
     {
         yield return new WaitForEndOfFrame();
         var rnd = new System.Random();
-        string[] buildTags = GlobalVariables.data.forcedEOLStrings.OrderBy(x => rnd.Next()).ToArray();
+        string[] buildTags = GlobalVariables.Instance.forcedEOLStrings.OrderBy(x => rnd.Next()).ToArray();
         int tagCount = 0;
         float time = Time.time;
         bool useSpecialJokes = false;
@@ -429,7 +429,7 @@ public class MainMenu : BaseMenu
 
                 if (!useSpecialJokes)
                 {
-                    buildTags = GlobalVariables.data.randomLogText.OrderBy(_ => rnd.Next()).ToArray();
+                    buildTags = GlobalVariables.Instance.randomLogText.OrderBy(_ => rnd.Next()).ToArray();
 
                     useSpecialJokes = true;
                 }
@@ -437,8 +437,8 @@ public class MainMenu : BaseMenu
             else
             {
                 var storage = new List<string>();
-                storage.AddRange(GlobalVariables.data.buildTagStrings);
-                storage.AddRange(GlobalVariables.data.forcedEOLStrings);
+                storage.AddRange(GlobalVariables.Instance.buildTagStrings);
+                storage.AddRange(GlobalVariables.Instance.forcedEOLStrings);
                 buildTags = storage.OrderBy(_ => rnd.Next()).ToArray();
             }
 
@@ -475,9 +475,9 @@ public class MainMenu : BaseMenu
         if (!shownNotSupportedMenu && PlayerPrefs.GetInt("v1shownpopup", 0) == 0)
         {
 
-            for (int i = 0; i < GlobalVariables.data.joinedPlayers.Count; i++)
+            for (int i = 0; i < GlobalVariables.Instance.Players.Count; i++)
             {
-                if (GlobalVariables.data.joinedPlayers[i].skinData != null && !v1popup.isOpen)
+                if (GlobalVariables.Instance.Players[i].skinData != null && !v1popup.isOpen)
                 {
                     v1popup.SetData("v1popupHeader", "v1popupReadGuide", "Continue", null, null, "v1popupMessage");
                     PlayerPrefs.SetInt("v1shownpopup", 1);

@@ -72,9 +72,9 @@ public class SongSelectionScreen : NetworkBehaviourBase
         GetPacket().ReadInto<SongRequest>(this.songRequest);
         SongEntry songEntry = SongLibrary.Songs.Find(new Predicate<SongEntry>(this.MatchesRequestedSong));
         string text = "";
-        if (this.songRequest.PlayerIndex < GlobalVariables.Instance.players.Count)
+        if (this.songRequest.PlayerIndex < GlobalVariables.Instance.Players.Count)
         {
-            text = GlobalVariables.Instance.players[(int)this.songRequest.PlayerIndex].PlayerData.playerName.CurrentValueDisplay;
+            text = GlobalVariables.Instance.Players[(int)this.songRequest.PlayerIndex].PlayerData.playerName.CurrentValueDisplay;
         }
         else
         {

@@ -78,7 +78,7 @@ public class MusicVideo : MonoBehaviour
         if(!isPrepared || _vp.isLooping)
             return;
 
-        _startTime = GlobalVariables.Instance.chartConfig.startTime / 1000f + offset; 
+        _startTime = GlobalVariables.Instance.CurrentSong.startTime / 1000f + offset; 
         _vp.time = _startTime;
 
     }
@@ -122,18 +122,18 @@ public class MusicVideo : MonoBehaviour
         string backgroundVideo = null;
         if(GlobalVariables.Instance == null) return null;
 
-        if ((bool)GameOptions._SongBackground && !GlobalVariables.Instance.bgFolder.isEnc && !GlobalVariables.Instance.isPackagedSong)
+        if ((bool)GameOptions._SongBackground && !GlobalVariables.Instance.CurrentSong.isEnc && !GlobalVariables.Instance.isPackagedSong)
         {
             try
             {
-                string[] filePaths = ColorConverter.GetFiles(GlobalVariables.Instance.bgFolder.folderPath,GlobalVariables.Instance.mediaTypes, SearchOption.AllDirectories);
+                string[] filePaths = ColorConverter.GetFiles(GlobalVariables.Instance.CurrentSong.folderPath,GlobalVariables.Instance.mediaTypes, SearchOption.AllDirectories);
                 if (filePaths != null && filePaths.Length > 0 && GameOptions._SongVideo.IsPresetValue)
                     foreach (string path in filePaths)
                     {
                         string filename = Path.GetFileNameWithoutExtension(path).ToLowerInvariant();
                         if (filename == "video")
                         {
-                            _startTime = (float)GlobalVariables.Instance.chartConfig.startTime / 1000;
+                            _startTime = (float)GlobalVariables.Instance.CurrentSong.startTime / 1000;
                             backgroundVideo = path;
                             break;
                         }
@@ -251,7 +251,7 @@ public class MusicVideo : MonoBehaviour
         if(!isPrepared || _vp.isLooping)
             return;
 
-        _startTime = GlobalVariables.Instance.chartConfig.startTime / 1000f + time;
+        _startTime = GlobalVariables.Instance.CurrentSong.startTime / 1000f + time;
         _vp.time = _startTime;
     } 
 
@@ -260,7 +260,7 @@ public class MusicVideo : MonoBehaviour
         if(!isPrepared || _vp.isLooping)
             return;
 
-        _startTime = GlobalVariables.Instance.chartConfig.startTime / 1000f + time;
+        _startTime = GlobalVariables.Instance.CurrentSong.startTime / 1000f + time;
         _vp.time = _startTime;
 
     } 
@@ -275,7 +275,7 @@ public class MusicVideo : MonoBehaviour
         if(!isPrepared || _vp.isLooping)
             return;
 
-        _startTime = GlobalVariables.Instance.chartConfig.startTime / 1000f + time;
+        _startTime = GlobalVariables.Instance.CurrentSong.startTime / 1000f + time;
         _vp.time = _startTime;
     }        
 }

@@ -31,7 +31,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
     private void OnGameModeReceived()
     {
         base.GetReader().Deserialize<GameModeMessage>(gameModeMessage);
-        GlobalVariables.Instance.GameMode = gameModeMessage.GameMode;
+        GlobalVariables.Instance.CurrentGameMode = gameModeMessage.GameMode;
         GameObject.Find("OnlineMenu").GetComponent<OnlineMenu>().UpdateGameModeDisplay();
     }
 
@@ -59,7 +59,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
         int previousIndex = LocalPeerIndex;
         LocalPeerIndex = gameStateMessage.PlayerIndex;
         HostIndex = gameStateMessage.HostIndex;
-        GlobalVariables.Instance.GameMode = gameStateMessage.GameMode;
+        GlobalVariables.Instance.CurrentGameMode = gameStateMessage.GameMode;
         CHNetChatBox.Clear();
         CHNetManager.Instance.ApplyGameState(gameStateMessage);
         if (gameStateMessage.TickRate > 0)

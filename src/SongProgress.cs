@@ -39,7 +39,7 @@ public class SongProgress : MonoBehaviour
 		if (!(gameManager.musicPlayTime < 0.0))
 		{
 			float num;
-			if (!GlobalVariables.instance.hasStimVideo)
+			if (!GlobalVariables.Instance.hasStimVideo)
 			{
 				num = (float)(gameManager.musicPlayTime / gameManager.songTotalTime);
 			}

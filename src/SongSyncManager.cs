@@ -152,7 +152,7 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 		if (this.gameManager.Players != null && playerIndex < this.gameManager.Players.Length)
 		{
 			this.gameManager.Players[playerIndex].gameObject.SetActive(false);
-			if (GlobalVariables.Instance.GameMode == GameMode.Singleplayer)
+			if (GlobalVariables.Instance.CurrentGameMode == GameMode.Singleplayer)
 			{
 				this.gameManager.GetComponent<ScoreManager>().DeductPlayerStars(playerIndex);
 				return;
@@ -319,7 +319,7 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 		this.localPlayer = null;
 		this.songEndSent = false;
 		this.nextUpdateTime = 2.0;
-		GlobalVariables.Instance.OnlineSettings.IsLocked = false;
+		GlobalVariables.Instance.Settings.IsLocked = false;
 	}
 
 	private PlayerState playerState = new PlayerState();

@@ -73,7 +73,7 @@ public static class VersusScoring
       for (int p = 0; p < Players.Length; p++)
          if (Players[p].IsFC) _fullComboCount++;
 
-      return _fullComboCount == GlobalVariables.instance.NumberOfLocalUsers;
+      return _fullComboCount == GlobalVariables.Instance.NumberOfLocalUsers;
    }
 
    public static byte AverageAccuracy()
@@ -82,7 +82,7 @@ public static class VersusScoring
       int _numberOfValidPlayers = 0;
 
       for (int p = 0; p < Players.Length; p++)
-         if (GlobalVariables.instance.PlayerFlag[p].LocalUser)
+         if (GlobalVariables.Instance.Players[p].LocalUser)
          {
             _numberOfValidPlayers++;
             _totalAccuracySum += (int)Players[p].Accuracy;
@@ -164,12 +164,12 @@ public static class VersusScoring
       int _maxValue = 0;
       for (int i = 0; i < Players.Length; i++)
       {
-         if (GlobalVariables.instance.PlayerFlag[i].LocalUser)
+         if (GlobalVariables.Instance.Players[i].LocalUser)
             if (_maxValue < Players[i].TotalScore) _maxValue = Players[i].TotalScore;
       }
 
       for (int i = 0; i < Players.Length; i++)
-         if (GlobalVariables.instance.PlayerFlag[i].LocalUser)
+         if (GlobalVariables.Instance.Players[i].LocalUser)
             Players[i].versusWinner = _maxValue == Players[i].TotalScore;
    }
 
@@ -183,7 +183,7 @@ public static class VersusScoring
 
       for (int p = 0; p < Players.Length; p++)
       {
-         if (!GlobalVariables.instance.PlayerFlag[p].LocalUser) continue;
+         if (!GlobalVariables.Instance.Players[p].LocalUser) continue;
 
          TeamScore           += Players[p].score;
          TeamCombo           += Players[p].combo;
@@ -213,9 +213,9 @@ public static class VersusScoring
 
       if (!_winnerFound)
       {
-         Debug.Log("No Winner for " + GlobalVariables.instance.CurrentSong.Name_StrippedTags + "!");
+         Debug.Log("No Winner for " + GlobalVariables.Instance.CurrentSong.Name_StrippedTags + "!");
             for (int i = 0; i < playerStatsList.Length; i++)
-            if (GlobalVariables.instance.PlayerFlag[i].LocalUser)
+            if (GlobalVariables.Instance.Players[i].LocalUser)
                Debug.Log(string.Format("Player {0} Score: {1} isWinner: {2}", i + 1,
                   Players[i].TotalScore, Players[i].versusWinner));
       }

@@ -220,7 +220,7 @@ public class OnlineTests
 
 			// The host's game mode reaches both.
 			Assert.Equal(StrikeCore.GameMode.Versus, bob.Read<GameModeMessage>(ServerOpcode.GameMode).Single().GameMode);
-			Assert.Equal(StrikeCore.GameMode.Versus, GlobalVariables.Instance.GameMode);
+			Assert.Equal(StrikeCore.GameMode.Versus, GlobalVariables.Instance.CurrentGameMode);
 
 			// The lobby's settings, with the host's song speed, reach both before the song selection.
 			Assert.All(bob.Read<GameSettingsMessage>(ServerOpcode.GameSettings), settings => Assert.Equal(110, settings.SongSpeed));

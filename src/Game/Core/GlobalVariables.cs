@@ -9,34 +9,20 @@ using UnityEngine;
 public class GlobalVariables : MonoBehaviour
 {
     public static GlobalVariables Instance;
-    public static GlobalVariables instance => Instance;
-    public static GlobalVariables data => Instance;
-    public static GlobalVariables GameState => Instance;
     public static bool startingFromMidi;
     public static readonly ControllerManager Controllers = new ControllerManager();
 
     public List<PlayerControl> Players = new List<PlayerControl>();
-    public List<PlayerControl> players => Players;
-    public List<PlayerControl> joinedPlayers => Players;
-    public List<PlayerControl> PlayerFlag => Players;
     public PlayerControl SpectatorPlayer;
     public int ActivePlayerCount;
     public readonly ProfileManager ProfileManager = new ProfileManager();
 
     public SongEntry CurrentSong;
     public SongEntry LoadedSong;
-    public SongEntry currentSong { get => CurrentSong; set => CurrentSong = value; }
-    public SongEntry chartConfig => CurrentSong;
-    public SongEntry bgFolder => CurrentSong;
     public SongSettings SongSettings = new SongSettings();
 
     public GameMode CurrentGameMode;
-    public GameMode GameMode { get => CurrentGameMode; set => CurrentGameMode = value; }
-    public GameMode mode { get => CurrentGameMode; set => CurrentGameMode = value; }
     public bool IsPracticeMode, ReturnFromPractice;
-    // The main menu writes the song select's mode under these names; practice and the return to song select read the ones above.
-    public bool isStandard { get => ReturnFromPractice; set => ReturnFromPractice = value; }
-    public bool isVersus { get => IsPracticeMode; set => IsPracticeMode = value; }
     public bool IsSetlistActive, IsPlayingSetlist;
     public int SetlistIndex;
     public bool SongFailed, IsPacifist, HideCountdown, Translucency;
@@ -47,10 +33,8 @@ public class GlobalVariables : MonoBehaviour
 
     public bool IsOnlineSession, IsNetworkGame, AllowLocalInput = true;
     public LobbySettings Settings = new LobbySettings();
-    public LobbySettings OnlineSettings => Settings;
 
     public bool checkedNewSongs, canShowOnlineMenu, canPatchBCM;
-    public bool canPlayNewSongs { get => OpenSongSelect; set => OpenSongSelect = value; }
     public bool showErrorMessage, rescanSongsError;
     public string currentBuild = "";
     public string[] buildTagStrings = new string[0];

@@ -39,7 +39,7 @@ public class CHNetManager : MonoBehaviour
 
     public void ApplyGameState(GameStateMessage state)
     {
-        GlobalVariables.Instance.GameMode = state.GameMode;
+        GlobalVariables.Instance.CurrentGameMode = state.GameMode;
     }
 
     public void Shutdown()

@@ -105,12 +105,12 @@ public class OnlineMenu : MonoBehaviour
             lobby.SetPlayerStatus(GameStateType.PlayerSelection);
         }
         else if (MenuInput.Pressed(KeyCode.LeftArrow, ActionIndex.Left) || MenuInput.Pressed(KeyCode.RightArrow, ActionIndex.Right))
-            lobby.SetGameMode(GlobalVariables.Instance.GameMode == StrikeCore.GameMode.Versus ? StrikeCore.GameMode.Standard : StrikeCore.GameMode.Versus);
+            lobby.SetGameMode(GlobalVariables.Instance.CurrentGameMode == StrikeCore.GameMode.Versus ? StrikeCore.GameMode.Standard : StrikeCore.GameMode.Versus);
     }
 
     public void UpdateGameModeDisplay()
     {
-        gameModeText.text = Localization.Strings.Get(GlobalVariables.Instance.GameMode.ToString());
+        gameModeText.text = Localization.Strings.Get(GlobalVariables.Instance.CurrentGameMode.ToString());
     }
 
     public void OnEnter()
