@@ -170,7 +170,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
 
         if (note.SustainLength > ControllerLights.SustainThreshold && ActiveNotes.Count == 0)
         {
-            BassAudioManager.Instance.SetInstrumentLevel(Input.Profile.Instrument, false, -1f);
+            BassAudioManager.Instance.SetInstrumentLevel(Input.Profile.ChartInstrument, false, -1f);
             ShouldEndStarPower = true;
         }
     }
@@ -382,7 +382,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
 
         if (ShouldEndStarPower)
         {
-            BassAudioManager.Instance.SetInstrumentLevel(Input.Profile.Instrument, true, -1f);
+            BassAudioManager.Instance.SetInstrumentLevel(Input.Profile.ChartInstrument, true, -1f);
             ShouldEndStarPower = false;
         }
 
@@ -531,8 +531,8 @@ public abstract class BaseGuitarPlayer : BasePlayer
 
     protected override void HandleHumanInput()
     {
-        float tiltAxis = Input.Player.GetAxis(7);
-        bool starPowerButton = Input.Player.GetButton(6);
+        float tiltAxis = Input.RewiredPlayer.GetAxis(7);
+        bool starPowerButton = Input.RewiredPlayer.GetButton(6);
 
         if (ControllerLights.IsStarPowerActive)
         {
@@ -572,11 +572,11 @@ public abstract class BaseGuitarPlayer : BasePlayer
 
         if (Input.Profile.IsGamepadMode() && StrumLockTimer == 0f)
         {
-            if (Input.Player.GetButtonDown(5))
+            if (Input.RewiredPlayer.GetButtonDown(5))
             {
                 PressedFretMask |= OpenStrumMask;
             }
-            if (Input.Player.GetButtonDown(14))
+            if (Input.RewiredPlayer.GetButtonDown(14))
             {
                 PressedFretMask |= OpenStrumMask;
             }
@@ -585,12 +585,12 @@ public abstract class BaseGuitarPlayer : BasePlayer
 
         if (!Input.Profile.IsGamepadMode())
         {
-            if (Input.Player.GetButtonDown(5))
+            if (Input.RewiredPlayer.GetButtonDown(5))
             {
                 strummed = true;
                 strumUp = true;
             }
-            if (Input.Player.GetButtonDown(14))
+            if (Input.RewiredPlayer.GetButtonDown(14))
             {
                 strummed = true;
                 strumUp = false;
@@ -602,9 +602,9 @@ public abstract class BaseGuitarPlayer : BasePlayer
             strummed = false;
         }
 
-        StrumAxis = Input.Player.GetAxis(17);
+        StrumAxis = Input.RewiredPlayer.GetAxis(17);
 
-        if (Input.Player.GetButton(30))
+        if (Input.RewiredPlayer.GetButton(30))
         {
             StrumAxis = 1f;
         }
@@ -617,12 +617,12 @@ public abstract class BaseGuitarPlayer : BasePlayer
             if (!ShouldEndStarPower)
             {
                 float pitch = Mathf.Abs(StrumAxis);
-                BassAudioManager.Instance.SetInstrumentPitch(Input.Profile.Instrument, pitch);
+                BassAudioManager.Instance.SetInstrumentPitch(Input.Profile.ChartInstrument, pitch);
             }
         }
         else if (!ShouldEndStarPower)
         {
-            BassAudioManager.Instance.SetInstrumentPitch(Input.Profile.Instrument, 0f);
+            BassAudioManager.Instance.SetInstrumentPitch(Input.Profile.ChartInstrument, 0f);
         }
 
         if (StrumAxis != PreviousStrumAxis)
@@ -630,7 +630,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
             StringChangeTimer = 0.25f;
         }
 
-        if (Input.Player.GetButtonDown(30))
+        if (Input.RewiredPlayer.GetButtonDown(30))
         {
             StringChangeTimer = 0.75f;
         }
@@ -956,7 +956,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
 
         if (!ShouldEndStarPower && ActiveNotes.Count == 0)
         {
-            BassAudioManager.Instance.SetInstrumentLevel(Input.Profile.Instrument, false, -1f);
+            BassAudioManager.Instance.SetInstrumentLevel(Input.Profile.ChartInstrument, false, -1f);
             ShouldEndStarPower = true;
         }
 

@@ -81,14 +81,14 @@ public abstract class BaseNoteRenderer : MonoBehaviour, ITrackRenderer, IFretLis
         gameManager = GameObject.Find("Game Manager").GetComponent<GameManager>();
         trackFader = GetComponent<TrackFadeManager>();
         laneSpacing = (firstNoteXPos * -2) / (laneCount - 1);
-        noteSpeed = (float)basePlayer.Input.currentMod.noteSpeed.CurrentValue;
+        noteSpeed = (float)basePlayer.Input.Profile.noteSpeed.CurrentValue;
         CreateNotePool();
 
-        if (basePlayer.Input.currentMod.leftyFlip) MirrorLanes();
+        if (basePlayer.Input.Profile.leftyFlip) MirrorLanes();
         timeScale = (windowEnd - timeOffset) / noteSpeed;
         scrollOffset = 0f;
-        modChartActive = GetComponent<BasePlayer>().Input.currentMod.HasModChartModifier && 
-            !GetComponent<BasePlayer>().Input.currentMod.HasModifier(Modifier.GrimAce);
+        modChartActive = GetComponent<BasePlayer>().Input.Profile.HasModChartModifier && 
+            !GetComponent<BasePlayer>().Input.Profile.HasModifier(Modifier.GrimAce);
 
         trackFader.initNoteRenderer(this);
     }

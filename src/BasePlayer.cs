@@ -236,7 +236,7 @@ public abstract class BasePlayer : MonoBehaviour
             }
         }
 		SoloStats.Game = gameManager;
-		if(PlayerControlExtensions.IsBot(Input))
+		if(Input.IsAutoPlay)
 		{
 			if (CHNetManager.Instance.IsOnline)
             {	
@@ -443,7 +443,7 @@ public abstract class BasePlayer : MonoBehaviour
 	}
 	protected virtual void GainStarPower( float amount, bool phraseAward = false )
 	{
-		if( Input.Profile.isRemotePlayer || PlayerControlExtensions.IsBot(Input) )
+		if( Input.Profile.isRemotePlayer || Input.IsAutoPlay )
 			return;
 		bool wasUnavailable = StarPower < 0.5f && !StarPowerActive;
 		float previousAmount = StarPower;
@@ -657,7 +657,7 @@ public abstract class BasePlayer : MonoBehaviour
 		}
 		if(!audioStarted && gameManager.SongTime >= 0)
 		{
-			AudioHandle = BassAudioManager.Instance.CountActiveStems(Input.Profile.Instrument);
+			AudioHandle = BassAudioManager.Instance.CountActiveStems(Input.Profile.ChartInstrument);
 			audioStarted = true;
 		}
 		if(CurrentSustain != null)
@@ -814,7 +814,7 @@ public abstract class BasePlayer : MonoBehaviour
 	{
 		gameManager.Stats.Reset();
 		NotesAddedCount = 0;
-		BassAudioManager.Instance.SetInstrumentLevel(Input.Profile.Instrument, true, -1);
+		BassAudioManager.Instance.SetInstrumentLevel(Input.Profile.ChartInstrument, true, -1);
 		ShouldEndStarPower = false;
 		FcIndicatorHidden = false;
 		CurrentCombo = MaxCombo = Score = SoloScore = NotesHit = 0;
@@ -828,7 +828,7 @@ public abstract class BasePlayer : MonoBehaviour
 		HasPendingNote = false;
 		neckController.ClearPendingNotes();
 		InSolo = false;
-		if(PlayerControlExtensions.IsBot(Input))
+		if(Input.IsAutoPlay)
 			PressedFretMask = 0;
 		if (Fader.IsReady)
         {

@@ -126,7 +126,7 @@ public class Calibrator : MonoBehaviour
 
         var closest = GetClosestSample();
         var error = Math.Abs(CurrentTime - (float) closest.Time);
-        if (!closest.Hit && error < 1f && _calibratingOnController.InputSystemController.GetAnyButtonDown())
+        if (!closest.Hit && error < 1f && _calibratingOnController.RewiredPlayer.GetAnyButtonDown())
         {
             closest.HitTime = CurrentTime;
             closest.Hit = true;
@@ -248,7 +248,7 @@ public class Calibrator : MonoBehaviour
         foreach (PlayerControl controllerState in GlobalVariables.Controllers.CurrentControllerStates)
         {
             if (controllerState.InCalibrator &&
-                controllerState.InputSystemController.GetAnyButtonDown())
+                controllerState.RewiredPlayer.GetAnyButtonDown())
             {
                 return controllerState;
             }
@@ -271,7 +271,7 @@ public class Calibrator : MonoBehaviour
         foreach (PlayerControl controllerState in GlobalVariables.Controllers.CurrentControllerStates)
         {
             if (controllerState.InCalibrator &&
-                controllerState.InputSystemController.GetButtonDown((int) ActionIndex.Confirm))
+                controllerState.RewiredPlayer.GetButtonDown((int) ActionIndex.Confirm))
             {
                 return controllerState;
             }
@@ -284,7 +284,7 @@ public class Calibrator : MonoBehaviour
         foreach (PlayerControl controllerState in GlobalVariables.Controllers.CurrentControllerStates)
         {
             if (controllerState.InCalibrator &&
-                controllerState.InputSystemController.GetButtonDown((int) ActionIndex.Cancel))
+                controllerState.RewiredPlayer.GetButtonDown((int) ActionIndex.Cancel))
             {
                 return controllerState;
             }

@@ -598,7 +598,7 @@ public class DrumsPlayer : BasePlayer
         if (!EnableNoteGlow)
             return;
 
-        if (Input.Settings.isRemotePlayer)
+        if (Input.Profile.isRemotePlayer)
             return;
 
         depress_mask_deferred = 0;
@@ -606,14 +606,14 @@ public class DrumsPlayer : BasePlayer
 
         if (is_digital_input)
         {
-            bool RedButton = Input.Player.GetButton(3);
-            bool BlueButton = Input.Player.GetButton(2);
-            bool WhammyButton = Input.Player.GetButton(0);
-            bool YellowButton = Input.Player.GetButton(1);
-            bool AccentShiftButton = Input.Player.GetButton(40);
-            bool ChordButton = Input.Player.GetButton(41);
-            bool Right3Button = Input.Player.GetButton(42);
-            bool Right2Button = Input.Player.GetButton(43);
+            bool RedButton = Input.RewiredPlayer.GetButton(3);
+            bool BlueButton = Input.RewiredPlayer.GetButton(2);
+            bool WhammyButton = Input.RewiredPlayer.GetButton(0);
+            bool YellowButton = Input.RewiredPlayer.GetButton(1);
+            bool AccentShiftButton = Input.RewiredPlayer.GetButton(40);
+            bool ChordButton = Input.RewiredPlayer.GetButton(41);
+            bool Right3Button = Input.RewiredPlayer.GetButton(42);
+            bool Right2Button = Input.RewiredPlayer.GetButton(43);
 
             ushort conditionGate = 0;
             if (AccentShiftButton && ChordButton)
@@ -699,46 +699,46 @@ public class DrumsPlayer : BasePlayer
         }
         else
         {
-            if (Input.Player.GetButtonDown(1))
+            if (Input.RewiredPlayer.GetButtonDown(1))
             {
-                float f = Input.Player.GetAxis(1);
-                _plrStatus.Snare = ((NumericGameSetting<int>)Input.Settings.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f - 0.5f) * 2f * 127f));
+                float f = Input.RewiredPlayer.GetAxis(1);
+                _plrStatus.Snare = ((NumericGameSetting<int>)Input.Profile.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f - 0.5f) * 2f * 127f));
                 PressedFretMask |= SnareFlag;
             }
-            if (Input.Player.GetButtonDown(2))
+            if (Input.RewiredPlayer.GetButtonDown(2))
             {
-                float f2 = Input.Player.GetAxis(2);
-                _plrStatus.Tom1 = ((NumericGameSetting<int>)Input.Settings.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f2 - 0.5f) * 2f * 127f));
+                float f2 = Input.RewiredPlayer.GetAxis(2);
+                _plrStatus.Tom1 = ((NumericGameSetting<int>)Input.Profile.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f2 - 0.5f) * 2f * 127f));
                 PressedFretMask |= Tom1Flag;
             }
-            if (Input.Player.GetButtonDown(3))
+            if (Input.RewiredPlayer.GetButtonDown(3))
             {
-                float f3 = Input.Player.GetAxis(3);
-                _plrStatus.Tom2 = ((NumericGameSetting<int>)Input.Settings.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f3 - 0.5f) * 2f * 127f));
+                float f3 = Input.RewiredPlayer.GetAxis(3);
+                _plrStatus.Tom2 = ((NumericGameSetting<int>)Input.Profile.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f3 - 0.5f) * 2f * 127f));
                 PressedFretMask |= Tom2Flag;
             }
-            if (Input.Player.GetButtonDown(0))
+            if (Input.RewiredPlayer.GetButtonDown(0))
             {
-                float f4 = Input.Player.GetAxis(0);
-                _plrStatus.Tom3 = ((NumericGameSetting<int>)Input.Settings.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f4 - 0.5f) * 2f * 127f));
+                float f4 = Input.RewiredPlayer.GetAxis(0);
+                _plrStatus.Tom3 = ((NumericGameSetting<int>)Input.Profile.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f4 - 0.5f) * 2f * 127f));
                 PressedFretMask |= Tom3Flag;
             }
-            if (Input.Player.GetButtonDown(37))
+            if (Input.RewiredPlayer.GetButtonDown(37))
             {
-                float f5 = Input.Player.GetAxis(37);
-                _plrStatus.Cymbal1 = ((NumericGameSetting<int>)Input.Settings.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f5 - 0.5f) * 2f * 127f));
+                float f5 = Input.RewiredPlayer.GetAxis(37);
+                _plrStatus.Cymbal1 = ((NumericGameSetting<int>)Input.Profile.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f5 - 0.5f) * 2f * 127f));
                 PressedFretMask |= Cymbal1Flag;
             }
-            if (Input.Player.GetButtonDown(38))
+            if (Input.RewiredPlayer.GetButtonDown(38))
             {
-                float f6 = Input.Player.GetAxis(38);
-                _plrStatus.Cymbal2 = ((NumericGameSetting<int>)Input.Settings.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f6 - 0.5f) * 2f * 127f));
+                float f6 = Input.RewiredPlayer.GetAxis(38);
+                _plrStatus.Cymbal2 = ((NumericGameSetting<int>)Input.Profile.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f6 - 0.5f) * 2f * 127f));
                 PressedFretMask |= Cymbal2Flag;
             }
-            if (Input.Player.GetButtonDown(39))
+            if (Input.RewiredPlayer.GetButtonDown(39))
             {
-                float f7 = Input.Player.GetAxis(39);
-                _plrStatus.Cymbal3 = ((NumericGameSetting<int>)Input.Settings.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f7 - 0.5f) * 2f * 127f));
+                float f7 = Input.RewiredPlayer.GetAxis(39);
+                _plrStatus.Cymbal3 = ((NumericGameSetting<int>)Input.Profile.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f7 - 0.5f) * 2f * 127f));
                 PressedFretMask |= Cymbal3Flag;
             }
         }
@@ -767,7 +767,7 @@ public class DrumsPlayer : BasePlayer
             }
             PressedFretMask = (ushort)((PressedFretMask & LowPadsMask) | ((PressedFretMask & CymbalsMask) >> 3));
         }
-        if (Input.Player.GetButtonDown(4) || Input.Player.GetButtonDown(24))
+        if (Input.RewiredPlayer.GetButtonDown(4) || Input.RewiredPlayer.GetButtonDown(24))
         {
             PressedFretMask |= KickFlag;
             depress_mask_deferred |= KickFlag;
@@ -786,9 +786,9 @@ public class DrumsPlayer : BasePlayer
         forgiveness_counter = 0u;
         can_combo_miss = false;
         metronome_state = false;
-        drumroll_expected_buffer_ms = (uint)((NumericGameSetting<int>)Input.Settings.velocityThreshold).CurrentValue;
+        drumroll_expected_buffer_ms = (uint)((NumericGameSetting<int>)Input.Profile.velocityThreshold).CurrentValue;
         _plrStatus.ResetToDefaults();
-        is_leftyflip = Input.Settings.leftyFlip.GetBoolValue;
+        is_leftyflip = Input.Profile.leftyFlip.GetBoolValue;
         base.Awake();
         ScaleHitWindow = true;
         if (NoSustains)
@@ -805,6 +805,6 @@ public class DrumsPlayer : BasePlayer
         }
         StopOnHit = false;
         is_digital_input = Input.UsesDigitalPads();
-        isProDrum = Input.Settings.instrument == StrikeCore.Instrument.ProDrums;
+        isProDrum = Input.Profile.instrument == StrikeCore.Instrument.ProDrums;
     }
 }

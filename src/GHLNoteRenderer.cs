@@ -62,7 +62,7 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 			return;
 		}
 		UpdateVisibleBounds();
-		scrollOffset += Time.deltaTime * (float)((NumericGameSetting<int>)basePlayer.Input.settings.noteSpeed).CurrentValue * ((!gameManager.IsPaused) ? 1f : 0f);
+		scrollOffset += Time.deltaTime * (float)((NumericGameSetting<int>)basePlayer.Input.Profile.noteSpeed).CurrentValue * ((!gameManager.IsPaused) ? 1f : 0f);
 		Vector3 pos = Vector3.zero;
 		int num = 0;
 		int num2 = 0;
@@ -117,7 +117,7 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 						{
 							pos.x = firstNoteXPos + laneSpacing * (float)i;
 						}
-						noteRenderers[num2].SetPositions(pos, i, noteStrumming, basePlayer.IsStarPowerEnabled, basePlayer.Input.settings.leftyFlip.GetBoolValue);
+						noteRenderers[num2].SetPositions(pos, i, noteStrumming, basePlayer.IsStarPowerEnabled, basePlayer.Input.Profile.leftyFlip.GetBoolValue);
 						num2++;
 					}
 					if (noteStrumming.sustain > 0f)

@@ -133,7 +133,7 @@ public class MainMenu : BaseMenu
                     int playersplaying = 0;
                     for (int i = 0; i < 4; i++)
                     {
-                        if (GlobalVariables.Instance.Players[i].isJoined) playersplaying++;
+                        if (GlobalVariables.Instance.Players[i].IsActive) playersplaying++;
                     }
 
                     if (playersplaying > 1)
@@ -304,9 +304,9 @@ public class MainMenu : BaseMenu
         {
             for (int i = 0; i < GlobalVariables.Instance.Players.Count; i++)
             {
-                if (GlobalVariables.Instance.Players[i].isJoined)
+                if (GlobalVariables.Instance.Players[i].IsActive)
                 {
-                    GlobalVariables.Instance.Players[i].settings.HideAllNotes();
+                    GlobalVariables.Instance.Players[i].Profile.HideAllNotes();
                 }
             }
             controlMapper.Open();

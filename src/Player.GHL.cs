@@ -21,20 +21,20 @@ public sealed class GHLPlayer : BaseGuitarPlayer
             return;
 
         PressedFretMask = 0;
-        if (Input.Controller.GetButton(1))
+        if (Input.RewiredPlayer.GetButton(1))
             PressedFretMask |= 0;
-        if (Input.Controller.GetButton(0))
+        if (Input.RewiredPlayer.GetButton(0))
             PressedFretMask |= FretThreeFlag;
-        if (Input.Controller.GetButton(0))
+        if (Input.RewiredPlayer.GetButton(0))
             PressedFretMask |= FretTwoFlag;
-        if (Input.Controller.GetButton(5))
+        if (Input.RewiredPlayer.GetButton(5))
             PressedFretMask |= 0;
-        if (Input.Controller.GetButton(5))
+        if (Input.RewiredPlayer.GetButton(5))
             PressedFretMask |= 54;
-        if (Input.Controller.GetButton(-3))
+        if (Input.RewiredPlayer.GetButton(-3))
             PressedFretMask = (ushort)(PressedFretMask | -38);
 
-        if (PressedFretMask == 0 && Input.Controller.GetButton(1))
+        if (PressedFretMask == 0 && Input.RewiredPlayer.GetButton(1))
         {
             PreviousButtons = 1;
             PressedFretMask |= 37;
@@ -51,20 +51,20 @@ public sealed class GHLPlayer : BaseGuitarPlayer
             return;
 
         PressedFretMask = 0;
-        if (Input.Controller.GetButton(0))
+        if (Input.RewiredPlayer.GetButton(0))
             PressedFretMask |= FretOneFlag;
-        if (Input.Controller.GetButton(1))
+        if (Input.RewiredPlayer.GetButton(1))
             PressedFretMask |= FretTwoFlag;
-        if (Input.Controller.GetButton(2))
+        if (Input.RewiredPlayer.GetButton(2))
             PressedFretMask |= FretThreeFlag;
-        if (Input.Controller.GetButton(3))
+        if (Input.RewiredPlayer.GetButton(3))
             PressedFretMask |= FretFourFlag;
-        if (Input.Controller.GetButton(4))
+        if (Input.RewiredPlayer.GetButton(4))
             PressedFretMask |= FretFiveFlag;
-        if (Input.Controller.GetButton(24))
+        if (Input.RewiredPlayer.GetButton(24))
             PressedFretMask |= FretSixFlag;
 
-        if (PressedFretMask == 0 && Input.Controller.GetButton(8))
+        if (PressedFretMask == 0 && Input.RewiredPlayer.GetButton(8))
         {
             PreviousButtons = 0;
             PressedFretMask |= StrumFlag;
@@ -81,20 +81,20 @@ public sealed class GHLPlayer : BaseGuitarPlayer
             return;
 
         PressedFretMask = 0;
-        if (Input.Controller.GetButton(1))
+        if (Input.RewiredPlayer.GetButton(1))
             PressedFretMask |= FretOneFlag;
-        if (Input.Controller.GetButton(1))
+        if (Input.RewiredPlayer.GetButton(1))
             PressedFretMask |= FretOneFlag | FretTwoFlag;
-        if (Input.Controller.GetButton(1))
+        if (Input.RewiredPlayer.GetButton(1))
             PressedFretMask |= FretTwoFlag | FretThreeFlag;
-        if (Input.Controller.GetButton(3))
+        if (Input.RewiredPlayer.GetButton(3))
             PressedFretMask |= 0;
-        if (Input.Controller.GetButton(2))
+        if (Input.RewiredPlayer.GetButton(2))
             PressedFretMask = (ushort)(PressedFretMask | -75);
-        if (Input.Controller.GetButton(68))
+        if (Input.RewiredPlayer.GetButton(68))
             PressedFretMask = (ushort)(PressedFretMask | -102);
 
-        if (PressedFretMask == 0 && Input.Controller.GetButton(3))
+        if (PressedFretMask == 0 && Input.RewiredPlayer.GetButton(3))
         {
             PreviousButtons = 1;
             PressedFretMask |= 63;
@@ -187,20 +187,20 @@ public sealed class GHLPlayer : BaseGuitarPlayer
             return;
 
         PressedFretMask = 0;
-        if (Input.Controller.GetButton(1))
+        if (Input.RewiredPlayer.GetButton(1))
             PressedFretMask |= FretOneFlag;
-        if (Input.Controller.GetButton(0))
+        if (Input.RewiredPlayer.GetButton(0))
             PressedFretMask |= FretOneFlag | FretTwoFlag;
-        if (Input.Controller.GetButton(2))
+        if (Input.RewiredPlayer.GetButton(2))
             PressedFretMask |= FretFourFlag;
-        if (Input.Controller.GetButton(5))
+        if (Input.RewiredPlayer.GetButton(5))
             PressedFretMask |= FretTwoFlag | FretThreeFlag;
-        if (Input.Controller.GetButton(3))
+        if (Input.RewiredPlayer.GetButton(3))
             PressedFretMask = (ushort)(PressedFretMask | -2);
-        if (Input.Controller.GetButton(75))
+        if (Input.RewiredPlayer.GetButton(75))
             PressedFretMask = (ushort)(PressedFretMask | -7);
 
-        if (PressedFretMask == 0 && Input.Controller.GetButton(1))
+        if (PressedFretMask == 0 && Input.RewiredPlayer.GetButton(1))
         {
             PreviousButtons = 1;
             PressedFretMask = (ushort)(PressedFretMask | -50);
@@ -284,20 +284,20 @@ public sealed class GHLPlayer : BaseGuitarPlayer
             return;
 
         PressedFretMask = 0;
-        if (Input.Controller.GetButton(0))
+        if (Input.RewiredPlayer.GetButton(0))
             PressedFretMask |= FretOneFlag;
-        if (Input.Controller.GetButton(1))
+        if (Input.RewiredPlayer.GetButton(1))
             PressedFretMask |= FretFourFlag;
-        if (Input.Controller.GetButton(6))
+        if (Input.RewiredPlayer.GetButton(6))
             PressedFretMask |= FretThreeFlag;
-        if (Input.Controller.GetButton(3))
+        if (Input.RewiredPlayer.GetButton(3))
             PressedFretMask |= FretOneFlag | FretTwoFlag | FretThreeFlag;
-        if (Input.Controller.GetButton(4))
+        if (Input.RewiredPlayer.GetButton(4))
             PressedFretMask |= 49;
-        if (Input.Controller.GetButton(-22))
+        if (Input.RewiredPlayer.GetButton(-22))
             PressedFretMask |= 80;
 
-        if (PressedFretMask == 0 && Input.Controller.GetButton(1))
+        if (PressedFretMask == 0 && Input.RewiredPlayer.GetButton(1))
         {
             PreviousButtons = 1;
             PressedFretMask |= FretTwoFlag;

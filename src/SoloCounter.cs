@@ -36,7 +36,7 @@ public class SoloCounter : MonoBehaviour
     {
         if (!Player.Input.IsRemote)
         {
-            Phrases = ChartProcessor.BuildSoloSections(chart, Player.Notes, Player.Input.GameplayParameters.Instrument == ChartData.Instrument.ProDrums ? ChartData.Instrument.Drums : Player.Input.GameplayParameters.Instrument, Player.Input.GameplayParameters.Difficulty);
+            Phrases = ChartProcessor.BuildSoloSections(chart, Player.Notes, Player.Input.Profile.ChartInstrument == ChartData.Instrument.ProDrums ? ChartData.Instrument.Drums : Player.Input.Profile.ChartInstrument, Player.Input.Profile.Difficulty);
         }
     }
 
@@ -232,7 +232,7 @@ public class SoloCounter : MonoBehaviour
             sendUpdates = true;
             Effects = (GameplayPlayerSync)OnlineLobbyMenu.Instance.GetBehaviour(GameStateType.Solo);
         }
-        if ((int)Player.Input.GameplayParameters.highwayLength > Player.Input.GameplayParameters.highwayLength.DefaultValue)
+        if ((int)Player.Input.Profile.highwayLength > Player.Input.Profile.highwayLength.DefaultValue)
         {
             RectTransform of = transform.parent.Find("Solo Move").GetComponent<RectTransform>();
             transform.localPosition = of.localPosition;

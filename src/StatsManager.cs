@@ -82,7 +82,7 @@ public static class VersusScoring
       int _numberOfValidPlayers = 0;
 
       for (int p = 0; p < Players.Length; p++)
-         if (GlobalVariables.Instance.Players[p].LocalUser)
+         if (GlobalVariables.Instance.Players[p].IsActive)
          {
             _numberOfValidPlayers++;
             _totalAccuracySum += (int)Players[p].Accuracy;
@@ -139,19 +139,19 @@ public static class VersusScoring
          BasePlayer _player = _players[p];
 
          if (_player == null) continue; // Versus Only
-         if (!_player.Input.LocalUser) continue;
+         if (!_player.Input.IsActive) continue;
 
-         if (!_player.Input.CurTeam.isRemotePlayer)
+         if (!_player.Input.Profile.isRemotePlayer)
             Players[p] = _player.BuildPlayerStats(_dif.Sections);
          else
             Players[p].isRemotePlayer = true;
 
          // Get Total Star Powers
-         var _chartTeam = _player.Input.CurTeam.DesiredDifficultyPart;
-         if (_player.Input.CurTeam.DesiredDifficultyPart == ChartData.Instrument.ProDrums)
+         var _chartTeam = _player.Input.Profile.ChartInstrument;
+         if (_player.Input.Profile.ChartInstrument == ChartData.Instrument.ProDrums)
             _chartTeam = ChartData.Instrument.Drums;
 
-         SongTrack _starPowerData =_dif.GetTrack(_chartTeam, _player.Input.CurTeam.DesiredDifficulty);
+         SongTrack _starPowerData =_dif.GetTrack(_chartTeam, _player.Input.Profile.Difficulty);
 
 
          Players[p].chartBaseScore     = _player.CalculateBaseScore();
@@ -164,12 +164,12 @@ public static class VersusScoring
       int _maxValue = 0;
       for (int i = 0; i < Players.Length; i++)
       {
-         if (GlobalVariables.Instance.Players[i].LocalUser)
+         if (GlobalVariables.Instance.Players[i].IsActive)
             if (_maxValue < Players[i].TotalScore) _maxValue = Players[i].TotalScore;
       }
 
       for (int i = 0; i < Players.Length; i++)
-         if (GlobalVariables.Instance.Players[i].LocalUser)
+         if (GlobalVariables.Instance.Players[i].IsActive)
             Players[i].versusWinner = _maxValue == Players[i].TotalScore;
    }
 
@@ -183,7 +183,7 @@ public static class VersusScoring
 
       for (int p = 0; p < Players.Length; p++)
       {
-         if (!GlobalVariables.Instance.Players[p].LocalUser) continue;
+         if (!GlobalVariables.Instance.Players[p].IsActive) continue;
 
          TeamScore           += Players[p].score;
          TeamCombo           += Players[p].combo;
@@ -215,7 +215,7 @@ public static class VersusScoring
       {
          Debug.Log("No Winner for " + GlobalVariables.Instance.CurrentSong.Name_StrippedTags + "!");
             for (int i = 0; i < playerStatsList.Length; i++)
-            if (GlobalVariables.Instance.Players[i].LocalUser)
+            if (GlobalVariables.Instance.Players[i].IsActive)
                Debug.Log(string.Format("Player {0} Score: {1} isWinner: {2}", i + 1,
                   Players[i].TotalScore, Players[i].versusWinner));
       }

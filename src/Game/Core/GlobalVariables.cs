@@ -88,7 +88,7 @@ public class GlobalVariables : MonoBehaviour
 
     public int PlayerCount => Players.Count(player => player.IsActive);
 
-    public int NumberOfLocalUsers => Players.Count(player => player.LocalUser);
+    public int NumberOfLocalUsers => Players.Count(player => player.IsActive);
 
     public bool AreModifiersActive() => Players.Any(player => player.IsActive && player.Profile.modifiers.CurrentValue != 0);
 

@@ -178,7 +178,7 @@ public class GameManager : MonoBehaviour
         BassAudioManager audio = BassAudioManager.Instance;
         audio.ResumeStems();
         foreach (BasePlayer player in Players)
-            if (player != null && player.Input.IsActive) audio.StopInstrument(player.Input.Profile.Instrument);
+            if (player != null && player.Input.IsActive) audio.StopInstrument(player.Input.Profile.ChartInstrument);
         Video.GetComponent<UnityEngine.Video.VideoPlayer>().playbackSpeed = GameOptions.SongSpeed.GetFloatPercent;
         Video.PlayOrDelay();
         Debug.Log("Song started: " + Globals.CurrentSong.Name_StrippedTags + " at " + Time.time.ToString("0.000", System.Globalization.CultureInfo.InvariantCulture) + " s");

@@ -55,10 +55,7 @@ public class NetPlayerProfile
     }
 
     public ChartData.Instrument ChartInstrument => ChartProcessor.ToInstrumentType(instrument);
-    public ChartData.Instrument Instrument => ChartInstrument;
-    public ChartData.Instrument DesiredDifficultyPart => ChartInstrument;
     public ChartData.DifficultyLevel Difficulty => (ChartData.DifficultyLevel)difficulty.CurrentValue;
-    public ChartData.DifficultyLevel DesiredDifficulty => Difficulty;
     public string colorProfileName => colorProfile.CurrentValue;
 
     public bool HasModifier(Modifier modifier) => ((Modifier)modifiers.CurrentValue & modifier) != 0;
