@@ -73,7 +73,7 @@ public static class VersusScoring
       for (int p = 0; p < Players.Length; p++)
          if (Players[p].IsFC) _fullComboCount++;
 
-      return _fullComboCount == GlobalVariables.Instance.NumberOfLocalUsers;
+      return _fullComboCount == GlobalVariables.Instance.PlayerCount;
    }
 
    public static byte AverageAccuracy()

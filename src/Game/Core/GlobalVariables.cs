@@ -88,8 +88,6 @@ public class GlobalVariables : MonoBehaviour
 
     public int PlayerCount => Players.Count(player => player.IsActive);
 
-    public int NumberOfLocalUsers => Players.Count(player => player.IsActive);
-
     public bool AreModifiersActive() => Players.Any(player => player.IsActive && player.Profile.modifiers.CurrentValue != 0);
 
     /// <summary>The high score table's key: the mode and each active player's instrument and difficulty.</summary>
