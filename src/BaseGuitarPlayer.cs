@@ -137,7 +137,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
         {
             Note n = ActiveNotes[i];
 
-            if (n.SustainLength == 0 && n.HoldTime <= 0f)
+            if (n.TickLength == 0 && n.HoldTime <= 0f)
             {
                 RetireNote(n, i);
                 i--;
@@ -148,9 +148,9 @@ public abstract class BaseGuitarPlayer : BasePlayer
     protected void RetireNote(Note note, int index)
     {
         neckController.OnSustainChanged(note.FretMask);
-        note.WasReleased = true;
+        note.IsReleased = true;
 
-        if (note.SustainLength > 0)
+        if (note.TickLength > 0)
         {
             note.IsHeld = false;
         }
@@ -158,7 +158,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
         ActiveNotes.RemoveAt(index);
         activeNoteTimes.RemoveAt(index);
 
-        if (note.SustainLength == 0)
+        if (note.TickLength == 0)
         {
             ReleasedNotes.Add(note);
         }
@@ -168,7 +168,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
             BreakCombo(false);
         }
 
-        if (note.SustainLength > ControllerLights.SustainThreshold && ActiveNotes.Count == 0)
+        if (note.TickLength > ControllerLights.SustainThreshold && ActiveNotes.Count == 0)
         {
             BassAudioManager.Instance.SetInstrumentLevel(Input.Profile.ChartInstrument, false, -1f);
             ShouldEndStarPower = true;
@@ -203,31 +203,31 @@ public abstract class BaseGuitarPlayer : BasePlayer
                     hasStarNote = parsingNote.IsStarPower;
                 }
 
-                if (ControllerLights.SongTick > parsingNote.Tick && parsingNote.SustainLength > 0)
+                if (ControllerLights.SongTick > parsingNote.Tick && parsingNote.TickLength > 0)
                 {
                     int amt;
 
-                    if (parsingNote.SustainLength <= ControllerLights.SustainThreshold)
+                    if (parsingNote.TickLength <= ControllerLights.SustainThreshold)
                     {
-                        amt = parsingNote.SustainLength;
+                        amt = parsingNote.TickLength;
                         parsingNote.IsSustainComplete = true;
-                        parsingNote.SustainLength = 0;
+                        parsingNote.TickLength = 0;
                     }
                     else
                     {
                         amt = (int)(ControllerLights.SongTick - parsingNote.Tick);
-                        parsingNote.SustainLength -= amt;
-                        if (parsingNote.SustainLength < 0)
+                        parsingNote.TickLength -= amt;
+                        if (parsingNote.TickLength < 0)
                         {
-                            amt += parsingNote.SustainLength;
-                            parsingNote.SustainLength = 0;
+                            amt += parsingNote.TickLength;
+                            parsingNote.TickLength = 0;
                         }
                     }
 
-                    ScoreSustain(ControllerLights.ConvertSustainTicks(ref amt, parsingNote.SustainLength));
+                    ScoreSustain(ControllerLights.ConvertSustainTicks(ref amt, parsingNote.TickLength));
                     if (!parsingNote.IsSustainComplete)
                     {
-                        parsingNote.SustainLength += amt;
+                        parsingNote.TickLength += amt;
                     }
 
                     parsingNote.Tick = ControllerLights.SongTick - (uint)amt;
@@ -359,12 +359,12 @@ public abstract class BaseGuitarPlayer : BasePlayer
         {
             foreach (Note n in ActiveNotes)
             {
-                if (n.SustainLength <= ControllerLights.SustainThreshold)
+                if (n.TickLength <= ControllerLights.SustainThreshold)
                 {
                     n.HoldTime = 0f;
                 }
 
-                n.WasReleased = true;
+                n.IsReleased = true;
                 n.IsHeld = false;
                 ReleasedNotes.Add(n);
             }
@@ -845,7 +845,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
         }
 
         nextNote = NoteBuffer[0];
-        ushort noteMask = nextNote.HasChordMask ? nextNote.ChordMask : nextNote.FretMask;
+        ushort noteMask = nextNote.HasLinkedNotes ? nextNote.ChordMask : nextNote.FretMask;
         PressedFretMask = heldMask;
 
         ColorConverter.FretMaskEnumerable frets = ColorConverter.GetFretBits(noteMask).GetEnumerator();
@@ -938,7 +938,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
             {
                 foreach (Note n in ActiveNotes)
                 {
-                    n.WasReleased = true;
+                    n.IsReleased = true;
                     n.IsHeld = false;
                 }
 

@@ -340,7 +340,7 @@ public abstract class BasePlayer : MonoBehaviour
 	{
 		bool allHit = true;
 		PhraseCompleted = false;
-		Note.ChordEnumerator chord = note.ChordNotes.GetEnumerator();
+		Note.ChordEnumerator chord = note.Chord.GetEnumerator();
 		while(chord.MoveNext())
 		{
 			if(!chord.Current.WasHit)
@@ -356,7 +356,7 @@ public abstract class BasePlayer : MonoBehaviour
 			ModifyHealth( true );
 			UpdateMultiplier();
 			if(CurrentCombo > MaxCombo) MaxCombo = CurrentCombo;
-			if(note.IsSoloStart && !InSolo) BeginSolo();
+			if(note.IsSoloBegin && !InSolo) BeginSolo();
 			if(InSolo)
 			{
 				SoloStats.UpdateDisplay();
@@ -372,7 +372,7 @@ public abstract class BasePlayer : MonoBehaviour
 			{
 				if(!GlobalVariables.Instance.IsPacifist)
 				{
-					note.Flags &= ~Note.NoteFlags.StarPowerEnd;
+					note.Flags &= ~Note.NoteFlags.STAR_POWER_END;
 					GainStarPower(0.25f, true);
 					PhraseCompleted = true;
 				}
@@ -405,31 +405,31 @@ public abstract class BasePlayer : MonoBehaviour
 	}
 	public void ResetNoteFlags()
 	{
-		if(Notes[NoteIndex].IsPhraseNote)
+		if(Notes[NoteIndex].IsStarPower)
 		{
 			for(int i = NoteIndex - 1; i >= 0; i--)
 			{
 				Note previous = Notes[i];
-				if(!previous.IsPhraseNote || !previous.IsStarPower)
+				if(!previous.IsStarPower)
 					break;
-				previous.Flags &= ~Note.NoteFlags.StarPower;
+				previous.Flags &= ~Note.NoteFlags.STAR_POWER;
 			}
 		}
 		foreach(Note note in EnumerableRanges.EnumerateRange<Note>( Notes, NoteIndex, int.MaxValue ) )
 		{
 			if(note.IsStarPowerEnd)
 			{
-				Note.ChordEnumerator chord = note.ChordNotes.GetEnumerator();
+				Note.ChordEnumerator chord = note.Chord.GetEnumerator();
 				while(chord.MoveNext())
 				{
 					Note chordNote = chord.Current;
-					chordNote.Flags &= ~Note.NoteFlags.StarPower;
-					chordNote.Flags &= ~Note.NoteFlags.StarPowerEnd;
+					chordNote.Flags &= ~Note.NoteFlags.STAR_POWER;
+					chordNote.Flags &= ~Note.NoteFlags.STAR_POWER_END;
 				}
 				return;
 			}
 			if(note.IsStarPower)
-				note.Flags &= ~Note.NoteFlags.StarPower;
+				note.Flags &= ~Note.NoteFlags.STAR_POWER;
 		}
 	}
 	protected void DrainStarPower( float amount )
@@ -483,7 +483,7 @@ public abstract class BasePlayer : MonoBehaviour
 	public virtual void ProcessMissedNote( Note note )
 	{
 		note.WasMissed = true;
-		if(note.IsUnscored)
+		if(note.IsSlave)
 			return;
 		InStarPowerPhrase = note.IsStarPower;
 		BreakCombo(false);
@@ -491,7 +491,7 @@ public abstract class BasePlayer : MonoBehaviour
 		{
 			if(InSolo && note.IsSoloEnd)
 				EndSolo();
-			else if(note.IsSoloStart)
+			else if(note.IsSoloBegin)
 				BeginSolo();
 		}
 		Fader.StepUp();
@@ -542,7 +542,7 @@ public abstract class BasePlayer : MonoBehaviour
 			if(note.IsAccent || note.IsGhost) factor = 2;
 			else factor = 1;
 
-			int count = ((note.NoteCount == -1) ? ColorConverter.CountBits(note.NoteMask) : note.NoteCount);
+			int count = ((note.FretCount == -1) ? ColorConverter.CountBits(note.FretMask) : note.FretCount);
 			total += count * (BaseNoteScore + bonus) * factor;
 			if(note.TickLength >= Mathf.Ceil(gameManager.Chart.Resolution / 3f))
 				sustainTicks += note.TickLength;
@@ -578,7 +578,7 @@ public abstract class BasePlayer : MonoBehaviour
 		{
 			return;
 		}
-		int points = ((note.NoteCount == -1) ? ColorConverter.CountBits(note.NoteMask) : note.NoteCount) * pointsPerNote;
+		int points = ((note.FretCount == -1) ? ColorConverter.CountBits(note.FretMask) : note.FretCount) * pointsPerNote;
 		Score += points * Multiplier;
 		noteScore += points;
 		if(StarPowerActive)
@@ -702,7 +702,7 @@ public abstract class BasePlayer : MonoBehaviour
 			{
 				if(delta < EarlyWindow)
 				{
-					Note.ChordEnumerator chordNotes = noteInfo.ChordNotes.GetEnumerator();
+					Note.ChordEnumerator chordNotes = noteInfo.Chord.GetEnumerator();
 					while (chordNotes.MoveNext())
 					{
 						Note chordNote = chordNotes.Current;
@@ -734,7 +734,7 @@ public abstract class BasePlayer : MonoBehaviour
 			Note headNote = Notes[NoteIndex];
 			bool bNoteFound = false;
 			
-			Note.ChordEnumerator headChord = headNote.ChordNotes.GetEnumerator();
+			Note.ChordEnumerator headChord = headNote.Chord.GetEnumerator();
 			while(headChord.MoveNext())
 			{
 				if(!headChord.Current.IsResolved)
@@ -771,7 +771,7 @@ public abstract class BasePlayer : MonoBehaviour
 				{
 					break;
 				}
-				if (!note.IsBonus || !note.IsUnscored)
+				if (!note.HasLinkedNotes || !note.IsSlave)
 				{
 					if (note.WasHit)
 					{

@@ -13,7 +13,7 @@ public abstract class ChartObject
 
 	public float Duration => this switch
 	{
-		Note note => note.SortKey,
+		Note note => note.Length,
 		NoteEvent noteEvent => noteEvent.Duration,
 		PlayerNetworkData fill => fill.PosY,
 		_ => throw new NotSupportedException()

@@ -40,9 +40,9 @@ public static class ChartNoteProcessor
 
         foreach (var n in notes)
         {
-            if (n.isSphere)
+            if (n.IsHopo())
             {
-                n.drumNoteType = Articulations.ArticulationType.Tap;
+                n.Articulation = Articulations.ArticulationType.Tap;
             }
         }
     }
@@ -52,7 +52,7 @@ public static class ChartNoteProcessor
         if (instrument == Instrument.Drums || instrument == Instrument.ProDrums) return;
         foreach (var n in notes)
         {
-            n.drumNoteType = Articulations.ArticulationType.Strum;
+            n.Articulation = Articulations.ArticulationType.Strum;
         }
     }
 
@@ -61,7 +61,7 @@ public static class ChartNoteProcessor
         if (instrument == Instrument.Drums || instrument == Instrument.ProDrums) return;
         foreach (var n in notes)
         {
-            n.drumNoteType = Articulations.ArticulationType.Hopo;
+            n.Articulation = Articulations.ArticulationType.Hopo;
         }
     }
 
@@ -70,7 +70,7 @@ public static class ChartNoteProcessor
         if (instrument == Instrument.Drums || instrument == Instrument.ProDrums) return;
         foreach (var n in notes)
         {
-            n.drumNoteType = Articulations.ArticulationType.Tap;
+            n.Articulation = Articulations.ArticulationType.Tap;
         }
     }
 
@@ -78,9 +78,9 @@ public static class ChartNoteProcessor
     {
         for (var i = 0; i < notes.Count; i++)
         {
-            if ((notes[i].noteMask & 112) != 0)
+            if ((notes[i].FretMask & 112) != 0)
             {
-                notes[i].noteMask >>= 3;
+                notes[i].FretMask >>= 3;
             }
         }
     }
@@ -90,7 +90,7 @@ public static class ChartNoteProcessor
         var keptFlags = ~(Note.NoteFlags.FORCED | Note.NoteFlags.TAP);
         for (var i = 0; i < notes.Count; i++)
         {
-            notes[i].flags &= keptFlags;
+            notes[i].Flags &= keptFlags;
         }
     }
 
@@ -98,20 +98,20 @@ public static class ChartNoteProcessor
     {
         for (var i = 0; i < notes.Count; i++)
         {
-            switch (notes[i].noteMask)
+            switch (notes[i].FretMask)
             {
                 case 2:
-                    if ((notes[i].intendedNoteMask & 4) != 0 || (notes[i].intendedNoteMask & 32) != 0)
-                        notes[i].noteMask = 1;
+                    if ((notes[i].ChordMask & 4) != 0 || (notes[i].ChordMask & 32) != 0)
+                        notes[i].FretMask = 1;
                     else
-                        notes[i].noteMask = 4;
+                        notes[i].FretMask = 4;
 
                     break;
                 case 32:
-                    if ((notes[i].intendedNoteMask & 8) != 0 || (notes[i].intendedNoteMask & 64) != 0)
-                        notes[i].noteMask = 16;
+                    if ((notes[i].ChordMask & 8) != 0 || (notes[i].ChordMask & 64) != 0)
+                        notes[i].FretMask = 16;
                     else
-                        notes[i].noteMask = 64;
+                        notes[i].FretMask = 64;
 
                     break;
             }
@@ -123,7 +123,7 @@ public static class ChartNoteProcessor
         var shouldResolve = forceResolve;
         for (var i = 0; i < notes.Count; i++)
         {
-            if (notes[i].noteMask == 512)
+            if (notes[i].FretMask == 512)
             {
                 shouldResolve = true;
                 break;
@@ -137,27 +137,27 @@ public static class ChartNoteProcessor
 
         for (var i = 0; i < notes.Count; i++)
         {
-            switch (notes[i].noteMask)
+            switch (notes[i].FretMask)
             {
                 case 3:
                     break;
                 case 8:
-                    notes[i].noteMask = 64;
+                    notes[i].FretMask = 64;
                     break;
                 case 4:
-                    notes[i].noteMask = 4;
+                    notes[i].FretMask = 4;
                     break;
                 case 2:
-                    notes[i].noteMask = 16;
+                    notes[i].FretMask = 16;
                     break;
                 case 1:
-                    notes[i].noteMask = 1;
+                    notes[i].FretMask = 1;
                     break;
                 case 512:
-                    if ((notes[i].intendedNoteMask & 8) != 0 || (notes[i].intendedNoteMask & 64) != 0)
-                        notes[i].noteMask = 4;
+                    if ((notes[i].ChordMask & 8) != 0 || (notes[i].ChordMask & 64) != 0)
+                        notes[i].FretMask = 4;
                     else
-                        notes[i].noteMask = 8;
+                        notes[i].FretMask = 8;
 
                     break;
             }
@@ -168,17 +168,17 @@ public static class ChartNoteProcessor
     {
         for (var i = 0; i < notes.Count; i++)
         {
-            if ((notes[i].flags & Note.NoteFlags.DRUMS_DISCO) == 0)
+            if ((notes[i].Flags & Note.NoteFlags.DRUMS_DISCO) == 0)
                 continue;
 
-            switch (notes[i].noteMask)
+            switch (notes[i].FretMask)
             {
                 case 1:
-                    notes[i].noteMask = 16;
+                    notes[i].FretMask = 16;
                     break;
                 case 2:
                 case 16:
-                    notes[i].noteMask = 1;
+                    notes[i].FretMask = 1;
                     break;
             }
         }
@@ -191,58 +191,58 @@ public static class ChartNoteProcessor
 
         for (var i = 0; i < notes.Count; i++)
         {
-            if (inserted.ContainsKey(i) || (notes[i].flags & Note.NoteFlags.DRUMS_FLAM) == 0 ||
-                (notes[i].noteMask & 384) != 0)
+            if (inserted.ContainsKey(i) || (notes[i].Flags & Note.NoteFlags.DRUMS_FLAM) == 0 ||
+                (notes[i].FretMask & 384) != 0)
                 continue;
 
-            if (notes[i].isChord && !(notes[i].chordSize <= 2 && (notes[i].intendedNoteMask & 384) != 0))
+            if (notes[i].IsChord && !(notes[i].ChordSize <= 2 && (notes[i].ChordMask & 384) != 0))
                 continue;
 
-            notes[i].flags |= Note.NoteFlags.CHORD | Note.NoteFlags.DISJOINT | Note.NoteFlags.EXTENDED_SUSTAIN;
+            notes[i].Flags |= Note.NoteFlags.CHORD | Note.NoteFlags.DISJOINT | Note.NoteFlags.EXTENDED_SUSTAIN;
 
             var flamNote = new Note(notes[i]);
-            flamNote.flags &= ~Note.NoteFlags.DRUMS_FLAM;
+            flamNote.Flags &= ~Note.NoteFlags.DRUMS_FLAM;
 
-            if ((notes[i].flags & Note.NoteFlags.DRUM_ACTIVATION) != 0)
+            if ((notes[i].Flags & Note.NoteFlags.DRUM_ACTIVATION) != 0)
             {
-                notes[i].flags &= ~Note.NoteFlags.DRUM_ACTIVATION;
-                flamNote.flags |= Note.NoteFlags.DRUM_ACTIVATION;
+                notes[i].Flags &= ~Note.NoteFlags.DRUM_ACTIVATION;
+                flamNote.Flags |= Note.NoteFlags.DRUM_ACTIVATION;
                 playerData[activationIndex].profile = flamNote;
                 activationIndex++;
             }
 
-            switch (notes[i].noteMask)
+            switch (notes[i].FretMask)
             {
                 case 1:
-                    flamNote.noteMask = 2;
+                    flamNote.FretMask = 2;
                     break;
                 case 2:
-                    flamNote.noteMask = 4;
+                    flamNote.FretMask = 4;
                     break;
                 case 4:
-                    notes[i].noteMask = 4;
-                    flamNote.noteMask = 8;
+                    notes[i].FretMask = 4;
+                    flamNote.FretMask = 8;
                     break;
                 case 8:
-                    notes[i].noteMask = 4;
-                    flamNote.noteMask = 8;
+                    notes[i].FretMask = 4;
+                    flamNote.FretMask = 8;
                     break;
                 case 16:
-                    flamNote.noteMask = 32;
+                    flamNote.FretMask = 32;
                     break;
                 case 32:
-                    flamNote.noteMask = 64;
+                    flamNote.FretMask = 64;
                     break;
                 case 64:
-                    notes[i].noteMask = 32;
-                    flamNote.noteMask = 64;
+                    notes[i].FretMask = 32;
+                    flamNote.FretMask = 64;
                     break;
                 default:
                     continue;
             }
 
-            notes[i].next = flamNote;
-            flamNote.previous = notes[i];
+            notes[i].NextNote = flamNote;
+            flamNote.PreviousNote = notes[i];
             notes.Insert(i + 1, flamNote);
             inserted[i + 1] = true;
             i++;
@@ -253,13 +253,13 @@ public static class ChartNoteProcessor
     {
         for (var i = 0; i < notes.Count; i++)
         {
-            if (notes[i].noteMask != 256)
+            if (notes[i].FretMask != 256)
                 continue;
 
-            if (notes[i].previous != null)
-                notes[i].previous.next = notes[i].next;
-            if (notes[i].next != null)
-                notes[i].next.previous = notes[i].previous;
+            if (notes[i].PreviousNote != null)
+                notes[i].PreviousNote.NextNote = notes[i].NextNote;
+            if (notes[i].NextNote != null)
+                notes[i].NextNote.PreviousNote = notes[i].PreviousNote;
 
             notes[i] = null;
         }
@@ -271,8 +271,8 @@ public static class ChartNoteProcessor
     {
         for (var i = 0; i < notes.Count; i++)
         {
-            if (notes[i].noteMask == 256)
-                notes[i].noteMask = 128;
+            if (notes[i].FretMask == 256)
+                notes[i].FretMask = 128;
         }
 
         notes.RemoveAll(n => n == null);
@@ -283,13 +283,13 @@ public static class ChartNoteProcessor
         for (var i = 0; i < notes.Count; i++)
         {
             var note = notes[i];
-            if (note.noteMask != 128)
+            if (note.FretMask != 128)
                 continue;
 
-            if (note.previous != null)
-                note.previous.next = note.next;
-            if (note.next != null)
-                note.next.previous = note.previous;
+            if (note.PreviousNote != null)
+                note.PreviousNote.NextNote = note.NextNote;
+            if (note.NextNote != null)
+                note.NextNote.PreviousNote = note.PreviousNote;
 
             notes[i] = null;
         }
@@ -303,19 +303,19 @@ public static class ChartNoteProcessor
         for (var i = 0; i < notes.Count; i++)
         {
             var note = notes[i];
-            if (lastTick == note.notePosInTicks && i != 0)
+            if (lastTick == note.Tick && i != 0)
             {
                 notes[i] = null;
                 continue;
             }
 
-            lastTick = note.notePosInTicks;
-            if (note.noteMask != 128)
-                note.noteMask = 128;
-            if (note.next != null)
-                note.next = null;
-            if (note.previous != null)
-                note.previous = null;
+            lastTick = note.Tick;
+            if (note.FretMask != 128)
+                note.FretMask = 128;
+            if (note.NextNote != null)
+                note.NextNote = null;
+            if (note.PreviousNote != null)
+                note.PreviousNote = null;
         }
 
         notes.RemoveAll(n => n == null);
@@ -326,8 +326,8 @@ public static class ChartNoteProcessor
         var mask = GetNoteMaskForSustains(instrument);
         foreach (var n in notes)
         {
-            n.noteMask = mask;
-            n.drumNoteType = Articulations.ArticulationType.Strum;
+            n.FretMask = mask;
+            n.Articulation = Articulations.ArticulationType.Strum;
         }
     }
 
@@ -402,22 +402,22 @@ public static class ChartNoteProcessor
 
         foreach (var note in notes)
         {
-            if ((note.noteMask & noteMask) != 0)
+            if ((note.FretMask & noteMask) != 0)
                 continue;
 
-            if (!isDrums && (note.isExtendedSustain || note.noteMask == mask))
+            if (!isDrums && (note.IsExtendedSustain || note.FretMask == mask))
                 continue;
 
-            var bitCount = ColorConverter.CountBits(note.noteMask);
+            var bitCount = ColorConverter.CountBits(note.FretMask);
             ushort newMask = 0;
-            var rawFrets = (ushort)(note.intendedNoteMask & 127);
+            var rawFrets = (ushort)(note.ChordMask & 127);
 
             if (isDrums && previousRaw != 0 && previousRaw == rawFrets)
             {
                 var index = 0;
                 foreach (var fret in ColorConverter.GetFretBits(rawFrets))
                 {
-                    if (fret == note.noteMask)
+                    if (fret == note.FretMask)
                     {
                         newMask = ColorConverter.SelectBit(previousMask, index);
                         break;
@@ -441,7 +441,7 @@ public static class ChartNoteProcessor
 
             if (isDrums)
             {
-                if (lastTick == note.notePosInTicks)
+                if (lastTick == note.Tick)
                 {
                     chordMask |= newMask;
                 }
@@ -458,8 +458,8 @@ public static class ChartNoteProcessor
                 previousMask = newMask;
             }
 
-            note.noteMask = newMask;
-            lastTick = note.notePosInTicks;
+            note.FretMask = newMask;
+            lastTick = note.Tick;
         }
     }
 
@@ -473,7 +473,7 @@ public static class ChartNoteProcessor
             case Instrument.GHLiveCoop:
                 foreach (var n in notes)
                 {
-                    ushort originalMask = n.noteMask;
+                    ushort originalMask = n.FretMask;
                     if (originalMask == 63)
                         continue;
 
@@ -493,7 +493,7 @@ public static class ChartNoteProcessor
                     if ((originalMask & 64) != 0)
                         newMask |= 64;
 
-                    n.noteMask = newMask;
+                    n.FretMask = newMask;
                 }
 
                 break;
@@ -505,7 +505,7 @@ public static class ChartNoteProcessor
             case Instrument.Keys:
                 foreach (var n in notes)
                 {
-                    ushort originalMask = n.noteMask;
+                    ushort originalMask = n.FretMask;
                     if (originalMask == 31)
                         continue;
 
@@ -524,7 +524,7 @@ public static class ChartNoteProcessor
                     if ((originalMask & 64) != 0)
                         newMask |= 64;
 
-                    n.noteMask = newMask;
+                    n.FretMask = newMask;
                 }
 
                 break;
@@ -533,39 +533,39 @@ public static class ChartNoteProcessor
             case Instrument.ProDrums:
                 foreach (var n in notes)
                 {
-                    ushort originalMask = n.noteMask;
+                    ushort originalMask = n.FretMask;
                     if (originalMask == 15)
                         continue;
 
                     if ((originalMask & (1 << 0)) != 0)
-                        n.noteMask = 1 << 3;
+                        n.FretMask = 1 << 3;
                     if ((originalMask & (1 << 1)) != 0)
-                        n.noteMask = 1 << 2;
+                        n.FretMask = 1 << 2;
                     if ((originalMask & (1 << 2)) != 0)
-                        n.noteMask = 1 << 1;
+                        n.FretMask = 1 << 1;
                     if ((originalMask & (1 << 3)) != 0)
-                        n.noteMask = 1 << 0;
+                        n.FretMask = 1 << 0;
                 }
 
                 foreach (var n in notes)
                 {
-                    ushort originalMask = n.noteMask;
-                    ushort diff = (ushort)(n.intendedNoteMask ^ originalMask);
+                    ushort originalMask = n.FretMask;
+                    ushort diff = (ushort)(n.ChordMask ^ originalMask);
                     if (originalMask == 15)
                         continue;
 
                     if ((originalMask & (1 << 4)) != 0 && (diff & (1 << 3)) == 0)
-                        n.noteMask = 1 << 6;
+                        n.FretMask = 1 << 6;
                     if ((originalMask & (1 << 4)) != 0 && (diff & (1 << 3)) != 0)
-                        n.noteMask = 1 << 5;
+                        n.FretMask = 1 << 5;
                     if ((originalMask & (1 << 5)) != 0 && (diff & (1 << 2)) == 0)
-                        n.noteMask = 1 << 5;
+                        n.FretMask = 1 << 5;
                     if ((originalMask & (1 << 5)) != 0 && (diff & (1 << 2)) != 0)
-                        n.noteMask = 1 << 4;
+                        n.FretMask = 1 << 4;
                     if ((originalMask & (1 << 6)) != 0 && (diff & (1 << 1)) == 0)
-                        n.noteMask = 1 << 4;
+                        n.FretMask = 1 << 4;
                     if ((originalMask & (1 << 6)) != 0 && (diff & (1 << 1)) != 0)
-                        n.noteMask = 1 << 5;
+                        n.FretMask = 1 << 5;
                 }
 
                 break;
@@ -589,40 +589,40 @@ public static class ChartNoteProcessor
         for (var n = 0; n < notes.Count; n++)
         {
             var note = notes[n];
-            note.fretCount = ColorConverter.CountBits(note.noteMask);
+            note.FretCount = ColorConverter.CountBits(note.FretMask);
 
-            if (note.notePosInTicks == lastTick)
+            if (note.Tick == lastTick)
                 continue;
 
-            lastTick = note.notePosInTicks;
-            var rawCount = ColorConverter.CountBits(note.intendedNoteMask);
-            if (rawCount >= 3 || note.noteMask == openMask)
+            lastTick = note.Tick;
+            var rawCount = ColorConverter.CountBits(note.ChordMask);
+            if (rawCount >= 3 || note.FretMask == openMask)
                 continue;
 
-            if (!note.isExtendedSustain)
+            if (!note.IsExtendedSustain)
                 sustainStartIndex = n;
 
             var target = note;
-            var blocked = note.intendedNoteMask;
+            var blocked = note.ChordMask;
 
-            if (note.isExtendedSustain && rawCount <= 2)
+            if (note.IsExtendedSustain && rawCount <= 2)
             {
-                if (note.isChord)
+                if (note.IsChord)
                 {
-                    foreach (var chordNote in note.chord)
+                    foreach (var chordNote in note.Chord)
                     {
-                        if (target.position > chordNote.position)
+                        if (target.FretMask > chordNote.FretMask)
                             target = chordNote;
                     }
                 }
 
-                blocked |= ChordHelpers.GetChordBits(notes, target.notePosInTicks, sustainStartIndex);
+                blocked |= ChordHelpers.GetChordBits(notes, target.Tick, sustainStartIndex);
 
                 var searchStart = 0;
                 var index = n;
                 while (n > 0)
                 {
-                    if (notes[index].notePosInTicks != target.notePosInTicks)
+                    if (notes[index].Tick != target.Tick)
                     {
                         searchStart = index;
                         break;
@@ -631,12 +631,12 @@ public static class ChartNoteProcessor
                     index--;
                 }
 
-                if (target.sustainLength > 0)
+                if (target.TickLength > 0)
                 {
-                    foreach (var linked in ChordHelpers.EnumerateLinked<Note>(notes, target.notePosInTicks,
-                                 (uint)target.sustainLength, searchStart))
+                    foreach (var linked in ChordHelpers.EnumerateLinked<Note>(notes, target.Tick,
+                                 (uint)target.TickLength, searchStart))
                     {
-                        blocked |= linked.noteMask;
+                        blocked |= linked.FretMask;
                     }
                 }
             }
@@ -648,10 +648,10 @@ public static class ChartNoteProcessor
                 topFret = 16;
 
             ushort fret;
-            var targetRaw = target.intendedNoteMask;
+            var targetRaw = target.ChordMask;
             bool movingDown;
 
-            if ((target.noteMask & topFret) != 0)
+            if ((target.FretMask & topFret) != 0)
             {
                 fret = ColorConverter.SelectBit(targetRaw, 0);
                 movingDown = true;
@@ -663,11 +663,11 @@ public static class ChartNoteProcessor
                 movingDown = false;
             }
 
-            if (lastRaw == targetRaw && !target.isExtendedSustain)
+            if (lastRaw == targetRaw && !target.IsExtendedSustain)
             {
-                target.noteMask |= lastAddedFret;
+                target.FretMask |= lastAddedFret;
                 if (ColorConverter.CountBits(previousRaw) > 1)
-                    target.flags |= Note.NoteFlags.CHORD;
+                    target.Flags |= Note.NoteFlags.CHORD;
             }
             else
             {
@@ -703,16 +703,16 @@ public static class ChartNoteProcessor
                         break;
                 } while (attempts < 12);
 
-                lastRaw = target.intendedNoteMask;
+                lastRaw = target.ChordMask;
 
                 if (attempts < 12)
                 {
-                    target.noteMask |= fret;
-                    target.flags |= Note.NoteFlags.CHORD;
+                    target.FretMask |= fret;
+                    target.Flags |= Note.NoteFlags.CHORD;
                     lastAddedFret = fret;
                 }
 
-                previousRaw = target.intendedNoteMask;
+                previousRaw = target.ChordMask;
             }
         }
     }
@@ -721,7 +721,7 @@ public static class ChartNoteProcessor
     {
         foreach (var n in notes)
         {
-            ushort originalMask = n.noteMask;
+            ushort originalMask = n.FretMask;
             ushort newMask = 0;
 
             if ((originalMask & 64) != 0)
@@ -744,7 +744,7 @@ public static class ChartNoteProcessor
                     newMask |= 32;
             }
 
-            n.noteMask = newMask;
+            n.FretMask = newMask;
         }
     }
 

@@ -131,7 +131,7 @@ public static class ChartProcessor
 		while (chord.MoveNext())
 		{
 			Note current = chord.Current;
-			if (current.Mask == target)
+			if (current.FretMask == target)
 			{
 				return current;
 			}
@@ -156,7 +156,7 @@ public static class ChartProcessor
 		while (chord.MoveNext())
 		{
 			Note current = chord.Current;
-			if (current.Mask == target)
+			if (current.FretMask == target)
 			{
 				return current;
 			}
@@ -435,14 +435,14 @@ public static class ChartProcessor
 		{
 			int i = ChordHelpers.FindNextWithMask(notes, laneEvent.Tick - 1, padMask, 0);
 			Note firstNote = notes[i];
-			ushort laneMask = FindChordNote(firstNote, laneNote: true).Mask;
+			ushort laneMask = FindChordNote(firstNote, laneNote: true).FretMask;
 			Note secondNote = null;
 			if (laneEvent.IsDouble)
 			{
 				int j = ChordHelpers.FindNextWithMask(notes, firstNote.Tick, padMask, i);
 				secondNote = notes[j];
 				Note secondLaneNote = FindChordNote(secondNote);
-				laneMask |= secondLaneNote.Mask;
+				laneMask |= secondLaneNote.FretMask;
 			}
 			int lastIndex = ChordHelpers.FindFirstAfter(notes, laneEvent.Tick + laneEvent.TickLength + 1, i);
 			if (lastIndex == -1)
@@ -454,7 +454,7 @@ public static class ChartProcessor
 			{
 				for (int j = i; j <= lastIndex; j++)
 				{
-					if ((notes[j].Mask & laneMask) != 0)
+					if ((notes[j].FretMask & laneMask) != 0)
 					{
 						if (laneEvent.IsDouble)
 						{
@@ -675,10 +675,10 @@ public static class ChartProcessor
 				}
 			}
 			Note note = new Note(source.Time, length, mask, source.Velocity, flags, source.Tick, (int)source.TickLength);
-			if (note.IsDisjoint)
+			if (note.HasLinkedNotes)
 			{
-				previousNote.Next = note;
-				note.Previous = previousNote;
+				previousNote.NextNote = note;
+				note.PreviousNote = previousNote;
 			}
 			list.Add(note);
 			previousNote = note;
@@ -840,11 +840,11 @@ public static class ChartProcessor
 	private static bool MergeIntoChord(ushort mask, Note lastNote)
 	{
 		Note.LaneFlags lanes = ToLaneMask(mask);
-		for (Note note = lastNote; note != null; note = note.Previous)
+		for (Note note = lastNote; note != null; note = note.PreviousNote)
 		{
-			if ((ToLaneMask(note.Mask) & lanes) != 0)
+			if ((ToLaneMask(note.FretMask) & lanes) != 0)
 			{
-				note.Mask |= (byte)mask;
+				note.FretMask |= (byte)mask;
 				return true;
 			}
 		}
@@ -924,7 +924,7 @@ public static class ChartProcessor
 			Note firstNote = null;
 			foreach (var (index, note) in ChordHelpers.EnumerateRange(notes, solo.StartTick, solo.EndTick, searchIndex))
 			{
-				if (note.IsSoloStart && !inSolo)
+				if (note.IsSoloBegin && !inSolo)
 				{
 					inSolo = true;
 					firstNote = note;
@@ -938,7 +938,7 @@ public static class ChartProcessor
 				{
 					noteCount++;
 				}
-				if (isDrums && note.ChordCount != 1 && note.Next != null)
+				if (isDrums && note.ChordSize != 1 && note.NextNote != null)
 				{
 					continue;
 				}
@@ -976,7 +976,7 @@ public static class ChartProcessor
 		Note.ChordEnumerator chord;
 		foreach (Note note in notes)
 		{
-			if (!inSolo && note.IsSoloStart)
+			if (!inSolo && note.IsSoloBegin)
 			{
 				inSolo = true;
 				soloMarked = false;
@@ -995,7 +995,7 @@ public static class ChartProcessor
 			}
 			if (inSolo)
 			{
-				if (!soloMarked && !note.IsSoloStart)
+				if (!soloMarked && !note.IsSoloBegin)
 				{
 					soloMarked = true;
 					chord = note.Chord.GetEnumerator();
@@ -1004,7 +1004,7 @@ public static class ChartProcessor
 						chord.Current.Flags |= Note.NoteFlags.SOLO_BEGIN;
 					}
 				}
-				if (note.IsSoloStart)
+				if (note.IsSoloBegin)
 				{
 					soloMarked = true;
 				}

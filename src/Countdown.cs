@@ -55,7 +55,7 @@ public class Countdown : MonoBehaviour {
             bool showCountdown = false;
             if (nextNote != trackedNote) {
                 trackedNote = nextNote;
-                showCountdown = nextNote.StartTime >= gameManager.SongTime + MinimumGap;
+                showCountdown = nextNote.Time >= gameManager.SongTime + MinimumGap;
             }
 
             if (!showCountdown) {
@@ -65,7 +65,7 @@ public class Countdown : MonoBehaviour {
 
             int targetCount = progressTracker.GetBeatIndex(player.NextNote);
             double startTime = player.LastNote.EndTime;
-            double endTime = nextNote.StartTime;
+            double endTime = nextNote.Time;
             double duration = endTime - startTime;
 
             isRunning = true;

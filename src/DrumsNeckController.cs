@@ -307,10 +307,10 @@ public class DrumsNeckController : BaseNeckController
     {
         if (isSatHacked == true)
         {
-            foreach (Note item in fretPackage.chord)
+            foreach (Note item in fretPackage.Chord)
             {
                 int laneIndex = 4;
-                ushort singleFretCheck = item.fret;
+                ushort singleFretCheck = item.FretMask;
 
                 if (flipNotes == true)
                 {
@@ -336,14 +336,14 @@ public class DrumsNeckController : BaseNeckController
             }
         }
 
-        ushort validatedFret = fretPackage.fret;
+        ushort validatedFret = fretPackage.FretMask;
 
         if (flipNotes == true)
         {
             validatedFret = MapModernFrets(validatedFret);
         }
 
-        if (fretPackage.fret == 128) //"zero" or open notes are handled individually
+        if (fretPackage.FretMask == 128) //"zero" or open notes are handled individually
         {
             if (GameOptions.isADV && (isSingle != true))
             {
@@ -368,12 +368,12 @@ public class DrumsNeckController : BaseNeckController
 
                     if (GameOptions.isADV)
                     {
-                        if (fretPackage.hasAccent && fretPackage.ghostIsSingle)
+                        if (fretPackage.IsAccent && fretPackage.ghostIsSingle)
                         {
                             AccentHitAnimators[i].RestartHighlighted(isGreen);
                             accentParticles[i].Play();
                         }
-                        else if (fretPackage.hasAccent && fretPackage.ghostIsDouble)
+                        else if (fretPackage.IsAccent && fretPackage.ghostIsDouble)
                         {
                             AccentAnimators[i].RestartHighlighted(isGreen);
                         }

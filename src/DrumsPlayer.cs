@@ -79,7 +79,7 @@ public class DrumsPlayer : BasePlayer
 
     protected override void ScoreNote(Note note, int speed = 50)
     {
-        if (note.HasBonus)
+        if (note.HasExtraPoints)
         {
             speed += LowPadsMask;
         }
@@ -92,7 +92,7 @@ public class DrumsPlayer : BasePlayer
 
     protected override bool MatchesLaneMask(Note s, ushort states)
     {
-        return (states & s.Lanes) == s.Lanes;
+        return (states & s.FretMask) == s.FretMask;
     }
 
     private void HandleOverhit(ushort states)
@@ -143,10 +143,10 @@ public class DrumsPlayer : BasePlayer
                         {
                             pendingActivation = s;
                         }
-                        if (((ushort)((PressedFretMask ^ handled) & PressedFretMask) & s.Lanes) != 0)
+                        if (((ushort)((PressedFretMask ^ handled) & PressedFretMask) & s.FretMask) != 0)
                         {
-                            handled |= s.Lanes;
-                            if (!Input.ManualStarPower && CanActivateStarPower && s.IsActivationNote)
+                            handled |= s.FretMask;
+                            if (!Input.ManualStarPower && CanActivateStarPower && s.IsDrumActivation)
                             {
                                 ActivateStarPower();
                             }
@@ -154,7 +154,7 @@ public class DrumsPlayer : BasePlayer
                             {
                                 debounce_counter = 0;
                                 forgiveness_counter = 0;
-                                RegisterLaneHit(s.Lanes);
+                                RegisterLaneHit(s.FretMask);
                                 StartPlayDrumsLaneValue(s);
                             }
                             LastTimingOffset = (float)i;
@@ -183,7 +183,7 @@ public class DrumsPlayer : BasePlayer
             {
                 debounce_counter = 0;
                 forgiveness_counter = 0;
-                RegisterLaneHit(pendingActivation.Lanes);
+                RegisterLaneHit(pendingActivation.FretMask);
                 StartPlayDrumsLaneValue(pendingActivation);
             }
             OnNoteHit(pendingActivation);
@@ -198,7 +198,7 @@ public class DrumsPlayer : BasePlayer
 
     protected override bool CanHitNote(Note s, ushort states)
     {
-        return (states & s.Lanes) == s.Lanes;
+        return (states & s.FretMask) == s.FretMask;
     }
 
     protected override void HandleBotInput()
@@ -211,11 +211,11 @@ public class DrumsPlayer : BasePlayer
         while (n.MoveNext())
         {
             Note s = n.Current;
-            PressedFretMask |= s.Lanes;
+            PressedFretMask |= s.FretMask;
             if (s.IsAccent || s.IsGhost)
             {
                 int velocity = s.IsGhost ? (int)drumroll_expected_buffer_ms - 1 : s.IsAccent ? 127 : 0;
-                switch (s.Lanes)
+                switch (s.FretMask)
                 {
                     case SnareFlag:
                         _plrStatus.Snare = velocity;
@@ -338,12 +338,12 @@ public class DrumsPlayer : BasePlayer
         {
             ResetDrumroll();
         }
-        if ((last_state_mask & note.Lanes) == 0)
+        if ((last_state_mask & note.FretMask) == 0)
         {
             can_drumroll_chord = (note.Flags & Note.NoteFlags.DRUMS_LANE_DOUBLE) != 0;
             metronome_state = false;
-            last_state_mask |= note.Lanes;
-            state_mask_change |= note.Lanes;
+            last_state_mask |= note.FretMask;
+            state_mask_change |= note.FretMask;
             drumroll_note_time = ControllerLights.SongTime;
         }
     }
@@ -397,7 +397,7 @@ public class DrumsPlayer : BasePlayer
             neckController.HandleNoteEvent(note, false, IsStarPowerEnabled);
         }
 
-        if (note.Lanes == KickFlag)
+        if (note.FretMask == KickFlag)
         {
             CameraShaker.Shake(new Vector3(0f, 0.0225f, 0f), 0.25f);
         }
@@ -405,7 +405,7 @@ public class DrumsPlayer : BasePlayer
 
     protected override void OnNoteHit(Note eachNote)
     {
-        if ((eachNote.Lanes & KickMask) == 0 && last_state_mask != 0 && (eachNote.Flags & (Note.NoteFlags.DRUMS_LANE | Note.NoteFlags.DRUMS_LANE_DOUBLE)) == 0)
+        if ((eachNote.FretMask & KickMask) == 0 && last_state_mask != 0 && (eachNote.Flags & (Note.NoteFlags.DRUMS_LANE | Note.NoteFlags.DRUMS_LANE_DOUBLE)) == 0)
         {
             forgiveness_counter++;
             if (forgiveness_counter >= 3u)
@@ -450,7 +450,7 @@ public class DrumsPlayer : BasePlayer
         base.OnNoteHit(eachNote);
         ScoreNote(eachNote, 50);
         PlayHitNote(eachNote);
-        int num = BassAudioManager.GetLaneIndexModern(AudioHandle, eachNote.IsCymbal, eachNote.IsTom, eachNote.Lanes == KickFlag, eachNote.IsExtendedSustain);
+        int num = BassAudioManager.GetLaneIndexModern(AudioHandle, eachNote.IsCymbal, eachNote.IsTom, eachNote.FretMask == KickFlag, eachNote.IsExtendedSustain);
         if (!InStarPowerWindow)
         {
             BassAudioManager.Instance.SetStemVolume(num, true, -1f);
@@ -508,40 +508,40 @@ public class DrumsPlayer : BasePlayer
 
     protected override bool IsLaneHeldInRoll(Note s, ushort states)
     {
-        return (states & s.Lanes) == s.Lanes;
+        return (states & s.FretMask) == s.FretMask;
     }
 
     private int GetNoteVelocity(Note note)
     {
-        if (note.Lanes == SnareFlag)
+        if (note.FretMask == SnareFlag)
         {
             return _plrStatus.Snare;
         }
-        else if (note.Lanes == Tom1Flag)
+        else if (note.FretMask == Tom1Flag)
         {
             return _plrStatus.Tom1;
         }
-        else if (note.Lanes == Tom2Flag)
+        else if (note.FretMask == Tom2Flag)
         {
             return _plrStatus.Tom2;
         }
-        else if (note.Lanes == Tom3Flag)
+        else if (note.FretMask == Tom3Flag)
         {
             return _plrStatus.Tom3;
         }
-        else if (note.Lanes == KickFlag)
+        else if (note.FretMask == KickFlag)
         {
             return _plrStatus.Kick;
         }
-        else if (note.Lanes == Cymbal1Flag)
+        else if (note.FretMask == Cymbal1Flag)
         {
             return _plrStatus.Cymbal1;
         }
-        else if (note.Lanes == Cymbal2Flag)
+        else if (note.FretMask == Cymbal2Flag)
         {
             return _plrStatus.Cymbal2;
         }
-        else if (note.Lanes == Cymbal3Flag)
+        else if (note.FretMask == Cymbal3Flag)
         {
             return _plrStatus.Cymbal3;
         }
@@ -550,12 +550,12 @@ public class DrumsPlayer : BasePlayer
 
     public override void ProcessMissedNote(Note eachNote)
     {
-        if (CanActivateStarPower && eachNote.IsActivationNote)
+        if (CanActivateStarPower && eachNote.IsDrumActivation)
         {
             OnNoteHit(eachNote);
             return;
         }
-        if ((eachNote.Lanes & last_state_mask) != 0)
+        if ((eachNote.FretMask & last_state_mask) != 0)
         {
             if (debounce_counter < (can_drumroll_chord ? COMBO_MAX_DRUM_NOTES : HOPO_MAX_DRUM_NOTES))
             {
@@ -564,24 +564,24 @@ public class DrumsPlayer : BasePlayer
                 return;
             }
         }
-        if ((eachNote.Flags & Note.NoteFlags.DRUMS_LANE_DOUBLE) != 0 && last_state_mask != 0 && (last_state_mask & eachNote.Lanes) == 0)
+        if ((eachNote.Flags & Note.NoteFlags.DRUMS_LANE_DOUBLE) != 0 && last_state_mask != 0 && (last_state_mask & eachNote.FretMask) == 0)
         {
             StartPlayDrumsLaneValue(eachNote);
             debounce_counter++;
             OnNoteHit(eachNote);
             return;
         }
-        if ((eachNote.Lanes & last_state_mask) != 0 && ControllerLights.SongTime - last_drum_note_time < TIMING_OUTER)
+        if ((eachNote.FretMask & last_state_mask) != 0 && ControllerLights.SongTime - last_drum_note_time < TIMING_OUTER)
         {
             OnNoteHit(eachNote);
             return;
         }
-        if ((eachNote.Lanes & KickMask) == 0)
+        if ((eachNote.FretMask & KickMask) == 0)
         {
             ResetDrumroll();
         }
         base.ProcessMissedNote(eachNote);
-        int num = BassAudioManager.GetLaneIndexModern(AudioHandle, eachNote.IsCymbal, eachNote.IsTom, eachNote.Lanes == KickFlag, eachNote.IsExtendedSustain);
+        int num = BassAudioManager.GetLaneIndexModern(AudioHandle, eachNote.IsCymbal, eachNote.IsTom, eachNote.FretMask == KickFlag, eachNote.IsExtendedSustain);
         if (!InStarPowerWindow)
         {
             BassAudioManager.Instance.SetStemVolume(num, false, -1f);

@@ -22,7 +22,7 @@ public class GHLNeckController : BaseNeckController
 		{
 			return;
 		}
-		if ((note.Frets & 5) != 0)
+		if ((note.FretMask & 5) != 0)
 		{
 			this.HeadAnimators[1].RestartHighlighted(highlighted);
 			if (playAnimation)
@@ -30,7 +30,7 @@ public class GHLNeckController : BaseNeckController
 				this.SpriteAnimators[0].RestartAndPlay();
 			}
 		}
-		if ((note.Frets & -2) != 0)
+		if ((note.FretMask & -2) != 0)
 		{
 			this.HeadAnimators[0].RestartHighlighted(highlighted);
 			if (playAnimation)
@@ -38,7 +38,7 @@ public class GHLNeckController : BaseNeckController
 				this.SpriteAnimators[0].Replay();
 			}
 		}
-		if ((note.Frets & 35) != 0)
+		if ((note.FretMask & 35) != 0)
 		{
 			this.HeadAnimators[4].RestartHighlighted(highlighted);
 			if (playAnimation)
@@ -46,7 +46,7 @@ public class GHLNeckController : BaseNeckController
 				this.SpriteAnimators[6].Restart();
 			}
 		}
-		if ((note.Frets & -25) != 0)
+		if ((note.FretMask & -25) != 0)
 		{
 			this.HeadAnimators[5].RestartHighlighted(highlighted);
 			this.HeadAnimators[3].RestartHighlighted(highlighted);
@@ -149,7 +149,7 @@ public class GHLNeckController : BaseNeckController
 		{
 			return;
 		}
-		if ((note.Frets & -65) != 0)
+		if ((note.FretMask & -65) != 0)
 		{
 			this.HeadAnimators[1].RestartHighlighted(highlighted);
 			if (playAnimation)
@@ -157,7 +157,7 @@ public class GHLNeckController : BaseNeckController
 				this.SpriteAnimators[0].Play();
 			}
 		}
-		if ((note.Frets & -101) != 0)
+		if ((note.FretMask & -101) != 0)
 		{
 			this.HeadAnimators[0].RestartHighlighted(highlighted);
 			if (playAnimation)
@@ -165,7 +165,7 @@ public class GHLNeckController : BaseNeckController
 				this.SpriteAnimators[1].RestartAndPlay();
 			}
 		}
-		if ((note.Frets & 47) != 0)
+		if ((note.FretMask & 47) != 0)
 		{
 			this.HeadAnimators[8].RestartHighlighted(highlighted);
 			if (playAnimation)
@@ -173,7 +173,7 @@ public class GHLNeckController : BaseNeckController
 				this.SpriteAnimators[7].RestartAndPlay();
 			}
 		}
-		if ((note.Frets & -88) != 0)
+		if ((note.FretMask & -88) != 0)
 		{
 			this.HeadAnimators[4].RestartHighlighted(highlighted);
 			this.HeadAnimators[6].RestartHighlighted(highlighted);
@@ -218,7 +218,7 @@ public class GHLNeckController : BaseNeckController
 		{
 			return;
 		}
-		if ((note.Frets & 69) != 0)
+		if ((note.FretMask & 69) != 0)
 		{
 			this.HeadAnimators[0].RestartHighlighted(highlighted);
 			if (playAnimation)
@@ -226,7 +226,7 @@ public class GHLNeckController : BaseNeckController
 				this.SpriteAnimators[1].Restart();
 			}
 		}
-		if ((note.Frets & 10) != 0)
+		if ((note.FretMask & 10) != 0)
 		{
 			this.HeadAnimators[1].RestartHighlighted(highlighted);
 			if (playAnimation)
@@ -234,7 +234,7 @@ public class GHLNeckController : BaseNeckController
 				this.SpriteAnimators[1].Replay();
 			}
 		}
-		if ((note.Frets & 61) != 0)
+		if ((note.FretMask & 61) != 0)
 		{
 			this.HeadAnimators[2].RestartHighlighted(highlighted);
 			if (playAnimation)
@@ -242,7 +242,7 @@ public class GHLNeckController : BaseNeckController
 				this.SpriteAnimators[6].RestartAndPlay();
 			}
 		}
-		if ((note.Frets & -3) != 0)
+		if ((note.FretMask & -3) != 0)
 		{
 			this.HeadAnimators[4].RestartHighlighted(highlighted);
 			this.HeadAnimators[6].RestartHighlighted(highlighted);
@@ -331,7 +331,7 @@ public class GHLNeckController : BaseNeckController
 		{
 			return;
 		}
-		if ((note.Frets & 9) != 0)
+		if ((note.FretMask & 9) != 0)
 		{
 			this.HeadAnimators[0].RestartHighlighted(highlighted);
 			if (playAnimation)
@@ -339,7 +339,7 @@ public class GHLNeckController : BaseNeckController
 				this.SpriteAnimators[0].Restart();
 			}
 		}
-		if ((note.Frets & 18) != 0)
+		if ((note.FretMask & 18) != 0)
 		{
 			this.HeadAnimators[1].RestartHighlighted(highlighted);
 			if (playAnimation)
@@ -347,7 +347,7 @@ public class GHLNeckController : BaseNeckController
 				this.SpriteAnimators[1].Restart();
 			}
 		}
-		if ((note.Frets & 36) != 0)
+		if ((note.FretMask & 36) != 0)
 		{
 			this.HeadAnimators[2].RestartHighlighted(highlighted);
 			if (playAnimation)
@@ -355,7 +355,7 @@ public class GHLNeckController : BaseNeckController
 				this.SpriteAnimators[2].Restart();
 			}
 		}
-		if ((note.Frets & 64) != 0)
+		if ((note.FretMask & 64) != 0)
 		{
 			this.HeadAnimators[3].RestartHighlighted(highlighted);
 			this.HeadAnimators[4].RestartHighlighted(highlighted);

@@ -79,25 +79,25 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 				break;
 			}
 			Note noteStrumming = basePlayer.Notes[num4];
-			if (noteStrumming.timestampMS - gameManager.TimeInGreenNotes > timeScale)
+			if (noteStrumming.Time - gameManager.TimeInGreenNotes > timeScale)
 			{
 				break;
 			}
-			float num5 = ColorConverter.CalcNoteYPosition(noteStrumming.timestampMS, gameManager.TimeInGreenNotes, timeOffset, noteSpeed);
-			float num6 = noteStrumming.sustain * noteSpeed;
-			if (num == 0 && noteStrumming.timestampMS + noteStrumming.sustain < visibleStart)
+			float num5 = ColorConverter.CalcNoteYPosition(noteStrumming.Time, gameManager.TimeInGreenNotes, timeOffset, noteSpeed);
+			float num6 = noteStrumming.Length * noteSpeed;
+			if (num == 0 && noteStrumming.Time + noteStrumming.Length < visibleStart)
 			{
 				noteCursor++;
 				continue;
 			}
-			if (noteStrumming.isUnplayable && !noteStrumming.isCompleted)
+			if (noteStrumming.WasHit && !noteStrumming.IsReleased)
 			{
 				num++;
 				continue;
 			}
-			if (!noteStrumming.isInvisible)
+			if (!noteStrumming.WasHit)
 			{
-				ushort noteFlag = noteStrumming.noteFlag;
+				ushort noteFlag = noteStrumming.FretMask;
 				ushort num7 = (ushort)ChartProcessor.ToLaneMask(noteFlag);
 				for (int i = 0; i < 4; i++)
 				{
@@ -105,7 +105,7 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 					{
 						continue;
 					}
-					if (!noteStrumming.isInvisible && !noteStrumming.IsChordNoteNonSelected)
+					if (!noteStrumming.WasHit && !noteStrumming.IsSlave)
 					{
 						pos.z = num5;
 						noteObjects[num2].SetActive(!modChartActive);
@@ -120,7 +120,7 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 						noteRenderers[num2].SetPositions(pos, i, noteStrumming, basePlayer.IsStarPowerEnabled, basePlayer.Input.Profile.leftyFlip.GetBoolValue);
 						num2++;
 					}
-					if (noteStrumming.sustain > 0f)
+					if (noteStrumming.Length > 0f)
 					{
 						GameObject gameObject = SustainObjects[num3];
 						SpriteRenderer spriteRenderer = SustainBodyRenderers[num3];
@@ -134,7 +134,7 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 						gameObject.transform.localPosition = new Vector3(num8, 0f, num5);
 						spriteRenderer.sortingOrder = -100;
 						SustainCapRenderers[num3].sortingOrder = 0;
-						if (noteStrumming.isCompleted)
+						if (noteStrumming.IsReleased)
 						{
 							spriteRenderer.color = Color.white;
 							spriteRenderer.sprite = Sustains[2];
@@ -149,7 +149,7 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 							{
 								spriteRenderer.color = SharedMask.SixFretSustainColors[i];
 							}
-							if (noteStrumming.isCrazySustain)
+							if (noteStrumming.IsExtendedSustain)
 							{
 								spriteRenderer.sprite = Sustains[1];
 							}
@@ -171,9 +171,9 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 		{
 			foreach (Note currentStarPowerStrumming in notes)
 			{
-				float num6 = ((!gameManager.IsPaused) ? currentStarPowerStrumming.sustain : (currentStarPowerStrumming.endTimestampMS - (float)gameManager.TimeInGreenNotes)) * noteSpeed;
-				byte b = (byte)(currentStarPowerStrumming.noteFlag >> 3);
-				byte b2 = (byte)(currentStarPowerStrumming.noteFlag & 7);
+				float num6 = ((!gameManager.IsPaused) ? currentStarPowerStrumming.Length : (currentStarPowerStrumming.EndTime - (float)gameManager.TimeInGreenNotes)) * noteSpeed;
+				byte b = (byte)(currentStarPowerStrumming.FretMask >> 3);
+				byte b2 = (byte)(currentStarPowerStrumming.FretMask & 7);
 				byte b3 = (byte)(b | b2);
 				for (int j = 0; j < 4; j++)
 				{
@@ -193,7 +193,7 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 						num9 = 0f;
 					}
 					gameObject2.transform.localPosition = new Vector3(num9, 0f, timeOffset);
-					if (basePlayer.IsStarPowerEnabled || (currentStarPowerStrumming.isHOPO && ((BaseGuitarPlayer)basePlayer).StringChangeTimer > 0f))
+					if (basePlayer.IsStarPowerEnabled || (currentStarPowerStrumming.IsHopo() && ((BaseGuitarPlayer)basePlayer).StringChangeTimer > 0f))
 					{
 						spriteRenderer2.color = SharedMask.SixFretGuitarSustainSpActive;
 					}

@@ -79,7 +79,7 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 			{
 				break;
 			}
-			if (noteIndex == noteCursor && note.Time + note.SortKey < visibleStart)
+			if (noteIndex == noteCursor && note.Time + note.Length < visibleStart)
 			{
 				noteCursor++;
 				noteIndex = noteCursor;
@@ -99,7 +99,7 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 					{
 						PositionOpenFlagNotes(note, zPosition);
 					}
-					if (note.SortKey > 0f)
+					if (note.Length > 0f)
 					{
 						PositionOpenSustainNotes(note, zPosition);
 					}
@@ -180,7 +180,7 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 
 	protected void DrawSustain(Note note, Vector3 position)
 	{
-		float num = ((!gameManager.IsPaused) ? note.SortKey : (note.EndTime - (float)gameManager.TimeInGreenNotes)) * noteSpeed;
+		float num = ((!gameManager.IsPaused) ? note.Length : (note.EndTime - (float)gameManager.TimeInGreenNotes)) * noteSpeed;
 		ColorConverter.NoteCursor enumerator = ColorConverter.FromMask(note.FretMask).GetCursor();
 		while (enumerator.MoveNext())
 		{
@@ -292,7 +292,7 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 
 	protected void PositionOpenSustainNotes(Note note, float zPosition)
 	{
-		float num = note.SortKey * noteSpeed;
+		float num = note.Length * noteSpeed;
 		ColorConverter.NoteCursor enumerator = ColorConverter.FromMask(note.FretMask).GetCursor();
 		while (enumerator.MoveNext())
 		{

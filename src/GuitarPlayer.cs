@@ -43,7 +43,7 @@ public sealed class GuitarPlayer : BaseGuitarPlayer
 
     protected override bool CanHitNote(Note note, ushort pressedMask)
     {
-        var targetMask = note.UsesAlternateMask ? note.AlternateMask : note.NoteMask;
+        var targetMask = note.HasLinkedNotes ? note.ChordMask : note.FretMask;
         if (pressedMask == targetMask)
         {
             return true;
@@ -168,7 +168,7 @@ public sealed class GuitarPlayer : BaseGuitarPlayer
     protected override void AddActiveNote(Note note)
     {
         base.AddActiveNote(note);
-        ControllerLights.ChangeNotifier.OnNoteHit(this, note, note.NoteMask);
+        ControllerLights.ChangeNotifier.OnNoteHit(this, note, note.FretMask);
     }
 
     protected override void HandleHumanInput()

@@ -36,7 +36,7 @@ public class PlayerNetworkData : ChartObject
     {
         get
         {
-            return this.profile.Id;
+            return this.profile.FretMask;
         }
     }
 

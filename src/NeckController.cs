@@ -21,7 +21,7 @@ public class NeckController : BaseNeckController
     
     public override void OnNoteStateChanged(Note note, bool animateSprites, bool highlighted)
     {
-        bool flag = ( (float) note.GetSustainTicks() > 1442f );
+        bool flag = ( (float) note.TickLength > 1442f );
         if (note.FretMask == 64)
         {
             if (effectsEnabled && !openHitSuppressed)
@@ -221,7 +221,7 @@ public class NeckController : BaseNeckController
 
     public override void HandleNoteEvent(Note note, bool animateSprites, bool highlighted)
     {
-        bool flag = ( (float) note.SustainLength > 0f );
+        bool flag = ( (float) note.TickLength > 0f );
         if (note.FretMask == 64)
         {
             if (effectsEnabled && !openHitSuppressed)
@@ -339,7 +339,7 @@ public class NeckController : BaseNeckController
 
     public override void OnSpecialNoteStateChanged(Note note, bool animateSprites, bool highlighted)
     {
-        bool flag = ( (float) note.SustainLength > 1287f );
+        bool flag = ( (float) note.TickLength > 1287f );
         if (note.FretMask == 64)
         {
             if (effectsEnabled && !openHitSuppressed)

@@ -26,9 +26,7 @@ public class Note : ChartObject
 		DRUMS_TOM = 0x20000u,
 		DRUMS_SNARE = 0x40000u,
 		FORCED = 0x80000u,
-		TAP = 0x100000u,
-		StarPower = STAR_POWER,
-		StarPowerEnd = STAR_POWER_END
+		TAP = 0x100000u
 	}
 
 	[Flags]
@@ -132,11 +130,11 @@ public class Note : ChartObject
 
 	private float time;
 
-	private float sortKey;
+	private float length;
 
-	private uint time2;
+	private uint tick;
 
-	private int linkCount;
+	private int tickLength;
 
 	private bool isFlagged;
 
@@ -158,22 +156,22 @@ public class Note : ChartObject
 
 	public NoteFlags Flags;
 
-	public ChordEnumerator Siblings => new ChordEnumerator(this);
+	public ChordEnumerator Chord => new ChordEnumerator(this);
 
 	public int FretCount = -1;
 
-	public Note(float time, float sortKey, ushort fretMask, Articulations.ArticulationType articulation, NoteFlags flags, uint time2, int linkCount)
+	public Note(float time, float length, ushort fretMask, Articulations.ArticulationType articulation, NoteFlags flags, uint tick, int tickLength)
 	{
 		Time = time;
-		SortKey = sortKey;
+		Length = length;
 		FretMask = fretMask;
 		Articulation = articulation;
 		Flags = flags;
-		Time2 = time2;
-		LinkCount = linkCount;
+		Tick = tick;
+		TickLength = tickLength;
 	}
 
-	public float EndTime => Time + SortKey;
+	public float EndTime => Time + Length;
 
 	public bool IsStarPower => (Flags & NoteFlags.STAR_POWER) != 0;
 
@@ -199,7 +197,7 @@ public class Note : ChartObject
 		get
 		{
 			int num = 0;
-			ChordEnumerator enumerator = Siblings.GetEnumerator();
+			ChordEnumerator enumerator = Chord.GetEnumerator();
 			while (enumerator.MoveNext())
 			{
 				_ = enumerator.Current;
@@ -216,11 +214,6 @@ public class Note : ChartObject
 
 	public bool HasHighFrets => (FretMask & 0x70) != 0;
 
-	public bool CountsAsMiss()
-	{
-		return !WasHit && WasMissed;
-	}
-
 	public bool IsStrum()
 	{
 		return Articulation == Articulations.ArticulationType.Strum;
@@ -230,10 +223,11 @@ public class Note : ChartObject
 
 	public bool IsOpenNote => (FretMask & (ushort)FretFlags.Open) != 0;
 
-	public bool IsHopoOrTap => IsPlayable || IsTap;
+	public bool IsHopoOrTap => IsHopo() || IsTap;
 
 	public bool IsSoloEnd => (Flags & NoteFlags.SOLO_END) != 0;
 
+	/// <summary>A chord of sustains of different lengths is split into linked notes; each is hit by the whole chord's frets.</summary>
 	public bool HasLinkedNotes => (Flags & NoteFlags.DISJOINT) != 0;
 
 	public bool IsHopo()
@@ -252,8 +246,6 @@ public class Note : ChartObject
 			isFlagged = value;
 		}
 	}
-
-	public bool IsPlayable => Articulation == Articulations.ArticulationType.Hopo;
 
 	public bool IsTom => (Flags & NoteFlags.DRUMS_TOM) != 0;
 
@@ -279,12 +271,12 @@ public class Note : ChartObject
 		}
 	}
 
-	public ushort LaneMask
+	public ushort ChordMask
 	{
 		get
 		{
 			ushort num = 0;
-			ChordEnumerator enumerator = Siblings.GetEnumerator();
+			ChordEnumerator enumerator = Chord.GetEnumerator();
 			while (enumerator.MoveNext())
 			{
 				Note note = enumerator.Current;
@@ -296,15 +288,15 @@ public class Note : ChartObject
 
 	public bool IsCymbal => (Flags & NoteFlags.DRUMS_CYMBAL) != 0;
 
-	public float SortKey
+	public float Length
 	{
 		get
 		{
-			return sortKey;
+			return length;
 		}
 		set
 		{
-			sortKey = value;
+			length = value;
 		}
 	}
 
@@ -317,53 +309,46 @@ public class Note : ChartObject
 	public Note(Note other)
 	{
 		Time = other.Time;
-		SortKey = other.SortKey;
+		Length = other.Length;
 		FretMask = other.FretMask;
 		Articulation = other.Articulation;
 		Flags = other.Flags;
-		Time2 = other.Time2;
-		LinkCount = other.LinkCount;
+		Tick = other.Tick;
+		TickLength = other.TickLength;
 	}
 
-	public uint Time2
+	public uint Tick
 	{
 		get
 		{
-			return time2;
+			return tick;
 		}
 		set
 		{
-			time2 = value;
+			tick = value;
 		}
-	}
-
-	public bool IsStrummed => Articulation == Articulations.ArticulationType.Strum;
-
-	public float GetSortKey()
-	{
-		return sortKey;
 	}
 
 	public bool IsDrumActivation => (Flags & NoteFlags.DRUM_ACTIVATION) != 0;
 
 	public bool IsSoloBegin => (Flags & NoteFlags.SOLO_BEGIN) != 0;
 
-	public int LinkCount
+	public int TickLength
 	{
 		get
 		{
-			return linkCount;
+			return tickLength;
 		}
 		set
 		{
-			linkCount = value;
+			tickLength = value;
 		}
 	}
 
 	private float? holdTime;
 
 	/// <summary>The sustain time left to hold, in seconds: the note's length until play changes it.</summary>
-	public float HoldTime { get => holdTime ?? SortKey; set => holdTime = value; }
+	public float HoldTime { get => holdTime ?? Length; set => holdTime = value; }
 
 	public bool IsSustainComplete;
 
@@ -371,130 +356,18 @@ public class Note : ChartObject
 
 	public bool HasExtraHold;
 
-	/// <summary>A chord of sustains of different lengths is split into linked notes; each is hit by the whole chord's frets.</summary>
-	public bool UsesAlternateMask => HasLinkedNotes;
-
-	public ushort AlternateMask => ChordMask;
-
-	public uint Tick { get => Time2; set => Time2 = value; }
-
-	public uint notePosInTicks { get => Time2; set => Time2 = value; }
-
-	public int TickLength { get => LinkCount; set => LinkCount = value; }
-
-	public int SustainLength { get => LinkCount; set => LinkCount = value; }
-
-	public int sustainLength => LinkCount;
-
-	public float Length => SortKey;
-
-	public float sustain => SortKey;
-
-	public float StartTime => Time;
-
-	public float timestampMS => Time;
-
-	public float endTimestampMS => EndTime;
-
-	public ushort noteMask { get => FretMask; set => FretMask = value; }
-
-	public ushort Mask { get => FretMask; set => FretMask = value; }
-
-	public ushort Lanes => FretMask;
-
-	public ushort Frets => FretMask;
-
-	public ushort fret => FretMask;
-
-	public ushort noteFlag => FretMask;
-
-	public ushort ChordMask => LaneMask;
-
-	public ushort intendedNoteMask => LaneMask;
-
-	public bool HasChordMask => HasLinkedNotes;
-
-	public NoteFlags flags { get => Flags; set => Flags = value; }
-
-	public Note Next { get => NextNote; set => NextNote = value; }
-
-	public Note next { get => NextNote; set => NextNote = value; }
-
-	public Note Previous { get => PreviousNote; set => PreviousNote = value; }
-
-	public Note previous { get => PreviousNote; set => PreviousNote = value; }
-
-	public ChordEnumerator Chord => Siblings;
-
-	public ChordEnumerator ChordNotes => Siblings;
-
-	public ChordEnumerator chord => Siblings;
-
-	public int chordSize => ChordSize;
-
-	public int ChordCount => ChordSize;
-
-	public int NoteCount => FretCount;
-
-	public int fretCount { get => FretCount; set => FretCount = value; }
-
-	public Articulations.ArticulationType drumNoteType { get => Articulation; set => Articulation = value; }
-
-	public bool WasReleased { get => IsReleased; set => IsReleased = value; }
-
-	public bool isChord => IsChord;
-
-	public bool IsDisjoint => HasLinkedNotes;
-
 	public bool IsExtendedSustain => (Flags & NoteFlags.EXTENDED_SUSTAIN) != 0;
 
-	public bool isExtendedSustain => IsExtendedSustain;
-
-	public bool isCrazySustain => IsExtendedSustain;
-
-	public bool IsSoloStart => IsSoloBegin;
-
-	public bool IsActivationNote => IsDrumActivation;
-
-	public bool IsPhraseNote => IsStarPower;
-
-	public bool isSphere => IsHopo();
-
-	public bool isHOPO => IsHopo();
-
-	/// <summary>What the guitar players' strum paths read as IsHopo: a note that a strum may hit (a strum note or a HOPO, not a tap).</summary>
+	/// <summary>A note that a strum may hit: a strum note or a HOPO, not a tap.</summary>
 	public bool IsStrummable => !IsTap;
 
 	public bool IsForcedHopo => IsHopo() && (Flags & NoteFlags.FORCED) != 0;
 
 	public bool IsNaturalHopo => IsHopoOrTap && (Flags & NoteFlags.FORCED) == 0;
 
-	public bool IsUnscored => IsSlave;
-
 	public bool HasExtraPoints => (Flags & NoteFlags.DRUMS_FLAM) != 0;
-
-	public bool HasBonus => HasExtraPoints;
-
-	/// <summary>A disjoint chord's other note, hit with its chord: with IsUnscored, the results leave it out of the notes.</summary>
-	public bool IsBonus => (Flags & NoteFlags.DISJOINT) != 0;
-
-	public bool isInvisible => WasHit;
-
-	public bool isUnplayable => WasHit;
-
-	public bool isCompleted => IsReleased;
-
-	public bool IsChordNoteNonSelected => IsSlave;
-
-	public bool hasAccent => IsAccent;
 
 	public bool ghostIsSingle => (Flags & NoteFlags.DRUMS_LANE_DOUBLE) == 0;
 
 	public bool ghostIsDouble => (Flags & NoteFlags.DRUMS_LANE_DOUBLE) != 0;
-
-	public int GetSustainTicks() => LinkCount;
-
-	public ushort position => FretMask;
-
-	public ushort Id => FretMask;
 }

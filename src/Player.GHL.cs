@@ -113,7 +113,7 @@ public sealed class GHLPlayer : BaseGuitarPlayer
 
     protected override bool CanHitNote2(Note note, ushort pressedButtons)
     {
-        var pressedMask = note.UsesAlternateMask ? note.AlternateMask : note.FretMask;
+        var pressedMask = note.HasLinkedNotes ? note.ChordMask : note.FretMask;
 
         if (SoloTrackOnly && pressedButtons != pressedMask && (pressedButtons & pressedMask) == pressedMask)
             return true;
@@ -231,7 +231,7 @@ public sealed class GHLPlayer : BaseGuitarPlayer
 
     protected override bool CanHitNote(Note note, ushort pressedButtons)
     {
-        var pressedMask = note.UsesAlternateMask ? note.AlternateMask : note.FretMask;
+        var pressedMask = note.HasLinkedNotes ? note.ChordMask : note.FretMask;
 
         if (SoloTrackOnly && pressedButtons != pressedMask && (pressedButtons & pressedMask) == pressedMask)
             return true;

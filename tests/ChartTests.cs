@@ -20,9 +20,9 @@ public class ChartTests
 			Articulation.Strum, Articulation.Strum, Articulation.Hopo }, notes.Take(9).Select(n => n.Articulation));
 		Assert.True(notes[4].IsChord);
 		Assert.True(notes[8].IsForcedHopo && !notes[8].IsNaturalHopo && notes[2].IsNaturalHopo && (notes[5].Flags & Flags.TAP) != 0);
-		Assert.Equal(0.5f, notes[7].SortKey, 3);
+		Assert.Equal(0.5f, notes[7].Length, 3);
 		Assert.Equal(4.25f, notes[12].Time, 3);
-		Assert.Equal(0.5f, notes[13].SortKey, 3);
+		Assert.Equal(0.5f, notes[13].Length, 3);
 		Assert.Equal(new[] { Flags.STAR_POWER, Flags.STAR_POWER | Flags.STAR_POWER_END }, notes.Skip(9).Take(2).Select(n => n.Flags));
 		Assert.True(notes[11].IsSoloBegin && notes[12].IsSoloEnd);
 		Assert.Same(notes[14], notes[13].NextNote);

@@ -286,9 +286,9 @@ public class NoteTrack
             Note note = SourceTrack.Notes[i], charted = SourceTrack.Charted[i];
             note.Tick = charted.Tick;
             note.Time = charted.Time;
-            note.SustainLength = charted.SustainLength;
+            note.TickLength = charted.TickLength;
             note.WasHit = note.WasMissed = note.IsHeld = note.IsReleased = note.IsSustainComplete = false;
-            note.HoldTime = note.SortKey;
+            note.HoldTime = note.Length;
         }
     }
 }
