@@ -45,11 +45,6 @@ public class ScoreManager : MonoBehaviour
 
 	public StarProgress starProgress;
 
-	public void RemovePlayerStars(int playerIndex)
-	{
-		starProgress.AddProgressFromZero(-players[playerIndex].CalculateBaseScore());
-	}
-
 	private void UpdateStreakDisplay()
 	{
 		if (lastCombo != totalCombo)
@@ -69,11 +64,6 @@ public class ScoreManager : MonoBehaviour
 		{
 			IndicatorTransform.localPosition = indicatorPosition;
 		}
-	}
-
-	public void ReducePlayerStars(int playerIndex)
-	{
-		starProgress.AddProgressFromZero(-players[playerIndex].CalculateBaseScore());
 	}
 
 	private System.Collections.IEnumerator Start()
