@@ -635,7 +635,7 @@ public abstract class BasePlayer : MonoBehaviour
 		}
 		else if(!Input.Profile.isRemotePlayer && Input.RewiredPlayer.GetButtonDown(16))
 		{
-			gameManager.ResetTrack(Input);
+			gameManager.Pause(Input);
 		}
 		if(!gameManager.IsPaused || CHNetManager.Instance.IsOnline) ProcessNotes();
 		if(StarPowerActive)

@@ -217,7 +217,7 @@ public class GameManager : MonoBehaviour
     }
 
     /// <summary>The pause (a player's Start): holds the song and opens the pause menu; from the fourth pause on the score is not saved.</summary>
-    public void ResetTrack(PlayerControl player)
+    public void Pause(PlayerControl player)
     {
         if (SongEnded) return;
         IsPaused = true;
