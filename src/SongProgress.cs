@@ -36,16 +36,16 @@ public class SongProgress : MonoBehaviour
 
 	private void FixedUpdate()
 	{
-		if (!(gameManager.musicPlayTime < 0.0))
+		if (!(gameManager.SongTime < 0.0))
 		{
 			float num;
 			if (!GlobalVariables.Instance.hasStimVideo)
 			{
-				num = (float)(gameManager.musicPlayTime / gameManager.songTotalTime);
+				num = (float)(gameManager.SongTime / gameManager.songTotalTime);
 			}
 			else
 			{
-				num = (float)((gameManager.musicPlayTime - gameManager.stimVideoPlayedTime) / (gameManager.songTotalTime - gameManager.stimVideoPlayedTime));
+				num = (float)((gameManager.SongTime - gameManager.stimVideoPlayedTime) / (gameManager.songTotalTime - gameManager.stimVideoPlayedTime));
 			}
 			num = Mathf.Clamp(num, 0f, 1f);
 			markerPosition.x = markerStartX + (markerEndX - markerStartX) * num;

@@ -31,7 +31,6 @@ public class GameManager : MonoBehaviour
 
     public GlobalVariables Globals => GlobalVariables.Instance;
     public float DeltaTime => Time.deltaTime;
-    public double musicPlayTime => SongTime;
     public uint CurrentTick => Chart.TimeToTick((float)SongTime, false);
 
     /// <summary>The video latency, as the offset of the notes' shown time from the song time.</summary>
