@@ -9,18 +9,18 @@ public static class ChartNoteProcessor
     {
         switch (instrument)
         {
-            case Instrument.GHLiveGuitar:
-            case Instrument.GHLiveBass:
-            case Instrument.GHLiveRhythm:
-            case Instrument.GHLiveCoop:
+            case Instrument.GHLGuitar:
+            case Instrument.GHLBass:
+            case Instrument.GHLRhythm:
+            case Instrument.GHLCoop:
 
                 return 64;
 
-            case Instrument.Guitar:
+            case Instrument.Lead:
             case Instrument.Bass:
             case Instrument.Rhythm:
             case Instrument.GuitarCoop:
-            case Instrument.Keys:
+            case Instrument.Keyboard:
 
                 return 64;
 
@@ -375,17 +375,17 @@ public static class ChartNoteProcessor
         flags.range = 0;
         switch (instrument)
         {
-            case Instrument.GHLiveGuitar:
-            case Instrument.GHLiveBass:
-            case Instrument.GHLiveRhythm:
-            case Instrument.GHLiveCoop:
+            case Instrument.GHLGuitar:
+            case Instrument.GHLBass:
+            case Instrument.GHLRhythm:
+            case Instrument.GHLCoop:
                 flags.range = 6;
                 break;
-            case Instrument.Guitar:
+            case Instrument.Lead:
             case Instrument.Bass:
             case Instrument.Rhythm:
             case Instrument.GuitarCoop:
-            case Instrument.Keys:
+            case Instrument.Keyboard:
                 flags.range = 5;
                 break;
             case Instrument.ProDrums:
@@ -467,10 +467,10 @@ public static class ChartNoteProcessor
     {
         switch (instrument)
         {
-            case Instrument.GHLiveGuitar:
-            case Instrument.GHLiveBass:
-            case Instrument.GHLiveRhythm:
-            case Instrument.GHLiveCoop:
+            case Instrument.GHLGuitar:
+            case Instrument.GHLBass:
+            case Instrument.GHLRhythm:
+            case Instrument.GHLCoop:
                 foreach (var n in notes)
                 {
                     ushort originalMask = n.FretMask;
@@ -498,11 +498,11 @@ public static class ChartNoteProcessor
 
                 break;
 
-            case Instrument.Guitar:
+            case Instrument.Lead:
             case Instrument.Bass:
             case Instrument.Rhythm:
             case Instrument.GuitarCoop:
-            case Instrument.Keys:
+            case Instrument.Keyboard:
                 foreach (var n in notes)
                 {
                     ushort originalMask = n.FretMask;

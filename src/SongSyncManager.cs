@@ -152,7 +152,7 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 		if (this.gameManager.Players != null && playerIndex < this.gameManager.Players.Length)
 		{
 			this.gameManager.Players[playerIndex].gameObject.SetActive(false);
-			if (GlobalVariables.Instance.CurrentGameMode == GameMode.Singleplayer)
+			if (GlobalVariables.Instance.CurrentGameMode == GameMode.Standard)
 			{
 				this.gameManager.GetComponent<ScoreManager>().DeductPlayerStars(playerIndex);
 				return;

@@ -14,13 +14,7 @@ namespace StrikeCore
         GHLRhythm,
         GHLCoop,
         Drums,
-        ProDrums,
-        Guitar = Lead,
-        Keys = Keyboard,
-        GHLiveGuitar = GHLGuitar,
-        GHLiveBass = GHLBass,
-        GHLiveRhythm = GHLRhythm,
-        GHLiveCoop = GHLCoop
+        ProDrums
     }
 
     public enum Difficulty
@@ -43,8 +37,7 @@ namespace StrikeCore
     {
         Standard,
         Versus,
-        Training,
-        Singleplayer = Standard
+        Training
     }
 
     [Flags]
