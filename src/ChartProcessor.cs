@@ -101,10 +101,10 @@ public static class ChartProcessor
 						uint endTick = endEvent.Tick + 1;
 						FretTiming solo = new FretTiming
 						{
-							BaseLength = chart.TickToTime(track.Events[i].Tick),
-							Offset = chart.TimeBetween(startTick, endTick),
+							StartTime = chart.TickToTime(track.Events[i].Tick),
+							Length = chart.TimeBetween(startTick, endTick),
 							StartTick = startTick,
-							Repeat = (int)(endTick - startTick),
+							TickLength = (int)(endTick - startTick),
 							EndTick = endTick
 						};
 						track.SoloSections.Add(solo);
@@ -313,7 +313,7 @@ public static class ChartProcessor
 				track.SoloSections.RemoveAt(j--);
 				continue;
 			}
-			solo.Stage = noteCount;
+			solo.NoteCount = noteCount;
 			Note.ChordEnumerator chord = firstNote.Chord.GetEnumerator();
 			while (chord.MoveNext())
 			{
@@ -944,17 +944,17 @@ public static class ChartProcessor
 				}
 				if (note.IsSoloEnd)
 				{
-					if (noteCount != solo.Stage)
+					if (noteCount != solo.NoteCount)
 					{
 						FretTiming trimmed = new FretTiming
 						{
-							BaseLength = firstNote.Time,
-							Offset = note.Time + note.Length - firstNote.Time,
-							Stage = noteCount,
+							StartTime = firstNote.Time,
+							Length = note.Time + note.Length - firstNote.Time,
+							NoteCount = noteCount,
 							StartTick = firstNote.Tick,
-							Repeat = (int)(note.Tick + note.TickLength - firstNote.Tick)
+							TickLength = (int)(note.Tick + note.TickLength - firstNote.Tick)
 						};
-						trimmed.EndTick = trimmed.StartTick + (uint)trimmed.Repeat;
+						trimmed.EndTick = trimmed.StartTick + (uint)trimmed.TickLength;
 						list.Add(trimmed);
 					}
 					else

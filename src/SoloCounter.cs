@@ -133,8 +133,8 @@ public class SoloCounter : MonoBehaviour
         count = -1;
         Percent = 0;
         lastpercentage = -1;
-        noteCount = Phrases[soloIndex].Stage;
-        soloEndTime = Phrases[soloIndex].TotalLength;
+        noteCount = Phrases[soloIndex].NoteCount;
+        soloEndTime = Phrases[soloIndex].EndTime;
         UpdateDisplay();
         if (HideRoutine != null)
         {

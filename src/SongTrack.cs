@@ -109,13 +109,13 @@ public class Articulations
 
 public class FretTiming
 {
-    public float BaseLength;
-    public float Offset;
+    public float StartTime;
+    public float Length;
     public uint StartTick;
     public uint EndTick;
-    public int Repeat;
-    public int Stage;
-    public float TotalLength => BaseLength + Offset;
+    public int TickLength;
+    public int NoteCount;
+    public float EndTime => StartTime + Length;
 }
 
 public class StarPowerPhrase

@@ -113,9 +113,9 @@ public class ChartTests
 
 		var notes = ChartFixture.Load("five.chart", Instrument.Lead, ControllerType.FiveFret, data: chart).Notes;
 		var solo = ChartProcessor.BuildSoloSections(chart, notes, ChartData.Instrument.Guitar, ChartData.DifficultyLevel.Expert).Single();
-		Assert.Equal((1536u, 1801u, 2), (solo.StartTick, solo.EndTick, solo.Stage));
-		solo.Stage = 3; // a stage that its notes don't match: the solo is trimmed to them, 0.25 s long
-		Assert.Equal(0.25f, ChartProcessor.BuildSoloSections(chart, notes, ChartData.Instrument.Guitar, ChartData.DifficultyLevel.Expert).Single().Offset, 3);
+		Assert.Equal((1536u, 1801u, 2), (solo.StartTick, solo.EndTick, solo.NoteCount));
+		solo.NoteCount = 3; // a note count that its notes don't match: the solo is trimmed to them, 0.25 s long
+		Assert.Equal(0.25f, ChartProcessor.BuildSoloSections(chart, notes, ChartData.Instrument.Guitar, ChartData.DifficultyLevel.Expert).Single().Length, 3);
 
 		string folder = Directory.CreateTempSubdirectory().FullName;
 		File.Copy(ChartFixture.PathOf("five.chart"), Path.Combine(folder, "notes.chart"));
