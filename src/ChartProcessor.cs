@@ -674,7 +674,7 @@ public static class ChartProcessor
 					flags |= Note.NoteFlags.DISJOINT | Note.NoteFlags.SLAVE | Note.NoteFlags.EXTENDED_SUSTAIN;
 				}
 			}
-			Note note = new Note(source.Time, length, mask, source.Velocity, flags, source.Tick, (int)source.TickLength);
+			Note note = new Note(source.Time, length, mask, source.Articulation, flags, source.Tick, (int)source.TickLength);
 			if (note.HasLinkedNotes)
 			{
 				previousNote.NextNote = note;

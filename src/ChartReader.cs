@@ -176,7 +176,7 @@ public static class ChartReader
                     Tick = tick,
                     TickLength = fret.length,
                     Time = chart.TickToTime(tick),
-                    Velocity = type,
+                    Articulation = type,
                     Flags = (forced ? Articulations.RawNoteFlags.FORCED : 0) | (tap ? Articulations.RawNoteFlags.TAP : 0)
                         | (groups.Count > 1 ? Articulations.RawNoteFlags.DISJOINT : 0)
                 };
@@ -227,7 +227,7 @@ public static class ChartReader
                 Tick = tick,
                 TickLength = n.Length,
                 Time = chart.TickToTime(tick),
-                Velocity = Articulations.ArticulationType.Strum,
+                Articulation = Articulations.ArticulationType.Strum,
                 Flags = (values.Contains(33 + pad) ? Articulations.RawNoteFlags.ACCENT : 0)
                     | (values.Contains(39 + pad) ? Articulations.RawNoteFlags.GHOST : 0)
                     | (values.Contains(109) ? Articulations.RawNoteFlags.FLAM : 0)

@@ -78,7 +78,7 @@ public class Articulations
     public uint TickLength;
     public float Time;
     /// <summary>Strum, HOPO or tap, as the chart and the natural HOPO rule make it.</summary>
-    public ArticulationType Velocity;
+    public ArticulationType Articulation;
     public Articulations ChordParent;
     public readonly List<Articulations> Chord = new List<Articulations>();
 
