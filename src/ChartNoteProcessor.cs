@@ -14,7 +14,7 @@ public static class ChartNoteProcessor
             case Instrument.GHLRhythm:
             case Instrument.GHLCoop:
 
-                return 64;
+                return (ushort)Note.FretFlags.Open;
 
             case Instrument.Lead:
             case Instrument.Bass:
@@ -22,12 +22,12 @@ public static class ChartNoteProcessor
             case Instrument.GuitarCoop:
             case Instrument.Keyboard:
 
-                return 64;
+                return (ushort)Note.FretFlags.Open;
 
             case Instrument.Drums:
             case Instrument.ProDrums:
 
-                return 128 | 256;
+                return (ushort)(Note.DrumPads.KickOrange | Note.DrumPads.DoubleKickOrange);
 
             default:
                 return 0;
@@ -582,9 +582,9 @@ public static class ChartNoteProcessor
         ushort openMask;
 
         if (controllerType == ControllerType.GHLiveGuitar)
-            openMask = 64;
+            openMask = (ushort)Note.FretFlags.Open;
         else
-            openMask = 64;
+            openMask = (ushort)Note.FretFlags.Open;
 
         for (var n = 0; n < notes.Count; n++)
         {

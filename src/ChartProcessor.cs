@@ -868,7 +868,7 @@ public static class ChartProcessor
 		int mask = note.Mask;
 		if ((mask & 0x20) != 0)
 		{
-			return 64;
+			return (ushort)Note.FretFlags.Open;
 		}
 		return (ushort)mask;
 	}
