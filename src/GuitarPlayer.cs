@@ -9,14 +9,14 @@ public sealed class GuitarPlayer : BaseGuitarPlayer
 
     private static int LowestFret(int mask)
     {
-        if ((mask & 64) != 0)
+        if ((mask & StrumFlag) != 0)
         {
-            return 64;
+            return StrumFlag;
         }
 
-        if ((mask & 1) != 0)
+        if ((mask & FretGreen) != 0)
         {
-            return 1;
+            return FretGreen;
         }
 
         if ((mask & FretRed) != 0)
@@ -24,14 +24,14 @@ public sealed class GuitarPlayer : BaseGuitarPlayer
             return FretRed;
         }
 
-        if ((mask & 4) != 0)
+        if ((mask & FretYellow) != 0)
         {
-            return 4;
+            return FretYellow;
         }
 
-        if ((mask & 8) != 0)
+        if ((mask & FretBlue) != 0)
         {
-            return 8;
+            return FretBlue;
         }
 
         if ((mask & FretOrange) != 0)
@@ -64,8 +64,8 @@ public sealed class GuitarPlayer : BaseGuitarPlayer
                 }
                 else
                 {
-                    var limitHid = LowestFret(targetMask);
-                    if (diff > limitHid)
+                    var lowestFret = LowestFret(targetMask);
+                    if (diff > lowestFret)
                     {
                         return false;
                     }
@@ -76,7 +76,7 @@ public sealed class GuitarPlayer : BaseGuitarPlayer
         else if (SoloTrackOnly)
         {
             var otherOverlap = pressedMask & ~targetMask;
-            var bitsInvIH = targetMask - 1;
+            var lowerFrets = targetMask - 1;
             if (pressedMask != targetMask && (pressedMask & targetMask) == targetMask)
             {
                 if (pressedMask == OpenStrumMask && targetMask != OpenStrumMask)
@@ -87,7 +87,7 @@ public sealed class GuitarPlayer : BaseGuitarPlayer
                 {
                     return false;
                 }
-                if (otherOverlap > targetMask && (pressedMask & bitsInvIH) == 0)
+                if (otherOverlap > targetMask && (pressedMask & lowerFrets) == 0)
                 {
                     return true;
                 }
@@ -133,14 +133,14 @@ public sealed class GuitarPlayer : BaseGuitarPlayer
 
     private static int HighestFret(int mask)
     {
-        if ((mask & 16) != 0)
+        if ((mask & FretOrange) != 0)
         {
-            return 16;
+            return FretOrange;
         }
 
-        if ((mask & 8) != 0)
+        if ((mask & FretBlue) != 0)
         {
-            return 8;
+            return FretBlue;
         }
 
         if ((mask & FretYellow) != 0)
@@ -148,9 +148,9 @@ public sealed class GuitarPlayer : BaseGuitarPlayer
             return FretYellow;
         }
 
-        if ((mask & 2) != 0)
+        if ((mask & FretRed) != 0)
         {
-            return 2;
+            return FretRed;
         }
 
         if ((mask & FretGreen) != 0)
