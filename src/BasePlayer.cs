@@ -48,8 +48,8 @@ public abstract class BasePlayer : MonoBehaviour
 	[HideInInspector]
 	public bool EnableNoteGlow = true;
 	public const int BaseNoteScore = 50;
-	protected float StarPowerAmount = 0.5f;
-	protected float StarPowerGain = 0.0069f, StarPowerDrain = 0.0277f, ActiveStarPowerGain = 0.045f;
+	protected float Health = 0.5f;
+	protected float HealthGain = 0.0069f, HealthDrain = 0.0277f, StarPowerHealthGain = 0.045f;
 	protected List<float> AccuracyHistory = new List<float>(128);
 	public ChartProcessor.LoadedTrack LoadedChart;
 	public List<Note> Notes;
@@ -134,11 +134,11 @@ public abstract class BasePlayer : MonoBehaviour
 			spBar.gameObject.SetActive(false);
 			healthContainer.gameObject.SetActive(false);
 			neckController.HideToggleObjects();
-			StarPowerDrain = 0f;
+			HealthDrain = 0f;
 		}
 		else if(GameOptions.NoFail || CHNetManager.Instance.IsOnline || GlobalVariables.Instance.CurrentGameMode == GameMode.Versus)
 		{
-			StarPowerDrain = 0f;
+			HealthDrain = 0f;
 			healthContainer.gameObject.SetActive(false);
 		}
 		if(GlobalVariables.Instance.CurrentGameMode != GameMode.Versus || GlobalVariables.Instance.IsPacifist) transform.Find("PlayerOverlays/Versus").gameObject.SetActive(false);
@@ -387,21 +387,21 @@ public abstract class BasePlayer : MonoBehaviour
 			return;
 		if( gain  )
 		{
-			if( StarPowerAmount >= 1f ) return;
-			if( StarPowerActive ) StarPowerAmount += ActiveStarPowerGain;
-			else StarPowerAmount += StarPowerGain;
+			if( Health >= 1f ) return;
+			if( StarPowerActive ) Health += StarPowerHealthGain;
+			else Health += HealthGain;
 		}
 		else
 		{
-			StarPowerAmount -= StarPowerDrain;
-			if( StarPowerAmount < 0f && !GlobalVariables.Instance.SongFailed )
+			Health -= HealthDrain;
+			if( Health < 0f && !GlobalVariables.Instance.SongFailed )
 			{
 				GlobalVariables.Instance.SongFailed = true;
 				SfxManager.PlayEffect(SoundEffect2.SongFail);
 				gameManager.FailSong();
 			}
 		}
-		healthContainer.SetHealth(StarPowerAmount);
+		healthContainer.SetHealth(Health);
 	}
 	public void ResetNoteFlags()
 	{
