@@ -59,7 +59,7 @@ public abstract class BasePlayer : MonoBehaviour
 	protected float TimeOffset = 0f;
 	public Note LastNote = new Note(0, 0, 0, Articulations.ArticulationType.Strum, Note.NoteFlags.NONE, 0, 0);
 	protected bool ScaleHitWindow = false, StopOnHit = false;
-	public bool NoStarPowers = false, HiddenNotes = false, SuddenNotes = false, NoSustains = false, SoloTrackOnly = false, ShowTutorial = false;
+	public bool NoStarPowers = false, HiddenNotes = false, SuddenNotes = false, NoSustains = false, SoloTrackOnly = false, Brutal = false;
 	public bool ForceStrum;
 	protected ushort PressedFretMask = 0;
 	protected ushort ReleasedFrets = 0;
@@ -154,7 +154,7 @@ public abstract class BasePlayer : MonoBehaviour
 		NoSustains = Input.Profile.HasModifier(Modifier.NoSustains);
 		SoloTrackOnly = Input.Profile.HasModifier(Modifier.SoloTrackOnly);
 		InstantSwitch = Input.Profile.HasModifier(Modifier.InstantSwitch);
-		ShowTutorial = Input.Profile.HasModifier(Modifier.Brutal);
+		Brutal = Input.Profile.HasModifier(Modifier.Brutal);
 		ForceStrum = Input.Profile.HasModifier(Modifier.ForceStrum);
 		if (SoloTrackOnly || InstantSwitch)
         {
@@ -164,7 +164,7 @@ public abstract class BasePlayer : MonoBehaviour
         {
 			GlobalVariables.Instance.ScoreDisabledReason = ScoreDisableReason.None;
 		}
-		if(ShowTutorial) Fader.Arm();
+		if(Brutal) Fader.Arm();
 		NoteBuffer = new Note[20];
 		colorPalette = new NoteColorPalette();
 		if(Input.Profile.colorProfileName == "Random" && !CHNetManager.Instance.IsOnline)
