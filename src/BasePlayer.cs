@@ -39,7 +39,7 @@ public abstract class BasePlayer : MonoBehaviour
 	[SerializeField]
 	protected TrackSidebarColoring trackSidebarLeft, trackSidebarRight;
 	private NoteColorPalette colorPalette;
-	public NoteEvent CurrentSustain;
+	public NoteEvent CodaSection;
 	[SerializeField]
 	public GameObject[] highwayObjects;
 	protected float BaseHitWindow = 0.07f;
@@ -53,8 +53,8 @@ public abstract class BasePlayer : MonoBehaviour
 	protected List<float> AccuracyHistory = new List<float>(128);
 	public ChartProcessor.LoadedTrack LoadedChart;
 	public List<Note> Notes;
-	public List<DrumLane> SoloSections;
-	public List<PlayerNetworkData> Bars;
+	public List<DrumLane> DrumLanes;
+	public List<PlayerNetworkData> DrumFills;
 	public float LateWindow, EarlyWindow, HitWindowWidth;
 	protected float TimeOffset = 0f;
 	public Note LastNote = new Note(0, 0, 0, Articulations.ArticulationType.Strum, Note.NoteFlags.NONE, 0, 0);
@@ -117,8 +117,8 @@ public abstract class BasePlayer : MonoBehaviour
 	protected abstract void HandleBotInput();
 	protected abstract bool CanHitNote(Note note, ushort fretMask);
 	protected abstract bool CanSustainNote(Note note);
-	protected bool InStarPowerWindow;
-	protected bool WasInStarPowerWindow;
+	protected bool InCoda;
+	protected bool WasInCoda;
 	private bool hasResetOnce;
 	private int cachedBaseScore;
 	protected void PropagateSidebarColoring()
@@ -277,9 +277,9 @@ public abstract class BasePlayer : MonoBehaviour
 			Notes = a.Notes;
 			LoadedChart = a;
 			CountSpecialNotes();
-			Bars = a.DrumFills;
-			SoloSections = a.DrumLanes;
-			CurrentSustain = a.SoloSection;
+			DrumFills = a.DrumFills;
+			DrumLanes = a.DrumLanes;
+			CodaSection = a.CodaSection;
 		}
 		CountdownTimer.gameManager = gameManager;
 		SoloStats.LoadTrackPhrases(gameManager.Chart);
@@ -660,17 +660,17 @@ public abstract class BasePlayer : MonoBehaviour
 			AudioHandle = BassAudioManager.Instance.CountActiveStems(Input.Profile.ChartInstrument);
 			audioStarted = true;
 		}
-		if(CurrentSustain != null)
+		if(CodaSection != null)
 		{
-			WasInStarPowerWindow = InStarPowerWindow;
-			long startTime = CurrentSustain.Flags + CurrentSustain.Lane;
-			if(gameManager.CurrentTick >= CurrentSustain.Flags && (long)gameManager.CurrentTick < startTime)
+			WasInCoda = InCoda;
+			long endTick = CodaSection.Flags + CodaSection.Lane;
+			if(gameManager.CurrentTick >= CodaSection.Flags && (long)gameManager.CurrentTick < endTick)
 			{
-				InStarPowerWindow = true;
+				InCoda = true;
 			}
 			else
 			{
-				InStarPowerWindow = false;
+				InCoda = false;
 			}
 		}
 		neckController.ApplyUpperFrets(PressedFretMask);

@@ -171,7 +171,7 @@ public static class ChartProcessor
 		}
 		return FindFillNote(note, includeKick);
 	}
-	public static NoteEvent FindSoloSection(List<Note> notes, ChartData chart, SongTrack track)
+	public static NoteEvent FindCodaSection(List<Note> notes, ChartData chart, SongTrack track)
 	{
 		if (chart.CodaEvent != null)
 		{
@@ -803,7 +803,7 @@ public static class ChartProcessor
 			ApplyStarPower(loaded.Notes, phrases);
 		}
 		MarkSoloBoundaries(loaded.Notes, track);
-		loaded.SoloSection = FindSoloSection(loaded.Notes, chart, track);
+		loaded.CodaSection = FindCodaSection(loaded.Notes, chart, track);
 		return loaded;
 	}
 	public static void ApplyStarPower(List<Note> notes, List<StarPowerPhrase> phrases)
@@ -1072,7 +1072,7 @@ public static class ChartProcessor
 
 		public List<PlayerNetworkData> DrumFills;
 
-		public NoteEvent SoloSection;
+		public NoteEvent CodaSection;
 	}
 
 	[StructLayout(LayoutKind.Auto)]

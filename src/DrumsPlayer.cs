@@ -97,7 +97,7 @@ public class DrumsPlayer : BasePlayer
 
     private void HandleOverhit(ushort states)
     {
-        if (InStarPowerWindow)
+        if (InCoda)
             return;
 
         if ((states & last_state_mask) == states)
@@ -259,7 +259,7 @@ public class DrumsPlayer : BasePlayer
 
     public void UpdateNotePositions(double time)
     {
-        foreach (PlayerNetworkData bar in Bars)
+        foreach (PlayerNetworkData bar in DrumFills)
         {
             if (bar.PosX > time + TIMING_AUTOMISS)
                 return;
@@ -361,11 +361,11 @@ public class DrumsPlayer : BasePlayer
             manual_skinsize_yuck = false;
         }
 
-        if (InStarPowerWindow)
+        if (InCoda)
         {
             BassAudioManager.Instance.SetInstrumentLevel(ChartData.Instrument.Drums, false, 0.15f);
         }
-        else if (WasInStarPowerWindow)
+        else if (WasInCoda)
         {
             BassAudioManager.Instance.SetInstrumentLevel(ChartData.Instrument.Drums, true, -1f);
         }
@@ -376,7 +376,7 @@ public class DrumsPlayer : BasePlayer
             return;
         }
 
-        if (InStarPowerWindow)
+        if (InCoda)
         {
             PlayBassAudioTrack();
             ProcessPadHits();
@@ -451,7 +451,7 @@ public class DrumsPlayer : BasePlayer
         ScoreNote(eachNote, 50);
         PlayHitNote(eachNote);
         int num = BassAudioManager.GetLaneIndexModern(AudioHandle, eachNote.IsCymbal, eachNote.IsTom, eachNote.FretMask == KickFlag, eachNote.IsExtendedSustain);
-        if (!InStarPowerWindow)
+        if (!InCoda)
         {
             BassAudioManager.Instance.SetStemVolume(num, true, -1f);
         }
@@ -582,7 +582,7 @@ public class DrumsPlayer : BasePlayer
         }
         base.ProcessMissedNote(eachNote);
         int num = BassAudioManager.GetLaneIndexModern(AudioHandle, eachNote.IsCymbal, eachNote.IsTom, eachNote.FretMask == KickFlag, eachNote.IsExtendedSustain);
-        if (!InStarPowerWindow)
+        if (!InCoda)
         {
             BassAudioManager.Instance.SetStemVolume(num, false, -1f);
         }
