@@ -176,7 +176,7 @@ public abstract class BasePlayer : MonoBehaviour
 	}
 	protected virtual void DesaturateFcSprites()
 	{
-		float value = (int)GlobalVariables.Instance.ScoreDisabledReason != 0 ? 0f : 1f;
+		float value = GlobalVariables.Instance.ScoreDisabledReason != ScoreDisableReason.None ? 0f : 1f;
 		foreach(DesaturateSprite d in FcSprites)
 		{
 			d.SetSaturationFive(value);
@@ -273,13 +273,13 @@ public abstract class BasePlayer : MonoBehaviour
 	{
 		if(!GlobalVariables.Instance.IsPacifist)
 		{
-			ChartProcessor.LoadedTrack a = ChartProcessor.LoadTrack(this, gameManager.Chart, true);
-			Notes = a.Notes;
-			LoadedChart = a;
+			ChartProcessor.LoadedTrack loaded = ChartProcessor.LoadTrack(this, gameManager.Chart, true);
+			Notes = loaded.Notes;
+			LoadedChart = loaded;
 			CountSpecialNotes();
-			DrumFills = a.DrumFills;
-			DrumLanes = a.DrumLanes;
-			CodaSection = a.CodaSection;
+			DrumFills = loaded.DrumFills;
+			DrumLanes = loaded.DrumLanes;
+			CodaSection = loaded.CodaSection;
 		}
 		CountdownTimer.gameManager = gameManager;
 		SoloStats.LoadTrackPhrases(gameManager.Chart);
@@ -312,16 +312,16 @@ public abstract class BasePlayer : MonoBehaviour
 	}
 	protected float ComputeTimeRatio( Note previous, Note next, float minWindow, float maxWindow )
 	{
-		float s = 0;
+		float window = 0;
 		if( previous == null || next == null || previous.Time - next.Time == 0 )
 		{
-			s = maxWindow;
+			window = maxWindow;
 		}
 		else
 		{
-			s = Mathf.Clamp( ( next.Time - previous.Time )/2 , minWindow, maxWindow );
+			window = Mathf.Clamp( ( next.Time - previous.Time )/2 , minWindow, maxWindow );
 		}
-		return s;
+		return window;
 	}
 	protected virtual float ApplyModifier(float window)
 	{
@@ -329,10 +329,10 @@ public abstract class BasePlayer : MonoBehaviour
 	}
 	protected float GetNoteWindowValue( Note note, float minWindow, float maxWindow )
 	{
-		int c = ChordHelpers.IndexOfNote<Note>( this.Notes, note, NoteIndex );
-		Note o = ChordHelpers.FindNextChord<Note>( this.Notes, note.Tick, c );
-		Note previous = ChordHelpers.FindPreviousChord<Note>( this.Notes, note.Tick, c, false );
-		float nextWindow = ComputeTimeRatio( note, o, minWindow, maxWindow );
+		int index = ChordHelpers.IndexOfNote<Note>( this.Notes, note, NoteIndex );
+		Note next = ChordHelpers.FindNextChord<Note>( this.Notes, note.Tick, index );
+		Note previous = ChordHelpers.FindPreviousChord<Note>( this.Notes, note.Tick, index, false );
+		float nextWindow = ComputeTimeRatio( note, next, minWindow, maxWindow );
 		float previousWindow = ComputeTimeRatio( previous, note, minWindow, maxWindow );
 		return ApplyModifier( nextWindow + previousWindow );
 	}
@@ -681,7 +681,7 @@ public abstract class BasePlayer : MonoBehaviour
 			return;
 		Note n = Notes[Notes.Count - 1];
 		HasPendingNote = !gameManager.IsPaused && Notes.Count > 0 && NoteIndex > 0 && !n.IsResolved;
-		uint dwNoteDispTime2 = 0;
+		uint previousTick = 0;
 		foreach(Note noteInfo in EnumerableRanges.EnumerateRange<Note>( Notes, NoteIndex, int.MaxValue ) )
 		{
 			if(ScaleHitWindow)
@@ -714,7 +714,7 @@ public abstract class BasePlayer : MonoBehaviour
 				}
 				else
 				{
-					if (noteInfo.Tick != dwNoteDispTime2 || noteInfo.Tick == 0U)
+					if (noteInfo.Tick != previousTick || noteInfo.Tick == 0U)
 					{
 						if (delta <= LateWindow && delta >= EarlyWindow)
 						{
@@ -725,7 +725,7 @@ public abstract class BasePlayer : MonoBehaviour
 							}
 						}
 					}
-					dwNoteDispTime2 = noteInfo.Tick;
+					previousTick = noteInfo.Tick;
 				}
 			}
 		}

@@ -121,7 +121,7 @@ public class ScoreManager : MonoBehaviour
 		if (!GlobalVariables.Instance.IsPracticeMode)
 		{
 			starProgress.SetProgress(totalScore);
-			if (highScore != 0 && !modifiersActive && (int)GlobalVariables.Instance.Modifiers == 0 && combinedScore > highScore && !highScoreFlashed)
+			if (highScore != 0 && !modifiersActive && GlobalVariables.Instance.Modifiers == StrikeCore.Modifier.None && combinedScore > highScore && !highScoreFlashed)
 			{
 				highScoreFlashed = true;
 				StartCoroutine(flashRoutine);
