@@ -296,40 +296,40 @@ public class DrumsPlayer : BasePlayer
 
     private ushort GetLeftyFlipInputFlags(ushort currentPadState)
     {
-        ushort num = 0;
+        ushort flipped = 0;
         if ((currentPadState & Tom3Flag) != 0)
         {
-            num |= SnareFlag;
+            flipped |= SnareFlag;
         }
         if ((currentPadState & Tom1Flag) != 0)
         {
-            num |= Tom2Flag;
+            flipped |= Tom2Flag;
         }
         if ((currentPadState & Tom2Flag) != 0)
         {
-            num |= Tom1Flag;
+            flipped |= Tom1Flag;
         }
         if ((currentPadState & SnareFlag) != 0)
         {
-            num |= Tom3Flag;
+            flipped |= Tom3Flag;
         }
         if ((currentPadState & Cymbal3Flag) != 0)
         {
-            num |= Cymbal3Flag;
+            flipped |= Cymbal3Flag;
         }
         if ((currentPadState & Cymbal1Flag) != 0)
         {
-            num |= Cymbal2Flag;
+            flipped |= Cymbal2Flag;
         }
         if ((currentPadState & Cymbal2Flag) != 0)
         {
-            num |= Cymbal1Flag;
+            flipped |= Cymbal1Flag;
         }
         if ((currentPadState & KickFlag) != 0)
         {
-            num |= KickFlag;
+            flipped |= KickFlag;
         }
-        return num;
+        return flipped;
     }
 
     private void StartPlayDrumsLaneValue(Note note)
@@ -450,10 +450,10 @@ public class DrumsPlayer : BasePlayer
         base.OnNoteHit(eachNote);
         ScoreNote(eachNote, 50);
         PlayHitNote(eachNote);
-        int num = BassAudioManager.GetLaneIndexModern(AudioHandle, eachNote.IsCymbal, eachNote.IsTom, eachNote.FretMask == KickFlag, eachNote.IsExtendedSustain);
+        int stemIndex = BassAudioManager.GetLaneIndexModern(AudioHandle, eachNote.IsCymbal, eachNote.IsTom, eachNote.FretMask == KickFlag, eachNote.IsExtendedSustain);
         if (!InCoda)
         {
-            BassAudioManager.Instance.SetStemVolume(num, true, -1f);
+            BassAudioManager.Instance.SetStemVolume(stemIndex, true, -1f);
         }
     }
 
@@ -581,10 +581,10 @@ public class DrumsPlayer : BasePlayer
             ResetDrumroll();
         }
         base.ProcessMissedNote(eachNote);
-        int num = BassAudioManager.GetLaneIndexModern(AudioHandle, eachNote.IsCymbal, eachNote.IsTom, eachNote.FretMask == KickFlag, eachNote.IsExtendedSustain);
+        int stemIndex = BassAudioManager.GetLaneIndexModern(AudioHandle, eachNote.IsCymbal, eachNote.IsTom, eachNote.FretMask == KickFlag, eachNote.IsExtendedSustain);
         if (!InCoda)
         {
-            BassAudioManager.Instance.SetStemVolume(num, false, -1f);
+            BassAudioManager.Instance.SetStemVolume(stemIndex, false, -1f);
         }
     }
 
@@ -618,25 +618,25 @@ public class DrumsPlayer : BasePlayer
             ushort conditionGate = 0;
             if (AccentShiftButton && ChordButton)
             {
-                int num = 0;
+                int pressedCount = 0;
                 if (YellowButton)
                 {
-                    num += 1;
+                    pressedCount += 1;
                 }
                 if (BlueButton || Right3Button)
                 {
-                    num += 1;
+                    pressedCount += 1;
                 }
                 if (RedButton || Right2Button)
                 {
-                    num += 1;
+                    pressedCount += 1;
                 }
                 if (WhammyButton || (!Right2Button && !Right3Button))
                 {
-                    num += 1;
+                    pressedCount += 1;
                 }
 
-                if (num > 1)
+                if (pressedCount > 1)
                 {
                     if (Right3Button)
                     {
@@ -701,44 +701,44 @@ public class DrumsPlayer : BasePlayer
         {
             if (Input.RewiredPlayer.GetButtonDown(1))
             {
-                float f = Input.RewiredPlayer.GetAxis(1);
-                _plrStatus.Snare = ((NumericGameSetting<int>)Input.Profile.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f - 0.5f) * 2f * 127f));
+                float axis = Input.RewiredPlayer.GetAxis(1);
+                _plrStatus.Snare = Input.Profile.dynamicsMode.CurrentValue == -1 ? -1 : (int)Math.Round((axis - 0.5f) * 2f * 127f);
                 PressedFretMask |= SnareFlag;
             }
             if (Input.RewiredPlayer.GetButtonDown(2))
             {
-                float f2 = Input.RewiredPlayer.GetAxis(2);
-                _plrStatus.Tom1 = ((NumericGameSetting<int>)Input.Profile.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f2 - 0.5f) * 2f * 127f));
+                float axis = Input.RewiredPlayer.GetAxis(2);
+                _plrStatus.Tom1 = Input.Profile.dynamicsMode.CurrentValue == -1 ? -1 : (int)Math.Round((axis - 0.5f) * 2f * 127f);
                 PressedFretMask |= Tom1Flag;
             }
             if (Input.RewiredPlayer.GetButtonDown(3))
             {
-                float f3 = Input.RewiredPlayer.GetAxis(3);
-                _plrStatus.Tom2 = ((NumericGameSetting<int>)Input.Profile.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f3 - 0.5f) * 2f * 127f));
+                float axis = Input.RewiredPlayer.GetAxis(3);
+                _plrStatus.Tom2 = Input.Profile.dynamicsMode.CurrentValue == -1 ? -1 : (int)Math.Round((axis - 0.5f) * 2f * 127f);
                 PressedFretMask |= Tom2Flag;
             }
             if (Input.RewiredPlayer.GetButtonDown(0))
             {
-                float f4 = Input.RewiredPlayer.GetAxis(0);
-                _plrStatus.Tom3 = ((NumericGameSetting<int>)Input.Profile.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f4 - 0.5f) * 2f * 127f));
+                float axis = Input.RewiredPlayer.GetAxis(0);
+                _plrStatus.Tom3 = Input.Profile.dynamicsMode.CurrentValue == -1 ? -1 : (int)Math.Round((axis - 0.5f) * 2f * 127f);
                 PressedFretMask |= Tom3Flag;
             }
             if (Input.RewiredPlayer.GetButtonDown(37))
             {
-                float f5 = Input.RewiredPlayer.GetAxis(37);
-                _plrStatus.Cymbal1 = ((NumericGameSetting<int>)Input.Profile.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f5 - 0.5f) * 2f * 127f));
+                float axis = Input.RewiredPlayer.GetAxis(37);
+                _plrStatus.Cymbal1 = Input.Profile.dynamicsMode.CurrentValue == -1 ? -1 : (int)Math.Round((axis - 0.5f) * 2f * 127f);
                 PressedFretMask |= Cymbal1Flag;
             }
             if (Input.RewiredPlayer.GetButtonDown(38))
             {
-                float f6 = Input.RewiredPlayer.GetAxis(38);
-                _plrStatus.Cymbal2 = ((NumericGameSetting<int>)Input.Profile.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f6 - 0.5f) * 2f * 127f));
+                float axis = Input.RewiredPlayer.GetAxis(38);
+                _plrStatus.Cymbal2 = Input.Profile.dynamicsMode.CurrentValue == -1 ? -1 : (int)Math.Round((axis - 0.5f) * 2f * 127f);
                 PressedFretMask |= Cymbal2Flag;
             }
             if (Input.RewiredPlayer.GetButtonDown(39))
             {
-                float f7 = Input.RewiredPlayer.GetAxis(39);
-                _plrStatus.Cymbal3 = ((NumericGameSetting<int>)Input.Profile.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f7 - 0.5f) * 2f * 127f));
+                float axis = Input.RewiredPlayer.GetAxis(39);
+                _plrStatus.Cymbal3 = Input.Profile.dynamicsMode.CurrentValue == -1 ? -1 : (int)Math.Round((axis - 0.5f) * 2f * 127f);
                 PressedFretMask |= Cymbal3Flag;
             }
         }
@@ -786,7 +786,7 @@ public class DrumsPlayer : BasePlayer
         forgiveness_counter = 0u;
         can_combo_miss = false;
         metronome_state = false;
-        drumroll_expected_buffer_ms = (uint)((NumericGameSetting<int>)Input.Profile.velocityThreshold).CurrentValue;
+        drumroll_expected_buffer_ms = (uint)Input.Profile.velocityThreshold.CurrentValue;
         _plrStatus.ResetToDefaults();
         is_leftyflip = Input.Profile.leftyFlip.GetBoolValue;
         base.Awake();
