@@ -18,7 +18,6 @@ public class DrumsPlayer : BasePlayer
     public const ushort PadsMask = 15;
     public const ushort CymbalsMask = 112;
     public const ushort KickMask = 384;
-    public const int LowPadsMask = 15;
 
     private struct DrumBindings
     {
@@ -68,26 +67,26 @@ public class DrumsPlayer : BasePlayer
     bool use_default_oldskin_enforcement = true;
     uint lefty_overhit_mask = 65u;
 
-    protected override void GainStarPower(float yValue, bool reset)
+    protected override void GainStarPower(float amount, bool phraseAward)
     {
-        if (StarPower < 0.5f && StarPower + yValue >= 0.5f && !StarPowerActive)
+        if (StarPower < 0.5f && StarPower + amount >= 0.5f && !StarPowerActive)
         {
             UpdateNotePositions(ControllerLights.SongTime);
         }
-        base.GainStarPower(yValue, true);
+        base.GainStarPower(amount, true);
     }
 
-    protected override void ScoreNote(Note note, int speed = 50)
+    protected override void ScoreNote(Note note, int pointsPerNote = 50)
     {
         if (note.HasExtraPoints)
         {
-            speed += LowPadsMask;
+            pointsPerNote += 15;
         }
         if (note.IsDynamicHit)
         {
-            speed *= 2;
+            pointsPerNote *= 2;
         }
-        base.ScoreNote(note, speed);
+        base.ScoreNote(note, pointsPerNote);
     }
 
     protected override bool MatchesLaneMask(Note s, ushort states)
@@ -765,7 +764,7 @@ public class DrumsPlayer : BasePlayer
             {
                 _plrStatus.Tom3 = _plrStatus.Cymbal3;
             }
-            PressedFretMask = (ushort)((PressedFretMask & LowPadsMask) | ((PressedFretMask & CymbalsMask) >> 3));
+            PressedFretMask = (ushort)((PressedFretMask & PadsMask) | ((PressedFretMask & CymbalsMask) >> 3));
         }
         if (Input.RewiredPlayer.GetButtonDown(4) || Input.RewiredPlayer.GetButtonDown(24))
         {
