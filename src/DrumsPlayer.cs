@@ -44,7 +44,7 @@ public class DrumsPlayer : BasePlayer
     private const double SCOREKEEPER_MULTIPLIER_HIT_LENIENCY = 3.0 / 4.0;
     private const uint HOPO_MAX_DRUM_NOTES = 2;
     private const uint COMBO_MAX_DRUM_NOTES = 4;
-    uint drumroll_expected_buffer_ms;
+    uint velocity_threshold;
     bool is_digital_input;
     bool isProDrum;
     ushort last_state_mask;
@@ -52,26 +52,26 @@ public class DrumsPlayer : BasePlayer
     bool can_drumroll_chord;
 
     double last_drum_note_time;
-    double last_scorekeeper_state_miss_epoch;
+    double drumroll_end_time;
     double drumroll_note_time;
 
     uint debounce_counter;
     uint forgiveness_counter;
     bool can_combo_miss;
-    bool metronome_state;
+    bool drumroll_ended;
     bool is_leftyflip;
-    bool manual_skinsize_yuck;
+    bool freestyle_after_countdown;
     ushort depress_mask_deferred;
     ushort last_pad_mask;
 
-    bool use_default_oldskin_enforcement = true;
+    bool use_freestyle_after_countdown = true;
     uint lefty_overhit_mask = 65u;
 
     protected override void GainStarPower(float amount, bool phraseAward)
     {
         if (StarPower < 0.5f && StarPower + amount >= 0.5f && !StarPowerActive)
         {
-            UpdateNotePositions(ControllerLights.SongTime);
+            DisableNearFills(ControllerLights.SongTime);
         }
         base.GainStarPower(amount, true);
     }
@@ -131,7 +131,7 @@ public class DrumsPlayer : BasePlayer
             {
                 if (chord != null)
                 {
-                    double i = chord.Time - ControllerLights.SongTime;
+                    double delta = chord.Time - ControllerLights.SongTime;
                     Note.ChordEnumerator n = chord.Chord.GetEnumerator();
                     while (n.MoveNext())
                     {
@@ -154,9 +154,9 @@ public class DrumsPlayer : BasePlayer
                                 debounce_counter = 0;
                                 forgiveness_counter = 0;
                                 RegisterLaneHit(s.FretMask);
-                                StartPlayDrumsLaneValue(s);
+                                StartDrumroll(s);
                             }
-                            LastTimingOffset = (float)i;
+                            LastTimingOffset = (float)delta;
                             UpdateAccuracyDisplay();
                             OnNoteHit(s);
                         }
@@ -165,12 +165,12 @@ public class DrumsPlayer : BasePlayer
             }
         }
 
-        if (ControllerLights.SongTime - last_scorekeeper_state_miss_epoch > DRUMROLL_BUFFER_TIME && last_state_mask != 0 && metronome_state)
+        if (ControllerLights.SongTime - drumroll_end_time > DRUMROLL_BUFFER_TIME && last_state_mask != 0 && drumroll_ended)
         {
             ResetDrumroll();
         }
 
-        if (ControllerLights.SongTime - drumroll_note_time > SCOREKEEPER_MULTIPLIER_HIT_LENIENCY && last_state_mask != 0 && can_drumroll_chord && !metronome_state)
+        if (ControllerLights.SongTime - drumroll_note_time > SCOREKEEPER_MULTIPLIER_HIT_LENIENCY && last_state_mask != 0 && can_drumroll_chord && !drumroll_ended)
         {
             BreakCombo(true);
             ResetDrumroll();
@@ -183,7 +183,7 @@ public class DrumsPlayer : BasePlayer
                 debounce_counter = 0;
                 forgiveness_counter = 0;
                 RegisterLaneHit(pendingActivation.FretMask);
-                StartPlayDrumsLaneValue(pendingActivation);
+                StartDrumroll(pendingActivation);
             }
             OnNoteHit(pendingActivation);
             return;
@@ -213,7 +213,7 @@ public class DrumsPlayer : BasePlayer
             PressedFretMask |= s.FretMask;
             if (s.IsAccent || s.IsGhost)
             {
-                int velocity = s.IsGhost ? (int)drumroll_expected_buffer_ms - 1 : s.IsAccent ? 127 : 0;
+                int velocity = s.IsGhost ? (int)velocity_threshold - 1 : s.IsAccent ? 127 : 0;
                 switch (s.FretMask)
                 {
                     case SnareFlag:
@@ -256,7 +256,7 @@ public class DrumsPlayer : BasePlayer
         }
     }
 
-    public void UpdateNotePositions(double time)
+    public void DisableNearFills(double time)
     {
         foreach (PlayerNetworkData bar in DrumFills)
         {
@@ -331,16 +331,16 @@ public class DrumsPlayer : BasePlayer
         return flipped;
     }
 
-    private void StartPlayDrumsLaneValue(Note note)
+    private void StartDrumroll(Note note)
     {
-        if (metronome_state)
+        if (drumroll_ended)
         {
             ResetDrumroll();
         }
         if ((last_state_mask & note.FretMask) == 0)
         {
             can_drumroll_chord = (note.Flags & Note.NoteFlags.DRUMS_LANE_DOUBLE) != 0;
-            metronome_state = false;
+            drumroll_ended = false;
             last_state_mask |= note.FretMask;
             state_mask_change |= note.FretMask;
             drumroll_note_time = ControllerLights.SongTime;
@@ -351,13 +351,13 @@ public class DrumsPlayer : BasePlayer
     {
         base.Update();
 
-        if (use_default_oldskin_enforcement && CountdownTimer.isRunning && !manual_skinsize_yuck)
+        if (use_freestyle_after_countdown && CountdownTimer.isRunning && !freestyle_after_countdown)
         {
-            manual_skinsize_yuck = true;
+            freestyle_after_countdown = true;
         }
-        else if (manual_skinsize_yuck && NotesAddedCount != 0)
+        else if (freestyle_after_countdown && NotesAddedCount != 0)
         {
-            manual_skinsize_yuck = false;
+            freestyle_after_countdown = false;
         }
 
         if (InCoda)
@@ -369,15 +369,15 @@ public class DrumsPlayer : BasePlayer
             BassAudioManager.Instance.SetInstrumentLevel(ChartData.Instrument.Drums, true, -1f);
         }
 
-        if (CountdownTimer.isRunning || manual_skinsize_yuck || (NotesAddedCount == 0 && !HasPendingNote))
+        if (CountdownTimer.isRunning || freestyle_after_countdown || (NotesAddedCount == 0 && !HasPendingNote))
         {
-            PlayBassAudioTrack();
+            PlayFreestyleSounds();
             return;
         }
 
         if (InCoda)
         {
-            PlayBassAudioTrack();
+            PlayFreestyleSounds();
             ProcessPadHits();
             return;
         }
@@ -414,14 +414,14 @@ public class DrumsPlayer : BasePlayer
         }
         if ((eachNote.Flags & Note.NoteFlags.DRUMS_LANE_END) != 0)
         {
-            metronome_state = true;
-            last_scorekeeper_state_miss_epoch = ControllerLights.SongTime;
+            drumroll_ended = true;
+            drumroll_end_time = ControllerLights.SongTime;
         }
 
         int velocity = GetNoteVelocity(eachNote);
         if (eachNote.IsGhost)
         {
-            if (velocity < drumroll_expected_buffer_ms && velocity >= 0)
+            if (velocity < velocity_threshold && velocity >= 0)
             {
                 eachNote.IsDynamicHit = true;
                 GhostNotes++;
@@ -433,7 +433,7 @@ public class DrumsPlayer : BasePlayer
         }
         else if (eachNote.IsAccent)
         {
-            if (velocity >= drumroll_expected_buffer_ms && velocity >= 0)
+            if (velocity >= velocity_threshold && velocity >= 0)
             {
                 eachNote.IsDynamicHit = true;
                 AccentNotes++;
@@ -456,7 +456,7 @@ public class DrumsPlayer : BasePlayer
         }
     }
 
-    private void PlayBassAudioTrack()
+    private void PlayFreestyleSounds()
     {
         if (!EnableNoteGlow)
             return;
@@ -502,7 +502,7 @@ public class DrumsPlayer : BasePlayer
         state_mask_change = 0;
         can_drumroll_chord = false;
         can_combo_miss = false;
-        metronome_state = false;
+        drumroll_ended = false;
     }
 
     protected override bool IsLaneHeldInRoll(Note s, ushort states)
@@ -565,7 +565,7 @@ public class DrumsPlayer : BasePlayer
         }
         if ((eachNote.Flags & Note.NoteFlags.DRUMS_LANE_DOUBLE) != 0 && last_state_mask != 0 && (last_state_mask & eachNote.FretMask) == 0)
         {
-            StartPlayDrumsLaneValue(eachNote);
+            StartDrumroll(eachNote);
             debounce_counter++;
             OnNoteHit(eachNote);
             return;
@@ -779,13 +779,13 @@ public class DrumsPlayer : BasePlayer
         state_mask_change = 0;
         can_drumroll_chord = false;
         last_drum_note_time = 0d;
-        last_scorekeeper_state_miss_epoch = 0d;
+        drumroll_end_time = 0d;
         drumroll_note_time = 0d;
         debounce_counter = 0u;
         forgiveness_counter = 0u;
         can_combo_miss = false;
-        metronome_state = false;
-        drumroll_expected_buffer_ms = (uint)Input.Profile.velocityThreshold.CurrentValue;
+        drumroll_ended = false;
+        velocity_threshold = (uint)Input.Profile.velocityThreshold.CurrentValue;
         _plrStatus.ResetToDefaults();
         is_leftyflip = Input.Profile.leftyFlip.GetBoolValue;
         base.Awake();
