@@ -217,7 +217,7 @@ public abstract class BasePlayer : MonoBehaviour
 		}
 		if (Input.Profile.displayName || (CHNetManager.Instance.IsOnline && GameOptions.ShowOnlineNames))
 		{
-			PlayerNameLabel.text = Input.Profile.playerName.CurrentValueDisplay;
+			PlayerNameLabel.text = Input.Profile.playerName.CurrentValue;
 			PlayerNameLabel.gameObject.SetActive(true);
 		}
 		if(AccuracyDisplay != null)

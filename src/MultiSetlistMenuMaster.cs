@@ -74,7 +74,7 @@ public class SongSelectionScreen : NetworkBehaviourBase
         string text = "";
         if (this.songRequest.PlayerIndex < GlobalVariables.Instance.Players.Count)
         {
-            text = GlobalVariables.Instance.Players[(int)this.songRequest.PlayerIndex].Profile.playerName.CurrentValueDisplay;
+            text = GlobalVariables.Instance.Players[(int)this.songRequest.PlayerIndex].Profile.playerName.CurrentValue;
         }
         else
         {

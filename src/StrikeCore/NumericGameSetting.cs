@@ -95,7 +95,6 @@ namespace StrikeCore
         }
 
         public string CurrentValueNoTags => Regex.Replace(CurrentValue, "<[^>]*>", "");
-        public string CurrentValueDisplay => CurrentValue;
 
         public static implicit operator string(StringSetting setting) => setting.CurrentValue;
 
