@@ -21,11 +21,6 @@ public class VectorSetting : IGameSetting
     public Vector3 Value { get => _value; set => _value = value; }
     public bool IsDefault => Value == defaultValue;
 
-    public void SetCurrentValue(Vector3 value)
-    {
-        _value = value;
-    }
-
     public void Reset()
     {
         Value = defaultValue;
