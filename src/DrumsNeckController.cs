@@ -345,7 +345,7 @@ public class DrumsNeckController : BaseNeckController
 
         if (fretPackage.FretMask == 128) //"zero" or open notes are handled individually
         {
-            if (GameOptions.isADV && (isSingle != true))
+            if (GameOptions.AdvancedDrumEffects && (isSingle != true))
             {
                 openHitAnimator.RestartHighlighted(false);
             }
@@ -366,7 +366,7 @@ public class DrumsNeckController : BaseNeckController
                 {
                     FretAnimators[i].RefreshFret(false, false);
 
-                    if (GameOptions.isADV)
+                    if (GameOptions.AdvancedDrumEffects)
                     {
                         if (fretPackage.IsAccent && fretPackage.ghostIsSingle)
                         {

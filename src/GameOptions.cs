@@ -35,7 +35,7 @@ public static class GameOptions
     public static readonly IntSetting HideOnlineBots = new IntSetting(SectionKey.Settings, "hide_online_bots", 0);
     public static readonly IntSetting HideRemoteSoloCounter = new IntSetting(SectionKey.Settings, "hide_remote_solo_counter", 0);
     public static readonly IntSetting ApplyRemoteSettings = new IntSetting(SectionKey.Settings, "apply_remote_settings", 1);
-    public static readonly IntSetting isADV = new IntSetting(SectionKey.Settings, "advanced_drum_effects", 1);
+    public static readonly IntSetting AdvancedDrumEffects = new IntSetting(SectionKey.Settings, "advanced_drum_effects", 1);
     public static readonly IntSetting mouse = new IntSetting(SectionKey.Settings, "mouse_cursor", 0);
     // Where the online menu connects: a lobby server on this machine unless settings.ini says otherwise.
     public static readonly StringSetting ServerAddress = new StringSetting(SectionKey.Settings, "server_address", "127.0.0.1");
