@@ -8,13 +8,13 @@ public class XorShiftRandom
 
     public double NextDouble()
     {
-        ulong num = state1;
+        ulong nextState0 = state1;
         state0 ^= state0 << 23;
-        ulong num2 = state0 ^ state1 ^ (state0 >> 17) ^ (state1 >> 26);
-        ulong num3 = num2 + state1;
-        double result = 4.656612873077393E-10 * (2147483647uL & num3);
-        state0 = num;
-        state1 = num2;
+        ulong nextState1 = state0 ^ state1 ^ (state0 >> 17) ^ (state1 >> 26);
+        ulong sum = nextState1 + state1;
+        double result = 4.656612873077393E-10 * (2147483647uL & sum);
+        state0 = nextState0;
+        state1 = nextState1;
         return result;
     }
 
@@ -32,12 +32,12 @@ public class XorShiftRandom
 
     public ulong NextULong()
     {
-        ulong num = state1;
+        ulong nextState0 = state1;
         state0 ^= state0 << 23;
-        ulong num2 = state0 ^ state1 ^ (state0 >> 17) ^ (state1 >> 26);
-        ulong result = num2 + state1;
-        state0 = num;
-        state1 = num2;
+        ulong nextState1 = state0 ^ state1 ^ (state0 >> 17) ^ (state1 >> 26);
+        ulong result = nextState1 + state1;
+        state0 = nextState0;
+        state1 = nextState1;
         return result;
     }
 }
