@@ -88,7 +88,7 @@ public static class VersusScoring
             _totalAccuracySum += (int)Players[p].Accuracy;
          }
 
-      return (byte)(((float)_totalAccuracySum / (float)(_numberOfValidPlayers*100)) * 100.0f);
+      return (byte)(((float)_totalAccuracySum / (_numberOfValidPlayers*100)) * 100.0f);
    }
 
    private static void InitializeStatsArray()
@@ -108,25 +108,25 @@ public static class VersusScoring
    {
       InitializeStatsArray();
 
-      PlayerStats _instructorStats = playerStatsList[(int)_slot.playerIndex];
-      playerStatsList[(int)_slot.playerIndex]                = _slot.statsTemp;
-      playerStatsList[(int)_slot.playerIndex].chartBaseScore = _instructorStats.chartBaseScore;
-      playerStatsList[(int)_slot.playerIndex].isRemotePlayer = true;
+      PlayerStats _replacedStats = playerStatsList[_slot.playerIndex];
+      playerStatsList[_slot.playerIndex]                = _slot.statsTemp;
+      playerStatsList[_slot.playerIndex].chartBaseScore = _replacedStats.chartBaseScore;
+      playerStatsList[_slot.playerIndex].isRemotePlayer = true;
    }
 
-   public static void BuildPlayerStats(ChartData _dif, BasePlayer[] _players)
+   public static void BuildPlayerStats(ChartData _chart, BasePlayer[] _players)
    {
-      var _sectionDataCopy = _dif.Sections;
+      var _sectionDataCopy = _chart.Sections;
       
       InitializeStatsArray();
       
       // Copy SectionData
-      if (_dif.Sections[_dif.Sections.Count-1].Name.Equals("_endofsong", StringComparison.OrdinalIgnoreCase))
+      if (_chart.Sections[_chart.Sections.Count-1].Name.Equals("_endofsong", StringComparison.OrdinalIgnoreCase))
       {
-         _sectionDataCopy = new List<SectionMarker>(_dif.Sections.Count - 1);
+         _sectionDataCopy = new List<SectionMarker>(_chart.Sections.Count - 1);
 
 
-         foreach (SectionMarker section in _dif.Sections.GetRange(0, _dif.Sections.Count - 1))
+         foreach (SectionMarker section in _chart.Sections.GetRange(0, _chart.Sections.Count - 1))
             _sectionDataCopy.Add(section);
       }
 
@@ -142,20 +142,20 @@ public static class VersusScoring
          if (!_player.Input.IsActive) continue;
 
          if (!_player.Input.Profile.isRemotePlayer)
-            Players[p] = _player.BuildPlayerStats(_dif.Sections);
+            Players[p] = _player.BuildPlayerStats(_chart.Sections);
          else
             Players[p].isRemotePlayer = true;
 
          // Get Total Star Powers
-         var _chartTeam = _player.Input.Profile.ChartInstrument;
+         var _instrument = _player.Input.Profile.ChartInstrument;
          if (_player.Input.Profile.ChartInstrument == ChartData.Instrument.ProDrums)
-            _chartTeam = ChartData.Instrument.Drums;
+            _instrument = ChartData.Instrument.Drums;
 
-         SongTrack _starPowerData =_dif.GetTrack(_chartTeam, _player.Input.Profile.Difficulty);
+         SongTrack _track =_chart.GetTrack(_instrument, _player.Input.Profile.Difficulty);
 
 
          Players[p].chartBaseScore     = _player.CalculateBaseScore();
-         Players[p].totalStarPowers    = _starPowerData.StarPowerPhrases.Count;
+         Players[p].totalStarPowers    = _track.StarPowerPhrases.Count;
       }
    }
 
