@@ -63,9 +63,9 @@ public class VersusHUD : MonoBehaviour
         if (players == null)
             return;
 
-        float a = Mathf.Clamp((float)(Mathf.Abs(players[0].TotalScore - players[1].TotalScore)) / (float)maxDistance, 0, 1);
+        float tilt = Mathf.Clamp((float)(Mathf.Abs(players[0].TotalScore - players[1].TotalScore)) / maxDistance, 0, 1);
 
-        needleRotation.z = rotationScale * a;
+        needleRotation.z = rotationScale * tilt;
 
         if (players[1].TotalScore > players[0].TotalScore) // Checks if player 1 score is less than player 2
         {
