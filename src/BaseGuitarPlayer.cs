@@ -271,10 +271,10 @@ public abstract class BaseGuitarPlayer : BasePlayer
         }
     }
 
-    protected override float ApplyModifier(float pow)
+    protected override float ApplyModifier(float window)
     {
-        pow *= 1000f;
-        return (float)(0.55238 * pow + 42d) / 1000f;
+        window *= 1000f;
+        return (float)(0.55238 * window + 42d) / 1000f;
     }
 
     public override void ProcessMissedNote(Note note)
@@ -541,7 +541,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
                 IsStrumHeld = true;
             }
 
-            if ((bool)Input.Profile.tilt && tiltAxis >= 1f)
+            if (Input.Profile.tilt && tiltAxis >= 1f)
             {
                 IsTiltActive = true;
             }
@@ -561,7 +561,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
 
         if (CanActivateStarPower)
         {
-            if (!IsStrumHeld && starPowerButton || !IsTiltActive && (bool)Input.Profile.tilt && tiltAxis >= 1f)
+            if (!IsStrumHeld && starPowerButton || !IsTiltActive && Input.Profile.tilt && tiltAxis >= 1f)
             {
                 ActivateStarPower();
             }
