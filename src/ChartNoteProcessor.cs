@@ -5,7 +5,7 @@ using Random = UnityEngine.Random;
 
 public static class ChartNoteProcessor
 {
-    static ushort GetNoteMaskForSustains(Instrument instrument)
+    static ushort GetOpenStrumMask(Instrument instrument)
     {
         switch (instrument)
         {
@@ -323,7 +323,7 @@ public static class ChartNoteProcessor
 
     public static void AssignStrumMasks(List<Note> notes, Instrument instrument)
     {
-        var mask = GetNoteMaskForSustains(instrument);
+        var mask = GetOpenStrumMask(instrument);
         foreach (var n in notes)
         {
             n.FretMask = mask;
@@ -331,14 +331,14 @@ public static class ChartNoteProcessor
         }
     }
 
-    static ushort RandomMask(int len, ref RollState range)
+    static ushort RandomMask(int len, ref RollState roll)
     {
         ushort usedBits = 0;
 
         var picked = 0;
         while (picked < len)
         {
-            var bitPos = Random.Range(0, range.range);
+            var bitPos = Random.Range(0, roll.range);
             var bit = (ushort)(1 << bitPos);
 
             if ((usedBits & bit) == 0)
@@ -353,7 +353,7 @@ public static class ChartNoteProcessor
 
     public static void RandomizeNoteMasks(List<Note> notes, Instrument instrument)
     {
-        RollState flags;
+        RollState roll;
 
         var seed = 0;
         var checksum = GlobalVariables.Instance.CurrentSong.checksumString;
@@ -372,33 +372,33 @@ public static class ChartNoteProcessor
 
         var isDrums = instrument == Instrument.ProDrums || instrument == Instrument.Drums;
 
-        flags.range = 0;
+        roll.range = 0;
         switch (instrument)
         {
             case Instrument.GHLGuitar:
             case Instrument.GHLBass:
             case Instrument.GHLRhythm:
             case Instrument.GHLCoop:
-                flags.range = 6;
+                roll.range = 6;
                 break;
             case Instrument.Lead:
             case Instrument.Bass:
             case Instrument.Rhythm:
             case Instrument.GuitarCoop:
             case Instrument.Keyboard:
-                flags.range = 5;
+                roll.range = 5;
                 break;
             case Instrument.ProDrums:
-                flags.range = 7;
+                roll.range = 7;
                 break;
             case Instrument.Drums:
-                flags.range = 4;
+                roll.range = 4;
                 break;
         }
 
-        var mask = (ushort)((1 << flags.range) - 1);
+        var mask = (ushort)((1 << roll.range) - 1);
 
-        var noteMask = GetNoteMaskForSustains(instrument);
+        var noteMask = GetOpenStrumMask(instrument);
 
         foreach (var note in notes)
         {
@@ -430,7 +430,7 @@ public static class ChartNoteProcessor
             {
                 while (true)
                 {
-                    newMask = RandomMask(bitCount, ref flags);
+                    newMask = RandomMask(bitCount, ref roll);
                     if (!isDrums && previousMask == newMask)
                         continue;
 
