@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Runtime.InteropServices;
 
 public static class ChartProcessor
@@ -447,7 +446,7 @@ public static class ChartProcessor
 			int lastIndex = ChordHelpers.FindFirstAfter(notes, laneEvent.Tick + laneEvent.TickLength + 1, i);
 			if (lastIndex == -1)
 			{
-				lastIndex = Enumerable.Count(notes) - 1;
+				lastIndex = notes.Count - 1;
 			}
 			int endIndex = i;
 			if (i != lastIndex)
