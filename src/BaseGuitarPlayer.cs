@@ -26,7 +26,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
     public List<Note> ReleasedNotes;
     private bool isHoldGraceActive;
     private double holdGraceStartTime;
-    protected bool IsStrumHeld;
+    protected bool IsStarPowerButtonHeld;
     protected bool IsTiltActive;
 
     protected float MaxSustainTime = 0.084f;
@@ -171,7 +171,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
         if (note.TickLength > ControllerLights.SustainThreshold && ActiveNotes.Count == 0)
         {
             BassAudioManager.Instance.SetInstrumentLevel(Input.Profile.ChartInstrument, false, -1f);
-            ShouldEndStarPower = true;
+            InstrumentMuted = true;
         }
     }
 
@@ -380,10 +380,10 @@ public abstract class BaseGuitarPlayer : BasePlayer
             chord.Current.WasHit = true;
         }
 
-        if (ShouldEndStarPower)
+        if (InstrumentMuted)
         {
             BassAudioManager.Instance.SetInstrumentLevel(Input.Profile.ChartInstrument, true, -1f);
-            ShouldEndStarPower = false;
+            InstrumentMuted = false;
         }
 
         base.OnNoteHit(note);
@@ -538,7 +538,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
         {
             if (starPowerButton)
             {
-                IsStrumHeld = true;
+                IsStarPowerButtonHeld = true;
             }
 
             if (Input.Profile.tilt && tiltAxis >= 1f)
@@ -550,7 +550,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
         {
             if (!starPowerButton)
             {
-                IsStrumHeld = false;
+                IsStarPowerButtonHeld = false;
             }
 
             if (tiltAxis < 0.75f)
@@ -561,7 +561,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
 
         if (CanActivateStarPower)
         {
-            if (!IsStrumHeld && starPowerButton || !IsTiltActive && Input.Profile.tilt && tiltAxis >= 1f)
+            if (!IsStarPowerButtonHeld && starPowerButton || !IsTiltActive && Input.Profile.tilt && tiltAxis >= 1f)
             {
                 ActivateStarPower();
             }
@@ -614,13 +614,13 @@ public abstract class BaseGuitarPlayer : BasePlayer
 
         if (ActiveNotes.Count > 0 && AllowStarPower)
         {
-            if (!ShouldEndStarPower)
+            if (!InstrumentMuted)
             {
                 float pitch = Mathf.Abs(StrumAxis);
                 BassAudioManager.Instance.SetInstrumentPitch(Input.Profile.ChartInstrument, pitch);
             }
         }
-        else if (!ShouldEndStarPower)
+        else if (!InstrumentMuted)
         {
             BassAudioManager.Instance.SetInstrumentPitch(Input.Profile.ChartInstrument, 0f);
         }
@@ -954,10 +954,10 @@ public abstract class BaseGuitarPlayer : BasePlayer
         ghostInputCount = 0;
         ghostResetTimer = ghostResetDuration;
 
-        if (!ShouldEndStarPower && ActiveNotes.Count == 0)
+        if (!InstrumentMuted && ActiveNotes.Count == 0)
         {
             BassAudioManager.Instance.SetInstrumentLevel(Input.Profile.ChartInstrument, false, -1f);
-            ShouldEndStarPower = true;
+            InstrumentMuted = true;
         }
 
         base.BreakCombo(overstrum);

@@ -67,7 +67,7 @@ public abstract class BasePlayer : MonoBehaviour
 	public bool HasPendingNote = false;
 	[HideInInspector]
 	public bool StarPowerActive = false;
-	public bool ShouldEndStarPower = false;
+	public bool InstrumentMuted = false;
 	protected bool InSolo = false, FcIndicatorHidden = false, PhraseCompleted = false, IsBotControlled = false, InstantSwitch = false;
 	protected int AudioHandle;
 	protected bool audioStarted = false;
@@ -643,9 +643,9 @@ public abstract class BasePlayer : MonoBehaviour
 			timeInStarPower += gameManager.DeltaTime;
 			DrainStarPower(gameManager.GetStarPowerDrain());
 		}
-		if(gameManager.IsPaused && ShouldEndStarPower)
+		if(gameManager.IsPaused && InstrumentMuted)
 		{
-			ShouldEndStarPower = false;
+			InstrumentMuted = false;
 		}
 		if(Input.Profile.isBot || IsBotControlled)
 		{
@@ -815,7 +815,7 @@ public abstract class BasePlayer : MonoBehaviour
 		gameManager.Stats.Reset();
 		NotesAddedCount = 0;
 		BassAudioManager.Instance.SetInstrumentLevel(Input.Profile.ChartInstrument, true, -1);
-		ShouldEndStarPower = false;
+		InstrumentMuted = false;
 		FcIndicatorHidden = false;
 		CurrentCombo = MaxCombo = Score = SoloScore = NotesHit = 0;
 		NoteIndex = 0;

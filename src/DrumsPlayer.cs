@@ -445,7 +445,7 @@ public class DrumsPlayer : BasePlayer
         }
 
         eachNote.WasHit = true;
-        ShouldEndStarPower = false;
+        InstrumentMuted = false;
         base.OnNoteHit(eachNote);
         ScoreNote(eachNote, 50);
         PlayHitNote(eachNote);
