@@ -196,14 +196,14 @@ public class Note : ChartObject
 	{
 		get
 		{
-			int num = 0;
+			int count = 0;
 			ChordEnumerator enumerator = Chord.GetEnumerator();
 			while (enumerator.MoveNext())
 			{
 				_ = enumerator.Current;
-				num++;
+				count++;
 			}
-			return num;
+			return count;
 		}
 	}
 
@@ -275,14 +275,14 @@ public class Note : ChartObject
 	{
 		get
 		{
-			ushort num = 0;
+			ushort mask = 0;
 			ChordEnumerator enumerator = Chord.GetEnumerator();
 			while (enumerator.MoveNext())
 			{
 				Note note = enumerator.Current;
-				num |= note.FretMask;
+				mask |= note.FretMask;
 			}
-			return num;
+			return mask;
 		}
 	}
 
