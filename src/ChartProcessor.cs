@@ -242,7 +242,7 @@ public static class ChartProcessor
 	}
 	public static List<PlayerNetworkData> BuildTrillFills(List<Note> notes, ChartData chart, SongTrack track)
 	{
-		List<PlayerNetworkData> list = new List<PlayerNetworkData>(track.FillMarkers.Count);
+		List<PlayerNetworkData> fills = new List<PlayerNetworkData>(track.FillMarkers.Count);
 		uint searchWindow = (uint)UnityEngine.Mathf.RoundToInt(6f * chart.Resolution / TimingConstants.DefaultResolution);
 		uint padding = (uint)UnityEngine.Mathf.RoundToInt(12f * track.Chart.Resolution / TimingConstants.DefaultResolution);
 		foreach (SongMarker marker in track.FillMarkers)
@@ -259,7 +259,7 @@ public static class ChartProcessor
 				if (activationNote != null)
 				{
 					activationNote.Flags |= Note.NoteFlags.DRUM_ACTIVATION;
-					PlayerNetworkData item = new PlayerNetworkData
+					PlayerNetworkData fill = new PlayerNetworkData
 					{
 						PosX = marker.Time,
 						PosY = track.Chart.TimeBetween(marker.Tick, activationNote.Tick + padding),
@@ -268,11 +268,11 @@ public static class ChartProcessor
 						SlotIndex = (int)(activationNote.Tick - marker.Tick + padding),
 						IsActive = true
 					};
-					list.Add(item);
+					fills.Add(fill);
 				}
 			}
 		}
-		return list;
+		return fills;
 	}
 	public static void MarkSoloBoundaries(List<Note> notes, SongTrack track)
 	{
@@ -423,10 +423,10 @@ public static class ChartProcessor
 	}
 	public static List<DrumLane> BuildDrumRolls(List<Note> notes, SongTrack track)
 	{
-		List<DrumLane> list = new List<DrumLane>(track.DrumLaneEvents.Count);
+		List<DrumLane> lanes = new List<DrumLane>(track.DrumLaneEvents.Count);
 		if (notes.Count == 0)
 		{
-			return list;
+			return lanes;
 		}
 		ushort padMask = 127;
 		uint padding = (uint)UnityEngine.Mathf.RoundToInt(12f * track.Chart.Resolution / TimingConstants.DefaultResolution);
@@ -464,7 +464,7 @@ public static class ChartProcessor
 					}
 				}
 				notes[endIndex].Flags |= Note.NoteFlags.DRUMS_LANE_END;
-				DrumLane item = new DrumLane
+				DrumLane lane = new DrumLane
 				{
 					Time = track.Chart.TickToTime(laneEvent.Tick - padding),
 					Length = track.Chart.TimeBetween(laneEvent.Tick - padding, notes[endIndex].Tick + padding),
@@ -474,10 +474,10 @@ public static class ChartProcessor
 					TickLength = (int)(notes[endIndex].Tick - laneEvent.Tick) + (int)padding * 2,
 					IsDouble = laneEvent.IsDouble
 				};
-				list.Add(item);
+				lanes.Add(lane);
 			}
 		}
-		return list;
+		return lanes;
 	}
 	private static ushort GetNoteMask(Articulations note, StrikeCore.Instrument instrument)
 	{
@@ -503,7 +503,7 @@ public static class ChartProcessor
 	}
 	public static List<TrackData> BuildStarPowerPhrases(ChartData chart)
 	{
-		List<TrackData> list = new List<TrackData>();
+		List<TrackData> phrases = new List<TrackData>();
 		for (int i = 0; i < chart.VocalEvents.Count; i++)
 		{
 			if (chart.VocalEvents[i].Type == TrackEvent.TrackEventType.PhraseStart)
@@ -531,13 +531,13 @@ public static class ChartProcessor
 						EndTick = endTick,
 						Duration = endTime - startTime
 					};
-					list.Add(phrase);
+					phrases.Add(phrase);
 				}
 			}
 		}
-		if (list.Count > 0)
+		if (phrases.Count > 0)
 		{
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < phrases.Count; i++)
 			{
 				int lyricCount = 0;
 				for (int k = 0; k < chart.VocalEvents.Count; k++)
@@ -549,7 +549,7 @@ public static class ChartProcessor
 						if (text != null && text.Length != 0 && !(text == "+"))
 						{
 							uint tick = trackEvent.Tick;
-							if (tick >= list[i].StartTick && tick <= list[i].EndTick && (i >= list.Count - 1 || tick != list[i + 1].StartTick))
+							if (tick >= phrases[i].StartTick && tick <= phrases[i].EndTick && (i >= phrases.Count - 1 || tick != phrases[i + 1].StartTick))
 							{
 								lyricCount++;
 								Lyric lyric = new Lyric
@@ -558,29 +558,29 @@ public static class ChartProcessor
 									StartTime = chart.TickToTime(tick),
 									EndTime = chart.TickToTime(tick)
 								};
-								list[i].Lyrics.Add(lyric);
+								phrases[i].Lyrics.Add(lyric);
 							}
 						}
 					}
 				}
 				if (lyricCount == 0)
 				{
-					list.RemoveAt(i);
-					if (list.Count > 0)
+					phrases.RemoveAt(i);
+					if (phrases.Count > 0)
 					{
 						i--;
 					}
 				}
 			}
 		}
-		return list;
+		return phrases;
 	}
 	public static List<Note> BuildTrackNotes(ChartData chart, SongTrack track, StrikeCore.Instrument instrument, StrikeCore.ControllerType controllerType)
 	{
-		List<Note> list = new List<Note>();
+		List<Note> notes = new List<Note>();
 		if (track.Notes.Count == 0)
 		{
-			return list;
+			return notes;
 		}
 		int minSustain = (int)chart.Resolution / 3;
 		bool isMIDIChart = GlobalVariables.Instance.SongSettings.isMIDIChart;
@@ -679,16 +679,16 @@ public static class ChartProcessor
 				previousNote.NextNote = note;
 				note.PreviousNote = previousNote;
 			}
-			list.Add(note);
+			notes.Add(note);
 			previousNote = note;
 			previousSource = source;
 		}
-		MarkExtendedSustains(list);
+		MarkExtendedSustains(notes);
 		if (!isMIDIChart)
 		{
 			ParseSoloEvents(track);
 		}
-		return list;
+		return notes;
 	}
 	public static LoadedTrack LoadTrack(BasePlayer player, ChartData chart, bool applyStarPower = true)
 	{
@@ -903,10 +903,10 @@ public static class ChartProcessor
 	{
 		List<FretTiming> soloSections = chart.GetTrack(instrument, difficulty).SoloSections;
 		bool isDrums = instrument == ChartData.Instrument.Drums || instrument == ChartData.Instrument.ProDrums;
-		List<FretTiming> list = new List<FretTiming>();
+		List<FretTiming> sections = new List<FretTiming>();
 		if (notes.Count == 0)
 		{
-			return list;
+			return sections;
 		}
 		int searchIndex = 0;
 		uint minNote = notes[0].Tick;
@@ -954,22 +954,22 @@ public static class ChartProcessor
 							TickLength = (int)(note.Tick + note.TickLength - firstNote.Tick)
 						};
 						trimmed.EndTick = trimmed.StartTick + (uint)trimmed.TickLength;
-						list.Add(trimmed);
+						sections.Add(trimmed);
 					}
 					else
 					{
-						list.Add(solo);
+						sections.Add(solo);
 					}
 					inSolo = false;
 					break;
 				}
 			}
 		}
-		return list;
+		return sections;
 	}
 	public static List<Note> FilterNotesInRange(List<Note> notes, uint startTick, uint endTick)
 	{
-		List<Note> list = new List<Note>();
+		List<Note> filtered = new List<Note>();
 		bool inSolo = false;
 		bool soloMarked = false;
 		Note.ChordEnumerator chord;
@@ -1012,17 +1012,17 @@ public static class ChartProcessor
 					inSolo = false;
 				}
 			}
-			list.Add(note);
+			filtered.Add(note);
 		}
-		if (list.Count > 0 && inSolo)
+		if (filtered.Count > 0 && inSolo)
 		{
-			chord = list[list.Count - 1].Chord.GetEnumerator();
+			chord = filtered[filtered.Count - 1].Chord.GetEnumerator();
 			while (chord.MoveNext())
 			{
 				chord.Current.Flags |= Note.NoteFlags.SOLO_END;
 			}
 		}
-		return list;
+		return filtered;
 	}
 	private static void MarkExtendedSustains(List<Note> notes)
 	{
