@@ -225,7 +225,7 @@ public abstract class BasePlayer : MonoBehaviour
 			if(Input.Profile.isAccuracyDisplay && !Input.IsAutoPlay)
             {
 				AccuracyDisplay.SetActive(true);
-				if(gameManager.Globals.PlayerCount <= 2 && gameManager.Globals.CurrentGameMode == GameMode.Versus)
+				if(GlobalVariables.Instance.PlayerCount <= 2 && GlobalVariables.Instance.CurrentGameMode == GameMode.Versus)
                 {
 					AccuracyDisplay.GetComponent<RectTransform>().localPosition = new Vector3(AccuracyDisplay.GetComponent<RectTransform>().localPosition.x, 408f, 277f);
                 }

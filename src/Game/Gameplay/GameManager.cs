@@ -29,7 +29,6 @@ public class GameManager : MonoBehaviour
     public double songTotalTime;
     public double stimVideoPlayedTime;
 
-    public GlobalVariables Globals => GlobalVariables.Instance;
     public float DeltaTime => Time.deltaTime;
     public uint CurrentTick => Chart.TimeToTick((float)SongTime, false);
 
@@ -98,11 +97,11 @@ public class GameManager : MonoBehaviour
     /// <summary>Loads the current song's chart, makes a player for each joined slot that has a rig, loads the stems and starts the song.</summary>
     void Start()
     {
-        SongEntry song = Globals.CurrentSong;
+        SongEntry song = GlobalVariables.Instance.CurrentSong;
         Chart = ChartData.Load(song.ChartPath);
         var players = new List<BasePlayer>();
         EndTime = 0f;
-        foreach (PlayerControl control in Globals.Players)
+        foreach (PlayerControl control in GlobalVariables.Instance.Players)
         {
             GameObject prefab = control.IsActive ? PrefabFor(control.Profile) : null;
             if (prefab == null) continue;
@@ -123,12 +122,12 @@ public class GameManager : MonoBehaviour
         SectionMarker end = Chart.Sections.Find(section => section.Name == "_endofsong");
         if (end != null) EndTime = end.Time;
         else Chart.Sections.Add(new SectionMarker { Tick = Chart.TimeToTick(EndTime, false), Time = EndTime, Name = "_endofsong" });
-        if (CHNetManager.Instance.IsOnline && Globals.Settings.IsDirty) // online, the song plays at the lobby's speed
-            GameOptions.SongSpeed.CurrentValue = Globals.Settings.SongSpeed;
+        if (CHNetManager.Instance.IsOnline && GlobalVariables.Instance.Settings.IsDirty) // online, the song plays at the lobby's speed
+            GameOptions.SongSpeed.CurrentValue = GlobalVariables.Instance.Settings.SongSpeed;
         BassAudioManager.Instance.LoadSong(song, !GameOptions.SongSpeed.IsPresetValue);
         songTotalTime = song.Length > 0 ? song.Length : Math.Max(BassAudioManager.Instance.TotalLength, EndTime);
         Video.PrepareVideo();
-        if (Globals.IsPracticeMode && Players.Length > 0) StartPractice();
+        if (GlobalVariables.Instance.IsPracticeMode && Players.Length > 0) StartPractice();
         if (!CHNetManager.Instance.IsOnline) // online, the lobby's start message starts the song (GameplayPlayerSync)
             StartSong();
     }
@@ -138,7 +137,7 @@ public class GameManager : MonoBehaviour
         foreach (BasePlayer player in Players) // a player who left the lobby has no profile: their rig goes
             if (player != null && player.gameObject.activeSelf && !player.Input.IsActive) player.gameObject.SetActive(false);
         if (Players.Length == 0 || SongEnded) return;
-        if (Globals.IsPracticeMode && CurrentTick >= PracticeEndTick) // practice: past B (or the song's end) the section again from A
+        if (GlobalVariables.Instance.IsPracticeMode && CurrentTick >= PracticeEndTick) // practice: past B (or the song's end) the section again from A
         {
             if (IsPaused) RestartPending = true; // Resume restarts it
             else
@@ -149,7 +148,7 @@ public class GameManager : MonoBehaviour
         }
         if (IsPaused) return;
         SongTime = (float)BassAudioManager.Instance.GetPlaybackPosition();
-        if (SongTime >= EndTime && !Globals.IsPracticeMode)
+        if (SongTime >= EndTime && !GlobalVariables.Instance.IsPracticeMode)
         {
             SongEnded = true;
             VersusScoring.BuildPlayerStats(Chart, Players);
@@ -163,12 +162,12 @@ public class GameManager : MonoBehaviour
     /// when it beats it, unless the score may not be saved (modifiers, pauses, a bot) or this is practice.</summary>
     void KeepHighScore()
     {
-        if (Globals.ScoreDisabledReason != ScoreDisableReason.None || Globals.IsPracticeMode) return;
+        if (GlobalVariables.Instance.ScoreDisabledReason != ScoreDisableReason.None || GlobalVariables.Instance.IsPracticeMode) return;
         if (!Array.Exists(Players, player => player != null && player.Input.IsActive && !player.Input.IsRemote)) return; // a spectator keeps no score
         int score = 0;
         foreach (BasePlayer player in Players)
             if (player != null && player.Input.IsActive) score += player.TotalScore;
-        Globals.CurrentSong.scores.Keep(Globals.GetScoreKey(), score);
+        GlobalVariables.Instance.CurrentSong.scores.Keep(GlobalVariables.Instance.GetScoreKey(), score);
     }
 
     /// <summary>Plays the loaded stems at their volumes and readies each player's whammy pitch effect.</summary>
@@ -180,7 +179,7 @@ public class GameManager : MonoBehaviour
             if (player != null && player.Input.IsActive) audio.StopInstrument(player.Input.Profile.ChartInstrument);
         Video.GetComponent<UnityEngine.Video.VideoPlayer>().playbackSpeed = GameOptions.SongSpeed.GetFloatPercent;
         Video.PlayOrDelay();
-        Debug.Log("Song started: " + Globals.CurrentSong.Name_StrippedTags + " at " + Time.time.ToString("0.000", System.Globalization.CultureInfo.InvariantCulture) + " s");
+        Debug.Log("Song started: " + GlobalVariables.Instance.CurrentSong.Name_StrippedTags + " at " + Time.time.ToString("0.000", System.Globalization.CultureInfo.InvariantCulture) + " s");
     }
 
     public void StopSong(bool restarting)
@@ -188,7 +187,7 @@ public class GameManager : MonoBehaviour
         SongEnded = true;
         BassAudioManager.Instance.ResetSong();
         if (restarting)
-            Globals.ResetSession(true);
+            GlobalVariables.Instance.ResetSession(true);
     }
 
     public void FailSong()
@@ -220,8 +219,8 @@ public class GameManager : MonoBehaviour
     {
         if (SongEnded) return;
         IsPaused = true;
-        if (++PauseCount > 3 && Globals.ScoreDisabledReason == ScoreDisableReason.None)
-            Globals.ScoreDisabledReason = ScoreDisableReason.Pause;
+        if (++PauseCount > 3 && GlobalVariables.Instance.ScoreDisabledReason == ScoreDisableReason.None)
+            GlobalVariables.Instance.ScoreDisabledReason = ScoreDisableReason.Pause;
         Time.timeScale = 0f;
         BassAudioManager.Instance.SavePausePosition();
         BassAudioManager.Instance.PauseStems();
@@ -232,7 +231,7 @@ public class GameManager : MonoBehaviour
     /// <summary>Practice: the full track is kept as the source of the practised part, and the practice panel shows the song speed.</summary>
     void StartPractice()
     {
-        Globals.LoadedSong = Globals.CurrentSong;
+        GlobalVariables.Instance.LoadedSong = GlobalVariables.Instance.CurrentSong;
         NoteTrack.SourceTrack = new NoteTrack { Notes = PracticePlayer.Notes, Charted = PracticePlayer.Notes.ConvertAll(note => new Note(note)) };
         PracticeUI.ResetHitCounts();
         PracticeUI.SetSpeed(GameOptions.SongSpeed.CurrentValue);
