@@ -39,7 +39,7 @@ public abstract class BasePlayer : MonoBehaviour
 	[SerializeField]
 	protected TrackSidebarColoring trackSidebarLeft, trackSidebarRight;
 	private NoteColorPalette colorPalette;
-	public NoteEvent CurrentSustain;
+	public NoteEvent CodaSection;
 	[SerializeField]
 	public GameObject[] highwayObjects;
 	protected float BaseHitWindow = 0.07f;
@@ -48,18 +48,18 @@ public abstract class BasePlayer : MonoBehaviour
 	[HideInInspector]
 	public bool EnableNoteGlow = true;
 	public const int BaseNoteScore = 50;
-	protected float StarPowerAmount = 0.5f;
-	protected float StarPowerGain = 0.0069f, StarPowerDrain = 0.0277f, ActiveStarPowerGain = 0.045f;
+	protected float Health = 0.5f;
+	protected float HealthGain = 0.0069f, HealthDrain = 0.0277f, StarPowerHealthGain = 0.045f;
 	protected List<float> AccuracyHistory = new List<float>(128);
 	public ChartProcessor.LoadedTrack LoadedChart;
 	public List<Note> Notes;
-	public List<DrumLane> SoloSections;
-	public List<PlayerNetworkData> Bars;
+	public List<DrumLane> DrumLanes;
+	public List<PlayerNetworkData> DrumFills;
 	public float LateWindow, EarlyWindow, HitWindowWidth;
 	protected float TimeOffset = 0f;
 	public Note LastNote = new Note(0, 0, 0, Articulations.ArticulationType.Strum, Note.NoteFlags.NONE, 0, 0);
 	protected bool ScaleHitWindow = false, StopOnHit = false;
-	public bool NoStarPowers = false, HiddenNotes = false, SuddenNotes = false, NoSustains = false, SoloTrackOnly = false, ShowTutorial = false;
+	public bool NoStarPowers = false, HiddenNotes = false, SuddenNotes = false, NoSustains = false, SoloTrackOnly = false, Brutal = false;
 	public bool ForceStrum;
 	protected ushort PressedFretMask = 0;
 	protected ushort ReleasedFrets = 0;
@@ -67,7 +67,7 @@ public abstract class BasePlayer : MonoBehaviour
 	public bool HasPendingNote = false;
 	[HideInInspector]
 	public bool StarPowerActive = false;
-	public bool ShouldEndStarPower = false;
+	public bool InstrumentMuted = false;
 	protected bool InSolo = false, FcIndicatorHidden = false, PhraseCompleted = false, IsBotControlled = false, InstantSwitch = false;
 	protected int AudioHandle;
 	protected bool audioStarted = false;
@@ -117,8 +117,8 @@ public abstract class BasePlayer : MonoBehaviour
 	protected abstract void HandleBotInput();
 	protected abstract bool CanHitNote(Note note, ushort fretMask);
 	protected abstract bool CanSustainNote(Note note);
-	protected bool InStarPowerWindow;
-	protected bool WasInStarPowerWindow;
+	protected bool InCoda;
+	protected bool WasInCoda;
 	private bool hasResetOnce;
 	private int cachedBaseScore;
 	protected void PropagateSidebarColoring()
@@ -134,11 +134,11 @@ public abstract class BasePlayer : MonoBehaviour
 			spBar.gameObject.SetActive(false);
 			healthContainer.gameObject.SetActive(false);
 			neckController.HideToggleObjects();
-			StarPowerDrain = 0f;
+			HealthDrain = 0f;
 		}
 		else if(GameOptions.NoFail || CHNetManager.Instance.IsOnline || GlobalVariables.Instance.CurrentGameMode == GameMode.Versus)
 		{
-			StarPowerDrain = 0f;
+			HealthDrain = 0f;
 			healthContainer.gameObject.SetActive(false);
 		}
 		if(GlobalVariables.Instance.CurrentGameMode != GameMode.Versus || GlobalVariables.Instance.IsPacifist) transform.Find("PlayerOverlays/Versus").gameObject.SetActive(false);
@@ -154,7 +154,7 @@ public abstract class BasePlayer : MonoBehaviour
 		NoSustains = Input.Profile.HasModifier(Modifier.NoSustains);
 		SoloTrackOnly = Input.Profile.HasModifier(Modifier.SoloTrackOnly);
 		InstantSwitch = Input.Profile.HasModifier(Modifier.InstantSwitch);
-		ShowTutorial = Input.Profile.HasModifier(Modifier.Brutal);
+		Brutal = Input.Profile.HasModifier(Modifier.Brutal);
 		ForceStrum = Input.Profile.HasModifier(Modifier.ForceStrum);
 		if (SoloTrackOnly || InstantSwitch)
         {
@@ -164,7 +164,7 @@ public abstract class BasePlayer : MonoBehaviour
         {
 			GlobalVariables.Instance.ScoreDisabledReason = ScoreDisableReason.None;
 		}
-		if(ShowTutorial) Fader.Arm();
+		if(Brutal) Fader.Arm();
 		NoteBuffer = new Note[20];
 		colorPalette = new NoteColorPalette();
 		if(Input.Profile.colorProfileName == "Random" && !CHNetManager.Instance.IsOnline)
@@ -176,7 +176,7 @@ public abstract class BasePlayer : MonoBehaviour
 	}
 	protected virtual void DesaturateFcSprites()
 	{
-		float value = (int)GlobalVariables.Instance.ScoreDisabledReason != 0 ? 0f : 1f;
+		float value = GlobalVariables.Instance.ScoreDisabledReason != ScoreDisableReason.None ? 0f : 1f;
 		foreach(DesaturateSprite d in FcSprites)
 		{
 			d.SetSaturationFive(value);
@@ -217,7 +217,7 @@ public abstract class BasePlayer : MonoBehaviour
 		}
 		if (Input.Profile.displayName || (CHNetManager.Instance.IsOnline && GameOptions.ShowOnlineNames))
 		{
-			PlayerNameLabel.text = Input.Profile.playerName.CurrentValueDisplay;
+			PlayerNameLabel.text = Input.Profile.playerName.CurrentValue;
 			PlayerNameLabel.gameObject.SetActive(true);
 		}
 		if(AccuracyDisplay != null)
@@ -225,7 +225,7 @@ public abstract class BasePlayer : MonoBehaviour
 			if(Input.Profile.isAccuracyDisplay && !Input.IsAutoPlay)
             {
 				AccuracyDisplay.SetActive(true);
-				if(gameManager.Globals.PlayerCount <= 2 && gameManager.Globals.CurrentGameMode == GameMode.Versus)
+				if(GlobalVariables.Instance.PlayerCount <= 2 && GlobalVariables.Instance.CurrentGameMode == GameMode.Versus)
                 {
 					AccuracyDisplay.GetComponent<RectTransform>().localPosition = new Vector3(AccuracyDisplay.GetComponent<RectTransform>().localPosition.x, 408f, 277f);
                 }
@@ -236,7 +236,7 @@ public abstract class BasePlayer : MonoBehaviour
             }
         }
 		SoloStats.Game = gameManager;
-		if(PlayerControlExtensions.IsBot(Input))
+		if(Input.IsAutoPlay)
 		{
 			if (CHNetManager.Instance.IsOnline)
             {	
@@ -273,13 +273,13 @@ public abstract class BasePlayer : MonoBehaviour
 	{
 		if(!GlobalVariables.Instance.IsPacifist)
 		{
-			ChartProcessor.LoadedTrack a = ChartProcessor.LoadTrack(this, gameManager.Chart, true);
-			Notes = a.Notes;
-			LoadedChart = a;
+			ChartProcessor.LoadedTrack loaded = ChartProcessor.LoadTrack(this, gameManager.Chart, true);
+			Notes = loaded.Notes;
+			LoadedChart = loaded;
 			CountSpecialNotes();
-			Bars = a.DrumFills;
-			SoloSections = a.DrumLanes;
-			CurrentSustain = a.SoloSection;
+			DrumFills = loaded.DrumFills;
+			DrumLanes = loaded.DrumLanes;
+			CodaSection = loaded.CodaSection;
 		}
 		CountdownTimer.gameManager = gameManager;
 		SoloStats.LoadTrackPhrases(gameManager.Chart);
@@ -312,16 +312,16 @@ public abstract class BasePlayer : MonoBehaviour
 	}
 	protected float ComputeTimeRatio( Note previous, Note next, float minWindow, float maxWindow )
 	{
-		float s = 0;
+		float window = 0;
 		if( previous == null || next == null || previous.Time - next.Time == 0 )
 		{
-			s = maxWindow;
+			window = maxWindow;
 		}
 		else
 		{
-			s = Mathf.Clamp( ( next.Time - previous.Time )/2 , minWindow, maxWindow );
+			window = Mathf.Clamp( ( next.Time - previous.Time )/2 , minWindow, maxWindow );
 		}
-		return s;
+		return window;
 	}
 	protected virtual float ApplyModifier(float window)
 	{
@@ -329,10 +329,10 @@ public abstract class BasePlayer : MonoBehaviour
 	}
 	protected float GetNoteWindowValue( Note note, float minWindow, float maxWindow )
 	{
-		int c = ChordHelpers.IndexOfNote<Note>( this.Notes, note, NoteIndex );
-		Note o = ChordHelpers.FindNextChord<Note>( this.Notes, note.Tick, c );
-		Note previous = ChordHelpers.FindPreviousChord<Note>( this.Notes, note.Tick, c, false );
-		float nextWindow = ComputeTimeRatio( note, o, minWindow, maxWindow );
+		int index = ChordHelpers.IndexOfNote<Note>( this.Notes, note, NoteIndex );
+		Note next = ChordHelpers.FindNextChord<Note>( this.Notes, note.Tick, index );
+		Note previous = ChordHelpers.FindPreviousChord<Note>( this.Notes, note.Tick, index, false );
+		float nextWindow = ComputeTimeRatio( note, next, minWindow, maxWindow );
 		float previousWindow = ComputeTimeRatio( previous, note, minWindow, maxWindow );
 		return ApplyModifier( nextWindow + previousWindow );
 	}
@@ -340,7 +340,7 @@ public abstract class BasePlayer : MonoBehaviour
 	{
 		bool allHit = true;
 		PhraseCompleted = false;
-		Note.ChordEnumerator chord = note.ChordNotes.GetEnumerator();
+		Note.ChordEnumerator chord = note.Chord.GetEnumerator();
 		while(chord.MoveNext())
 		{
 			if(!chord.Current.WasHit)
@@ -356,7 +356,7 @@ public abstract class BasePlayer : MonoBehaviour
 			ModifyHealth( true );
 			UpdateMultiplier();
 			if(CurrentCombo > MaxCombo) MaxCombo = CurrentCombo;
-			if(note.IsSoloStart && !InSolo) BeginSolo();
+			if(note.IsSoloBegin && !InSolo) BeginSolo();
 			if(InSolo)
 			{
 				SoloStats.UpdateDisplay();
@@ -372,7 +372,7 @@ public abstract class BasePlayer : MonoBehaviour
 			{
 				if(!GlobalVariables.Instance.IsPacifist)
 				{
-					note.Flags &= ~Note.NoteFlags.StarPowerEnd;
+					note.Flags &= ~Note.NoteFlags.STAR_POWER_END;
 					GainStarPower(0.25f, true);
 					PhraseCompleted = true;
 				}
@@ -387,49 +387,49 @@ public abstract class BasePlayer : MonoBehaviour
 			return;
 		if( gain  )
 		{
-			if( StarPowerAmount >= 1f ) return;
-			if( StarPowerActive ) StarPowerAmount += ActiveStarPowerGain;
-			else StarPowerAmount += StarPowerGain;
+			if( Health >= 1f ) return;
+			if( StarPowerActive ) Health += StarPowerHealthGain;
+			else Health += HealthGain;
 		}
 		else
 		{
-			StarPowerAmount -= StarPowerDrain;
-			if( StarPowerAmount < 0f && !GlobalVariables.Instance.SongFailed )
+			Health -= HealthDrain;
+			if( Health < 0f && !GlobalVariables.Instance.SongFailed )
 			{
 				GlobalVariables.Instance.SongFailed = true;
 				SfxManager.PlayEffect(SoundEffectType.SongFail);
 				gameManager.FailSong();
 			}
 		}
-		healthContainer.SetHealth(StarPowerAmount);
+		healthContainer.SetHealth(Health);
 	}
 	public void ResetNoteFlags()
 	{
-		if(Notes[NoteIndex].IsPhraseNote)
+		if(Notes[NoteIndex].IsStarPower)
 		{
 			for(int i = NoteIndex - 1; i >= 0; i--)
 			{
 				Note previous = Notes[i];
-				if(!previous.IsPhraseNote || !previous.IsStarPower)
+				if(!previous.IsStarPower)
 					break;
-				previous.Flags &= ~Note.NoteFlags.StarPower;
+				previous.Flags &= ~Note.NoteFlags.STAR_POWER;
 			}
 		}
 		foreach(Note note in EnumerableRanges.EnumerateRange<Note>( Notes, NoteIndex, int.MaxValue ) )
 		{
 			if(note.IsStarPowerEnd)
 			{
-				Note.ChordEnumerator chord = note.ChordNotes.GetEnumerator();
+				Note.ChordEnumerator chord = note.Chord.GetEnumerator();
 				while(chord.MoveNext())
 				{
 					Note chordNote = chord.Current;
-					chordNote.Flags &= ~Note.NoteFlags.StarPower;
-					chordNote.Flags &= ~Note.NoteFlags.StarPowerEnd;
+					chordNote.Flags &= ~Note.NoteFlags.STAR_POWER;
+					chordNote.Flags &= ~Note.NoteFlags.STAR_POWER_END;
 				}
 				return;
 			}
 			if(note.IsStarPower)
-				note.Flags &= ~Note.NoteFlags.StarPower;
+				note.Flags &= ~Note.NoteFlags.STAR_POWER;
 		}
 	}
 	protected void DrainStarPower( float amount )
@@ -443,7 +443,7 @@ public abstract class BasePlayer : MonoBehaviour
 	}
 	protected virtual void GainStarPower( float amount, bool phraseAward = false )
 	{
-		if( Input.Profile.isRemotePlayer || PlayerControlExtensions.IsBot(Input) )
+		if( Input.Profile.isRemotePlayer || Input.IsAutoPlay )
 			return;
 		bool wasUnavailable = StarPower < 0.5f && !StarPowerActive;
 		float previousAmount = StarPower;
@@ -483,7 +483,7 @@ public abstract class BasePlayer : MonoBehaviour
 	public virtual void ProcessMissedNote( Note note )
 	{
 		note.WasMissed = true;
-		if(note.IsUnscored)
+		if(note.IsSlave)
 			return;
 		InStarPowerPhrase = note.IsStarPower;
 		BreakCombo(false);
@@ -491,7 +491,7 @@ public abstract class BasePlayer : MonoBehaviour
 		{
 			if(InSolo && note.IsSoloEnd)
 				EndSolo();
-			else if(note.IsSoloStart)
+			else if(note.IsSoloBegin)
 				BeginSolo();
 		}
 		Fader.StepUp();
@@ -542,7 +542,7 @@ public abstract class BasePlayer : MonoBehaviour
 			if(note.IsAccent || note.IsGhost) factor = 2;
 			else factor = 1;
 
-			int count = ((note.NoteCount == -1) ? ColorConverter.CountBits(note.NoteMask) : note.NoteCount);
+			int count = ((note.FretCount == -1) ? ColorConverter.CountBits(note.FretMask) : note.FretCount);
 			total += count * (BaseNoteScore + bonus) * factor;
 			if(note.TickLength >= Mathf.Ceil(gameManager.Chart.Resolution / 3f))
 				sustainTicks += note.TickLength;
@@ -578,7 +578,7 @@ public abstract class BasePlayer : MonoBehaviour
 		{
 			return;
 		}
-		int points = ((note.NoteCount == -1) ? ColorConverter.CountBits(note.NoteMask) : note.NoteCount) * pointsPerNote;
+		int points = ((note.FretCount == -1) ? ColorConverter.CountBits(note.FretMask) : note.FretCount) * pointsPerNote;
 		Score += points * Multiplier;
 		noteScore += points;
 		if(StarPowerActive)
@@ -635,7 +635,7 @@ public abstract class BasePlayer : MonoBehaviour
 		}
 		else if(!Input.Profile.isRemotePlayer && Input.RewiredPlayer.GetButtonDown(16))
 		{
-			gameManager.ResetTrack(Input);
+			gameManager.Pause(Input);
 		}
 		if(!gameManager.IsPaused || CHNetManager.Instance.IsOnline) ProcessNotes();
 		if(StarPowerActive)
@@ -643,9 +643,9 @@ public abstract class BasePlayer : MonoBehaviour
 			timeInStarPower += gameManager.DeltaTime;
 			DrainStarPower(gameManager.GetStarPowerDrain());
 		}
-		if(gameManager.IsPaused && ShouldEndStarPower)
+		if(gameManager.IsPaused && InstrumentMuted)
 		{
-			ShouldEndStarPower = false;
+			InstrumentMuted = false;
 		}
 		if(Input.Profile.isBot || IsBotControlled)
 		{
@@ -657,20 +657,20 @@ public abstract class BasePlayer : MonoBehaviour
 		}
 		if(!audioStarted && gameManager.SongTime >= 0)
 		{
-			AudioHandle = BassAudioManager.Instance.CountActiveStems(Input.Profile.Instrument);
+			AudioHandle = BassAudioManager.Instance.CountActiveStems(Input.Profile.ChartInstrument);
 			audioStarted = true;
 		}
-		if(CurrentSustain != null)
+		if(CodaSection != null)
 		{
-			WasInStarPowerWindow = InStarPowerWindow;
-			long startTime = CurrentSustain.Flags + CurrentSustain.Lane;
-			if(gameManager.CurrentTick >= CurrentSustain.Flags && (long)gameManager.CurrentTick < startTime)
+			WasInCoda = InCoda;
+			long endTick = CodaSection.Flags + CodaSection.Lane;
+			if(gameManager.CurrentTick >= CodaSection.Flags && (long)gameManager.CurrentTick < endTick)
 			{
-				InStarPowerWindow = true;
+				InCoda = true;
 			}
 			else
 			{
-				InStarPowerWindow = false;
+				InCoda = false;
 			}
 		}
 		neckController.ApplyUpperFrets(PressedFretMask);
@@ -681,7 +681,7 @@ public abstract class BasePlayer : MonoBehaviour
 			return;
 		Note n = Notes[Notes.Count - 1];
 		HasPendingNote = !gameManager.IsPaused && Notes.Count > 0 && NoteIndex > 0 && !n.IsResolved;
-		uint dwNoteDispTime2 = 0;
+		uint previousTick = 0;
 		foreach(Note noteInfo in EnumerableRanges.EnumerateRange<Note>( Notes, NoteIndex, int.MaxValue ) )
 		{
 			if(ScaleHitWindow)
@@ -702,7 +702,7 @@ public abstract class BasePlayer : MonoBehaviour
 			{
 				if(delta < EarlyWindow)
 				{
-					Note.ChordEnumerator chordNotes = noteInfo.ChordNotes.GetEnumerator();
+					Note.ChordEnumerator chordNotes = noteInfo.Chord.GetEnumerator();
 					while (chordNotes.MoveNext())
 					{
 						Note chordNote = chordNotes.Current;
@@ -714,7 +714,7 @@ public abstract class BasePlayer : MonoBehaviour
 				}
 				else
 				{
-					if (noteInfo.Tick != dwNoteDispTime2 || noteInfo.Tick == 0U)
+					if (noteInfo.Tick != previousTick || noteInfo.Tick == 0U)
 					{
 						if (delta <= LateWindow && delta >= EarlyWindow)
 						{
@@ -725,7 +725,7 @@ public abstract class BasePlayer : MonoBehaviour
 							}
 						}
 					}
-					dwNoteDispTime2 = noteInfo.Tick;
+					previousTick = noteInfo.Tick;
 				}
 			}
 		}
@@ -734,7 +734,7 @@ public abstract class BasePlayer : MonoBehaviour
 			Note headNote = Notes[NoteIndex];
 			bool bNoteFound = false;
 			
-			Note.ChordEnumerator headChord = headNote.ChordNotes.GetEnumerator();
+			Note.ChordEnumerator headChord = headNote.Chord.GetEnumerator();
 			while(headChord.MoveNext())
 			{
 				if(!headChord.Current.IsResolved)
@@ -771,7 +771,7 @@ public abstract class BasePlayer : MonoBehaviour
 				{
 					break;
 				}
-				if (!note.IsBonus || !note.IsUnscored)
+				if (!note.HasLinkedNotes || !note.IsSlave)
 				{
 					if (note.WasHit)
 					{
@@ -814,8 +814,8 @@ public abstract class BasePlayer : MonoBehaviour
 	{
 		gameManager.Stats.Reset();
 		NotesAddedCount = 0;
-		BassAudioManager.Instance.SetInstrumentLevel(Input.Profile.Instrument, true, -1);
-		ShouldEndStarPower = false;
+		BassAudioManager.Instance.SetInstrumentLevel(Input.Profile.ChartInstrument, true, -1);
+		InstrumentMuted = false;
 		FcIndicatorHidden = false;
 		CurrentCombo = MaxCombo = Score = SoloScore = NotesHit = 0;
 		NoteIndex = 0;
@@ -828,7 +828,7 @@ public abstract class BasePlayer : MonoBehaviour
 		HasPendingNote = false;
 		neckController.ClearPendingNotes();
 		InSolo = false;
-		if(PlayerControlExtensions.IsBot(Input))
+		if(Input.IsAutoPlay)
 			PressedFretMask = 0;
 		if (Fader.IsReady)
         {

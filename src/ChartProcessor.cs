@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Runtime.InteropServices;
 
 public static class ChartProcessor
@@ -54,34 +53,34 @@ public static class ChartProcessor
 			return ChartData.DifficultyLevel.Expert;
 		}
 	}
-	public static ChartData.Instrument2 ToInstrumentType(StrikeCore.Instrument instrument)
+	public static ChartData.Instrument ToInstrumentType(StrikeCore.Instrument instrument)
 	{
 		switch (instrument)
 		{
 		case StrikeCore.Instrument.Lead:
-			return ChartData.Instrument2.Guitar;
+			return ChartData.Instrument.Guitar;
 		case StrikeCore.Instrument.Bass:
-			return ChartData.Instrument2.Bass;
+			return ChartData.Instrument.Bass;
 		case StrikeCore.Instrument.Rhythm:
-			return ChartData.Instrument2.Rhythm;
+			return ChartData.Instrument.Rhythm;
 		case StrikeCore.Instrument.GHLBass:
-			return ChartData.Instrument2.GHLBass;
+			return ChartData.Instrument.GHLBass;
 		case StrikeCore.Instrument.GHLGuitar:
-			return ChartData.Instrument2.GHLGuitar;
+			return ChartData.Instrument.GHLGuitar;
 		case StrikeCore.Instrument.GHLRhythm:
-			return ChartData.Instrument2.GHLRhythm;
+			return ChartData.Instrument.GHLRhythm;
 		case StrikeCore.Instrument.GHLCoop:
-			return ChartData.Instrument2.GHLGuitarCoop;
+			return ChartData.Instrument.GHLGuitarCoop;
 		case StrikeCore.Instrument.Drums:
-			return ChartData.Instrument2.Drums;
+			return ChartData.Instrument.Drums;
 		case StrikeCore.Instrument.ProDrums:
-			return ChartData.Instrument2.ProDrums;
+			return ChartData.Instrument.ProDrums;
 		case StrikeCore.Instrument.GuitarCoop:
-			return ChartData.Instrument2.GuitarCoop;
+			return ChartData.Instrument.GuitarCoop;
 		case StrikeCore.Instrument.Keyboard:
-			return ChartData.Instrument2.Keys;
+			return ChartData.Instrument.Keys;
 		default:
-			return ChartData.Instrument2.None;
+			return ChartData.Instrument.None;
 		}
 	}
 	private static void ParseSoloEvents(SongTrack track)
@@ -101,10 +100,10 @@ public static class ChartProcessor
 						uint endTick = endEvent.Tick + 1;
 						FretTiming solo = new FretTiming
 						{
-							BaseLength = chart.TickToTime(track.Events[i].Tick),
-							Offset = chart.TimeBetween(startTick, endTick),
+							StartTime = chart.TickToTime(track.Events[i].Tick),
+							Length = chart.TimeBetween(startTick, endTick),
 							StartTick = startTick,
-							Repeat = (int)(endTick - startTick),
+							TickLength = (int)(endTick - startTick),
 							EndTick = endTick
 						};
 						track.SoloSections.Add(solo);
@@ -131,7 +130,7 @@ public static class ChartProcessor
 		while (chord.MoveNext())
 		{
 			Note current = chord.Current;
-			if (current.Mask == target)
+			if (current.FretMask == target)
 			{
 				return current;
 			}
@@ -156,7 +155,7 @@ public static class ChartProcessor
 		while (chord.MoveNext())
 		{
 			Note current = chord.Current;
-			if (current.Mask == target)
+			if (current.FretMask == target)
 			{
 				return current;
 			}
@@ -171,7 +170,7 @@ public static class ChartProcessor
 		}
 		return FindFillNote(note, includeKick);
 	}
-	public static NoteEvent FindSoloSection(List<Note> notes, ChartData chart, SongTrack track)
+	public static NoteEvent FindCodaSection(List<Note> notes, ChartData chart, SongTrack track)
 	{
 		if (chart.CodaEvent != null)
 		{
@@ -243,7 +242,7 @@ public static class ChartProcessor
 	}
 	public static List<PlayerNetworkData> BuildTrillFills(List<Note> notes, ChartData chart, SongTrack track)
 	{
-		List<PlayerNetworkData> list = new List<PlayerNetworkData>(track.FillMarkers.Count);
+		List<PlayerNetworkData> fills = new List<PlayerNetworkData>(track.FillMarkers.Count);
 		uint searchWindow = (uint)UnityEngine.Mathf.RoundToInt(6f * chart.Resolution / TimingConstants.DefaultResolution);
 		uint padding = (uint)UnityEngine.Mathf.RoundToInt(12f * track.Chart.Resolution / TimingConstants.DefaultResolution);
 		foreach (SongMarker marker in track.FillMarkers)
@@ -260,7 +259,7 @@ public static class ChartProcessor
 				if (activationNote != null)
 				{
 					activationNote.Flags |= Note.NoteFlags.DRUM_ACTIVATION;
-					PlayerNetworkData item = new PlayerNetworkData
+					PlayerNetworkData fill = new PlayerNetworkData
 					{
 						StartTime = marker.Time,
 						TimeLength = track.Chart.TimeBetween(marker.Tick, activationNote.Tick + padding),
@@ -269,16 +268,16 @@ public static class ChartProcessor
 						TickLength = (int)(activationNote.Tick - marker.Tick + padding),
 						IsActive = true
 					};
-					list.Add(item);
+					fills.Add(fill);
 				}
 			}
 		}
-		return list;
+		return fills;
 	}
 	public static void MarkSoloBoundaries(List<Note> notes, SongTrack track)
 	{
 		int i = 0;
-		bool isDrums = track.Instrument == ChartData.Instrument2.Drums || track.Instrument == ChartData.Instrument2.ProDrums;
+		bool isDrums = track.Instrument == ChartData.Instrument.Drums || track.Instrument == ChartData.Instrument.ProDrums;
 		for (int j = 0; j < track.SoloSections.Count; j++)
 		{
 			FretTiming solo = track.SoloSections[j];
@@ -313,7 +312,7 @@ public static class ChartProcessor
 				track.SoloSections.RemoveAt(j--);
 				continue;
 			}
-			solo.Stage = noteCount;
+			solo.NoteCount = noteCount;
 			Note.ChordEnumerator chord = firstNote.Chord.GetEnumerator();
 			while (chord.MoveNext())
 			{
@@ -424,10 +423,10 @@ public static class ChartProcessor
 	}
 	public static List<DrumLane> BuildDrumRolls(List<Note> notes, SongTrack track)
 	{
-		List<DrumLane> list = new List<DrumLane>(track.DrumLaneEvents.Count);
+		List<DrumLane> lanes = new List<DrumLane>(track.DrumLaneEvents.Count);
 		if (notes.Count == 0)
 		{
-			return list;
+			return lanes;
 		}
 		ushort padMask = 127;
 		uint padding = (uint)UnityEngine.Mathf.RoundToInt(12f * track.Chart.Resolution / TimingConstants.DefaultResolution);
@@ -435,26 +434,26 @@ public static class ChartProcessor
 		{
 			int i = ChordHelpers.FindNextWithMask(notes, laneEvent.Tick - 1, padMask, 0);
 			Note firstNote = notes[i];
-			ushort laneMask = FindChordNote(firstNote, laneNote: true).Mask;
+			ushort laneMask = FindChordNote(firstNote, laneNote: true).FretMask;
 			Note secondNote = null;
 			if (laneEvent.IsDouble)
 			{
 				int j = ChordHelpers.FindNextWithMask(notes, firstNote.Tick, padMask, i);
 				secondNote = notes[j];
 				Note secondLaneNote = FindChordNote(secondNote);
-				laneMask |= secondLaneNote.Mask;
+				laneMask |= secondLaneNote.FretMask;
 			}
 			int lastIndex = ChordHelpers.FindFirstAfter(notes, laneEvent.Tick + laneEvent.TickLength + 1, i);
 			if (lastIndex == -1)
 			{
-				lastIndex = Enumerable.Count(notes) - 1;
+				lastIndex = notes.Count - 1;
 			}
 			int endIndex = i;
 			if (i != lastIndex)
 			{
 				for (int j = i; j <= lastIndex; j++)
 				{
-					if ((notes[j].Mask & laneMask) != 0)
+					if ((notes[j].FretMask & laneMask) != 0)
 					{
 						if (laneEvent.IsDouble)
 						{
@@ -465,7 +464,7 @@ public static class ChartProcessor
 					}
 				}
 				notes[endIndex].Flags |= Note.NoteFlags.DRUMS_LANE_END;
-				DrumLane item = new DrumLane
+				DrumLane lane = new DrumLane
 				{
 					Time = track.Chart.TickToTime(laneEvent.Tick - padding),
 					Length = track.Chart.TimeBetween(laneEvent.Tick - padding, notes[endIndex].Tick + padding),
@@ -475,10 +474,10 @@ public static class ChartProcessor
 					TickLength = (int)(notes[endIndex].Tick - laneEvent.Tick) + (int)padding * 2,
 					IsDouble = laneEvent.IsDouble
 				};
-				list.Add(item);
+				lanes.Add(lane);
 			}
 		}
-		return list;
+		return lanes;
 	}
 	private static ushort GetNoteMask(Articulations note, StrikeCore.Instrument instrument)
 	{
@@ -504,7 +503,7 @@ public static class ChartProcessor
 	}
 	public static List<TrackData> BuildStarPowerPhrases(ChartData chart)
 	{
-		List<TrackData> list = new List<TrackData>();
+		List<TrackData> phrases = new List<TrackData>();
 		for (int i = 0; i < chart.VocalEvents.Count; i++)
 		{
 			if (chart.VocalEvents[i].Type == TrackEvent.TrackEventType.PhraseStart)
@@ -532,13 +531,13 @@ public static class ChartProcessor
 						EndTick = endTick,
 						Duration = endTime - startTime
 					};
-					list.Add(phrase);
+					phrases.Add(phrase);
 				}
 			}
 		}
-		if (list.Count > 0)
+		if (phrases.Count > 0)
 		{
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < phrases.Count; i++)
 			{
 				int lyricCount = 0;
 				for (int k = 0; k < chart.VocalEvents.Count; k++)
@@ -550,7 +549,7 @@ public static class ChartProcessor
 						if (text != null && text.Length != 0 && !(text == "+"))
 						{
 							uint tick = trackEvent.Tick;
-							if (tick >= list[i].StartTick && tick <= list[i].EndTick && (i >= list.Count - 1 || tick != list[i + 1].StartTick))
+							if (tick >= phrases[i].StartTick && tick <= phrases[i].EndTick && (i >= phrases.Count - 1 || tick != phrases[i + 1].StartTick))
 							{
 								lyricCount++;
 								Lyric lyric = new Lyric
@@ -559,29 +558,29 @@ public static class ChartProcessor
 									StartTime = chart.TickToTime(tick),
 									EndTime = chart.TickToTime(tick)
 								};
-								list[i].Lyrics.Add(lyric);
+								phrases[i].Lyrics.Add(lyric);
 							}
 						}
 					}
 				}
 				if (lyricCount == 0)
 				{
-					list.RemoveAt(i);
-					if (list.Count > 0)
+					phrases.RemoveAt(i);
+					if (phrases.Count > 0)
 					{
 						i--;
 					}
 				}
 			}
 		}
-		return list;
+		return phrases;
 	}
 	public static List<Note> BuildTrackNotes(ChartData chart, SongTrack track, StrikeCore.Instrument instrument, StrikeCore.ControllerType controllerType)
 	{
-		List<Note> list = new List<Note>();
+		List<Note> notes = new List<Note>();
 		if (track.Notes.Count == 0)
 		{
-			return list;
+			return notes;
 		}
 		int minSustain = (int)chart.Resolution / 3;
 		bool isMIDIChart = GlobalVariables.Instance.SongSettings.isMIDIChart;
@@ -674,32 +673,32 @@ public static class ChartProcessor
 					flags |= Note.NoteFlags.DISJOINT | Note.NoteFlags.SLAVE | Note.NoteFlags.EXTENDED_SUSTAIN;
 				}
 			}
-			Note note = new Note(source.Time, length, mask, source.Velocity, flags, source.Tick, (int)source.TickLength);
-			if (note.IsDisjoint)
+			Note note = new Note(source.Time, length, mask, source.Articulation, flags, source.Tick, (int)source.TickLength);
+			if (note.HasLinkedNotes)
 			{
-				previousNote.Next = note;
-				note.Previous = previousNote;
+				previousNote.NextNote = note;
+				note.PreviousNote = previousNote;
 			}
-			list.Add(note);
+			notes.Add(note);
 			previousNote = note;
 			previousSource = source;
 		}
-		MarkExtendedSustains(list);
+		MarkExtendedSustains(notes);
 		if (!isMIDIChart)
 		{
 			ParseSoloEvents(track);
 		}
-		return list;
+		return notes;
 	}
 	public static LoadedTrack LoadTrack(BasePlayer player, ChartData chart, bool applyStarPower = true)
 	{
 		StrikeCore.Instrument instrument = player.Input.Profile.instrument;
 		StrikeCore.ControllerType controllerType = player.Input.Profile.controllerType.GetControllerType;
 		NetPlayerProfile profile = player.Input.Profile;
-		ChartData.Instrument2 trackInstrument = profile.ChartInstrument;
-		if (profile.ChartInstrument == ChartData.Instrument2.ProDrums)
+		ChartData.Instrument trackInstrument = profile.ChartInstrument;
+		if (profile.ChartInstrument == ChartData.Instrument.ProDrums)
 		{
-			trackInstrument = ChartData.Instrument2.Drums;
+			trackInstrument = ChartData.Instrument.Drums;
 		}
 		LoadedTrack loaded = default(LoadedTrack);
 		SongTrack track = chart.GetTrack(trackInstrument, profile.Difficulty);
@@ -803,7 +802,7 @@ public static class ChartProcessor
 			ApplyStarPower(loaded.Notes, phrases);
 		}
 		MarkSoloBoundaries(loaded.Notes, track);
-		loaded.SoloSection = FindSoloSection(loaded.Notes, chart, track);
+		loaded.CodaSection = FindCodaSection(loaded.Notes, chart, track);
 		return loaded;
 	}
 	public static void ApplyStarPower(List<Note> notes, List<StarPowerPhrase> phrases)
@@ -840,11 +839,11 @@ public static class ChartProcessor
 	private static bool MergeIntoChord(ushort mask, Note lastNote)
 	{
 		Note.LaneFlags lanes = ToLaneMask(mask);
-		for (Note note = lastNote; note != null; note = note.Previous)
+		for (Note note = lastNote; note != null; note = note.PreviousNote)
 		{
-			if ((ToLaneMask(note.Mask) & lanes) != 0)
+			if ((ToLaneMask(note.FretMask) & lanes) != 0)
 			{
-				note.Mask |= (byte)mask;
+				note.FretMask |= (byte)mask;
 				return true;
 			}
 		}
@@ -868,7 +867,7 @@ public static class ChartProcessor
 		int mask = note.Mask;
 		if ((mask & 0x20) != 0)
 		{
-			return 64;
+			return (ushort)Note.FretFlags.Open;
 		}
 		return (ushort)mask;
 	}
@@ -900,14 +899,14 @@ public static class ChartProcessor
 			return Note.DrumPads.None;
 		}
 	}
-	public static List<FretTiming> BuildSoloSections(ChartData chart, List<Note> notes, ChartData.Instrument2 instrument, ChartData.DifficultyLevel difficulty)
+	public static List<FretTiming> BuildSoloSections(ChartData chart, List<Note> notes, ChartData.Instrument instrument, ChartData.DifficultyLevel difficulty)
 	{
 		List<FretTiming> soloSections = chart.GetTrack(instrument, difficulty).SoloSections;
-		bool isDrums = instrument == ChartData.Instrument2.Drums || instrument == ChartData.Instrument2.ProDrums;
-		List<FretTiming> list = new List<FretTiming>();
+		bool isDrums = instrument == ChartData.Instrument.Drums || instrument == ChartData.Instrument.ProDrums;
+		List<FretTiming> sections = new List<FretTiming>();
 		if (notes.Count == 0)
 		{
-			return list;
+			return sections;
 		}
 		int searchIndex = 0;
 		uint minNote = notes[0].Tick;
@@ -924,7 +923,7 @@ public static class ChartProcessor
 			Note firstNote = null;
 			foreach (var (index, note) in ChordHelpers.EnumerateRange(notes, solo.StartTick, solo.EndTick, searchIndex))
 			{
-				if (note.IsSoloStart && !inSolo)
+				if (note.IsSoloBegin && !inSolo)
 				{
 					inSolo = true;
 					firstNote = note;
@@ -938,45 +937,45 @@ public static class ChartProcessor
 				{
 					noteCount++;
 				}
-				if (isDrums && note.ChordCount != 1 && note.Next != null)
+				if (isDrums && note.ChordSize != 1 && note.NextNote != null)
 				{
 					continue;
 				}
 				if (note.IsSoloEnd)
 				{
-					if (noteCount != solo.Stage)
+					if (noteCount != solo.NoteCount)
 					{
 						FretTiming trimmed = new FretTiming
 						{
-							BaseLength = firstNote.Time,
-							Offset = note.Time + note.Length - firstNote.Time,
-							Stage = noteCount,
+							StartTime = firstNote.Time,
+							Length = note.Time + note.Length - firstNote.Time,
+							NoteCount = noteCount,
 							StartTick = firstNote.Tick,
-							Repeat = (int)(note.Tick + note.TickLength - firstNote.Tick)
+							TickLength = (int)(note.Tick + note.TickLength - firstNote.Tick)
 						};
-						trimmed.EndTick = trimmed.StartTick + (uint)trimmed.Repeat;
-						list.Add(trimmed);
+						trimmed.EndTick = trimmed.StartTick + (uint)trimmed.TickLength;
+						sections.Add(trimmed);
 					}
 					else
 					{
-						list.Add(solo);
+						sections.Add(solo);
 					}
 					inSolo = false;
 					break;
 				}
 			}
 		}
-		return list;
+		return sections;
 	}
 	public static List<Note> FilterNotesInRange(List<Note> notes, uint startTick, uint endTick)
 	{
-		List<Note> list = new List<Note>();
+		List<Note> filtered = new List<Note>();
 		bool inSolo = false;
 		bool soloMarked = false;
 		Note.ChordEnumerator chord;
 		foreach (Note note in notes)
 		{
-			if (!inSolo && note.IsSoloStart)
+			if (!inSolo && note.IsSoloBegin)
 			{
 				inSolo = true;
 				soloMarked = false;
@@ -995,7 +994,7 @@ public static class ChartProcessor
 			}
 			if (inSolo)
 			{
-				if (!soloMarked && !note.IsSoloStart)
+				if (!soloMarked && !note.IsSoloBegin)
 				{
 					soloMarked = true;
 					chord = note.Chord.GetEnumerator();
@@ -1004,7 +1003,7 @@ public static class ChartProcessor
 						chord.Current.Flags |= Note.NoteFlags.SOLO_BEGIN;
 					}
 				}
-				if (note.IsSoloStart)
+				if (note.IsSoloBegin)
 				{
 					soloMarked = true;
 				}
@@ -1013,17 +1012,17 @@ public static class ChartProcessor
 					inSolo = false;
 				}
 			}
-			list.Add(note);
+			filtered.Add(note);
 		}
-		if (list.Count > 0 && inSolo)
+		if (filtered.Count > 0 && inSolo)
 		{
-			chord = list[list.Count - 1].Chord.GetEnumerator();
+			chord = filtered[filtered.Count - 1].Chord.GetEnumerator();
 			while (chord.MoveNext())
 			{
 				chord.Current.Flags |= Note.NoteFlags.SOLO_END;
 			}
 		}
-		return list;
+		return filtered;
 	}
 	private static void MarkExtendedSustains(List<Note> notes)
 	{
@@ -1072,7 +1071,7 @@ public static class ChartProcessor
 
 		public List<PlayerNetworkData> DrumFills;
 
-		public NoteEvent SoloSection;
+		public NoteEvent CodaSection;
 	}
 
 	[StructLayout(LayoutKind.Auto)]

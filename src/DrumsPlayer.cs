@@ -18,7 +18,6 @@ public class DrumsPlayer : BasePlayer
     public const ushort PadsMask = 15;
     public const ushort CymbalsMask = 112;
     public const ushort KickMask = 384;
-    public const int LowPadsMask = 15;
 
     private struct DrumBindings
     {
@@ -45,7 +44,7 @@ public class DrumsPlayer : BasePlayer
     private const double SCOREKEEPER_MULTIPLIER_HIT_LENIENCY = 3.0 / 4.0;
     private const uint HOPO_MAX_DRUM_NOTES = 2;
     private const uint COMBO_MAX_DRUM_NOTES = 4;
-    uint drumroll_expected_buffer_ms;
+    uint velocity_threshold;
     bool is_digital_input;
     bool isProDrum;
     ushort last_state_mask;
@@ -53,51 +52,51 @@ public class DrumsPlayer : BasePlayer
     bool can_drumroll_chord;
 
     double last_drum_note_time;
-    double last_scorekeeper_state_miss_epoch;
+    double drumroll_end_time;
     double drumroll_note_time;
 
     uint debounce_counter;
     uint forgiveness_counter;
     bool can_combo_miss;
-    bool metronome_state;
+    bool drumroll_ended;
     bool is_leftyflip;
-    bool manual_skinsize_yuck;
+    bool freestyle_after_countdown;
     ushort depress_mask_deferred;
     ushort last_pad_mask;
 
-    bool use_default_oldskin_enforcement = true;
+    bool use_freestyle_after_countdown = true;
     uint lefty_overhit_mask = 65u;
 
-    protected override void GainStarPower(float yValue, bool reset)
+    protected override void GainStarPower(float amount, bool phraseAward)
     {
-        if (StarPower < 0.5f && StarPower + yValue >= 0.5f && !StarPowerActive)
+        if (StarPower < 0.5f && StarPower + amount >= 0.5f && !StarPowerActive)
         {
-            UpdateNotePositions(ControllerLights.SongTime);
+            DisableNearFills(ControllerLights.SongTime);
         }
-        base.GainStarPower(yValue, true);
+        base.GainStarPower(amount, true);
     }
 
-    protected override void ScoreNote(Note note, int speed = 50)
+    protected override void ScoreNote(Note note, int pointsPerNote = 50)
     {
-        if (note.HasBonus)
+        if (note.HasExtraPoints)
         {
-            speed += LowPadsMask;
+            pointsPerNote += 15;
         }
         if (note.IsDynamicHit)
         {
-            speed *= 2;
+            pointsPerNote *= 2;
         }
-        base.ScoreNote(note, speed);
+        base.ScoreNote(note, pointsPerNote);
     }
 
     protected override bool MatchesLaneMask(Note s, ushort states)
     {
-        return (states & s.Lanes) == s.Lanes;
+        return (states & s.FretMask) == s.FretMask;
     }
 
     private void HandleOverhit(ushort states)
     {
-        if (InStarPowerWindow)
+        if (InCoda)
             return;
 
         if ((states & last_state_mask) == states)
@@ -132,7 +131,7 @@ public class DrumsPlayer : BasePlayer
             {
                 if (chord != null)
                 {
-                    double i = chord.Time - ControllerLights.SongTime;
+                    double delta = chord.Time - ControllerLights.SongTime;
                     Note.ChordEnumerator n = chord.Chord.GetEnumerator();
                     while (n.MoveNext())
                     {
@@ -143,10 +142,10 @@ public class DrumsPlayer : BasePlayer
                         {
                             pendingActivation = s;
                         }
-                        if (((ushort)((PressedFretMask ^ handled) & PressedFretMask) & s.Lanes) != 0)
+                        if (((ushort)((PressedFretMask ^ handled) & PressedFretMask) & s.FretMask) != 0)
                         {
-                            handled |= s.Lanes;
-                            if (!Input.ManualStarPower && CanActivateStarPower && s.IsActivationNote)
+                            handled |= s.FretMask;
+                            if (!Input.ManualStarPower && CanActivateStarPower && s.IsDrumActivation)
                             {
                                 ActivateStarPower();
                             }
@@ -154,10 +153,10 @@ public class DrumsPlayer : BasePlayer
                             {
                                 debounce_counter = 0;
                                 forgiveness_counter = 0;
-                                RegisterLaneHit(s.Lanes);
-                                StartPlayDrumsLaneValue(s);
+                                RegisterLaneHit(s.FretMask);
+                                StartDrumroll(s);
                             }
-                            LastTimingOffset = (float)i;
+                            LastTimingOffset = (float)delta;
                             UpdateAccuracyDisplay();
                             OnNoteHit(s);
                         }
@@ -166,12 +165,12 @@ public class DrumsPlayer : BasePlayer
             }
         }
 
-        if (ControllerLights.SongTime - last_scorekeeper_state_miss_epoch > DRUMROLL_BUFFER_TIME && last_state_mask != 0 && metronome_state)
+        if (ControllerLights.SongTime - drumroll_end_time > DRUMROLL_BUFFER_TIME && last_state_mask != 0 && drumroll_ended)
         {
             ResetDrumroll();
         }
 
-        if (ControllerLights.SongTime - drumroll_note_time > SCOREKEEPER_MULTIPLIER_HIT_LENIENCY && last_state_mask != 0 && can_drumroll_chord && !metronome_state)
+        if (ControllerLights.SongTime - drumroll_note_time > SCOREKEEPER_MULTIPLIER_HIT_LENIENCY && last_state_mask != 0 && can_drumroll_chord && !drumroll_ended)
         {
             BreakCombo(true);
             ResetDrumroll();
@@ -183,8 +182,8 @@ public class DrumsPlayer : BasePlayer
             {
                 debounce_counter = 0;
                 forgiveness_counter = 0;
-                RegisterLaneHit(pendingActivation.Lanes);
-                StartPlayDrumsLaneValue(pendingActivation);
+                RegisterLaneHit(pendingActivation.FretMask);
+                StartDrumroll(pendingActivation);
             }
             OnNoteHit(pendingActivation);
             return;
@@ -198,7 +197,7 @@ public class DrumsPlayer : BasePlayer
 
     protected override bool CanHitNote(Note s, ushort states)
     {
-        return (states & s.Lanes) == s.Lanes;
+        return (states & s.FretMask) == s.FretMask;
     }
 
     protected override void HandleBotInput()
@@ -211,11 +210,11 @@ public class DrumsPlayer : BasePlayer
         while (n.MoveNext())
         {
             Note s = n.Current;
-            PressedFretMask |= s.Lanes;
+            PressedFretMask |= s.FretMask;
             if (s.IsAccent || s.IsGhost)
             {
-                int velocity = s.IsGhost ? (int)drumroll_expected_buffer_ms - 1 : s.IsAccent ? 127 : 0;
-                switch (s.Lanes)
+                int velocity = s.IsGhost ? (int)velocity_threshold - 1 : s.IsAccent ? 127 : 0;
+                switch (s.FretMask)
                 {
                     case SnareFlag:
                         _plrStatus.Snare = velocity;
@@ -257,9 +256,9 @@ public class DrumsPlayer : BasePlayer
         }
     }
 
-    public void UpdateNotePositions(double time)
+    public void DisableNearFills(double time)
     {
-        foreach (PlayerNetworkData bar in Bars)
+        foreach (PlayerNetworkData bar in DrumFills)
         {
             if (bar.StartTime > time + TIMING_AUTOMISS)
                 return;
@@ -296,54 +295,54 @@ public class DrumsPlayer : BasePlayer
 
     private ushort GetLeftyFlipInputFlags(ushort currentPadState)
     {
-        ushort num = 0;
+        ushort flipped = 0;
         if ((currentPadState & Tom3Flag) != 0)
         {
-            num |= SnareFlag;
+            flipped |= SnareFlag;
         }
         if ((currentPadState & Tom1Flag) != 0)
         {
-            num |= Tom2Flag;
+            flipped |= Tom2Flag;
         }
         if ((currentPadState & Tom2Flag) != 0)
         {
-            num |= Tom1Flag;
+            flipped |= Tom1Flag;
         }
         if ((currentPadState & SnareFlag) != 0)
         {
-            num |= Tom3Flag;
+            flipped |= Tom3Flag;
         }
         if ((currentPadState & Cymbal3Flag) != 0)
         {
-            num |= Cymbal3Flag;
+            flipped |= Cymbal3Flag;
         }
         if ((currentPadState & Cymbal1Flag) != 0)
         {
-            num |= Cymbal2Flag;
+            flipped |= Cymbal2Flag;
         }
         if ((currentPadState & Cymbal2Flag) != 0)
         {
-            num |= Cymbal1Flag;
+            flipped |= Cymbal1Flag;
         }
         if ((currentPadState & KickFlag) != 0)
         {
-            num |= KickFlag;
+            flipped |= KickFlag;
         }
-        return num;
+        return flipped;
     }
 
-    private void StartPlayDrumsLaneValue(Note note)
+    private void StartDrumroll(Note note)
     {
-        if (metronome_state)
+        if (drumroll_ended)
         {
             ResetDrumroll();
         }
-        if ((last_state_mask & note.Lanes) == 0)
+        if ((last_state_mask & note.FretMask) == 0)
         {
             can_drumroll_chord = (note.Flags & Note.NoteFlags.DRUMS_LANE_DOUBLE) != 0;
-            metronome_state = false;
-            last_state_mask |= note.Lanes;
-            state_mask_change |= note.Lanes;
+            drumroll_ended = false;
+            last_state_mask |= note.FretMask;
+            state_mask_change |= note.FretMask;
             drumroll_note_time = ControllerLights.SongTime;
         }
     }
@@ -352,33 +351,33 @@ public class DrumsPlayer : BasePlayer
     {
         base.Update();
 
-        if (use_default_oldskin_enforcement && CountdownTimer.isRunning && !manual_skinsize_yuck)
+        if (use_freestyle_after_countdown && CountdownTimer.isRunning && !freestyle_after_countdown)
         {
-            manual_skinsize_yuck = true;
+            freestyle_after_countdown = true;
         }
-        else if (manual_skinsize_yuck && NotesAddedCount != 0)
+        else if (freestyle_after_countdown && NotesAddedCount != 0)
         {
-            manual_skinsize_yuck = false;
-        }
-
-        if (InStarPowerWindow)
-        {
-            BassAudioManager.Instance.SetInstrumentLevel(ChartData.Instrument2.Drums, false, 0.15f);
-        }
-        else if (WasInStarPowerWindow)
-        {
-            BassAudioManager.Instance.SetInstrumentLevel(ChartData.Instrument2.Drums, true, -1f);
+            freestyle_after_countdown = false;
         }
 
-        if (CountdownTimer.isRunning || manual_skinsize_yuck || (NotesAddedCount == 0 && !HasPendingNote))
+        if (InCoda)
         {
-            PlayBassAudioTrack();
+            BassAudioManager.Instance.SetInstrumentLevel(ChartData.Instrument.Drums, false, 0.15f);
+        }
+        else if (WasInCoda)
+        {
+            BassAudioManager.Instance.SetInstrumentLevel(ChartData.Instrument.Drums, true, -1f);
+        }
+
+        if (CountdownTimer.isRunning || freestyle_after_countdown || (NotesAddedCount == 0 && !HasPendingNote))
+        {
+            PlayFreestyleSounds();
             return;
         }
 
-        if (InStarPowerWindow)
+        if (InCoda)
         {
-            PlayBassAudioTrack();
+            PlayFreestyleSounds();
             ProcessPadHits();
             return;
         }
@@ -397,7 +396,7 @@ public class DrumsPlayer : BasePlayer
             neckController.HandleNoteEvent(note, false, IsStarPowerEnabled);
         }
 
-        if (note.Lanes == KickFlag)
+        if (note.FretMask == KickFlag)
         {
             CameraShaker.Shake(new Vector3(0f, 0.0225f, 0f), 0.25f);
         }
@@ -405,7 +404,7 @@ public class DrumsPlayer : BasePlayer
 
     protected override void OnNoteHit(Note eachNote)
     {
-        if ((eachNote.Lanes & KickMask) == 0 && last_state_mask != 0 && (eachNote.Flags & (Note.NoteFlags.DRUMS_LANE | Note.NoteFlags.DRUMS_LANE_DOUBLE)) == 0)
+        if ((eachNote.FretMask & KickMask) == 0 && last_state_mask != 0 && (eachNote.Flags & (Note.NoteFlags.DRUMS_LANE | Note.NoteFlags.DRUMS_LANE_DOUBLE)) == 0)
         {
             forgiveness_counter++;
             if (forgiveness_counter >= 3u)
@@ -415,14 +414,14 @@ public class DrumsPlayer : BasePlayer
         }
         if ((eachNote.Flags & Note.NoteFlags.DRUMS_LANE_END) != 0)
         {
-            metronome_state = true;
-            last_scorekeeper_state_miss_epoch = ControllerLights.SongTime;
+            drumroll_ended = true;
+            drumroll_end_time = ControllerLights.SongTime;
         }
 
         int velocity = GetNoteVelocity(eachNote);
         if (eachNote.IsGhost)
         {
-            if (velocity < drumroll_expected_buffer_ms && velocity >= 0)
+            if (velocity < velocity_threshold && velocity >= 0)
             {
                 eachNote.IsDynamicHit = true;
                 GhostNotes++;
@@ -434,7 +433,7 @@ public class DrumsPlayer : BasePlayer
         }
         else if (eachNote.IsAccent)
         {
-            if (velocity >= drumroll_expected_buffer_ms && velocity >= 0)
+            if (velocity >= velocity_threshold && velocity >= 0)
             {
                 eachNote.IsDynamicHit = true;
                 AccentNotes++;
@@ -446,18 +445,18 @@ public class DrumsPlayer : BasePlayer
         }
 
         eachNote.WasHit = true;
-        ShouldEndStarPower = false;
+        InstrumentMuted = false;
         base.OnNoteHit(eachNote);
         ScoreNote(eachNote, 50);
         PlayHitNote(eachNote);
-        int num = BassAudioManager.GetLaneIndexModern(AudioHandle, eachNote.IsCymbal, eachNote.IsTom, eachNote.Lanes == KickFlag, eachNote.IsExtendedSustain);
-        if (!InStarPowerWindow)
+        int stemIndex = BassAudioManager.GetLaneIndexModern(AudioHandle, eachNote.IsCymbal, eachNote.IsTom, eachNote.FretMask == KickFlag, eachNote.IsExtendedSustain);
+        if (!InCoda)
         {
-            BassAudioManager.Instance.SetStemVolume(num, true, -1f);
+            BassAudioManager.Instance.SetStemVolume(stemIndex, true, -1f);
         }
     }
 
-    private void PlayBassAudioTrack()
+    private void PlayFreestyleSounds()
     {
         if (!EnableNoteGlow)
             return;
@@ -503,45 +502,45 @@ public class DrumsPlayer : BasePlayer
         state_mask_change = 0;
         can_drumroll_chord = false;
         can_combo_miss = false;
-        metronome_state = false;
+        drumroll_ended = false;
     }
 
     protected override bool IsLaneHeldInRoll(Note s, ushort states)
     {
-        return (states & s.Lanes) == s.Lanes;
+        return (states & s.FretMask) == s.FretMask;
     }
 
     private int GetNoteVelocity(Note note)
     {
-        if (note.Lanes == SnareFlag)
+        if (note.FretMask == SnareFlag)
         {
             return _plrStatus.Snare;
         }
-        else if (note.Lanes == Tom1Flag)
+        else if (note.FretMask == Tom1Flag)
         {
             return _plrStatus.Tom1;
         }
-        else if (note.Lanes == Tom2Flag)
+        else if (note.FretMask == Tom2Flag)
         {
             return _plrStatus.Tom2;
         }
-        else if (note.Lanes == Tom3Flag)
+        else if (note.FretMask == Tom3Flag)
         {
             return _plrStatus.Tom3;
         }
-        else if (note.Lanes == KickFlag)
+        else if (note.FretMask == KickFlag)
         {
             return _plrStatus.Kick;
         }
-        else if (note.Lanes == Cymbal1Flag)
+        else if (note.FretMask == Cymbal1Flag)
         {
             return _plrStatus.Cymbal1;
         }
-        else if (note.Lanes == Cymbal2Flag)
+        else if (note.FretMask == Cymbal2Flag)
         {
             return _plrStatus.Cymbal2;
         }
-        else if (note.Lanes == Cymbal3Flag)
+        else if (note.FretMask == Cymbal3Flag)
         {
             return _plrStatus.Cymbal3;
         }
@@ -550,12 +549,12 @@ public class DrumsPlayer : BasePlayer
 
     public override void ProcessMissedNote(Note eachNote)
     {
-        if (CanActivateStarPower && eachNote.IsActivationNote)
+        if (CanActivateStarPower && eachNote.IsDrumActivation)
         {
             OnNoteHit(eachNote);
             return;
         }
-        if ((eachNote.Lanes & last_state_mask) != 0)
+        if ((eachNote.FretMask & last_state_mask) != 0)
         {
             if (debounce_counter < (can_drumroll_chord ? COMBO_MAX_DRUM_NOTES : HOPO_MAX_DRUM_NOTES))
             {
@@ -564,27 +563,27 @@ public class DrumsPlayer : BasePlayer
                 return;
             }
         }
-        if ((eachNote.Flags & Note.NoteFlags.DRUMS_LANE_DOUBLE) != 0 && last_state_mask != 0 && (last_state_mask & eachNote.Lanes) == 0)
+        if ((eachNote.Flags & Note.NoteFlags.DRUMS_LANE_DOUBLE) != 0 && last_state_mask != 0 && (last_state_mask & eachNote.FretMask) == 0)
         {
-            StartPlayDrumsLaneValue(eachNote);
+            StartDrumroll(eachNote);
             debounce_counter++;
             OnNoteHit(eachNote);
             return;
         }
-        if ((eachNote.Lanes & last_state_mask) != 0 && ControllerLights.SongTime - last_drum_note_time < TIMING_OUTER)
+        if ((eachNote.FretMask & last_state_mask) != 0 && ControllerLights.SongTime - last_drum_note_time < TIMING_OUTER)
         {
             OnNoteHit(eachNote);
             return;
         }
-        if ((eachNote.Lanes & KickMask) == 0)
+        if ((eachNote.FretMask & KickMask) == 0)
         {
             ResetDrumroll();
         }
         base.ProcessMissedNote(eachNote);
-        int num = BassAudioManager.GetLaneIndexModern(AudioHandle, eachNote.IsCymbal, eachNote.IsTom, eachNote.Lanes == KickFlag, eachNote.IsExtendedSustain);
-        if (!InStarPowerWindow)
+        int stemIndex = BassAudioManager.GetLaneIndexModern(AudioHandle, eachNote.IsCymbal, eachNote.IsTom, eachNote.FretMask == KickFlag, eachNote.IsExtendedSustain);
+        if (!InCoda)
         {
-            BassAudioManager.Instance.SetStemVolume(num, false, -1f);
+            BassAudioManager.Instance.SetStemVolume(stemIndex, false, -1f);
         }
     }
 
@@ -598,7 +597,7 @@ public class DrumsPlayer : BasePlayer
         if (!EnableNoteGlow)
             return;
 
-        if (Input.Settings.isRemotePlayer)
+        if (Input.Profile.isRemotePlayer)
             return;
 
         depress_mask_deferred = 0;
@@ -606,37 +605,37 @@ public class DrumsPlayer : BasePlayer
 
         if (is_digital_input)
         {
-            bool RedButton = Input.Player.GetButton(3);
-            bool BlueButton = Input.Player.GetButton(2);
-            bool WhammyButton = Input.Player.GetButton(0);
-            bool YellowButton = Input.Player.GetButton(1);
-            bool AccentShiftButton = Input.Player.GetButton(40);
-            bool ChordButton = Input.Player.GetButton(41);
-            bool Right3Button = Input.Player.GetButton(42);
-            bool Right2Button = Input.Player.GetButton(43);
+            bool RedButton = Input.RewiredPlayer.GetButton(3);
+            bool BlueButton = Input.RewiredPlayer.GetButton(2);
+            bool WhammyButton = Input.RewiredPlayer.GetButton(0);
+            bool YellowButton = Input.RewiredPlayer.GetButton(1);
+            bool AccentShiftButton = Input.RewiredPlayer.GetButton(40);
+            bool ChordButton = Input.RewiredPlayer.GetButton(41);
+            bool Right3Button = Input.RewiredPlayer.GetButton(42);
+            bool Right2Button = Input.RewiredPlayer.GetButton(43);
 
             ushort conditionGate = 0;
             if (AccentShiftButton && ChordButton)
             {
-                int num = 0;
+                int pressedCount = 0;
                 if (YellowButton)
                 {
-                    num += 1;
+                    pressedCount += 1;
                 }
                 if (BlueButton || Right3Button)
                 {
-                    num += 1;
+                    pressedCount += 1;
                 }
                 if (RedButton || Right2Button)
                 {
-                    num += 1;
+                    pressedCount += 1;
                 }
                 if (WhammyButton || (!Right2Button && !Right3Button))
                 {
-                    num += 1;
+                    pressedCount += 1;
                 }
 
-                if (num > 1)
+                if (pressedCount > 1)
                 {
                     if (Right3Button)
                     {
@@ -699,46 +698,46 @@ public class DrumsPlayer : BasePlayer
         }
         else
         {
-            if (Input.Player.GetButtonDown(1))
+            if (Input.RewiredPlayer.GetButtonDown(1))
             {
-                float f = Input.Player.GetAxis(1);
-                _plrStatus.Snare = ((NumericGameSetting<int>)Input.Settings.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f - 0.5f) * 2f * 127f));
+                float axis = Input.RewiredPlayer.GetAxis(1);
+                _plrStatus.Snare = Input.Profile.dynamicsMode.CurrentValue == -1 ? -1 : (int)Math.Round((axis - 0.5f) * 2f * 127f);
                 PressedFretMask |= SnareFlag;
             }
-            if (Input.Player.GetButtonDown(2))
+            if (Input.RewiredPlayer.GetButtonDown(2))
             {
-                float f2 = Input.Player.GetAxis(2);
-                _plrStatus.Tom1 = ((NumericGameSetting<int>)Input.Settings.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f2 - 0.5f) * 2f * 127f));
+                float axis = Input.RewiredPlayer.GetAxis(2);
+                _plrStatus.Tom1 = Input.Profile.dynamicsMode.CurrentValue == -1 ? -1 : (int)Math.Round((axis - 0.5f) * 2f * 127f);
                 PressedFretMask |= Tom1Flag;
             }
-            if (Input.Player.GetButtonDown(3))
+            if (Input.RewiredPlayer.GetButtonDown(3))
             {
-                float f3 = Input.Player.GetAxis(3);
-                _plrStatus.Tom2 = ((NumericGameSetting<int>)Input.Settings.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f3 - 0.5f) * 2f * 127f));
+                float axis = Input.RewiredPlayer.GetAxis(3);
+                _plrStatus.Tom2 = Input.Profile.dynamicsMode.CurrentValue == -1 ? -1 : (int)Math.Round((axis - 0.5f) * 2f * 127f);
                 PressedFretMask |= Tom2Flag;
             }
-            if (Input.Player.GetButtonDown(0))
+            if (Input.RewiredPlayer.GetButtonDown(0))
             {
-                float f4 = Input.Player.GetAxis(0);
-                _plrStatus.Tom3 = ((NumericGameSetting<int>)Input.Settings.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f4 - 0.5f) * 2f * 127f));
+                float axis = Input.RewiredPlayer.GetAxis(0);
+                _plrStatus.Tom3 = Input.Profile.dynamicsMode.CurrentValue == -1 ? -1 : (int)Math.Round((axis - 0.5f) * 2f * 127f);
                 PressedFretMask |= Tom3Flag;
             }
-            if (Input.Player.GetButtonDown(37))
+            if (Input.RewiredPlayer.GetButtonDown(37))
             {
-                float f5 = Input.Player.GetAxis(37);
-                _plrStatus.Cymbal1 = ((NumericGameSetting<int>)Input.Settings.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f5 - 0.5f) * 2f * 127f));
+                float axis = Input.RewiredPlayer.GetAxis(37);
+                _plrStatus.Cymbal1 = Input.Profile.dynamicsMode.CurrentValue == -1 ? -1 : (int)Math.Round((axis - 0.5f) * 2f * 127f);
                 PressedFretMask |= Cymbal1Flag;
             }
-            if (Input.Player.GetButtonDown(38))
+            if (Input.RewiredPlayer.GetButtonDown(38))
             {
-                float f6 = Input.Player.GetAxis(38);
-                _plrStatus.Cymbal2 = ((NumericGameSetting<int>)Input.Settings.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f6 - 0.5f) * 2f * 127f));
+                float axis = Input.RewiredPlayer.GetAxis(38);
+                _plrStatus.Cymbal2 = Input.Profile.dynamicsMode.CurrentValue == -1 ? -1 : (int)Math.Round((axis - 0.5f) * 2f * 127f);
                 PressedFretMask |= Cymbal2Flag;
             }
-            if (Input.Player.GetButtonDown(39))
+            if (Input.RewiredPlayer.GetButtonDown(39))
             {
-                float f7 = Input.Player.GetAxis(39);
-                _plrStatus.Cymbal3 = ((NumericGameSetting<int>)Input.Settings.dynamicsMode).CurrentValue == -1 ? -1 : (int)Math.Round((double)((f7 - 0.5f) * 2f * 127f));
+                float axis = Input.RewiredPlayer.GetAxis(39);
+                _plrStatus.Cymbal3 = Input.Profile.dynamicsMode.CurrentValue == -1 ? -1 : (int)Math.Round((axis - 0.5f) * 2f * 127f);
                 PressedFretMask |= Cymbal3Flag;
             }
         }
@@ -765,9 +764,9 @@ public class DrumsPlayer : BasePlayer
             {
                 _plrStatus.Tom3 = _plrStatus.Cymbal3;
             }
-            PressedFretMask = (ushort)((PressedFretMask & LowPadsMask) | ((PressedFretMask & CymbalsMask) >> 3));
+            PressedFretMask = (ushort)((PressedFretMask & PadsMask) | ((PressedFretMask & CymbalsMask) >> 3));
         }
-        if (Input.Player.GetButtonDown(4) || Input.Player.GetButtonDown(24))
+        if (Input.RewiredPlayer.GetButtonDown(4) || Input.RewiredPlayer.GetButtonDown(24))
         {
             PressedFretMask |= KickFlag;
             depress_mask_deferred |= KickFlag;
@@ -780,15 +779,15 @@ public class DrumsPlayer : BasePlayer
         state_mask_change = 0;
         can_drumroll_chord = false;
         last_drum_note_time = 0d;
-        last_scorekeeper_state_miss_epoch = 0d;
+        drumroll_end_time = 0d;
         drumroll_note_time = 0d;
         debounce_counter = 0u;
         forgiveness_counter = 0u;
         can_combo_miss = false;
-        metronome_state = false;
-        drumroll_expected_buffer_ms = (uint)((NumericGameSetting<int>)Input.Settings.velocityThreshold).CurrentValue;
+        drumroll_ended = false;
+        velocity_threshold = (uint)Input.Profile.velocityThreshold.CurrentValue;
         _plrStatus.ResetToDefaults();
-        is_leftyflip = Input.Settings.leftyFlip.GetBoolValue;
+        is_leftyflip = Input.Profile.leftyFlip.GetBoolValue;
         base.Awake();
         ScaleHitWindow = true;
         if (NoSustains)
@@ -805,6 +804,6 @@ public class DrumsPlayer : BasePlayer
         }
         StopOnHit = false;
         is_digital_input = Input.UsesDigitalPads();
-        isProDrum = Input.Settings.instrument == StrikeCore.Instrument.ProDrums;
+        isProDrum = Input.Profile.instrument == StrikeCore.Instrument.ProDrums;
     }
 }

@@ -36,7 +36,7 @@ public class PlayerNetworkData : ChartObject
     {
         get
         {
-            return this.ActivationNote.Id;
+            return this.ActivationNote.FretMask;
         }
     }
 

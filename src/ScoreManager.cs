@@ -45,11 +45,6 @@ public class ScoreManager : MonoBehaviour
 
 	public StarProgress starProgress;
 
-	public void RemovePlayerStars(int playerIndex)
-	{
-		starProgress.AddProgressFromZero(-players[playerIndex].CalculateBaseScore());
-	}
-
 	private void UpdateStreakDisplay()
 	{
 		if (lastCombo != totalCombo)
@@ -69,11 +64,6 @@ public class ScoreManager : MonoBehaviour
 		{
 			IndicatorTransform.localPosition = indicatorPosition;
 		}
-	}
-
-	public void ReducePlayerStars(int playerIndex)
-	{
-		starProgress.AddProgressFromZero(-players[playerIndex].CalculateBaseScore());
 	}
 
 	private System.Collections.IEnumerator Start()
@@ -131,7 +121,7 @@ public class ScoreManager : MonoBehaviour
 		if (!GlobalVariables.Instance.IsPracticeMode)
 		{
 			starProgress.SetProgress(totalScore);
-			if (highScore != 0 && !modifiersActive && (int)GlobalVariables.Instance.Modifiers == 0 && combinedScore > highScore && !highScoreFlashed)
+			if (highScore != 0 && !modifiersActive && GlobalVariables.Instance.Modifiers == StrikeCore.Modifier.None && combinedScore > highScore && !highScoreFlashed)
 			{
 				highScoreFlashed = true;
 				StartCoroutine(flashRoutine);

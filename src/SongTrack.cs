@@ -4,7 +4,7 @@ using System.Collections.Generic;
 public class SongTrack
 {
     public readonly ChartData Chart;
-    public readonly ChartData.Instrument2 Instrument;
+    public readonly ChartData.Instrument Instrument;
     public readonly ChartData.DifficultyLevel Difficulty;
     public readonly List<Articulations> Notes = new List<Articulations>();
     public readonly List<SongEvent> Events = new List<SongEvent>();
@@ -14,14 +14,12 @@ public class SongTrack
     public readonly List<DrumLaneEvent> DrumLaneEvents = new List<DrumLaneEvent>();
     public readonly List<PhraseMarker> MixEvents = new List<PhraseMarker>();
 
-    public SongTrack(ChartData chart, ChartData.Instrument2 instrument, ChartData.DifficultyLevel difficulty)
+    public SongTrack(ChartData chart, ChartData.Instrument instrument, ChartData.DifficultyLevel difficulty)
     {
         Chart = chart;
         Instrument = instrument;
         Difficulty = difficulty;
     }
-
-    public List<StarPowerPhrase> phrasesList => StarPowerPhrases;
 }
 
 /// <summary>One note of a chart track as the chart gives it: a fret or pad and its markers.</summary>
@@ -80,7 +78,7 @@ public class Articulations
     public uint TickLength;
     public float Time;
     /// <summary>Strum, HOPO or tap, as the chart and the natural HOPO rule make it.</summary>
-    public ArticulationType Velocity;
+    public ArticulationType Articulation;
     public Articulations ChordParent;
     public readonly List<Articulations> Chord = new List<Articulations>();
 
@@ -111,13 +109,13 @@ public class Articulations
 
 public class FretTiming
 {
-    public float BaseLength;
-    public float Offset;
+    public float StartTime;
+    public float Length;
     public uint StartTick;
     public uint EndTick;
-    public int Repeat;
-    public int Stage;
-    public float TotalLength => BaseLength + Offset;
+    public int TickLength;
+    public int NoteCount;
+    public float EndTime => StartTime + Length;
 }
 
 public class StarPowerPhrase

@@ -20,9 +20,9 @@ public class ChartTests
 			Articulation.Strum, Articulation.Strum, Articulation.Hopo }, notes.Take(9).Select(n => n.Articulation));
 		Assert.True(notes[4].IsChord);
 		Assert.True(notes[8].IsForcedHopo && !notes[8].IsNaturalHopo && notes[2].IsNaturalHopo && (notes[5].Flags & Flags.TAP) != 0);
-		Assert.Equal(0.5f, notes[7].SortKey, 3);
+		Assert.Equal(0.5f, notes[7].Length, 3);
 		Assert.Equal(4.25f, notes[12].Time, 3);
-		Assert.Equal(0.5f, notes[13].SortKey, 3);
+		Assert.Equal(0.5f, notes[13].Length, 3);
 		Assert.Equal(new[] { Flags.STAR_POWER, Flags.STAR_POWER | Flags.STAR_POWER_END }, notes.Skip(9).Take(2).Select(n => n.Flags));
 		Assert.True(notes[11].IsSoloBegin && notes[12].IsSoloEnd);
 		Assert.Same(notes[14], notes[13].NextNote);
@@ -112,10 +112,10 @@ public class ChartTests
 		Assert.Equal(new[] { 0f, 2f, 4f }, chart.BeatMap.MeasureTimes.Take(3));
 
 		var notes = ChartFixture.Load("five.chart", Instrument.Lead, ControllerType.FiveFret, data: chart).Notes;
-		var solo = ChartProcessor.BuildSoloSections(chart, notes, ChartData.Instrument2.Guitar, ChartData.DifficultyLevel.Expert).Single();
-		Assert.Equal((1536u, 1801u, 2), (solo.StartTick, solo.EndTick, solo.Stage));
-		solo.Stage = 3; // a stage that its notes don't match: the solo is trimmed to them, 0.25 s long
-		Assert.Equal(0.25f, ChartProcessor.BuildSoloSections(chart, notes, ChartData.Instrument2.Guitar, ChartData.DifficultyLevel.Expert).Single().Offset, 3);
+		var solo = ChartProcessor.BuildSoloSections(chart, notes, ChartData.Instrument.Guitar, ChartData.DifficultyLevel.Expert).Single();
+		Assert.Equal((1536u, 1801u, 2), (solo.StartTick, solo.EndTick, solo.NoteCount));
+		solo.NoteCount = 3; // a note count that its notes don't match: the solo is trimmed to them, 0.25 s long
+		Assert.Equal(0.25f, ChartProcessor.BuildSoloSections(chart, notes, ChartData.Instrument.Guitar, ChartData.DifficultyLevel.Expert).Single().Length, 3);
 
 		string folder = Directory.CreateTempSubdirectory().FullName;
 		File.Copy(ChartFixture.PathOf("five.chart"), Path.Combine(folder, "notes.chart"));
