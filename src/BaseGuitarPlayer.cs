@@ -26,7 +26,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
     public List<Note> ReleasedNotes;
     private bool isHoldGraceActive;
     private double holdGraceStartTime;
-    protected bool IsStrumHeld;
+    protected bool IsStarPowerButtonHeld;
     protected bool IsTiltActive;
 
     protected float MaxSustainTime = 0.084f;
@@ -137,7 +137,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
         {
             Note n = ActiveNotes[i];
 
-            if (n.SustainLength == 0 && n.HoldTime <= 0f)
+            if (n.TickLength == 0 && n.HoldTime <= 0f)
             {
                 RetireNote(n, i);
                 i--;
@@ -148,9 +148,9 @@ public abstract class BaseGuitarPlayer : BasePlayer
     protected void RetireNote(Note note, int index)
     {
         neckController.OnSustainChanged(note.FretMask);
-        note.WasReleased = true;
+        note.IsReleased = true;
 
-        if (note.SustainLength > 0)
+        if (note.TickLength > 0)
         {
             note.IsHeld = false;
         }
@@ -158,7 +158,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
         ActiveNotes.RemoveAt(index);
         activeNoteTimes.RemoveAt(index);
 
-        if (note.SustainLength == 0)
+        if (note.TickLength == 0)
         {
             ReleasedNotes.Add(note);
         }
@@ -168,10 +168,10 @@ public abstract class BaseGuitarPlayer : BasePlayer
             BreakCombo(false);
         }
 
-        if (note.SustainLength > ControllerLights.SustainThreshold && ActiveNotes.Count == 0)
+        if (note.TickLength > ControllerLights.SustainThreshold && ActiveNotes.Count == 0)
         {
-            BassAudioManager.Instance.SetInstrumentLevel(Input.Profile.Instrument, false, -1f);
-            ShouldEndStarPower = true;
+            BassAudioManager.Instance.SetInstrumentLevel(Input.Profile.ChartInstrument, false, -1f);
+            InstrumentMuted = true;
         }
     }
 
@@ -203,31 +203,31 @@ public abstract class BaseGuitarPlayer : BasePlayer
                     hasStarNote = parsingNote.IsStarPower;
                 }
 
-                if (ControllerLights.SongTick > parsingNote.Tick && parsingNote.SustainLength > 0)
+                if (ControllerLights.SongTick > parsingNote.Tick && parsingNote.TickLength > 0)
                 {
                     int amt;
 
-                    if (parsingNote.SustainLength <= ControllerLights.SustainThreshold)
+                    if (parsingNote.TickLength <= ControllerLights.SustainThreshold)
                     {
-                        amt = parsingNote.SustainLength;
+                        amt = parsingNote.TickLength;
                         parsingNote.IsSustainComplete = true;
-                        parsingNote.SustainLength = 0;
+                        parsingNote.TickLength = 0;
                     }
                     else
                     {
                         amt = (int)(ControllerLights.SongTick - parsingNote.Tick);
-                        parsingNote.SustainLength -= amt;
-                        if (parsingNote.SustainLength < 0)
+                        parsingNote.TickLength -= amt;
+                        if (parsingNote.TickLength < 0)
                         {
-                            amt += parsingNote.SustainLength;
-                            parsingNote.SustainLength = 0;
+                            amt += parsingNote.TickLength;
+                            parsingNote.TickLength = 0;
                         }
                     }
 
-                    ScoreSustain(ControllerLights.ConvertSustainTicks(ref amt, parsingNote.SustainLength));
+                    ScoreSustain(ControllerLights.ConvertSustainTicks(ref amt, parsingNote.TickLength));
                     if (!parsingNote.IsSustainComplete)
                     {
-                        parsingNote.SustainLength += amt;
+                        parsingNote.TickLength += amt;
                     }
 
                     parsingNote.Tick = ControllerLights.SongTick - (uint)amt;
@@ -271,10 +271,10 @@ public abstract class BaseGuitarPlayer : BasePlayer
         }
     }
 
-    protected override float ApplyModifier(float pow)
+    protected override float ApplyModifier(float window)
     {
-        pow *= 1000f;
-        return (float)(0.55238 * pow + 42d) / 1000f;
+        window *= 1000f;
+        return (float)(0.55238 * window + 42d) / 1000f;
     }
 
     public override void ProcessMissedNote(Note note)
@@ -359,12 +359,12 @@ public abstract class BaseGuitarPlayer : BasePlayer
         {
             foreach (Note n in ActiveNotes)
             {
-                if (n.SustainLength <= ControllerLights.SustainThreshold)
+                if (n.TickLength <= ControllerLights.SustainThreshold)
                 {
                     n.HoldTime = 0f;
                 }
 
-                n.WasReleased = true;
+                n.IsReleased = true;
                 n.IsHeld = false;
                 ReleasedNotes.Add(n);
             }
@@ -380,10 +380,10 @@ public abstract class BaseGuitarPlayer : BasePlayer
             chord.Current.WasHit = true;
         }
 
-        if (ShouldEndStarPower)
+        if (InstrumentMuted)
         {
-            BassAudioManager.Instance.SetInstrumentLevel(Input.Profile.Instrument, true, -1f);
-            ShouldEndStarPower = false;
+            BassAudioManager.Instance.SetInstrumentLevel(Input.Profile.ChartInstrument, true, -1f);
+            InstrumentMuted = false;
         }
 
         base.OnNoteHit(note);
@@ -531,17 +531,17 @@ public abstract class BaseGuitarPlayer : BasePlayer
 
     protected override void HandleHumanInput()
     {
-        float tiltAxis = Input.Player.GetAxis(7);
-        bool starPowerButton = Input.Player.GetButton(6);
+        float tiltAxis = Input.RewiredPlayer.GetAxis(7);
+        bool starPowerButton = Input.RewiredPlayer.GetButton(6);
 
         if (ControllerLights.IsStarPowerActive)
         {
             if (starPowerButton)
             {
-                IsStrumHeld = true;
+                IsStarPowerButtonHeld = true;
             }
 
-            if ((bool)Input.Profile.tilt && tiltAxis >= 1f)
+            if (Input.Profile.tilt && tiltAxis >= 1f)
             {
                 IsTiltActive = true;
             }
@@ -550,7 +550,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
         {
             if (!starPowerButton)
             {
-                IsStrumHeld = false;
+                IsStarPowerButtonHeld = false;
             }
 
             if (tiltAxis < 0.75f)
@@ -561,7 +561,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
 
         if (CanActivateStarPower)
         {
-            if (!IsStrumHeld && starPowerButton || !IsTiltActive && (bool)Input.Profile.tilt && tiltAxis >= 1f)
+            if (!IsStarPowerButtonHeld && starPowerButton || !IsTiltActive && Input.Profile.tilt && tiltAxis >= 1f)
             {
                 ActivateStarPower();
             }
@@ -572,11 +572,11 @@ public abstract class BaseGuitarPlayer : BasePlayer
 
         if (Input.Profile.IsGamepadMode() && StrumLockTimer == 0f)
         {
-            if (Input.Player.GetButtonDown(5))
+            if (Input.RewiredPlayer.GetButtonDown(5))
             {
                 PressedFretMask |= OpenStrumMask;
             }
-            if (Input.Player.GetButtonDown(14))
+            if (Input.RewiredPlayer.GetButtonDown(14))
             {
                 PressedFretMask |= OpenStrumMask;
             }
@@ -585,12 +585,12 @@ public abstract class BaseGuitarPlayer : BasePlayer
 
         if (!Input.Profile.IsGamepadMode())
         {
-            if (Input.Player.GetButtonDown(5))
+            if (Input.RewiredPlayer.GetButtonDown(5))
             {
                 strummed = true;
                 strumUp = true;
             }
-            if (Input.Player.GetButtonDown(14))
+            if (Input.RewiredPlayer.GetButtonDown(14))
             {
                 strummed = true;
                 strumUp = false;
@@ -602,9 +602,9 @@ public abstract class BaseGuitarPlayer : BasePlayer
             strummed = false;
         }
 
-        StrumAxis = Input.Player.GetAxis(17);
+        StrumAxis = Input.RewiredPlayer.GetAxis(17);
 
-        if (Input.Player.GetButton(30))
+        if (Input.RewiredPlayer.GetButton(30))
         {
             StrumAxis = 1f;
         }
@@ -614,15 +614,15 @@ public abstract class BaseGuitarPlayer : BasePlayer
 
         if (ActiveNotes.Count > 0 && AllowStarPower)
         {
-            if (!ShouldEndStarPower)
+            if (!InstrumentMuted)
             {
                 float pitch = Mathf.Abs(StrumAxis);
-                BassAudioManager.Instance.SetInstrumentPitch(Input.Profile.Instrument, pitch);
+                BassAudioManager.Instance.SetInstrumentPitch(Input.Profile.ChartInstrument, pitch);
             }
         }
-        else if (!ShouldEndStarPower)
+        else if (!InstrumentMuted)
         {
-            BassAudioManager.Instance.SetInstrumentPitch(Input.Profile.Instrument, 0f);
+            BassAudioManager.Instance.SetInstrumentPitch(Input.Profile.ChartInstrument, 0f);
         }
 
         if (StrumAxis != PreviousStrumAxis)
@@ -630,7 +630,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
             StringChangeTimer = 0.25f;
         }
 
-        if (Input.Player.GetButtonDown(30))
+        if (Input.RewiredPlayer.GetButtonDown(30))
         {
             StringChangeTimer = 0.75f;
         }
@@ -845,7 +845,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
         }
 
         nextNote = NoteBuffer[0];
-        ushort noteMask = nextNote.HasChordMask ? nextNote.ChordMask : nextNote.FretMask;
+        ushort noteMask = nextNote.HasLinkedNotes ? nextNote.ChordMask : nextNote.FretMask;
         PressedFretMask = heldMask;
 
         ColorConverter.FretMaskEnumerable frets = ColorConverter.GetFretBits(noteMask).GetEnumerator();
@@ -938,7 +938,7 @@ public abstract class BaseGuitarPlayer : BasePlayer
             {
                 foreach (Note n in ActiveNotes)
                 {
-                    n.WasReleased = true;
+                    n.IsReleased = true;
                     n.IsHeld = false;
                 }
 
@@ -954,10 +954,10 @@ public abstract class BaseGuitarPlayer : BasePlayer
         ghostInputCount = 0;
         ghostResetTimer = ghostResetDuration;
 
-        if (!ShouldEndStarPower && ActiveNotes.Count == 0)
+        if (!InstrumentMuted && ActiveNotes.Count == 0)
         {
-            BassAudioManager.Instance.SetInstrumentLevel(Input.Profile.Instrument, false, -1f);
-            ShouldEndStarPower = true;
+            BassAudioManager.Instance.SetInstrumentLevel(Input.Profile.ChartInstrument, false, -1f);
+            InstrumentMuted = true;
         }
 
         base.BreakCombo(overstrum);

@@ -5,7 +5,7 @@ using System.IO;
 /// <summary>A song's chart: resolution, tempo map, events and one track per instrument and difficulty.</summary>
 public class ChartData
 {
-    public enum Instrument2
+    public enum Instrument
     {
         Guitar,
         GuitarCoop,
@@ -35,11 +35,10 @@ public class ChartData
     public float Offset;
     public readonly BeatMap BeatMap = new BeatMap();
     public readonly List<SectionMarker> Sections = new List<SectionMarker>();
-    public List<SectionMarker> sectionData => Sections;
     public readonly List<TrackEvent> VocalEvents = new List<TrackEvent>();
     public SongEvent CodaEvent;
     readonly List<TempoChange> tempos = new List<TempoChange>();
-    readonly Dictionary<(Instrument2, DifficultyLevel), SongTrack> tracks = new Dictionary<(Instrument2, DifficultyLevel), SongTrack>();
+    readonly Dictionary<(Instrument, DifficultyLevel), SongTrack> tracks = new Dictionary<(Instrument, DifficultyLevel), SongTrack>();
 
     struct TempoChange
     {
@@ -48,14 +47,12 @@ public class ChartData
         public double SecondsPerTick;
     }
 
-    public SongTrack GetTrack(Instrument2 instrument, DifficultyLevel difficulty)
+    public SongTrack GetTrack(Instrument instrument, DifficultyLevel difficulty)
     {
         if (!tracks.TryGetValue((instrument, difficulty), out SongTrack track))
             tracks[(instrument, difficulty)] = track = new SongTrack(this, instrument, difficulty);
         return track;
     }
-
-    public SongTrack GetOverdrive(Instrument2 instrument, DifficultyLevel difficulty) => GetTrack(instrument, difficulty);
 
     public float TickToTime(uint tick)
     {
@@ -107,7 +104,6 @@ public class SectionMarker
     public uint Tick;
     public float Time;
     public string Name;
-    public string mark => Name;
 }
 
 public class TrackEvent

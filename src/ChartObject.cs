@@ -7,15 +7,15 @@ public abstract class ChartObject
 	{
 		Note note => note.Time,
 		NoteEvent noteEvent => noteEvent.Time,
-		PlayerNetworkData fill => fill.PosX,
+		PlayerNetworkData fill => fill.StartTime,
 		_ => throw new NotSupportedException()
 	};
 
 	public float Duration => this switch
 	{
-		Note note => note.SortKey,
+		Note note => note.Length,
 		NoteEvent noteEvent => noteEvent.Duration,
-		PlayerNetworkData fill => fill.PosY,
+		PlayerNetworkData fill => fill.TimeLength,
 		_ => throw new NotSupportedException()
 	};
 

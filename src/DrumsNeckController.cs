@@ -43,7 +43,7 @@ public class DrumsNeckController : BaseNeckController
 
     void Awake()
     {
-        if (GlobalVariables.instance == null)
+        if (GlobalVariables.Instance == null)
         {
             return;
         }
@@ -307,10 +307,10 @@ public class DrumsNeckController : BaseNeckController
     {
         if (animateSprites == true)
         {
-            foreach (Note item in fretPackage.chord)
+            foreach (Note item in fretPackage.Chord)
             {
                 int laneIndex = 4;
-                ushort singleFretCheck = item.fret;
+                ushort singleFretCheck = item.FretMask;
 
                 if (flipNotes == true)
                 {
@@ -336,16 +336,16 @@ public class DrumsNeckController : BaseNeckController
             }
         }
 
-        ushort validatedFret = fretPackage.fret;
+        ushort validatedFret = fretPackage.FretMask;
 
         if (flipNotes == true)
         {
             validatedFret = MapModernFrets(validatedFret);
         }
 
-        if (fretPackage.fret == 128) //"zero" or open notes are handled individually
+        if (fretPackage.FretMask == 128) //"zero" or open notes are handled individually
         {
-            if (GameOptions.isADV && (isSingle != true))
+            if (GameOptions.AdvancedDrumEffects && (isSingle != true))
             {
                 openHitAnimator.RestartHighlighted(false);
             }
@@ -366,14 +366,14 @@ public class DrumsNeckController : BaseNeckController
                 {
                     FretAnimators[i].RefreshFret(false, false);
 
-                    if (GameOptions.isADV)
+                    if (GameOptions.AdvancedDrumEffects)
                     {
-                        if (fretPackage.hasAccent && fretPackage.ghostIsSingle)
+                        if (fretPackage.IsAccent && fretPackage.ghostIsSingle)
                         {
                             AccentHitAnimators[i].RestartHighlighted(highlighted);
                             accentParticles[i].Play();
                         }
-                        else if (fretPackage.hasAccent && fretPackage.ghostIsDouble)
+                        else if (fretPackage.IsAccent && fretPackage.ghostIsDouble)
                         {
                             AccentAnimators[i].RestartHighlighted(highlighted);
                         }

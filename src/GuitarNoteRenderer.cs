@@ -79,7 +79,7 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 			{
 				break;
 			}
-			if (noteIndex == noteCursor && note.Time + note.SortKey < visibleStart)
+			if (noteIndex == noteCursor && note.Time + note.Length < visibleStart)
 			{
 				noteCursor++;
 				noteIndex = noteCursor;
@@ -99,7 +99,7 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 					{
 						PositionNoteHeads(note, zPosition);
 					}
-					if (note.SortKey > 0f)
+					if (note.Length > 0f)
 					{
 						PositionSustains(note, zPosition);
 					}
@@ -179,7 +179,7 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 
 	protected void DrawSustain(Note note, Vector3 position)
 	{
-		float sustainLength = ((!gameManager.IsPaused) ? note.SortKey : (note.EndTime - (float)gameManager.TimeInGreenNotes)) * noteSpeed;
+		float sustainLength = ((!gameManager.IsPaused) ? note.Length : (note.EndTime - (float)gameManager.TimeInGreenNotes)) * noteSpeed;
 		ColorConverter.NoteCursor enumerator = ColorConverter.FromMask(note.FretMask).GetCursor();
 		while (enumerator.MoveNext())
 		{
@@ -291,7 +291,7 @@ public class GuitarNoteRenderer : BaseNoteRenderer
 
 	protected void PositionSustains(Note note, float zPosition)
 	{
-		float sustainLength = note.SortKey * noteSpeed;
+		float sustainLength = note.Length * noteSpeed;
 		ColorConverter.NoteCursor enumerator = ColorConverter.FromMask(note.FretMask).GetCursor();
 		while (enumerator.MoveNext())
 		{

@@ -21,7 +21,7 @@ public class NeckController : BaseNeckController
     
     public override void OnNoteStateChanged(Note note, bool animateSprites, bool highlighted)
     {
-        bool isSustain = ( note.GetSustainTicks() > 1442f );
+        bool isSustain = ( note.TickLength > 1442f );
         if (note.FretMask == (ushort)Note.FretFlags.Open)
         {
             if (effectsEnabled && !openHitSuppressed)
@@ -209,7 +209,7 @@ public class NeckController : BaseNeckController
 
     public override void HandleNoteEvent(Note note, bool animateSprites, bool highlighted)
     {
-        bool isSustain = ( note.SustainLength > 0f );
+        bool isSustain = ( note.TickLength > 0f );
         if (note.FretMask == (ushort)Note.FretFlags.Open)
         {
             if (effectsEnabled && !openHitSuppressed)
@@ -326,7 +326,7 @@ public class NeckController : BaseNeckController
 
     public override void OnSpecialNoteStateChanged(Note note, bool animateSprites, bool highlighted)
     {
-        bool isSustain = ( note.SustainLength > 1287f );
+        bool isSustain = ( note.TickLength > 1287f );
         if (note.FretMask == (ushort)Note.FretFlags.Open)
         {
             if (effectsEnabled && !openHitSuppressed)

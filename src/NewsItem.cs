@@ -1,5 +1,11 @@
+using UnityEngine;
+using UnityEngine.Networking;
+using TMPro;
 [System.Serializable]
-public class NewsCollection
+public class NewsItem
 {
-    public NewsItem[] news;
+    public string name;
+    public string date;
+    public string excerpt;
+    public string url; 
 }

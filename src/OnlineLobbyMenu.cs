@@ -30,8 +30,8 @@ public class OnlineLobbyMenu : NetworkMenuBase
 
     private void OnGameModeReceived()
     {
-        base.GetReader().Deserialize<GameModeMessage>(gameModeMessage);
-        GlobalVariables.Instance.GameMode = gameModeMessage.GameMode;
+        base.GetReader().Read<GameModeMessage>(gameModeMessage);
+        GlobalVariables.Instance.CurrentGameMode = gameModeMessage.GameMode;
         GameObject.Find("OnlineMenu").GetComponent<OnlineMenu>().UpdateGameModeDisplay();
     }
 
@@ -49,7 +49,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
 
     private void OnGameStateReceived()
     {
-        base.GetReader().Deserialize<GameStateMessage>(gameStateMessage);
+        base.GetReader().Read<GameStateMessage>(gameStateMessage);
         if (!IsSpectator && !IsValidPlayerIndex(gameStateMessage.PlayerIndex))
         {
             UnityEngine.Debug.LogError("Game state contains an invalid player index");
@@ -59,12 +59,12 @@ public class OnlineLobbyMenu : NetworkMenuBase
         int previousIndex = LocalPeerIndex;
         LocalPeerIndex = gameStateMessage.PlayerIndex;
         HostIndex = gameStateMessage.HostIndex;
-        GlobalVariables.Instance.GameMode = gameStateMessage.GameMode;
+        GlobalVariables.Instance.CurrentGameMode = gameStateMessage.GameMode;
         CHNetChatBox.Clear();
         CHNetManager.Instance.ApplyGameState(gameStateMessage);
         if (gameStateMessage.TickRate > 0)
         {
-            NetClient.UpdateInterval = 1000 / gameStateMessage.TickRate;
+            NetClient.UpdateTime = 1000 / gameStateMessage.TickRate;
         }
         Session.SendSongInfo();
         if (previousIndex != LocalPeerIndex && !IsSpectator)
@@ -73,32 +73,31 @@ public class OnlineLobbyMenu : NetworkMenuBase
             GlobalVariables.Instance.Players[LocalPeerIndex] = GlobalVariables.Instance.Players[previousIndex];
             GlobalVariables.Instance.Players[previousIndex] = swappedPlayer;
             GlobalVariables.Instance.Players[LocalPeerIndex].PlayerIndex = LocalPeerIndex;
-            PlayerProfileMenu playerProfileMenu = null;
-            PlayerProfileMenu playerProfileMenu2 = null;
-            PlayerProfileMenu[] array = UnityEngine.Object.FindObjectsOfType<PlayerProfileMenu>();
-            foreach (PlayerProfileMenu playerProfileMenu3 in array)
+            PlayerProfileMenu previousMenu = null;
+            PlayerProfileMenu localMenu = null;
+            foreach (PlayerProfileMenu playerProfileMenu in UnityEngine.Object.FindObjectsOfType<PlayerProfileMenu>())
             {
-                if (playerProfileMenu3.PlayerIndex == previousIndex)
+                if (playerProfileMenu.PlayerIndex == previousIndex)
                 {
-                    playerProfileMenu = playerProfileMenu3;
+                    previousMenu = playerProfileMenu;
                 }
                 else
                 {
-                    if (playerProfileMenu3.PlayerIndex == LocalPeerIndex)
+                    if (playerProfileMenu.PlayerIndex == LocalPeerIndex)
                     {
-                        playerProfileMenu2 = playerProfileMenu3;
+                        localMenu = playerProfileMenu;
                     }
 
-                    playerProfileMenu3.nameText.text = "";
-                    playerProfileMenu3.nameText.color = Color.white;
+                    playerProfileMenu.nameText.text = "";
+                    playerProfileMenu.nameText.color = Color.white;
                 }
             }
 
-            Vector2 anchoredPosition = playerProfileMenu.GetComponent<RectTransform>().anchoredPosition;
-            playerProfileMenu.GetComponent<RectTransform>().anchoredPosition = playerProfileMenu2.GetComponent<RectTransform>().anchoredPosition;
-            playerProfileMenu2.GetComponent<RectTransform>().anchoredPosition = anchoredPosition;
-            playerProfileMenu.PlayerIndex = LocalPeerIndex;
-            playerProfileMenu2.PlayerIndex = previousIndex;
+            Vector2 anchoredPosition = previousMenu.GetComponent<RectTransform>().anchoredPosition;
+            previousMenu.GetComponent<RectTransform>().anchoredPosition = localMenu.GetComponent<RectTransform>().anchoredPosition;
+            localMenu.GetComponent<RectTransform>().anchoredPosition = anchoredPosition;
+            previousMenu.PlayerIndex = LocalPeerIndex;
+            localMenu.PlayerIndex = previousIndex;
         }
         else
         {
@@ -110,7 +109,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
     {
         for (int i = 0; i < 4; i++)
         {
-            if (GlobalVariables.Instance.Players[i].IsActive && (bool)GlobalVariables.Instance.Players[i].Profile.isRemotePlayer)
+            if (GlobalVariables.Instance.Players[i].IsActive && GlobalVariables.Instance.Players[i].Profile.isRemotePlayer)
             {
                 GlobalVariables.Instance.ActivePlayerCount--;
                 GlobalVariables.Instance.Players[i].Profile = null;
@@ -133,12 +132,12 @@ public class OnlineLobbyMenu : NetworkMenuBase
         GlobalVariables.Instance.SetLocalMode(true);
         CHNetChatBox.AddMessage("netwelcome", "8EDC4F", true);
         SongLibrary.RefreshSongList();
-        FadeBehaviour.Instance.FadeToScene("Main Menu", 1f);
+        FadeBehaviour.Instance.LoadScene("Main Menu", 1f);
     }
 
     private void OnPeerDisconnected()
     {
-        base.GetReader().Deserialize<PeerDisconnectMessage>(peerDisconnectMessage);
+        base.GetReader().Read<PeerDisconnectMessage>(peerDisconnectMessage);
         if (!IsValidPlayerIndex(peerDisconnectMessage.PlayerIndex))
         {
             return;
@@ -154,7 +153,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
 
     private void OnConnectedCountReceived()
     {
-        base.GetReader().Deserialize<ConnectedCountMessage>(connectedCountMessage);
+        base.GetReader().Read<ConnectedCountMessage>(connectedCountMessage);
         ConnectedCount = connectedCountMessage.ConnectedCount;
     }
 
@@ -168,14 +167,13 @@ public class OnlineLobbyMenu : NetworkMenuBase
 
     private void OnChatMessageReceived()
     {
-        base.GetReader().Deserialize<PlayerTextMessage>(textMessage);
+        base.GetReader().Read<PlayerTextMessage>(textMessage);
         CHNetChatBox.AddPlayerMessage(textMessage.PlayerIndex, textMessage.Text);
     }
 
     protected void ShowPeerJoined(PlayerControl player)
     {
-        PlayerProfileMenu[] array = UnityEngine.Object.FindObjectsOfType<PlayerProfileMenu>();
-        foreach (PlayerProfileMenu playerProfileMenu in array)
+        foreach (PlayerProfileMenu playerProfileMenu in UnityEngine.Object.FindObjectsOfType<PlayerProfileMenu>())
         {
             if (playerProfileMenu.PlayerIndex == player.PlayerIndex)
             {
@@ -189,7 +187,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
 
     private void OnGameSettingsReceived()
     {
-        base.GetReader().Deserialize<GameSettingsMessage>(gameSettingsMessage);
+        base.GetReader().Read<GameSettingsMessage>(gameSettingsMessage);
         GlobalVariables.Instance.Settings.Apply(gameSettingsMessage);
     }
 
@@ -210,12 +208,12 @@ public class OnlineLobbyMenu : NetworkMenuBase
 
     private void OnPlayerListReceived()
     {
-        GameObject gameObject = GameObject.Find("Main Canvas");
-        base.GetReader().Deserialize<PlayerListMessage>(playerListMessage);
-        if ((bool)gameObject)
+        GameObject canvas = GameObject.Find("Main Canvas");
+        base.GetReader().Read<PlayerListMessage>(playerListMessage);
+        if (canvas)
         {
-            Transform transform = gameObject.transform.Find("OnlineMenu");
-            if (!transform)
+            Transform onlineMenu = canvas.transform.Find("OnlineMenu");
+            if (!onlineMenu)
             {
                 return;
             }
@@ -229,7 +227,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
                 }
             }
 
-            transform.GetComponent<OnlineMenu>().latencyText.text = text;
+            onlineMenu.GetComponent<OnlineMenu>().latencyText.text = text;
         }
     }
 
@@ -277,7 +275,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
 
     private void OnClientCommandReceived()
     {
-        base.GetReader().Deserialize<ClientCommandPacket>(clientCommandPacket);
+        base.GetReader().Read<ClientCommandPacket>(clientCommandPacket);
         base.GetCurrentBehaviour().OnPlayerReady(clientCommandPacket);
     }
 
@@ -376,7 +374,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
 
     private void OnHostChanged()
     {
-        base.GetReader().Deserialize<HostChangeMessage>(hostChangeMessage);
+        base.GetReader().Read<HostChangeMessage>(hostChangeMessage);
         HostIndex = hostChangeMessage.HostIndex;
         if (IsHost)
         {
@@ -387,7 +385,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
 
     public void HandleProfileUpdate()
     {
-        base.GetReader().Deserialize<ProfileMessage>(profileMessage);
+        base.GetReader().Read<ProfileMessage>(profileMessage);
         if (profileMessage.PlayerIndex == LocalPeerIndex)
         {
             UnityEngine.Debug.Log("Received profile update for own peer");
@@ -407,18 +405,17 @@ public class OnlineLobbyMenu : NetworkMenuBase
             return;
         }
 
-        bool flag = !player.IsActive;
+        bool isNewPlayer = !player.IsActive;
         player.Profile = GlobalVariables.Instance.ProfileManager.CreateProfile(false, true);
         profileMessage.ReadProfile(player.Profile, GameOptions.ApplyRemoteSettings);
         player.PlayerIndex = profileMessage.PlayerIndex;
         if (player.Profile == null)
         {
             UnityEngine.Debug.LogError("Profile update contains no profile!");
-            int num = profileMessage.Data.Length;
-            UnityEngine.Debug.LogError(num + " profile size");
+            UnityEngine.Debug.LogError(profileMessage.Data.Length + " profile size");
         }
 
-        if (flag)
+        if (isNewPlayer)
         {
             GlobalVariables.Instance.ActivePlayerCount++;
             ShowPeerJoined(player);
@@ -426,17 +423,17 @@ public class OnlineLobbyMenu : NetworkMenuBase
             return;
         }
 
-        PlayerProfileMenu[] array = UnityEngine.Object.FindObjectsOfType<PlayerProfileMenu>();
-        if (array == null)
+        PlayerProfileMenu[] menus = UnityEngine.Object.FindObjectsOfType<PlayerProfileMenu>();
+        if (menus == null)
         {
             return;
         }
 
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < menus.Length; i++)
         {
-            if (array[i].PlayerIndex == player.PlayerIndex)
+            if (menus[i].PlayerIndex == player.PlayerIndex)
             {
-                array[i].nameText.text = player.Profile.playerName;
+                menus[i].nameText.text = player.Profile.playerName;
                 break;
             }
         }
@@ -451,7 +448,7 @@ public class OnlineLobbyMenu : NetworkMenuBase
                 text = "connectionfailed";
                 break;
             case DisconnectReason.ConnectionRejected:
-                switch ((RejectReason)((DataReader)disconnectInfo.AdditionalData).GetByte())
+                switch ((RejectReason)disconnectInfo.AdditionalData.GetByte())
                 {
                     case RejectReason.GenericServerIsFull:
                     case RejectReason.PlayerLimitReached:

@@ -36,7 +36,7 @@ public class SoloCounter : MonoBehaviour
     {
         if (!Player.Input.IsRemote)
         {
-            Phrases = ChartProcessor.BuildSoloSections(chart, Player.Notes, Player.Input.GameplayParameters.Instrument == ChartData.Instrument2.ProDrums ? ChartData.Instrument2.Drums : Player.Input.GameplayParameters.Instrument, Player.Input.GameplayParameters.Difficulty);
+            Phrases = ChartProcessor.BuildSoloSections(chart, Player.Notes, Player.Input.Profile.ChartInstrument == ChartData.Instrument.ProDrums ? ChartData.Instrument.Drums : Player.Input.Profile.ChartInstrument, Player.Input.Profile.Difficulty);
         }
     }
 
@@ -133,8 +133,8 @@ public class SoloCounter : MonoBehaviour
         count = -1;
         Percent = 0;
         lastpercentage = -1;
-        noteCount = Phrases[soloIndex].Stage;
-        soloEndTime = Phrases[soloIndex].TotalLength;
+        noteCount = Phrases[soloIndex].NoteCount;
+        soloEndTime = Phrases[soloIndex].EndTime;
         UpdateDisplay();
         if (HideRoutine != null)
         {
@@ -230,9 +230,9 @@ public class SoloCounter : MonoBehaviour
         if (CHNetManager.Instance.IsOnline && !Player.Input.IsRemote)
         {
             sendUpdates = true;
-            Effects = (GameplayPlayerSync)OnlineLobbyMenu.Instance.GetBehaviour(GameStateType.Solo);
+            Effects = (GameplayPlayerSync)OnlineLobbyMenu.Instance.GetBehaviour(GameStateType.Gameplay);
         }
-        if ((int)Player.Input.GameplayParameters.highwayLength > Player.Input.GameplayParameters.highwayLength.DefaultValue)
+        if ((int)Player.Input.Profile.highwayLength > Player.Input.Profile.highwayLength.DefaultValue)
         {
             RectTransform soloMove = transform.parent.Find("Solo Move").GetComponent<RectTransform>();
             transform.localPosition = soloMove.localPosition;

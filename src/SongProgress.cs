@@ -35,16 +35,16 @@ public class SongProgress : MonoBehaviour
 
 	private void FixedUpdate()
 	{
-		if (!(gameManager.musicPlayTime < 0.0))
+		if (!(gameManager.SongTime < 0.0))
 		{
 			float progress;
-			if (!GlobalVariables.instance.hasStimVideo)
+			if (!GlobalVariables.Instance.hasStimVideo)
 			{
-				progress = (float)(gameManager.musicPlayTime / gameManager.songTotalTime);
+				progress = (float)(gameManager.SongTime / gameManager.songTotalTime);
 			}
 			else
 			{
-				progress = (float)((gameManager.musicPlayTime - gameManager.stimVideoPlayedTime) / (gameManager.songTotalTime - gameManager.stimVideoPlayedTime));
+				progress = (float)((gameManager.SongTime - gameManager.stimVideoPlayedTime) / (gameManager.songTotalTime - gameManager.stimVideoPlayedTime));
 			}
 			progress = Mathf.Clamp(progress, 0f, 1f);
 			markerPosition.x = markerStartX + (markerEndX - markerStartX) * progress;

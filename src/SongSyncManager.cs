@@ -10,18 +10,18 @@ public class SongSyncManager
 
 	public void SendSongInfo()
 	{
-		OnlineLobbyMenu.Instance.SendPacket(new SongInfoPacket { Song = CurrentSong, SongCount = SongLibrary.SongCount }, DeliveryMode.Reliable, 0);
+		OnlineLobbyMenu.Instance.SendNetMessage(new SongInfoPacket { Song = CurrentSong, SongCount = SongLibrary.SongCount }, DeliveryMode.Reliable, 0);
 	}
 
 	public void SendNextChunk()
 	{
 		if (this.sentCount < SongLibrary.SongCount)
 		{
-			int num = (SongLibrary.SongCount - this.sentCount > 50) ? 50 : (SongLibrary.SongCount - this.sentCount);
-			this.chunkPacket.Count = (byte)num;
-			this.chunkPacket.Hashes = SongLibrary.GetSongHashes(this.sentCount, num);
-			this.sentCount += num;
-			OnlineLobbyMenu.Instance.SendPacket(this.chunkPacket, DeliveryMode.Reliable, 1);
+			int chunkSize = (SongLibrary.SongCount - this.sentCount > 50) ? 50 : (SongLibrary.SongCount - this.sentCount);
+			this.chunkPacket.Count = (byte)chunkSize;
+			this.chunkPacket.Hashes = SongLibrary.GetSongHashes(this.sentCount, chunkSize);
+			this.sentCount += chunkSize;
+			OnlineLobbyMenu.Instance.SendNetMessage(this.chunkPacket, DeliveryMode.Reliable, 1);
 		}
 		if (this.sentCount == SongLibrary.SongCount)
 		{
@@ -47,17 +47,17 @@ public class SongSyncManager
 	public void CheckSongAvailability()
 	{
 		this.peer.Read<SongBatchReader>(this.batchReader);
-		int num = 0;
+		int count = 0;
 		this.batchReader.Rewind();
 		for (int i = this.scanIndex; i < SongLibrary.SongCount; i++)
 		{
 			SongLibrary.Songs[i].isAvailableOnline = this.batchReader.ReadBool();
-			if (++num == this.batchReader.Count)
+			if (++count == this.batchReader.Count)
 			{
 				break;
 			}
 		}
-		this.scanIndex += num;
+		this.scanIndex += count;
 		SongSyncManager.LastScannedIndex = this.scanIndex;
 		SongSyncManager.OnlineSongCount = 0;
 		foreach (SongEntry songEntry in SongLibrary.Songs)
@@ -105,7 +105,7 @@ public abstract class NetworkBehaviourBase : NetworkBehaviour
 	{
 		get
 		{
-			return OnlineLobbyMenu.Instance.GetActivePeer();
+			return OnlineLobbyMenu.Instance.GetReader();
 		}
 	}
 }
@@ -131,11 +131,11 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 	private void OnGameplayUpdateReceived()
 	{
 		this.GetPeer().Read<GameplayUpdatePacket>(this.updatePacket);
-		if (!this.IsValidPlayerIndex((int)this.updatePacket.PlayerIndex))
+		if (!this.IsValidPlayerIndex(this.updatePacket.PlayerIndex))
 		{
 			return;
 		}
-		this.gameManager.Players[(int)this.updatePacket.PlayerIndex].SoloStats.ApplyStatus(this.updatePacket);
+		this.gameManager.Players[this.updatePacket.PlayerIndex].SoloStats.ApplyStatus(this.updatePacket);
 	}
 
 	private bool IsValidPlayerIndex(int playerIndex)
@@ -152,7 +152,7 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 		if (this.gameManager.Players != null && playerIndex < this.gameManager.Players.Length)
 		{
 			this.gameManager.Players[playerIndex].gameObject.SetActive(false);
-			if (GlobalVariables.Instance.GameMode == GameMode.Singleplayer)
+			if (GlobalVariables.Instance.CurrentGameMode == GameMode.Standard)
 			{
 				this.gameManager.GetComponent<ScoreManager>().DeductPlayerStars(playerIndex);
 				return;
@@ -169,15 +169,15 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 
 	public void SendSpawnRequest()
 	{
-		OnlineLobbyMenu.Instance.SendPacket(this.spawnPacket, DeliveryMode.Reliable, 0);
+		OnlineLobbyMenu.Instance.SendNetMessage(this.spawnPacket, DeliveryMode.Reliable, 0);
 	}
 
 	protected override void RegisterHandlers()
 	{
-		NetworkEvents.Subscribe(ServerOpcode.PlayerState, new ActionCallback(this.OnPlayerStateReceived));
-		NetworkEvents.Subscribe(ServerOpcode.PlayerSlot, new ActionCallback(this.OnPlayerSlotReceived));
-		NetworkEvents.Subscribe(ServerOpcode.GameplayUpdate, new ActionCallback(this.OnGameplayUpdateReceived));
-		NetworkEvents.Subscribe(ServerOpcode.Spawn, new ActionCallback(this.OnSpawnReceived));
+		NetworkEvents.Register(ServerOpcode.PlayerState, new ActionCallback(this.OnPlayerStateReceived));
+		NetworkEvents.Register(ServerOpcode.PlayerSlot, new ActionCallback(this.OnPlayerSlotReceived));
+		NetworkEvents.Register(ServerOpcode.GameplayUpdate, new ActionCallback(this.OnGameplayUpdateReceived));
+		NetworkEvents.Register(ServerOpcode.Spawn, new ActionCallback(this.OnSpawnReceived));
 	}
 
 	private void OnPlayerStateReceived()
@@ -206,11 +206,11 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 				Debug.Log("Received gameplay update for local player!");
 				return;
 			}
-			if (!this.IsValidPlayerIndex((int)this.playerState.PlayerIndex))
+			if (!this.IsValidPlayerIndex(this.playerState.PlayerIndex))
 			{
 				return;
 			}
-			this.gameManager.Players[(int)this.playerState.PlayerIndex].ApplyPlayerState(this.playerState);
+			this.gameManager.Players[this.playerState.PlayerIndex].ApplyPlayerState(this.playerState);
 			return;
 		}
 	}
@@ -222,7 +222,7 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 		this.updatePacket.Value = value;
 		this.updatePacket.SecondValue = secondValue;
 		this.updatePacket.FloatValue = floatValue;
-		OnlineLobbyMenu.Instance.SendPacket(this.updatePacket, DeliveryMode.ReliableUnordered, 0);
+		OnlineLobbyMenu.Instance.SendNetMessage(this.updatePacket, DeliveryMode.ReliableUnordered, 0);
 	}
 
 	public override void TogglePause()
@@ -254,10 +254,10 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 			}
 			if (!this.gameManager)
 			{
-				GameObject gameObject = GameObject.Find("Game Manager");
-				if (gameObject)
+				GameObject gameManagerObject = GameObject.Find("Game Manager");
+				if (gameManagerObject)
 				{
-					this.gameManager = gameObject.GetComponent<GameManager>();
+					this.gameManager = gameManagerObject.GetComponent<GameManager>();
 				}
 			}
 			if (!this.localPlayer && !OnlineLobbyMenu.Instance.IsSpectator && this.gameManager != null && this.gameManager.Players != null && this.gameManager.Players.Length != 0)
@@ -284,8 +284,8 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 						OnlineLobbyMenu.Instance.SendStartRequest();
 						return;
 					}
-					this.playerSlot.Player = VersusScoring.Players[OnlineLobbyMenu.Instance.LocalPeerIndex];
-					OnlineLobbyMenu.Instance.SendPacket(this.playerSlot, DeliveryMode.Reliable, 0);
+					this.playerSlot.stats = VersusScoring.Players[OnlineLobbyMenu.Instance.LocalPeerIndex];
+					OnlineLobbyMenu.Instance.SendNetMessage(this.playerSlot, DeliveryMode.Reliable, 0);
 					return;
 				}
 			}
@@ -295,7 +295,7 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 				if (this.gameManager.SongTime >= this.nextUpdateTime || this.playerState.HasChanged())
 				{
 					this.nextUpdateTime = this.gameManager.SongTime + UpdateInterval;
-					OnlineLobbyMenu.Instance.SendPacket(this.playerState, DeliveryMode.Unreliable, 0);
+					OnlineLobbyMenu.Instance.SendNetMessage(this.playerState, DeliveryMode.Unreliable, 0);
 				}
 			}
 		}
@@ -304,11 +304,11 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 	private void OnSpawnReceived()
 	{
 		this.GetPeer().Read<SpawnPacket>(this.spawnPacket);
-		if (!this.IsValidPlayerIndex((int)this.spawnPacket.PlayerIndex))
+		if (!this.IsValidPlayerIndex(this.spawnPacket.PlayerIndex))
 		{
 			return;
 		}
-		this.gameManager.Players[(int)this.spawnPacket.PlayerIndex].DisableFcIndicator();
+		this.gameManager.Players[this.spawnPacket.PlayerIndex].DisableFcIndicator();
 	}
 
 	public override void ResetState()
@@ -319,7 +319,7 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 		this.localPlayer = null;
 		this.songEndSent = false;
 		this.nextUpdateTime = 2.0;
-		GlobalVariables.Instance.OnlineSettings.IsLocked = false;
+		GlobalVariables.Instance.Settings.IsLocked = false;
 	}
 
 	private PlayerState playerState = new PlayerState();
@@ -344,7 +344,7 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 		{
 			this.gameManager = null;
 			this.localPlayer = null;
-			FadeBehaviour.Instance.FadeToScene("Gameplay", 0f);
+			FadeBehaviour.Instance.LoadScene("Gameplay", 0f);
 			return true;
 		}
 		if (state == GameStateType.NextSong)
@@ -352,7 +352,7 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 			this.gameManager = null;
 			this.localPlayer = null;
 			GlobalVariables.Instance.CurrentSong = SongLibrary.Setlist[++GlobalVariables.Instance.SetlistIndex];
-			FadeBehaviour.Instance.FadeToScene("Gameplay", 0f);
+			FadeBehaviour.Instance.LoadScene("Gameplay", 0f);
 			return true;
 		}
 		if (state == GameStateType.MainMenu)
@@ -365,7 +365,7 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 			GlobalVariables.Instance.SetlistIndex = 0;
 			SongLibrary.ClearSetlist();
 			BassAudioManager.Instance.ResetSong();
-			FadeBehaviour.Instance.FadeToScene("Main Menu", 0f);
+			FadeBehaviour.Instance.LoadScene("Main Menu", 0f);
 			return true;
 		}
 		this.suppressUpdates = false;
@@ -379,6 +379,6 @@ public class GameplayPlayerSync : NetworkBehaviourBase
 		this.updatePacket.Value = value;
 		this.updatePacket.SecondValue = secondValue;
 		this.updatePacket.FloatValue = floatValue;
-		OnlineLobbyMenu.Instance.SendPacket(this.updatePacket, DeliveryMode.Reliable, 0);
+		OnlineLobbyMenu.Instance.SendNetMessage(this.updatePacket, DeliveryMode.Reliable, 0);
 	}
 }

@@ -24,7 +24,6 @@ public class BaseMenu : MonoBehaviour
     int enabledFrame = -1;
 
     public string SelectedOption => selectedIndex < menuStrings.Length ? menuStrings[selectedIndex] : null;
-    protected string hoverObject => SelectedOption;
     public int VisibleOptionCount => menuStrings.Length;
 
     protected virtual void Start()
@@ -59,7 +58,7 @@ public class BaseMenu : MonoBehaviour
     public virtual void MoveUp()
     {
         SelectOption((selectedIndex + menuStrings.Length - 1) % menuStrings.Length, false);
-        BassAudioManager.Instance.PlayMenuSound(SoundEffect2.UIScrollUp);
+        BassAudioManager.Instance.PlayMenuSound(SoundEffectType.UIScrollUp);
     }
 
     public virtual void MoveDown()
@@ -90,7 +89,7 @@ public class BaseMenu : MonoBehaviour
 
     public virtual void HandleMenuOption()
     {
-        BassAudioManager.Instance.PlayMenuSound(SoundEffect2.UIConfirm);
+        BassAudioManager.Instance.PlayMenuSound(SoundEffectType.UIConfirm);
     }
 
     public virtual void OnResume()
@@ -100,7 +99,7 @@ public class BaseMenu : MonoBehaviour
 
     public virtual void ExitNewsMode()
     {
-        BassAudioManager.Instance.PlayMenuSound(SoundEffect2.UICancel);
+        BassAudioManager.Instance.PlayMenuSound(SoundEffectType.UICancel);
     }
 
     public virtual void ResumeSelectedSong()
@@ -167,7 +166,7 @@ public class BaseMenu : MonoBehaviour
     protected virtual void SetPauseSeekState(bool playSound = true)
     {
         if (playSound)
-            BassAudioManager.Instance.PlayMenuSound(SoundEffect2.UIScrollDown);
+            BassAudioManager.Instance.PlayMenuSound(SoundEffectType.UIScrollDown);
     }
 
     protected virtual void SetSeekStateOnHide(bool playSound = true)

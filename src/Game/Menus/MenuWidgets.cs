@@ -21,7 +21,6 @@ public class ConfirmationMenu : MonoBehaviour
 
     /// <summary>Open, or closed in this frame: the key that answered the popup is not the menu's beneath.</summary>
     public bool isOpen => open || closedFrame == Time.frameCount;
-    public bool IsOpen => isOpen;
 
     public void Show(string header, string yes, string no, Action onYes, Action onNo, Action onClose)
     {
@@ -214,7 +213,7 @@ public class InGameSettingsMenu : BaseMenu
     public override void OnResume()
     {
         StrikeCore.Settings.Save(GlobalVariables.SettingsPath);
-        BassAudioManager.Instance.PlayMenuSound(SoundEffect2.UICancel);
+        BassAudioManager.Instance.PlayMenuSound(SoundEffectType.UICancel);
         gameObject.SetActive(false);
         ReturnTo.SetActive(true);
     }
@@ -257,7 +256,7 @@ public class SongSettingsMenu : BaseMenu
 
     public override void OnResume()
     {
-        BassAudioManager.Instance.PlayMenuSound(SoundEffect2.UICancel);
+        BassAudioManager.Instance.PlayMenuSound(SoundEffectType.UICancel);
         gameObject.SetActive(false);
         PauseMenu.gameObject.SetActive(true);
     }
@@ -291,7 +290,7 @@ public class PracticeSectionMenu : BaseMenu
 
     public override void OnResume()
     {
-        BassAudioManager.Instance.PlayMenuSound(SoundEffect2.UICancel);
+        BassAudioManager.Instance.PlayMenuSound(SoundEffectType.UICancel);
         gameObject.SetActive(false);
         PauseMenu.gameObject.SetActive(false);
         PauseMenu.gameObject.SetActive(true);
@@ -302,7 +301,6 @@ public class PracticeSectionMenu : BaseMenu
 public class FadeBehaviour : MonoBehaviour
 {
     public static FadeBehaviour Instance;
-    public static FadeBehaviour instance => Instance;
     public bool IsFading { get; private set; }
 
     void Awake()
@@ -314,8 +312,6 @@ public class FadeBehaviour : MonoBehaviour
     {
         StartCoroutine(FadeAndLoad(scene, delay));
     }
-
-    public void FadeToScene(string scene, float delay) => LoadScene(scene, delay);
 
     public void FadeOut()
     {

@@ -20,8 +20,7 @@ public class CHNetManager : MonoBehaviour
     public OnlineLobbyMenu Lobby { get; private set; }
 
     public string Version => CHNet.Core.Protocol.Version;
-    public bool isConnected => Lobby != null && Lobby.IsConnected;
-    public bool IsOnline => isConnected;
+    public bool IsOnline => Lobby != null && Lobby.IsConnected;
     public bool IsHost => IsOnline && Lobby.IsHost;
 
     void Awake()
@@ -39,7 +38,7 @@ public class CHNetManager : MonoBehaviour
 
     public void ApplyGameState(GameStateMessage state)
     {
-        GlobalVariables.Instance.GameMode = state.GameMode;
+        GlobalVariables.Instance.CurrentGameMode = state.GameMode;
     }
 
     public void Shutdown()

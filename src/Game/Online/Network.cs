@@ -50,7 +50,6 @@ public enum GameStateType : byte
     BUTTON_U,
     BUTTON_X,
     BUTTON_Y,
-    Solo = Gameplay
 }
 
 public enum DeliveryMode
@@ -87,10 +86,6 @@ public static class NetworkEvents
         handlers[(Owner, opcode)] = callback;
     }
 
-    public static void Subscribe(ServerOpcode opcode, ActionCallback callback) => Register(opcode, callback);
-
-    public static void RegisterHandler(ServerOpcode opcode, ActionCallback callback) => Register(opcode, callback);
-
     public static bool TryGet(ServerOpcode opcode, out ActionCallback callback) =>
         handlers.TryGetValue((OnlineLobbyMenu.Instance?.GetCurrentBehaviour(), opcode), out callback) || handlers.TryGetValue((null, opcode), out callback);
 
@@ -115,10 +110,6 @@ public class NetworkPeer
         message.Deserialize(data);
         return message;
     }
-
-    public T Deserialize<T>(T message) where T : INetSerializable => Read(message);
-
-    public T ReadInto<T>(T message) where T : INetSerializable => Read(message);
 }
 
 /// <summary>A message from the server waiting to be handled on the game's thread.</summary>
@@ -141,21 +132,6 @@ public class PendingMessage
         if (NetworkEvents.TryGet(opcode, out ActionCallback callback))
             callback();
     }
-}
-
-/// <summary>The reader of a rejection's reason.</summary>
-public class DataReader
-{
-    readonly NetDataReader reader;
-
-    DataReader(NetDataReader reader)
-    {
-        this.reader = reader;
-    }
-
-    public static explicit operator DataReader(NetPacketReader reader) => new DataReader(reader);
-
-    public byte GetByte() => reader.GetByte();
 }
 
 public class ConnectRequest
@@ -190,32 +166,6 @@ public class ConnectionSettings
     public bool IsSpectating() => spectate;
 }
 
-/// <summary>The client side of the connection to the lobby server.</summary>
-public class NetClient
-{
-    readonly NetManager manager;
-    public int UpdateInterval
-    {
-        get => manager.UpdateTime;
-        set => manager.UpdateTime = value;
-    }
-
-    public NetClient(INetEventListener listener)
-    {
-        manager = new NetManager(listener) { UnconnectedMessagesEnabled = false, DisconnectTimeout = 5000, ChannelsCount = 2 };
-    }
-
-    public bool Start() => manager.Start();
-
-    public void Connect(IPEndPoint endPoint, NetDataWriter data) => manager.Connect(endPoint, data);
-
-    public void Connect(string address, int port, NetDataWriter data) => manager.Connect(address, port, data);
-
-    public void PollEvents() => manager.PollEvents();
-
-    public void Stop() => manager.Stop();
-}
-
 /// <summary>A screen of the online session (menu, song selection, gameplay, results) as the lobby drives it.
 /// The lobby calls every hook on the current screen; a screen overrides those it uses, the others do nothing.</summary>
 public abstract class NetworkBehaviour
@@ -223,8 +173,6 @@ public abstract class NetworkBehaviour
     protected abstract NetworkPeer Peer { get; }
 
     public NetworkPeer GetPeer() => Peer;
-
-    public NetworkPeer GetPacket() => Peer;
 
     public void RegisterAll()
     {

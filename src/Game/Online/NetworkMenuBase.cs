@@ -19,7 +19,7 @@ public abstract class NetworkMenuBase
     protected readonly PlayerListMessage playerListMessage = new PlayerListMessage();
     protected readonly ClientCommandPacket clientCommandPacket = new ClientCommandPacket();
     protected readonly HostChangeMessage hostChangeMessage = new HostChangeMessage();
-    protected readonly NetClient NetClient;
+    protected readonly NetManager NetClient;
     readonly EventBasedNetListener listener = new EventBasedNetListener();
     readonly NetworkPeer reader = new NetworkPeer();
     readonly NetDataWriter writer = new NetDataWriter();
@@ -30,7 +30,7 @@ public abstract class NetworkMenuBase
 
     protected NetworkMenuBase()
     {
-        NetClient = new NetClient(listener);
+        NetClient = new NetManager(listener) { UnconnectedMessagesEnabled = false, DisconnectTimeout = 5000, ChannelsCount = 2 };
         listener.PeerConnectedEvent += peer =>
         {
             server = peer;
@@ -93,7 +93,6 @@ public abstract class NetworkMenuBase
     public NetworkBehaviour GetBehaviour(GameStateType state) => Behaviours[state];
     public NetworkBehaviour GetCurrentBehaviour() => current;
     public NetworkPeer GetReader() => reader;
-    public NetworkPeer GetActivePeer() => reader;
     public NetDataWriter GetWriter() => writer;
 
     public void SendNetMessage(NetMessage message, DeliveryMode mode, int channel)
@@ -103,10 +102,6 @@ public abstract class NetworkMenuBase
         message.Serialize(sendWriter);
         server?.Send(sendWriter, (byte)channel, (DeliveryMethod)mode);
     }
-
-    public void SendPacket(NetMessage message, DeliveryMode mode, int channel) => SendNetMessage(message, mode, channel);
-
-    public void SendToServer(NetMessage message, DeliveryMode mode, int channel) => SendNetMessage(message, mode, channel);
 
     /// <summary>Leaves the song for the lobby's online menu.</summary>
     public void ReturnToLobby()

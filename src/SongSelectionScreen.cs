@@ -5,7 +5,7 @@ public class SongSelectionScreen : NetworkBehaviourBase
 {
     private void OnSetlistStateReceived()
     {
-        GetPacket().ReadInto<SetlistState>(this.setlistState);
+        GetPeer().Read<SetlistState>(this.setlistState);
         SetlistMenu setlistMenu = UnityEngine.Object.FindObjectOfType<SetlistMenu>();
         if (this.setlistState.IsReady)
         {
@@ -42,14 +42,14 @@ public class SongSelectionScreen : NetworkBehaviourBase
     public void SetReadyLocal(bool ready)
     {
         this.setlistState.IsReady = ready;
-        OnlineLobbyMenu.Instance.SendToServer(this.setlistState, DeliveryMode.Unreliable, 1);
+        OnlineLobbyMenu.Instance.SendNetMessage(this.setlistState, DeliveryMode.Unreliable, 1);
     }
 
     public void AddSong(SongEntry song)
     {
         this.songSettings.SongHash = SongLibrary.GetSongHash(song);
         this.songSettings.SongSpeed = (ushort)GameOptions.SongSpeed.CurrentValue;
-        OnlineLobbyMenu.Instance.SendToServer(this.songSettings, DeliveryMode.ReliableOrdered, 0);
+        OnlineLobbyMenu.Instance.SendNetMessage(this.songSettings, DeliveryMode.ReliableOrdered, 0);
     }
 
     public override void OnPlayerReady(ClientCommandPacket packet)
@@ -59,7 +59,7 @@ public class SongSelectionScreen : NetworkBehaviourBase
     public void SetReadyRemote(bool ready)
     {
         this.setlistState.IsReady = ready;
-        OnlineLobbyMenu.Instance.SendToServer(this.setlistState, DeliveryMode.ReliableOrdered, 0);
+        OnlineLobbyMenu.Instance.SendNetMessage(this.setlistState, DeliveryMode.ReliableOrdered, 0);
     }
 
     private bool MatchesRequestedSong(SongEntry entry)
@@ -69,12 +69,12 @@ public class SongSelectionScreen : NetworkBehaviourBase
 
     private void OnSongRequestReceived()
     {
-        GetPacket().ReadInto<SongRequest>(this.songRequest);
+        GetPeer().Read<SongRequest>(this.songRequest);
         SongEntry songEntry = SongLibrary.Songs.Find(new Predicate<SongEntry>(this.MatchesRequestedSong));
         string text = "";
-        if (this.songRequest.PlayerIndex < GlobalVariables.Instance.players.Count)
+        if (this.songRequest.PlayerIndex < GlobalVariables.Instance.Players.Count)
         {
-            text = GlobalVariables.Instance.players[(int)this.songRequest.PlayerIndex].PlayerData.playerName.CurrentValueDisplay;
+            text = GlobalVariables.Instance.Players[this.songRequest.PlayerIndex].Profile.playerName.CurrentValue;
         }
         else
         {
@@ -94,8 +94,8 @@ public class SongSelectionScreen : NetworkBehaviourBase
 
     protected override void RegisterHandlers()
     {
-        NetworkEvents.RegisterHandler(ServerOpcode.SONG_REQUEST, new ActionCallback(this.OnSongRequestReceived));
-        NetworkEvents.RegisterHandler(ServerOpcode.SETLIST_STATE, new ActionCallback(this.OnSetlistStateReceived));
+        NetworkEvents.Register(ServerOpcode.SONG_REQUEST, new ActionCallback(this.OnSongRequestReceived));
+        NetworkEvents.Register(ServerOpcode.SETLIST_STATE, new ActionCallback(this.OnSetlistStateReceived));
     }
 
     public SongSelectionScreen()

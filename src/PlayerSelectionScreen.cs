@@ -35,7 +35,7 @@ internal class PlayerSelectionScreen : NetworkBehaviourBase
 
     private void OnPlayerStatusReceived()
     {
-        GetPacket().ReadInto<PlayerStatus>(this.playerStatus);
+        GetPeer().Read<PlayerStatus>(this.playerStatus);
         foreach (PlayerSelectionMenu playerSelectionMenu in this.selectionMenus)
         {
             if (playerSelectionMenu.PlayerIndex == this.playerStatus.Slot)
@@ -52,7 +52,7 @@ internal class PlayerSelectionScreen : NetworkBehaviourBase
 
     protected override void RegisterHandlers()
     {
-        NetworkEvents.RegisterHandler(ServerOpcode.PING, new ActionCallback(this.OnPlayerStatusReceived));
+        NetworkEvents.Register(ServerOpcode.PING, new ActionCallback(this.OnPlayerStatusReceived));
     }
 
     public override void OnPlayerReady(ClientCommandPacket packet)

@@ -73,7 +73,7 @@ public static class VersusScoring
       for (int p = 0; p < Players.Length; p++)
          if (Players[p].IsFC) _fullComboCount++;
 
-      return _fullComboCount == GlobalVariables.instance.NumberOfLocalUsers;
+      return _fullComboCount == GlobalVariables.Instance.PlayerCount;
    }
 
    public static byte AverageAccuracy()
@@ -82,13 +82,13 @@ public static class VersusScoring
       int _numberOfValidPlayers = 0;
 
       for (int p = 0; p < Players.Length; p++)
-         if (GlobalVariables.instance.PlayerFlag[p].LocalUser)
+         if (GlobalVariables.Instance.Players[p].IsActive)
          {
             _numberOfValidPlayers++;
             _totalAccuracySum += (int)Players[p].Accuracy;
          }
 
-      return (byte)(((float)_totalAccuracySum / (float)(_numberOfValidPlayers*100)) * 100.0f);
+      return (byte)(((float)_totalAccuracySum / (_numberOfValidPlayers*100)) * 100.0f);
    }
 
    private static void InitializeStatsArray()
@@ -108,54 +108,54 @@ public static class VersusScoring
    {
       InitializeStatsArray();
 
-      PlayerStats _instructorStats = playerStatsList[(int)_slot.playerIndex];
-      playerStatsList[(int)_slot.playerIndex]                = _slot.statsTemp;
-      playerStatsList[(int)_slot.playerIndex].chartBaseScore = _instructorStats.chartBaseScore;
-      playerStatsList[(int)_slot.playerIndex].isRemotePlayer = true;
+      PlayerStats _replacedStats = playerStatsList[_slot.playerIndex];
+      playerStatsList[_slot.playerIndex]                = _slot.stats;
+      playerStatsList[_slot.playerIndex].chartBaseScore = _replacedStats.chartBaseScore;
+      playerStatsList[_slot.playerIndex].isRemotePlayer = true;
    }
 
-   public static void BuildPlayerStats(ChartData _dif, BasePlayer[] _players)
+   public static void BuildPlayerStats(ChartData _chart, BasePlayer[] _players)
    {
-      var _sectionDataCopy = _dif.sectionData;
+      var _sectionDataCopy = _chart.Sections;
       
       InitializeStatsArray();
       
       // Copy SectionData
-      if (_dif.sectionData[_dif.sectionData.Count-1].mark.Equals("_endofsong", StringComparison.OrdinalIgnoreCase))
+      if (_chart.Sections[_chart.Sections.Count-1].Name.Equals("_endofsong", StringComparison.OrdinalIgnoreCase))
       {
-         _sectionDataCopy = new List<SectionMarker>(_dif.sectionData.Count - 1);
+         _sectionDataCopy = new List<SectionMarker>(_chart.Sections.Count - 1);
 
 
-         foreach (SectionMarker section in _dif.sectionData.GetRange(0, _dif.sectionData.Count - 1))
+         foreach (SectionMarker section in _chart.Sections.GetRange(0, _chart.Sections.Count - 1))
             _sectionDataCopy.Add(section);
       }
 
       SectionNames = new String[_sectionDataCopy.Count];
       for (int i = 0; i < SectionNames.Length; i++)
-         SectionNames[i] = _sectionDataCopy[i].mark;
+         SectionNames[i] = _sectionDataCopy[i].Name;
 
       for (int p = 0; p < _players.Length; p++)
       {
          BasePlayer _player = _players[p];
 
          if (_player == null) continue; // Versus Only
-         if (!_player.Input.LocalUser) continue;
+         if (!_player.Input.IsActive) continue;
 
-         if (!_player.Input.CurTeam.isRemotePlayer)
-            Players[p] = _player.BuildPlayerStats(_dif.sectionData);
+         if (!_player.Input.Profile.isRemotePlayer)
+            Players[p] = _player.BuildPlayerStats(_chart.Sections);
          else
             Players[p].isRemotePlayer = true;
 
          // Get Total Star Powers
-         var _chartTeam = _player.Input.CurTeam.DesiredDifficultyPart;
-         if (_player.Input.CurTeam.DesiredDifficultyPart == ChartData.Instrument2.ProDrums)
-            _chartTeam = ChartData.Instrument2.Drums;
+         var _instrument = _player.Input.Profile.ChartInstrument;
+         if (_player.Input.Profile.ChartInstrument == ChartData.Instrument.ProDrums)
+            _instrument = ChartData.Instrument.Drums;
 
-         SongTrack _starPowerData =_dif.GetOverdrive(_chartTeam, _player.Input.CurTeam.DesiredDifficulty);
+         SongTrack _track =_chart.GetTrack(_instrument, _player.Input.Profile.Difficulty);
 
 
          Players[p].chartBaseScore     = _player.CalculateBaseScore();
-         Players[p].totalStarPowers    = _starPowerData.phrasesList.Count;
+         Players[p].totalStarPowers    = _track.StarPowerPhrases.Count;
       }
    }
 
@@ -164,12 +164,12 @@ public static class VersusScoring
       int _maxValue = 0;
       for (int i = 0; i < Players.Length; i++)
       {
-         if (GlobalVariables.instance.PlayerFlag[i].LocalUser)
+         if (GlobalVariables.Instance.Players[i].IsActive)
             if (_maxValue < Players[i].TotalScore) _maxValue = Players[i].TotalScore;
       }
 
       for (int i = 0; i < Players.Length; i++)
-         if (GlobalVariables.instance.PlayerFlag[i].LocalUser)
+         if (GlobalVariables.Instance.Players[i].IsActive)
             Players[i].versusWinner = _maxValue == Players[i].TotalScore;
    }
 
@@ -183,7 +183,7 @@ public static class VersusScoring
 
       for (int p = 0; p < Players.Length; p++)
       {
-         if (!GlobalVariables.instance.PlayerFlag[p].LocalUser) continue;
+         if (!GlobalVariables.Instance.Players[p].IsActive) continue;
 
          TeamScore           += Players[p].score;
          TeamCombo           += Players[p].combo;
@@ -213,9 +213,9 @@ public static class VersusScoring
 
       if (!_winnerFound)
       {
-         Debug.Log("No Winner for " + GlobalVariables.instance.CurrentSong.Name_StrippedTags + "!");
+         Debug.Log("No Winner for " + GlobalVariables.Instance.CurrentSong.Name_StrippedTags + "!");
             for (int i = 0; i < playerStatsList.Length; i++)
-            if (GlobalVariables.instance.PlayerFlag[i].LocalUser)
+            if (GlobalVariables.Instance.Players[i].IsActive)
                Debug.Log(string.Format("Player {0} Score: {1} isWinner: {2}", i + 1,
                   Players[i].TotalScore, Players[i].versusWinner));
       }

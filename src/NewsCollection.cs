@@ -1,0 +1,5 @@
+[System.Serializable]
+public class NewsCollection
+{
+    public NewsItem[] news;
+}
