@@ -64,40 +64,40 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 		UpdateVisibleBounds();
 		scrollOffset += Time.deltaTime * (float)((NumericGameSetting<int>)basePlayer.Input.Profile.noteSpeed).CurrentValue * ((!gameManager.IsPaused) ? 1f : 0f);
 		Vector3 pos = Vector3.zero;
-		int num = 0;
-		int num2 = 0;
-		int num3 = 0;
+		int offset = 0;
+		int activeNoteCount = 0;
+		int activeSustainCount = 0;
 		while (true)
 		{
-			if (num2 >= NotePoolSize)
+			if (activeNoteCount >= NotePoolSize)
 			{
 				break;
 			}
-			int num4 = noteCursor + num;
-			if ((num4 >= basePlayer.Notes.Count))
+			int noteIndex = noteCursor + offset;
+			if ((noteIndex >= basePlayer.Notes.Count))
 			{
 				break;
 			}
-			Note noteStrumming = basePlayer.Notes[num4];
-			if (noteStrumming.Time - gameManager.TimeInGreenNotes > timeScale)
+			Note note = basePlayer.Notes[noteIndex];
+			if (note.Time - gameManager.TimeInGreenNotes > timeScale)
 			{
 				break;
 			}
-			float num5 = ColorConverter.CalcNoteYPosition(noteStrumming.Time, gameManager.TimeInGreenNotes, timeOffset, noteSpeed);
-			float num6 = noteStrumming.Length * noteSpeed;
-			if (num == 0 && noteStrumming.Time + noteStrumming.Length < visibleStart)
+			float zPosition = ColorConverter.CalcNoteYPosition(note.Time, gameManager.TimeInGreenNotes, timeOffset, noteSpeed);
+			float sustainLength = note.Length * noteSpeed;
+			if (offset == 0 && note.Time + note.Length < visibleStart)
 			{
 				noteCursor++;
 				continue;
 			}
-			if (noteStrumming.WasHit && !noteStrumming.IsReleased)
+			if (note.WasHit && !note.IsReleased)
 			{
-				num++;
+				offset++;
 				continue;
 			}
-			if (!noteStrumming.WasHit)
+			if (!note.WasHit)
 			{
-				ushort noteFlag = noteStrumming.FretMask;
+				ushort noteFlag = note.FretMask;
 				ushort laneMask = (ushort)ChartProcessor.ToLaneMask(noteFlag);
 				for (int i = 0; i < 4; i++)
 				{
@@ -105,11 +105,11 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 					{
 						continue;
 					}
-					if (!noteStrumming.WasHit && !noteStrumming.IsSlave)
+					if (!note.WasHit && !note.IsSlave)
 					{
-						pos.z = num5;
-						noteObjects[num2].SetActive(!modChartActive);
-						if (noteFlag == 64)
+						pos.z = zPosition;
+						noteObjects[activeNoteCount].SetActive(!modChartActive);
+						if (noteFlag == (ushort)Note.FretFlags.Open)
 						{
 							pos.x = 0f;
 						}
@@ -117,63 +117,63 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 						{
 							pos.x = firstNoteXPos + laneSpacing * (float)i;
 						}
-						noteRenderers[num2].SetPositions(pos, i, noteStrumming, basePlayer.IsStarPowerEnabled, basePlayer.Input.Profile.leftyFlip.GetBoolValue);
-						num2++;
+						noteRenderers[activeNoteCount].SetPositions(pos, i, note, basePlayer.IsStarPowerEnabled, basePlayer.Input.Profile.leftyFlip.GetBoolValue);
+						activeNoteCount++;
 					}
-					if (noteStrumming.Length > 0f)
+					if (note.Length > 0f)
 					{
-						GameObject sustainObject = SustainObjects[num3];
-						SpriteRenderer spriteRenderer = SustainBodyRenderers[num3];
-						SustainCapRenderers[num3].enabled = false;
+						GameObject sustainObject = SustainObjects[activeSustainCount];
+						SpriteRenderer bodyRenderer = SustainBodyRenderers[activeSustainCount];
+						SustainCapRenderers[activeSustainCount].enabled = false;
 						sustainObject.SetActive(!modChartActive);
 						float xPosition = 0f;
-						if (noteFlag != 64)
+						if (noteFlag != (ushort)Note.FretFlags.Open)
 						{
 							xPosition = firstNoteXPos + laneSpacing * (float)i;
 						}
-						sustainObject.transform.localPosition = new Vector3(xPosition, 0f, num5);
-						spriteRenderer.sortingOrder = -100;
-						SustainCapRenderers[num3].sortingOrder = 0;
-						if (noteStrumming.IsReleased)
+						sustainObject.transform.localPosition = new Vector3(xPosition, 0f, zPosition);
+						bodyRenderer.sortingOrder = -100;
+						SustainCapRenderers[activeSustainCount].sortingOrder = 0;
+						if (note.IsReleased)
 						{
-							spriteRenderer.color = Color.white;
-							spriteRenderer.sprite = Sustains[2];
+							bodyRenderer.color = Color.white;
+							bodyRenderer.sprite = Sustains[2];
 						}
 						else
 						{
 							if (basePlayer.IsStarPowerEnabled)
 							{
-								spriteRenderer.color = ColorPalette.SixFretGuitarSustainSpActive;
+								bodyRenderer.color = ColorPalette.SixFretGuitarSustainSpActive;
 							}
 							else
 							{
-								spriteRenderer.color = ColorPalette.SixFretSustainColors[i];
+								bodyRenderer.color = ColorPalette.SixFretSustainColors[i];
 							}
-							if (noteStrumming.IsExtendedSustain)
+							if (note.IsExtendedSustain)
 							{
-								spriteRenderer.sprite = Sustains[1];
+								bodyRenderer.sprite = Sustains[1];
 							}
 							else
 							{
-								spriteRenderer.sprite = Sustains[0];
+								bodyRenderer.sprite = Sustains[0];
 							}
 						}
-						spriteRenderer.GetPropertyBlock(PropertyBlock);
-						PropertyBlock.SetFloat(TailLengthId, num6);
-						spriteRenderer.SetPropertyBlock(PropertyBlock);
-						num3++;
+						bodyRenderer.GetPropertyBlock(PropertyBlock);
+						PropertyBlock.SetFloat(TailLengthId, sustainLength);
+						bodyRenderer.SetPropertyBlock(PropertyBlock);
+						activeSustainCount++;
 					}
 				}
 			}
-			num++;
+			offset++;
 		}
 		if (notes != null)
 		{
-			foreach (Note currentStarPowerStrumming in notes)
+			foreach (Note note in notes)
 			{
-				float num6 = ((!gameManager.IsPaused) ? currentStarPowerStrumming.Length : (currentStarPowerStrumming.EndTime - (float)gameManager.TimeInGreenNotes)) * noteSpeed;
-				byte whiteLanes = (byte)(currentStarPowerStrumming.FretMask >> 3);
-				byte blackLanes = (byte)(currentStarPowerStrumming.FretMask & 7);
+				float sustainLength = ((!gameManager.IsPaused) ? note.Length : (note.EndTime - (float)gameManager.TimeInGreenNotes)) * noteSpeed;
+				byte whiteLanes = (byte)(note.FretMask >> 3);
+				byte blackLanes = (byte)(note.FretMask & 7);
 				byte lanes = (byte)(whiteLanes | blackLanes);
 				for (int j = 0; j < 4; j++)
 				{
@@ -181,11 +181,11 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 					{
 						continue;
 					}
-					GameObject sustainObject = SustainObjects[num3];
-					SpriteRenderer spriteRenderer2 = SustainBodyRenderers[num3];
-					spriteRenderer2.sprite = Sustains[3];
-					SpriteRenderer spriteRenderer3 = SustainCapRenderers[num3];
-					spriteRenderer3.enabled = true;
+					GameObject sustainObject = SustainObjects[activeSustainCount];
+					SpriteRenderer bodyRenderer = SustainBodyRenderers[activeSustainCount];
+					bodyRenderer.sprite = Sustains[3];
+					SpriteRenderer capRenderer = SustainCapRenderers[activeSustainCount];
+					capRenderer.enabled = true;
 					sustainObject.SetActive(value: true);
 					float xPosition = firstNoteXPos + laneSpacing * (float)j;
 					if (j == 3)
@@ -193,17 +193,17 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 						xPosition = 0f;
 					}
 					sustainObject.transform.localPosition = new Vector3(xPosition, 0f, timeOffset);
-					if (basePlayer.IsStarPowerEnabled || (currentStarPowerStrumming.IsHopo() && ((BaseGuitarPlayer)basePlayer).StringChangeTimer > 0f))
+					if (basePlayer.IsStarPowerEnabled || (note.IsHopo() && ((BaseGuitarPlayer)basePlayer).StringChangeTimer > 0f))
 					{
-						spriteRenderer2.color = ColorPalette.SixFretGuitarSustainSpActive;
+						bodyRenderer.color = ColorPalette.SixFretGuitarSustainSpActive;
 					}
 					else
 					{
-						spriteRenderer2.color = ColorPalette.SixFretSustainColors[j];
+						bodyRenderer.color = ColorPalette.SixFretSustainColors[j];
 					}
-					spriteRenderer2.sortingOrder = -27001;
-					spriteRenderer3.sortingOrder = -27000;
-					spriteRenderer3.color = spriteRenderer2.color;
+					bodyRenderer.sortingOrder = -27001;
+					capRenderer.sortingOrder = -27000;
+					capRenderer.color = bodyRenderer.color;
 					int channel = ChannelMapper.GetStarPowerSideForNumber(((lanes & 8) != 0) ? 1 : j, basePlayer.Input.starPowerType);
 					float strumAxis = (basePlayer as BaseGuitarPlayer).StrumAxis;
 					if (IsGamepadMode)
@@ -211,18 +211,18 @@ public class GHLNoteRenderer : GuitarNoteRenderer
 						strumAxis = Mathf.Abs(strumAxis);
 					}
 					ControllerLights.ChangeNotifier.ChangeMaterialByID(channel, strumAxis);
-					spriteRenderer3.GetPropertyBlock(PropertyBlock);
-					PropertyBlock.SetVector(SustainPropertiesId, new Vector4(channel, num6, scrollOffset, (ControllerLights.ChangeNotifier.redSideRow + ControllerLights.ChangeNotifier.redFlippedSideRow) / 1024f));
+					capRenderer.GetPropertyBlock(PropertyBlock);
+					PropertyBlock.SetVector(SustainPropertiesId, new Vector4(channel, sustainLength, scrollOffset, (ControllerLights.ChangeNotifier.redSideRow + ControllerLights.ChangeNotifier.redFlippedSideRow) / 1024f));
 					PropertyBlock.SetVector(UvPropertiesId, TailUvRect);
-					spriteRenderer3.SetPropertyBlock(PropertyBlock);
-					spriteRenderer2.GetPropertyBlock(PropertyBlock);
-					PropertyBlock.SetFloat(TailLengthId, num6);
-					spriteRenderer2.SetPropertyBlock(PropertyBlock);
-					num3++;
+					capRenderer.SetPropertyBlock(PropertyBlock);
+					bodyRenderer.GetPropertyBlock(PropertyBlock);
+					PropertyBlock.SetFloat(TailLengthId, sustainLength);
+					bodyRenderer.SetPropertyBlock(PropertyBlock);
+					activeSustainCount++;
 				}
 			}
 		}
-		HideUnusedNotes(noteObjects, num2);
-		HideUnusedNotes(SustainObjects, num3);
+		HideUnusedNotes(noteObjects, activeNoteCount);
+		HideUnusedNotes(SustainObjects, activeSustainCount);
 	}
 }
