@@ -26,8 +26,8 @@ public class XorShiftRandom
 
     public int NextInt(int min, int max)
     {
-        int num = max - min;
-        return min + (int)(NextDouble() * (double)num);
+        int range = max - min;
+        return min + (int)(NextDouble() * range);
     }
 
     public ulong NextULong()
