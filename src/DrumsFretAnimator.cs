@@ -59,20 +59,13 @@ public class DrumsFretAnimator : Fret_Animator
 	public override void OnFretStruck(bool active, bool sustained)
 	{
 		base.RefreshFret(IsPaused, sustained);
-		StartLateWobble(0.015f);
+		StartWobble(0.015f);
 	}
 
 	public override void RefreshFret(bool active, bool sustained)
 	{
 		base.RefreshFret(IsPaused, sustained);
 		StartWobble(0.015f);
-	}
-
-	private void StartLateWobble(float value)
-	{
-		wobbleSign = Mathf.Sign(value);
-		wobbleTime = 0f;
-		wobbleAmplitude = wobbleSign * value;
 	}
 
 	private void StartWobble(float value)
