@@ -121,9 +121,9 @@ public class OnlineTests
 	}
 
 	/// <summary>A raw peer, once the server has taken it.</summary>
-	static RawPeer Connect(int port, string name, SongHash[] songs, LobbyServer server)
+	static RawPeer Connect(int port, string name, SongHash[] songs, LobbyServer server, bool spectate = false)
 	{
-		var peer = new RawPeer(port, name, songs, "secret");
+		var peer = new RawPeer(port, name, songs, "secret", spectate);
 		for (int i = 0; i < 200 && peer.Server == null; i++)
 		{
 			server.PollEvents();
@@ -425,6 +425,52 @@ public class OnlineTests
 		finally
 		{
 			bob?.Stop();
+			server.Stop();
+		}
+	}
+
+	[Fact]
+	public void TheSongStartsOnlyOnceEveryPlayerAndEveryConnectedSpectatorHasAskedForIt()
+	{
+		var server = new LobbyServer("secret");
+		Assert.True(server.Start(0));
+		var peers = new List<RawPeer>();
+		void Poll(Func<bool> done)
+		{
+			for (int i = 0; i < 50 && !done(); i++)
+			{
+				server.PollEvents();
+				foreach (RawPeer peer in peers)
+					peer.Poll();
+				System.Threading.Thread.Sleep(10);
+			}
+		}
+		try
+		{
+			// Ann hosts and Ben plays; Cat and Dan watch. Ann takes the lobby to the song and both players ask for the start.
+			foreach (string name in new[] { "Ann", "Ben", "Cat", "Dan" })
+				peers.Add(Connect(server.Port, name, new SongHash[0], server, name == "Cat" || name == "Dan"));
+			peers[0].Send(new StatusMessage { State = GameStateType.Gameplay });
+			Poll(() => peers.All(p => p.Has(GameStateType.Gameplay)));
+			peers[0].Send(new ClientCommandPacket());
+			peers[1].Send(new ClientCommandPacket());
+			Func<bool> started = () => peers[0].Read<PlayerState>(ServerOpcode.PlayerState).Any(s => s.PlayerIndex == 5);
+			Poll(started);
+			Assert.False(started());
+
+			// Dan leaves before asking: Cat is still waited for, and the song starts once she asks.
+			peers[3].Stop();
+			Poll(() => peers[2].Read<ConnectedCountMessage>(ServerOpcode.ConnectedCount).Any(c => c.ConnectedCount == 1));
+			Poll(started);
+			Assert.False(started());
+			peers[2].Send(new ClientCommandPacket());
+			Poll(started);
+			Assert.True(started());
+		}
+		finally
+		{
+			foreach (RawPeer peer in peers)
+				peer.Stop();
 			server.Stop();
 		}
 	}

@@ -1,9 +1,9 @@
 // Stand-in for the game's online lobby server (CHNet.Server): a small LiteNetLib server on this machine
 // that admits up to four players and spectators, gives each a slot, and passes the lobby's messages on;
 // it gathers the players' song lists and tells each game which of its songs all players have; it turns song
-// choices into requests, moves on from player selection, starts the setlist and the song when all players are
-// in, moves the lobby to the results when all have sent theirs, and passes the host's restart, skip and end of
-// the setlist to every game.
+// choices into requests, moves on from player selection, starts the setlist when all players are in and the song
+// when every player and every connected spectator has asked for it, moves the lobby to the results when all
+// players have sent theirs, and passes the host's restart, skip and end of the setlist to every game.
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -24,7 +24,8 @@ namespace CHNet.Server
 		readonly Dictionary<int, List<SongHash>> libraries = new Dictionary<int, List<SongHash>>();
 		readonly List<NetPeer> spectators = new List<NetPeer>();
 		readonly NetDataWriter writer = new NetDataWriter();
-		readonly HashSet<int> readied = new HashSet<int>(), started = new HashSet<int>(), finished = new HashSet<int>();
+		readonly HashSet<int> readied = new HashSet<int>(), finished = new HashSet<int>();
+		readonly HashSet<NetPeer> started = new HashSet<NetPeer>();
 		int hostIndex, setlistCount, setlistIndex;
 		bool songStarted;
 		byte gameMode;
@@ -97,7 +98,9 @@ namespace CHNet.Server
 		{
 			if (spectators.Remove(peer))
 			{
+				started.Remove(peer);
 				Broadcast(new ConnectedCountMessage { ConnectedCount = spectators.Count }, null);
+				Advance();
 				return;
 			}
 			if (!slots.TryGetValue(peer, out int slot)) return;
@@ -105,7 +108,7 @@ namespace CHNet.Server
 			slots.Remove(peer);
 			profiles.Remove(slot);
 			readied.Remove(slot);
-			started.Remove(slot);
+			started.Remove(peer);
 			finished.Remove(slot);
 			songCounts.Remove(slot);
 			libraries.Remove(slot);
@@ -158,7 +161,7 @@ namespace CHNet.Server
 					break;
 				case ServerOpcode.ClientCommand:
 					Broadcast(new ClientCommandPacket { PlayerIndex = slot }, null);
-					if (slot >= 0 && state == GameStateType.Gameplay) started.Add(slot);
+					if (state == GameStateType.Gameplay) started.Add(peer);
 					Advance();
 					break;
 				case ServerOpcode.SongSettings:
@@ -263,7 +266,8 @@ namespace CHNet.Server
 			}
 		}
 
-		/// <summary>Moves the lobby on once every player has readied the setlist, asked for the start, or sent results.</summary>
+		/// <summary>Moves the lobby on once every player has readied the setlist, every player and spectator has asked for the start,
+		/// or every player has sent results.</summary>
 		void Advance()
 		{
 			if (slots.Count == 0) return;
@@ -274,7 +278,7 @@ namespace CHNet.Server
 				Broadcast(new SetlistState { IsReady = true }, null);
 				SetState(GameStateType.Gameplay);
 			}
-			else if (state == GameStateType.Gameplay && started.Count == slots.Count && !songStarted)
+			else if (state == GameStateType.Gameplay && started.Count == slots.Count + spectators.Count && !songStarted)
 			{
 				songStarted = true;
 				Broadcast(new PlayerState { PlayerIndex = 5 }, null);
